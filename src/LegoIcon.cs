@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds no members; it only exists as a component type.
+/// </summary>
+public class LegoIcon : MonoBehaviour
+{
+
+}

@@ -1,5 +1,4 @@
 using LitJson;
-using JsonBluePrints;
 using UnityEngine;
 
 public class ArenaBaseInfo :  BaseJsonIO<ArenaBaseInfo>

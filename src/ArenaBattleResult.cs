@@ -131,7 +131,7 @@ public class ArenaBattleResult : MonoBehaviour {
 
     private void PopDecksettingUI()
     {
-        MonoSingleton<TELRIVIO.UIFlow>.GetInstance.Pop(true);
+        MonoSingleton<UIFlow>.GetInstance.Pop(true);
     }
 
     private void CloseUI()

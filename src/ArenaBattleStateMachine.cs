@@ -464,7 +464,7 @@ public class ArenaBattleStateMachine : BattleStateInterface
 
         RenderOrderManager.GetInstance.Add(bm.PlayerTeam);
         RenderOrderManager.GetInstance.Add(bm.EnemyTeam);
-        if (bm.GetLoadType == LoadType.BATTLE)
+        if (bm.GetLoadType == BattleDataLoaderFactory.LoaderType.fromOutGame)
             GoogleAnalyticsLog.GetInstance.StartStage(mStageID);
 
         CameraContainer.GetInstance.opening = true;
@@ -569,7 +569,7 @@ public class ArenaBattleStateMachine : BattleStateInterface
         btsm.ResumeScene();
 
         yield return StartCoroutine(mUI.Ending(1.0f));
-        if (bm.GetLoadType == LoadType.BATTLE)
+        if (bm.GetLoadType == BattleDataLoaderFactory.LoaderType.fromOutGame)
         {
             if(giveUp)
             {
@@ -636,7 +636,7 @@ public class ArenaBattleStateMachine : BattleStateInterface
         btsm.ResumeScene();
 
         yield return StartCoroutine(mUI.Ending(1.0f));
-        if (bm.GetLoadType == LoadType.BATTLE)
+        if (bm.GetLoadType == BattleDataLoaderFactory.LoaderType.fromOutGame)
         {
             LitJson.JsonData data = new LitJson.JsonData();
             // A team that is all dead only counts as a win if the enemy side is the one wiped out;

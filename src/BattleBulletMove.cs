@@ -87,7 +87,7 @@ public class BattleBulletMove : MonoBehaviour
 		}
 		if (easing == "out")
 		{
-			return (float t, Vector3 begin, Vector3 change) => (0f - change) * t * (t - 2f) + begin;
+			return (float t, Vector3 begin, Vector3 change) => (-change) * t * (t - 2f) + begin;
 		}
 		if (easing == "inout")
 		{
@@ -99,7 +99,7 @@ public class BattleBulletMove : MonoBehaviour
 					return change / 2f * t * t + begin;
 				}
 				t -= 1f;
-				return (0f - change) / 2f * (t * (t - 2f) - 1f) + begin;
+				return (-change) / 2f * (t * (t - 2f) - 1f) + begin;
 			};
 		}
 		return (float t, Vector3 begin, Vector3 change) => change * t + begin;

@@ -521,9 +521,9 @@ public class BattleCharacterBuffInst
             if (((int)Desc.Absorb.Kind & (int)result.HitType) > 0)
             {
                 result.IsAbsorb = true;
-                if (Desc.Absorb.Type == BattleBulletHitBuffAbsorbDataDef.AbsorbType.Value)
+                if (Desc.Absorb.Type == BattleBulletHitBuffAbsorbDataDef.AbsorbType.Absolute)
                 {
-                    // A Value shield takes at most its remaining pool. For example, 30 left
+                    // An Absolute shield takes at most its remaining pool. For example, 30 left
                     // against a 50 hit absorbs 30 and lets 20 through, and the pool reaches 0,
                     // which expires the buff.
                     result.Absorb = Mathf.Min(RemainAbsorb, result.Damage);
@@ -554,7 +554,7 @@ public class BattleCharacterBuffInst
         sb.AppendFormat("{0}", Desc.Name);
         if (Desc.Absorb != null)
         {
-            if (Desc.Absorb.Type == BattleBulletHitBuffAbsorbDataDef.AbsorbType.Value)
+            if (Desc.Absorb.Type == BattleBulletHitBuffAbsorbDataDef.AbsorbType.Absolute)
                 sb.AppendFormat(" {0}", RemainAbsorb);
             else if (Desc.Absorb.Type == BattleBulletHitBuffAbsorbDataDef.AbsorbType.Ratio)
                 sb.AppendFormat(" {0}%", RemainAbsorb * 100f);

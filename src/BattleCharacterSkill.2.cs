@@ -1,4 +1,3 @@
-using gdk;
 using System;
 using System.Collections.Generic;
 using System.Linq;

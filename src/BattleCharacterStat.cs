@@ -228,7 +228,7 @@ public class BattleCharacterStatInst
 
     public BattleBulletHitDamageDataDef.HitType GetHitType(BattleBulletHitDamageDataDef.HitType fromHit)
     {
-        if (fromHit != BattleBulletHitDamageDataDef.HitType.Default)
+        if (fromHit != BattleBulletHitDamageDataDef.HitType.RefCharacter)
         {
             return fromHit;
         }
@@ -290,7 +290,7 @@ public class BattleCharacterStatInst
     /// </summary>
     public void Update(float deltaTime)
     {
-        if (Master.sm.GetState() != BattleCharacterSM.State.Stiff)
+        if ((BattleCharacterSM.State)Master.sm.GetState() != BattleCharacterSM.State.Stiff)
         {
             float stiffRec = GetStatByName("StiffRecovery");
             float stiffDeltaAmount = stiffRec * deltaTime;

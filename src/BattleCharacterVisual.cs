@@ -152,7 +152,7 @@ public class BattleCharacterVisual : MonoBehaviour, CharacterFxController, IRend
   /// With ignore set, this returns the raw frame delta, so colour and scale tweens keep running
   /// during hit-stop (RigidFactor 0) and at any Speed.
   /// </summary>
-  public float GetLastDelta(bool ignore) {
+  public float GetLastDelta(bool ignore = false) {
     if (ignore) {
       return _LastDelta;
     }

@@ -177,7 +177,7 @@ public class BattleManager : MonoSingletonBreakable<BattleManager> {
     });
   }
 
-  public void BroadcastEndBattleEvent(int phase, bool win, bool timeout) {
+  public void BroadcastEndBattleEvent(int phase, bool win, bool timeout = false) {
     EventListeners.ForEach(l => {
       l.EndBattle(phase, win, timeout, MonoSingletonBreakable<BattleTimeScaleManager>.GetInstance);
     });

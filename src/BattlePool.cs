@@ -622,7 +622,7 @@ public class BattlePool : MonoSingleton<BattlePool>, ByteAnimationPoolInterface,
 	}
 
 	public delegate void FXLoadCallBack();
-	public void LoadUIFx(string _fxName, FXLoadCallBack callBack)
+	public void LoadUIFx(string _fxName, FXLoadCallBack callBack = null)
 	{
 		StartCoroutine(cacheUIFx(_fxName, callBack));
 	}

@@ -294,7 +294,7 @@ public class BattleTargetQueryCharacter
 					// null.
 					if(Property == TargetProperty.Scholarship) 
 					{
-						if(param.Scholarship != UserGlobalData.EUserCharScholarship.nil)
+						if(param.Scholarship != BattleCharacterStat.CharacterScholarship.Invalid)
 						{
 							if(members[i].Stat.Scholarship == param.Scholarship)
 							{
@@ -308,7 +308,7 @@ public class BattleTargetQueryCharacter
 					}
 					else if(Property == TargetProperty.Element) 
 					{
-						if(param.Element != UserGlobalData.EUserCharElement.nil)
+						if(param.Element != BattleCharacterStat.CharacterElement.Invalid)
 						{
 							if(members[i].Stat.Element == param.Element)
 							{
@@ -340,7 +340,7 @@ public class BattleTargetQueryCharacter
 					}
 					else if(Property == TargetProperty.HitKind)
 					{
-						if(param.HitKind != BattleAnimEvent.CollisionEvent.HitKind.Nil  
+						if(param.HitKind != BattleCharacterStat.CharacterAttackType.Invalid  
 						   && members[i].Stat.AttackType == param.HitKind)
 						{
 							result.Add(members[i]);

@@ -99,7 +99,7 @@ public class BattleTeam : MonoBehaviour
     /// Note that currentPhase takes Enemyphase while Members and Formation are filled from
     /// Phases[phase].
     /// </summary>
-    public void SetPhase(int phase, int Enemyphase, bool enemy)
+    public void SetPhase(int phase, int Enemyphase, bool enemy = false)
     {
 
         currentPhase = Enemyphase;
@@ -664,7 +664,7 @@ public class BattleTeam : MonoBehaviour
         });
     }
 
-    public void OnBattleEndPhase(bool roundRecovery)
+    public void OnBattleEndPhase(bool roundRecovery = false)
     {
         this.Members.ForEach((BattleCharacter bc) =>
         {

@@ -64,7 +64,7 @@ public abstract class BattleUIInterface : MonoBehaviour
 	public abstract void InitBattleUI(List<BattleCharacter> player, List<BattleCharacter> enemy);
 	public abstract IEnumerator OnPhaseEndWithWin(int currentEnemyPhase);
 	public abstract IEnumerator OnPhaseEndWithLose(int currentPlayerPhase);
-	public abstract IEnumerator Ending(float speed);
+	public abstract IEnumerator Ending(float speed = 1f);
 	
 	// 결과화면
 	public abstract IEnumerator ShowResult(JsonData data, System.Action onFinish);
@@ -190,7 +190,7 @@ public abstract class BattleUIInterface : MonoBehaviour
 	/// <summary>
 	/// A missing defender in the map is logged twice, once per step, and nothing else happens.
 	/// </summary>
-	public virtual IEnumerator OnDie(BattleCharacter defender, float delay)
+	public virtual IEnumerator OnDie(BattleCharacter defender, float delay = 0f)
 	{
 		if (defender == null)
 		{

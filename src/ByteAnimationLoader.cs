@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Extension;
-using JsonFx.Json;
 using UnityEngine;
 using System.Collections;
 using Debug = UnityEngine.Debug;

@@ -1,5 +1,3 @@
-using Extension;
-using JsonFx.Json;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 

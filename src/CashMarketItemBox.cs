@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using AssetBundles;
 using TELRIVIO;
 
 public abstract class CashMarketItemBox : MonoBehaviour

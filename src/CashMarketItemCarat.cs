@@ -1,7 +1,5 @@
 using UnityEngine;
-using DG.Tweening;
 using LitJson;
-using AssetBundles;
 using TELRIVIO;
 
 public class CashMarketItemCarat : CashMarketItemBox

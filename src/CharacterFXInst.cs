@@ -86,7 +86,7 @@ public class CharacterFxInst : MonoBehaviour, CharacterFxControlListener, IRende
         this.particleInitialSizes = null;
     }
 		
-	public void Play(CharacterFxController controller, CharacterFxControlListenOption option, bool ignoreDeltaModifier, bool autoDestroy)
+	public void Play(CharacterFxController controller, CharacterFxControlListenOption option, bool ignoreDeltaModifier = false, bool autoDestroy = true)
 	{
 		this.Controller = controller;
         this.CLOption = option;

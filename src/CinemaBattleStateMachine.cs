@@ -683,7 +683,7 @@ public class CinemaBattleStateMachine : BattleStateInterface
 		
 		yield return StartCoroutine(mUI.Ending(1f));
 		
-		if (bm.GetLoadType == BattleLoadType.PVE)
+		if (bm.GetLoadType == BattleDataLoaderFactory.LoaderType.fromOutGame)
 		{
 			if (IsPlayerTeamWin)
 			{
@@ -931,7 +931,7 @@ public class CinemaBattleStateMachine : BattleStateInterface
 		// the ShowResult callback, after the result screen.
 		if (giveUp)
 		{
-			if (bm.GetLoadType == BattleLoadType.PVE)
+			if (bm.GetLoadType == BattleDataLoaderFactory.LoaderType.fromOutGame)
 			{
 				var data = new JsonData();
                 data["battle_result"] = 0;//lose
@@ -961,7 +961,7 @@ public class CinemaBattleStateMachine : BattleStateInterface
 				MonoSingleton<RenderOrderManager>.GetInstance.Init();
 				ChangeState(BattleState.SuffixCinemaPrepare);
 			}
-			else if (bm.GetLoadType == BattleLoadType.PVE)
+			else if (bm.GetLoadType == BattleDataLoaderFactory.LoaderType.fromOutGame)
 			{
 				var data = new JsonData();
 				bm.BroadcastEndBattleEvent(mEnemyPhase, true, true);
@@ -997,7 +997,7 @@ public class CinemaBattleStateMachine : BattleStateInterface
 		var data = new JsonData();
         data["battle_result"] = 1;//win
         data["clear_rank"] = 3; //3 stars
-        if (bm.GetLoadType == BattleLoadType.PVE)
+        if (bm.GetLoadType == BattleDataLoaderFactory.LoaderType.fromOutGame)
 		{
 			yield return StartCoroutine(mUI.ShowResult(data, () => {
 				MonoSingleton<RenderOrderManager>.GetInstance.DettachCinematicBG(true);
@@ -1097,7 +1097,7 @@ public class CinemaBattleStateMachine : BattleStateInterface
 		btsm.IsCountDown = LimitTime > 0f ? true : false;
 		MonoSingleton<BattlePool>.GetInstance.FlushLoadingTimeStatistics();
         MonoSingleton<RenderOrderManager>.GetInstance.Init();
-		if (bm.GetLoadType == BattleLoadType.PVE)
+		if (bm.GetLoadType == BattleDataLoaderFactory.LoaderType.fromOutGame)
 		{
 			// In PVE, auto battle is offered only after the stage has been cleared at least once.
 			mUI.SetAutoBtn(MonoSingletonWithCreate<PlayRecords>.GetInstance.GetStageClearCount(mStageID) > 0, mUI.lastAutoActive, true);
@@ -1120,7 +1120,7 @@ public class CinemaBattleStateMachine : BattleStateInterface
 		MonoSingleton<RenderOrderManager>.GetInstance.Add(bm.PlayerTeam);
 		MonoSingleton<RenderOrderManager>.GetInstance.Add(bm.EnemyTeam);
 
-		if (bm.GetLoadType == BattleLoadType.PVE)
+		if (bm.GetLoadType == BattleDataLoaderFactory.LoaderType.fromOutGame)
 		{
 			Singleton<GoogleAnalyticsLog>.GetInstance.StartStage(mStageID);
 		}
@@ -1161,7 +1161,7 @@ public class CinemaBattleStateMachine : BattleStateInterface
 		}
 
 		//显示对话
-		if (bm.GetLoadType == BattleLoadType.PVE)
+		if (bm.GetLoadType == BattleDataLoaderFactory.LoaderType.fromOutGame)
 		{
 			yield return StartCoroutine(DialogueUI.ShowInBattle(mUI.uiCamera, mStageID, mEnemyPhase, true, bm.PlayerTeam.FrontMemberID, bm.PlayerTeam.CastUltimateSkillAutomatically));
 		}
@@ -1271,7 +1271,7 @@ public class CinemaBattleStateMachine : BattleStateInterface
         yield return StartCoroutine(mUI.OnPhaseEndWithWin(mEnemyPhase));
 		
 		//显示对话
-		if (bm.GetLoadType == BattleLoadType.PVE)
+		if (bm.GetLoadType == BattleDataLoaderFactory.LoaderType.fromOutGame)
 		{
 			yield return StartCoroutine(DialogueUI.ShowInBattle(mUI.uiCamera, mStageID, mEnemyPhase, false, bm.PlayerTeam.FrontMemberID, bm.PlayerTeam.CastUltimateSkillAutomatically));
 		}
@@ -1652,7 +1652,7 @@ public class CinemaBattleStateMachine : BattleStateInterface
 				script.State = battleEvent.InstantiateUI.Behaviour.State;
 				switch(script.State)
 				{
-				case CinematicBattleTutorial.TutorialBehaviorState.HighLight:
+				case CinematicBattleTutorial.TutorialBehaviorState.CastUltimateSkill:
 					if(battleEvent.InstantiateUI.Behaviour.Player)
 					{
 						script.TargetBc = bm.PlayerTeam.Members.Find(bc => bc.Id == battleEvent.InstantiateUI.Behaviour.Target);

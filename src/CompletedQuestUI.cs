@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
 using LitJson;
 using System.Collections.Generic;
 using TELRIVIO;

@@ -5,7 +5,7 @@ public class GameContext : MonoSingletonWithCreate<GameContext> {
 
     public void Init() {
         string store = string.Empty;
-        if(IABHelper.GetStoreType() == IABHelper.StoreType.Google) {
+        if(IABHelper.GetStoreType() == IABHelper.StoreType.GOOGLE) {
             store += "g";
         } else {
             store += "x";

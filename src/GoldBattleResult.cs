@@ -226,7 +226,7 @@ public class GoldBattleResult : MonoBehaviour
 
     public void PopDecksettingUI()
     {
-        MonoSingleton<TELRIVIO.UIFlow>.GetInstance.Pop(true);
+        MonoSingleton<UIFlow>.GetInstance.Pop(true);
     }
     public void PopStage()
     {
@@ -235,7 +235,7 @@ public class GoldBattleResult : MonoBehaviour
         // Pops a second time only if the stage info popup is open.
         if (popupUI.activeSelf)
         {
-            MonoSingleton<TELRIVIO.UIFlow>.GetInstance.Pop(true);
+            MonoSingleton<UIFlow>.GetInstance.Pop(true);
         }
     }
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Xml;
 
 /// <summary>
 /// Scroll item source for the emblem popup; m_MarkType decides which list feeds GetNextContents and

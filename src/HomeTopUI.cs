@@ -631,8 +631,8 @@ public class HomeTopUI : MonoBehaviour
 
     public void ClickScenarioButton()
     {
-        // Stage mode is closed only when the UI flow is not based on north.
-        if (MonoSingleton<UIFlow>.GetInstance.basedType != UIFlow.BasedType.north)
+        // Stage mode is closed only when the UI flow is not based on the world map.
+        if (MonoSingleton<UIFlow>.GetInstance.basedType != UIFlow.BasedType.WORLDMAP)
         {
             Wmcc.closeStageMode();
         }

@@ -5,7 +5,6 @@ using System.Linq;
 using LitJson;
 using DarkTonic.MasterAudio;
 using TapjoyUnity;
-using Beebyte.Obfuscator;
 
 /// <summary>
 /// Carousel of five cards showing acquired heroes; the centre slot (index 2) is the one SelectIcon

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using TELRIVIO;
 using DarkTonic.MasterAudio;
-using Gameplay.CharacterEditor;
 using System.Collections;
 using System.Collections.Generic;
 using LitJson;

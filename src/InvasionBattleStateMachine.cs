@@ -4,10 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using MonsterLove.StateMachine;
 using UnityEngine;
-using Extensions.Stage.Enum;
-using Extensions.Unit.Enum;
 using TELRIVIO;
-using BattleBackground;
+using static BattleBackground;
 
 public class InvasionBattleStateMachine : BattleStateInterface
 {
@@ -86,8 +84,8 @@ public class InvasionBattleStateMachine : BattleStateInterface
 
 		BGAssets bgName = (BGAssets)System.Enum.Parse(typeof(BGAssets), 
 		                                              StageBaseInfo.GetInstance.GetBackGroundAssetName(mStageID));
-		MonoSingletonBreakable<BattleBackground.BattleBackground>.GetInstance.bgName = bgName;
-		MonoSingletonBreakable<BattleBackground.BattleBackground>.GetInstance.SetBackground(() => {
+		MonoSingletonBreakable<BattleBackground>.GetInstance.bgName = bgName;
+		MonoSingletonBreakable<BattleBackground>.GetInstance.SetBackground(() => {
 			bgLoaded = true;
 		});
 
@@ -214,7 +212,7 @@ public class InvasionBattleStateMachine : BattleStateInterface
 				// Camera speed is half of cameraMoveLimit per second, measured in fixed-step time.
 				float speed = Time.fixedDeltaTime * cameraMoveLimit * 0.5f;
 
-				MonoSingletonBreakable<BattleBackground.CameraContainer>.GetInstance.MoveFoward(camLimitPos, speed);
+				MonoSingletonBreakable<CameraContainer>.GetInstance.MoveFoward(camLimitPos, speed);
 
 				// Counts the move as finished one step early so the camera never needs a step that
 				// overshoots the target.
@@ -404,7 +402,7 @@ public class InvasionBattleStateMachine : BattleStateInterface
 	{
 		if (bm.PlayerTeam.LoadFinished && bm.EnemyTeam.LoadFinished && this.bgLoaded)
 		{
-			MonoSingletonBreakable<BattleBackground.BattleBackground>.GetInstance.BackgroundOn(true);
+			MonoSingletonBreakable<BattleBackground>.GetInstance.BackgroundOn(true);
 			// Enemies stay hidden until StartPhase_Enter turns them back on.
 			bm.EnemyTeam.gameObject.SetActive(false);
 			bm.EnemyTeam.CastUltimateSkillAutomatically = true;
@@ -424,7 +422,7 @@ public class InvasionBattleStateMachine : BattleStateInterface
 		// The render order is reset here because both teams are added to it again further down.
 		MonoSingleton<RenderOrderManager>.GetInstance.Init();
 
-		mUI.SetAutoBtn(show : true, playback : mUI.lastAutoActive, SE : true);
+		mUI.SetAutoBtn(available : true, on : mUI.lastAutoActive, changable : true);
 		mUI.InitTimer(StageBaseInfo.GetInstance.GetBattleTime(mStageID));
 
 		mUI.DropLoading();
@@ -474,7 +472,7 @@ public class InvasionBattleStateMachine : BattleStateInterface
 		MonoSingleton<RenderOrderManager>.GetInstance.Add(bm.PlayerTeam);
 		MonoSingleton<RenderOrderManager>.GetInstance.Add(bm.EnemyTeam);
 
-		if(bm.GetLoadType == BattleLoaderInterface.BattleLoadType.BATTLE)
+		if(bm.GetLoadType == BattleDataLoaderFactory.LoaderType.fromOutGame)
 			GoogleAnalyticsLog.GetInstance.StartStage(mStageID); //GA出力
 
 		MonoSingletonBreakable<CameraContainer>.GetInstance.opening = true;
@@ -572,16 +570,16 @@ public class InvasionBattleStateMachine : BattleStateInterface
 
 		yield return StartCoroutine(mUI.Ending());
 
-		if (bm.GetLoadType == BattleLoaderInterface.BattleLoadType.BATTLE)
+		if (bm.GetLoadType == BattleDataLoaderFactory.LoaderType.fromOutGame)
 		{
 			// Giving up leaves the invader slot and carried-over health untouched and returns to
 			// the UI without a result screen.
 			if(giveUp){
 				
-				bm.BroadcastEndBattleEvent(mEnemyPhase, isAllDead: false, isSuccess: false);
+				bm.BroadcastEndBattleEvent(mEnemyPhase, win: false, timeout: false);
 
 				MonoSingleton<RenderOrderManager>.GetInstance.Init();
-				MonoSingletonBreakable<BattleBackground.BattleBackground>.GetInstance.BackgroundOn(false);
+				MonoSingletonBreakable<BattleBackground>.GetInstance.BackgroundOn(false);
 				bm.Loader.OnEndBattle(bm);
 
 				mUI.gameObject.SetActive(false);
@@ -604,12 +602,12 @@ public class InvasionBattleStateMachine : BattleStateInterface
 				LitJson.JsonData data = new LitJson.JsonData();
 				data["battle_result"] = (int)2;
 
-				bm.BroadcastEndBattleEvent(mEnemyPhase, isAllDead: true, isSuccess: true);
+				bm.BroadcastEndBattleEvent(mEnemyPhase, win: true, timeout: true);
 
 				yield return StartCoroutine(mUI.ShowResult(data, () => 
 				{
 					MonoSingleton<RenderOrderManager>.GetInstance.Init();
-					MonoSingletonBreakable<BattleBackground.BattleBackground>.GetInstance.BackgroundOn(false);
+					MonoSingletonBreakable<BattleBackground>.GetInstance.BackgroundOn(false);
 					bm.PlayerTeam.OnBattleEnd();
 					bm.EnemyTeam.OnBattleEnd();
 					bm.Loader.OnEndBattle(bm);
@@ -636,7 +634,7 @@ public class InvasionBattleStateMachine : BattleStateInterface
 
 		yield return StartCoroutine(mUI.Ending());
 
-		if (bm.GetLoadType == BattleLoaderInterface.BattleLoadType.BATTLE)
+		if (bm.GetLoadType == BattleDataLoaderFactory.LoaderType.fromOutGame)
 		{
 			LitJson.JsonData data = new LitJson.JsonData();
 			data["battle_result"] = (int)(IsPlayerTeamWin ? 1 : 0);
@@ -674,7 +672,7 @@ public class InvasionBattleStateMachine : BattleStateInterface
 
 				data["player_remain_info"] = remainHeroesData; // 게임클리어 후 내팀 체력셋팅
 
-				bm.BroadcastEndBattleEvent(mEnemyPhase, isAllDead: true, isSuccess: false);
+				bm.BroadcastEndBattleEvent(mEnemyPhase, win: true, timeout: false);
 			}
 			else // 적팀이 승리시에 적팀 체력 셋팅
 			{
@@ -712,14 +710,14 @@ public class InvasionBattleStateMachine : BattleStateInterface
 
 				data["enemy_remain_info"] = remainHeroesData; // 적팀 체력 셋팅
 
-				bm.BroadcastEndBattleEvent(mEnemyPhase, isAllDead: false, isSuccess: false);
+				bm.BroadcastEndBattleEvent(mEnemyPhase, win: false, timeout: false);
 			}
 
 			yield return StartCoroutine(mUI.ShowResult(data, () =>
 			                                           {
 			                                           	MonoSingleton<RenderOrderManager>.GetInstance.Init();
 			                                           	bm.StopPhaseUpdator();
-			                                           	MonoSingletonBreakable<BattleBackground.BattleBackground>.GetInstance.BackgroundOn(false);
+			                                           	MonoSingletonBreakable<BattleBackground>.GetInstance.BackgroundOn(false);
 			                                           	bm.PlayerTeam.OnBattleEnd();
 			                                           	bm.EnemyTeam.OnBattleEnd();
 			                                           	bm.Loader.OnEndBattle(bm);

@@ -128,7 +128,7 @@ public class LegoBrickContainer : MonoBehaviour
 			}
 		}
 
-		if(legoView.legoTab == LegoView.LegoTab.all)
+		if(legoView.legoTab == LegoView.LegoTab.board)
 		{
 			if(owningCount > 0)
 			{
@@ -142,8 +142,8 @@ public class LegoBrickContainer : MonoBehaviour
 
 	void OnPress(bool pressed)
 	{
-		// Dragging onto the board is only allowed on the "all" tab.
-		if(legoView.legoTab != LegoView.LegoTab.all)
+		// Dragging onto the board is only allowed on the board tab.
+		if(legoView.legoTab != LegoView.LegoTab.board)
 			return;
 
 		if(pressed)

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Beebyte.Obfuscator;
 using LitJson;
 using TapjoyUnity;
 

@@ -50,7 +50,7 @@ public class MarketItemBox : MonoBehaviour
         var item = Singleton<TELRIVIO.MarketInfo>.GetInstance.GetMarketGoods(_marketType, _goodsID);
 
         // Normal goods have no limit or timer, so the label and countdown are left untouched.
-        if (item.sellType == MarketInfo.MarketSellingType.normal)
+        if (item.sellType == MarketInfo.MarketSellingType.normalItem)
             return;
 
 
@@ -111,7 +111,7 @@ public class MarketItemBox : MonoBehaviour
 
     private void SetSpecialGoods(MarketInfo.MartketItem marketItem)
     {
-        if (marketItem.sellType == MarketInfo.MarketSellingType.normal)
+        if (marketItem.sellType == MarketInfo.MarketSellingType.normalItem)
         {
             limitUIObject.SetActive(false);
             return;

@@ -175,9 +175,9 @@ public class NStoreIABHelper : IABHelper
 		}
 
 
-		// A missing "subscriptings" gives Non, true gives Subscriptings and false gives
-		// SubsriptionReady.
-		MonoSingletonWithCreate<PlayerContext>.GetInstance.subscriptings = data.HasField ("subscriptings") ? (bool)data.GetField ("subscriptings") ? PlayerContext.SubScriptState.Subscriptings : PlayerContext.SubScriptState.SubsriptionReady : PlayerContext.SubScriptState.Non;
+		// A missing "subscriptings" gives none, true gives available and false gives
+		// unavailable, as in SubscriptingUI.
+		MonoSingletonWithCreate<PlayerContext>.GetInstance.subscriptings = data.HasField ("subscriptings") ? (bool)data.GetField ("subscriptings") ? PlayerContext.SubScriptState.available : PlayerContext.SubScriptState.unavailable : PlayerContext.SubScriptState.none;
 
 		if (!isRequestMode)
 		{

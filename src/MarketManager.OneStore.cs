@@ -140,9 +140,9 @@ public class TStoreIABHelper : IABHelper
 		}
 
         Singleton<CashMarketItems>.GetInstance.UpdateMarketItemData(data.GetField("cash_market_item"));
-		// A missing "subscriptings" gives Non, true gives Subscriptings and false gives
-		// SubsriptionReady.
-		MonoSingletonWithCreate<PlayerContext>.GetInstance.subscriptings = data.HasField ("subscriptings") ? (bool)data.GetField ("subscriptings") ? PlayerContext.SubScriptState.Subscriptings : PlayerContext.SubScriptState.SubsriptionReady : PlayerContext.SubScriptState.Non;
+		// A missing "subscriptings" gives none, true gives available and false gives
+		// unavailable, as in SubscriptingUI.
+		MonoSingletonWithCreate<PlayerContext>.GetInstance.subscriptings = data.HasField ("subscriptings") ? (bool)data.GetField ("subscriptings") ? PlayerContext.SubScriptState.available : PlayerContext.SubScriptState.unavailable : PlayerContext.SubScriptState.none;
 
 		var popup = PopupContainer.GetPopupUI(UIView.OverlayViewName.popup_ui);
 		popup.GetComponent<PopupUI>().SetPopup("CashShop_GoodsLimit_Success", "Common_Button_Confirm");

@@ -92,7 +92,7 @@ public class NetworkManager : MonoSingletonWithCreate<NetworkManager>
 	#endregion
 
 	#region public methods
-	public void RequestProtocol2(string protocol, JsonData requestData, Response response, FailMsg failHandle, bool loadingUI = true, bool priority = true)
+	public void RequestProtocol2(string protocol, JsonData requestData, Response response, FailMsg failHandle = null, bool loadingUI = true, bool priority = true)
 	{
 		StartCoroutine(WaitForRequest(protocol, requestData, loadingUI, response, failHandle, priority));
 	}

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MonsterLove.StateMachine;
 using System;
-using CommonModule;
 using LitJson;
 using TELRIVIO;
 
@@ -419,7 +418,7 @@ public class NormalBattleStateMachine : BattleStateInterface
 		MonoSingleton<BattlePool>.GetInstance.FlushLoadingTimeStatistics();
 		MonoSingleton<RenderOrderManager>.GetInstance.Init();
 
-		if (bm.GetLoadType == NetworkLoadingOverlay.Type.NORMAL)
+		if (bm.GetLoadType == BattleDataLoaderFactory.LoaderType.fromOutGame)
 		{
 			bool act = MonoSingletonWithCreate<PlayRecords>.GetInstance.GetStageClearCount(mStageID) > 0;
 			// Auto battle is offered only after the stage has been cleared once, and it restores
@@ -443,7 +442,7 @@ public class NormalBattleStateMachine : BattleStateInterface
         InitPos(false);
         MonoSingleton<RenderOrderManager>.GetInstance.Add(bm.PlayerTeam);
         MonoSingleton<RenderOrderManager>.GetInstance.Add(bm.EnemyTeam);
-        if (bm.GetLoadType == NetworkLoadingOverlay.Type.NORMAL){
+        if (bm.GetLoadType == BattleDataLoaderFactory.LoaderType.fromOutGame){
 			Singleton<GoogleAnalyticsLog>.GetInstance.StartStage(mStageID);
 		}
 	}
@@ -483,7 +482,7 @@ public class NormalBattleStateMachine : BattleStateInterface
         }
 
         // Story dialogue plays only on normal loads before the stage's first clear.
-        if ( ( bm.GetLoadType == NetworkLoadingOverlay.Type.NORMAL ) && ( MonoSingletonWithCreate<PlayRecords>.GetInstance.GetStageClearCount( mStageID ) == 0 ) )
+        if ( ( bm.GetLoadType == BattleDataLoaderFactory.LoaderType.fromOutGame ) && ( MonoSingletonWithCreate<PlayRecords>.GetInstance.GetStageClearCount( mStageID ) == 0 ) )
         {
             yield return StartCoroutine(DialogueUI.ShowInBattle(mUI.uiCamera, mStageID, mEnemyPhase, true, bm.PlayerTeam.FrontMemberID, bm.PlayerTeam.CastUltimateSkillAutomatically ) );
         }
@@ -593,7 +592,7 @@ public class NormalBattleStateMachine : BattleStateInterface
 	{
 		btsm.ResumeScene();
 		yield return StartCoroutine(mUI.OnPhaseEndWithWin(mEnemyPhase));
-		if ((bm.GetLoadType == NetworkLoadingOverlay.Type.NORMAL) && (MonoSingletonWithCreate<PlayRecords>.GetInstance.GetStageClearCount(mStageID) == 0))
+		if ((bm.GetLoadType == BattleDataLoaderFactory.LoaderType.fromOutGame) && (MonoSingletonWithCreate<PlayRecords>.GetInstance.GetStageClearCount(mStageID) == 0))
 		{
 			yield return StartCoroutine(DialogueUI.ShowInBattle(mUI.uiCamera, mStageID, mEnemyPhase, false, bm.PlayerTeam.FrontMemberID, bm.PlayerTeam.CastUltimateSkillAutomatically));
 		}
@@ -631,7 +630,7 @@ public class NormalBattleStateMachine : BattleStateInterface
 		MonoSingletonBreakable<CameraContainer>.GetInstance.idle = false;
 		yield return StartCoroutine(mUI.Ending(1f));
 
-		if (bm.GetLoadType == NetworkLoadingOverlay.Type.NORMAL)
+		if (bm.GetLoadType == BattleDataLoaderFactory.LoaderType.fromOutGame)
 		{
 			if (giveUp)
 			{
@@ -686,7 +685,7 @@ public class NormalBattleStateMachine : BattleStateInterface
 		MonoSingletonBreakable<CameraContainer>.GetInstance.idle = false;
 		yield return StartCoroutine(mUI.Ending(1f));
 
-		if (bm.GetLoadType == NetworkLoadingOverlay.Type.NORMAL)
+		if (bm.GetLoadType == BattleDataLoaderFactory.LoaderType.fromOutGame)
 		{
 			JsonData data = new JsonData();
 			data["battle_result"] = IsPlayerTeamWin ? 1 : 0;

@@ -305,9 +305,9 @@ public class Opening : MonoBehaviour
 
         CashMarketItems.GetInstance.SetMarketItemsData(data.GetField("cash_market_items"));
         CashMarketItems.GetInstance.SetSuscriptionInfos(data.GetField("subscription_infos"));
-        // Three states: the field is missing (NON), true (Subscripting), or false
-        // (NonSubscripting).
-        PlayerContext.GetInstance.subscriptings = data.HasField("subscriptings") ? ((bool)data.GetField("subscriptings")) ? PlayerContext.SubScriptState.Subscripting : PlayerContext.SubScriptState.NonSubscripting : PlayerContext.SubScriptState.NON;
+        // Three states: the field is missing (none), true (available), or false
+        // (unavailable).
+        PlayerContext.GetInstance.subscriptings = data.HasField("subscriptings") ? ((bool)data.GetField("subscriptings")) ? PlayerContext.SubScriptState.available : PlayerContext.SubScriptState.unavailable : PlayerContext.SubScriptState.none;
 
         if (data.HasField("cash_market_best_items"))
         {
@@ -456,7 +456,7 @@ public class Opening : MonoBehaviour
 
         CashMarketItems.GetInstance.SetMarketItemsData(data.GetField("cash_market_items"));
         CashMarketItems.GetInstance.SetSuscriptionInfos(data.GetField("subscription_infos"));
-        PlayerContext.GetInstance.subscriptings = data.HasField("subscriptings") ? ((bool)data.GetField("subscriptings")) ? PlayerContext.SubScriptState.Subscripting : PlayerContext.SubScriptState.NonSubscripting : PlayerContext.SubScriptState.NON;
+        PlayerContext.GetInstance.subscriptings = data.HasField("subscriptings") ? ((bool)data.GetField("subscriptings")) ? PlayerContext.SubScriptState.available : PlayerContext.SubScriptState.unavailable : PlayerContext.SubScriptState.none;
 
         if (data.HasField("cash_market_best_items"))
         {

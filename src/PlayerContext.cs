@@ -1,4 +1,3 @@
-using JsonBluePrints;
 using LitJson;
 using TELRIVIO;
 using System;

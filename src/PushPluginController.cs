@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using TELRIVIO;
-using JsonBluePrints;
 using System;
 
 public class PushPluginController : Singleton<PushPluginController> {

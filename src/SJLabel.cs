@@ -132,7 +132,7 @@ public class SJLabel : MonoBehaviour
         text =  str;
     }
 
-    public void SetTextByKey(string key, string[] parameters)
+    public void SetTextByKey(string key, params string[] parameters)
     {
         string str = GetValue(key);
 

@@ -1,5 +1,4 @@
 using Facebook;
-using Facebook.MiniJSON;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,5 +1,4 @@
 using Toast.LogNCrash;
-using Toast.LogNCrash.Implementation;
 using UnityEngine;
 
 public class ToastLogNCrashManager : MonoSingleton<ToastLogNCrashManager>

@@ -4,7 +4,7 @@ using UnityEngine;
 using LitJson;
 using BestHTTP;
 
-using GoogleAnalytics;
+using static GoogleAnalytics;
 
 namespace TELRIVIO
 {

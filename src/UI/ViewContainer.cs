@@ -1,5 +1,3 @@
-namespace UI
-{
 	using UnityEngine;
 	using System.Collections.Generic;
 
@@ -72,6 +70,5 @@ namespace UI
 			_instance = null;
 		}
 	}
-}
 #region fileEnd
 #endregion

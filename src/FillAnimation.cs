@@ -7,7 +7,8 @@ using System.Collections;
 public class FillAnimation : MonoBehaviour
 {
     public UISprite targetObj;
-    public AnimationCurve curve;
+    // The default is what a newly added component gets; a prefab's own curve replaces it.
+    public AnimationCurve curve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
     public float minFill = 0f;
     public float maxFill = 1f;
 

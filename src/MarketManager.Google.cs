@@ -137,9 +137,9 @@ public class GoogleIABHelper : IABHelper
 			}
 		}
 
-		// A missing "subscriptings" gives none (no history), true gives unavailable (receiving
-		// now) and false gives available.
-		MonoSingletonWithCreate<PlayerContext>.GetInstance.subscriptings = data.HasField ("subscriptings") ? (bool)data.GetField ("subscriptings") ? PlayerContext.SubScriptState.unavailable : PlayerContext.SubScriptState.available : PlayerContext.SubScriptState.none;
+		// A missing "subscriptings" gives none (no subscription), true gives available (a reward can
+		// be claimed today) and false gives unavailable, as SubscriptingUI reads the same field.
+		MonoSingletonWithCreate<PlayerContext>.GetInstance.subscriptings = data.HasField ("subscriptings") ? (bool)data.GetField ("subscriptings") ? PlayerContext.SubScriptState.available : PlayerContext.SubScriptState.unavailable : PlayerContext.SubScriptState.none;
 
 		if (!isRequestMode)
 		{

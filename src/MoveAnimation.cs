@@ -7,7 +7,8 @@ using System.Collections;
 /// </summary>
 public class MoveAnimation : MonoBehaviour
 {
-    public AnimationCurve curve;
+    // The default is what a newly added component gets; a prefab's own curve replaces it.
+    public AnimationCurve curve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
     public Vector3 minPos;
     public Vector3 maxPos;
 

@@ -9,7 +9,8 @@ public class ProgressAnimation : MonoBehaviour
 {
     public UIProgressBar bar;
     public UILabel levelLabel;
-    public AnimationCurve curve;
+    // The default is what a newly added component gets; a prefab's own curve replaces it.
+    public AnimationCurve curve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
 
     float ratio;
     int level;
@@ -28,7 +29,7 @@ public class ProgressAnimation : MonoBehaviour
     }
 
     /// <summary>
-    /// amount is in bars, e.g. 1.5 from 0.75 ends a level higher at 0.25. With toMax the bar ends
+    /// amount is in bars, e.g. 0.5 from 0.75 ends a level higher at 0.25. With toMax the bar ends
     /// full at the last level it reaches instead of wrapping to empty.
     /// </summary>
     public IEnumerator Animation(float amount, bool toMax)
@@ -40,8 +41,10 @@ public class ProgressAnimation : MonoBehaviour
         while (time < maxTime)
         {
             time += Time.deltaTime;
+            if (time >= maxTime)
+                break;
 
-            float progress = start + amount * curve.Evaluate(Mathf.Min(time, maxTime));
+            float progress = start + amount * curve.Evaluate(time);
             int levels = Mathf.FloorToInt(progress);
             Show(progress - levels, level + levels);
 

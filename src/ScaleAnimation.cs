@@ -7,7 +7,8 @@ using System.Collections;
 /// </summary>
 public class ScaleAnimation : MonoBehaviour
 {
-    public AnimationCurve curve;
+    // The default is what a newly added component gets; a prefab's own curve replaces it.
+    public AnimationCurve curve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
     public Vector3 minScale = Vector3.one;
     public Vector3 maxScale = Vector3.one;
 

@@ -25,14 +25,8 @@ namespace UnityEngine
 
         public void Call(string methodName, params object[] args) { }
         public ReturnType Call<ReturnType>(string methodName, params object[] args) { return Empty<ReturnType>(className + "." + methodName); }
-        public void CallStatic(string methodName, params object[] args) { }
         public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { return Empty<ReturnType>(className + "." + methodName); }
-        public FieldType Get<FieldType>(string fieldName) { return Empty<FieldType>(className + "." + fieldName); }
         public FieldType GetStatic<FieldType>(string fieldName) { return Empty<FieldType>(className + "." + fieldName); }
-        public void Set<FieldType>(string fieldName, FieldType val) { }
-        public void SetStatic<FieldType>(string fieldName, FieldType val) { }
-        public IntPtr GetRawObject() { return IntPtr.Zero; }
-        public IntPtr GetRawClass() { return IntPtr.Zero; }
 
         public void Dispose() { }
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's AnimationCurve and Keyframe: sorted keys, Hermite evaluation, clamped/looped ends.
+// Stand-in for the Unity engine's AnimationCurve and Keyframe: sorted keys, Hermite evaluation, clamped ends.
 using System;
 using System.Collections.Generic;
 
@@ -19,7 +19,6 @@ namespace UnityEngine
         public float value { get { return m_Value; } set { m_Value = value; } }
         public float inTangent { get { return m_InTangent; } set { m_InTangent = value; } }
         public float outTangent { get { return m_OutTangent; } set { m_OutTangent = value; } }
-        public int tangentMode { get; set; }
     }
 
     public class AnimationCurve
@@ -34,9 +33,6 @@ namespace UnityEngine
                 foreach (Keyframe k in keys) Insert(k);
         }
 
-        public WrapMode preWrapMode { get; set; }
-        public WrapMode postWrapMode { get; set; }
-
         public Keyframe[] keys
         {
             get { return m_Keys.ToArray(); }
@@ -50,17 +46,10 @@ namespace UnityEngine
 
         public int length { get { return m_Keys.Count; } }
 
-        public Keyframe this[int index] { get { return m_Keys[index]; } }
-
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-        }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
         }
 
         int Insert(Keyframe key)
@@ -72,8 +61,6 @@ namespace UnityEngine
             m_Keys.Insert(i, key);
             return i;
         }
-
-        public int AddKey(Keyframe key) { return Insert(key); }
 
         // The new key and its neighbours get smooth tangents.
         public int AddKey(float time, float value)
@@ -106,35 +93,16 @@ namespace UnityEngine
 
         public void RemoveKey(int index) { m_Keys.RemoveAt(index); }
 
-        public int MoveKey(int index, Keyframe key)
-        {
-            m_Keys.RemoveAt(index);
-            return Insert(key);
-        }
-
         public float Evaluate(float time)
         {
             int count = m_Keys.Count;
             if (count == 0) return 0f;
             if (count == 1) return m_Keys[0].value;
-            float start = m_Keys[0].time, end = m_Keys[count - 1].time, span = end - start;
-            if (time < start) time = Wrap(time, start, span, preWrapMode);
-            else if (time > end) time = Wrap(time, start, span, postWrapMode);
-            if (time <= start) return m_Keys[0].value;
-            if (time >= end) return m_Keys[count - 1].value;
+            if (time <= m_Keys[0].time) return m_Keys[0].value;
+            if (time >= m_Keys[count - 1].time) return m_Keys[count - 1].value;
             int i = 1;
             while (i < count - 1 && m_Keys[i].time < time) i++;
             return Hermite(m_Keys[i - 1], m_Keys[i], time);
-        }
-
-        static float Wrap(float time, float start, float span, WrapMode mode)
-        {
-            if (span <= 0f) return start;
-            if (mode == WrapMode.Loop)
-                return start + Mathf.Repeat(time - start, span);
-            if (mode == WrapMode.PingPong)
-                return start + Mathf.PingPong(time - start, span);
-            return time;
         }
 
         static float Hermite(Keyframe k0, Keyframe k1, float time)

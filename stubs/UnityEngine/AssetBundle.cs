@@ -49,8 +49,6 @@ namespace UnityEngine
             return bundle;
         }
 
-        public static AssetBundle LoadFromFile(string path) { return CreateFromFile(path); }
-
         static string EntryName(string entry)
         {
             string ext = Path.GetExtension(entry);
@@ -90,13 +88,6 @@ namespace UnityEngine
 
         public bool Contains(string name) { return FindEntry(name) != null; }
 
-        public string[] GetAllAssetNames()
-        {
-            List<string> names = new List<string>();
-            foreach (string e in m_Entries) names.Add(EntryName(e).ToLowerInvariant());
-            return names.ToArray();
-        }
-
         // A blank (or, with content, filled) asset of a given type; GameObjects come from EngineHost.FindPrefab.
         internal static Object MakeAsset(Type type, string assetName, byte[] content)
         {
@@ -113,11 +104,6 @@ namespace UnityEngine
                 Texture2D tex = new Texture2D(2, 2);
                 if (content != null) tex.LoadImage(content);
                 made = tex;
-            }
-            else if (type == typeof(Sprite))
-            {
-                Texture2D tex = (Texture2D)MakeAsset(typeof(Texture2D), assetName, content);
-                made = Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), new Vector2(0.5f, 0.5f));
             }
             else if (type == typeof(Material)) made = new Material(Shader.Find("Standard"));
             else if (type == typeof(Shader)) return Shader.Find(assetName);
@@ -149,39 +135,22 @@ namespace UnityEngine
             return made;
         }
 
-        public Object mainAsset { get { Object[] all = LoadAllAssets(); return all.Length > 0 ? all[0] : null; } }
-
         public Object LoadAsset(string name) { return Load(name, null); }
         public Object LoadAsset(string name, Type type) { return Load(name, type); }
         public T LoadAsset<T>(string name) where T : Object { return Load(name, typeof(T)) as T; }
 
-        public Object[] LoadAllAssets() { return LoadAllAssets(typeof(Object)); }
-
-        public Object[] LoadAllAssets(Type type)
+        public Object[] LoadAllAssets()
         {
             List<Object> all = new List<Object>();
             foreach (string e in m_Entries)
             {
-                Type entryType = EntryType(e);
-                if (type != typeof(Object) && !type.IsAssignableFrom(entryType)) continue;
-                Object o = Load(EntryName(e), entryType);
+                Object o = Load(EntryName(e), EntryType(e));
                 if (o != null) all.Add(o);
             }
             return all.ToArray();
         }
 
-        public T[] LoadAllAssets<T>() where T : Object
-        {
-            List<T> all = new List<T>();
-            foreach (Object o in LoadAllAssets(typeof(T))) all.Add((T)o);
-            return all.ToArray();
-        }
-
-        public AssetBundleRequest LoadAssetAsync(string name) { return new AssetBundleRequest(new Object[] { LoadAsset(name) }); }
-        public AssetBundleRequest LoadAssetAsync(string name, Type type) { return new AssetBundleRequest(new Object[] { LoadAsset(name, type) }); }
-        public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object { return LoadAssetAsync(name, typeof(T)); }
         public AssetBundleRequest LoadAllAssetsAsync() { return new AssetBundleRequest(LoadAllAssets()); }
-        public AssetBundleRequest LoadAllAssetsAsync(Type type) { return new AssetBundleRequest(LoadAllAssets(type)); }
 
         // Assets already taken stay usable either way; prefabs belong to the host and are never destroyed here.
         public void Unload(bool unloadAllLoadedObjects)
@@ -201,7 +170,6 @@ namespace UnityEngine
             m_isDone = true;
         }
 
-        public Object asset { get { return m_Assets.Length > 0 ? m_Assets[0] : null; } }
         public Object[] allAssets { get { return (Object[])m_Assets.Clone(); } }
     }
 }

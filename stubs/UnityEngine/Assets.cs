@@ -46,8 +46,6 @@ namespace UnityEngine
         public virtual int width { get { return m_Width; } set { m_Width = value; } }
         public virtual int height { get { return m_Height; } set { m_Height = value; } }
         public FilterMode filterMode { get; set; }
-        public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; }
     }
 
     public sealed class Texture2D : Texture
@@ -72,15 +70,9 @@ namespace UnityEngine
             m_Pixels = new Color[m_Width * m_Height];
         }
 
-        public bool Resize(int width, int height)
-        {
-            Allocate(width, height);
-            return true;
-        }
-
         public Color GetPixel(int x, int y)
         {
-            if (m_Width == 0 || m_Height == 0) return Color.clear;
+            if (m_Width == 0 || m_Height == 0) return new Color(0f, 0f, 0f, 0f);
             x = Mathf.Clamp(x, 0, m_Width - 1);
             y = Mathf.Clamp(y, 0, m_Height - 1);
             return m_Pixels[y * m_Width + x];
@@ -113,16 +105,14 @@ namespace UnityEngine
         {
             if (colors == null) return;
             for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++)
-                    if (j * blockWidth + i < colors.Length)
-                        SetPixel(x + i, y + j, colors[j * blockWidth + i]);
+                for (int i = 0; i < blockWidth && j * blockWidth + i < colors.Length; i++)
+                    SetPixel(x + i, y + j, colors[j * blockWidth + i]);
         }
 
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
-        // Takes the size from a PNG or JPEG header; the pixels themselves are not decoded.
+        // Takes the size from a PNG header; the pixels themselves are not decoded (they read white).
         public bool LoadImage(byte[] data)
         {
             if (data == null || data.Length == 0) return false;
@@ -131,21 +121,6 @@ namespace UnityEngine
             {
                 w = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
                 h = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
-            }
-            else if (data.Length >= 4 && data[0] == 0xFF && data[1] == 0xD8)
-            {
-                for (int i = 2; i + 8 < data.Length;)
-                {
-                    if (data[i] != 0xFF) break;
-                    int marker = data[i + 1], len = (data[i + 2] << 8) | data[i + 3];
-                    if (marker >= 0xC0 && marker <= 0xC2)
-                    {
-                        h = (data[i + 5] << 8) | data[i + 6];
-                        w = (data[i + 7] << 8) | data[i + 8];
-                        break;
-                    }
-                    i += 2 + len;
-                }
             }
             Allocate(w, h);
             for (int i = 0; i < m_Pixels.Length; i++) m_Pixels[i] = Color.white;
@@ -157,21 +132,9 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect { get { return rect; } }
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; }
         public Vector4 border { get; private set; }
-
-        public Bounds bounds
-        {
-            get
-            {
-                float ppu = pixelsPerUnit == 0f ? 1f : pixelsPerUnit;
-                Vector3 size = new Vector3(rect.width / ppu, rect.height / ppu, 0f);
-                Vector3 center = new Vector3((rect.width / 2f - pivot.x) / ppu, (rect.height / 2f - pivot.y) / ppu, 0f);
-                return new Bounds(center, size);
-            }
-        }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
         {
@@ -186,15 +149,6 @@ namespace UnityEngine
             return s;
         }
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType)
-        {
-            return Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, Vector4.zero);
-        }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
-        {
-            return Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero);
-        }
     }
 
     public sealed class Shader : Object
@@ -219,7 +173,6 @@ namespace UnityEngine
         }
 
         public int renderQueue { get { return 2000; } }
-        public bool isSupported { get { return true; } }
     }
 
     // Properties live in a dictionary that is replaced, never changed in place, so a copied material
@@ -256,10 +209,6 @@ namespace UnityEngine
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public Vector2 mainTextureOffset { get; set; }
-        public Vector2 mainTextureScale { get; set; }
-
-        public bool HasProperty(string propertyName) { return properties.ContainsKey(propertyName); }
 
         T Get<T>(string propertyName, T fallback)
         {
@@ -276,61 +225,17 @@ namespace UnityEngine
 
         public void SetColor(string propertyName, Color color) { Set(propertyName, color); }
         public Color GetColor(string propertyName) { return Get(propertyName, Color.white); }
-        public void SetFloat(string propertyName, float value) { Set(propertyName, value); }
-        public float GetFloat(string propertyName) { return Get(propertyName, 0f); }
-        public void SetInt(string propertyName, int value) { Set(propertyName, (float)value); }
-        public int GetInt(string propertyName) { return (int)Get(propertyName, 0f); }
-        public void SetVector(string propertyName, Vector4 vector) { Set(propertyName, vector); }
-        public Vector4 GetVector(string propertyName) { return Get(propertyName, Vector4.zero); }
         public void SetTexture(string propertyName, Texture texture) { Set(propertyName, texture); }
         public Texture GetTexture(string propertyName) { return Get<Texture>(propertyName, null); }
 
-        public void CopyPropertiesFromMaterial(Material mat)
-        {
-            if (mat != null) properties = mat.properties;
-        }
     }
 
     public sealed class Mesh : Object
     {
-        public Mesh()
-        {
-            vertices = new Vector3[0];
-            uv = new Vector2[0];
-            normals = new Vector3[0];
-            triangles = new int[0];
-            colors = new Color[0];
-        }
-
         public Vector3[] vertices { get; set; }
         public Vector2[] uv { get; set; }
         public Vector3[] normals { get; set; }
         public int[] triangles { get; set; }
-        public Color[] colors { get; set; }
-        public int vertexCount { get { return vertices.Length; } }
-
-        public Bounds bounds
-        {
-            get
-            {
-                if (vertices.Length == 0) return new Bounds(Vector3.zero, Vector3.zero);
-                Bounds b = new Bounds(vertices[0], Vector3.zero);
-                foreach (Vector3 v in vertices) b.Encapsulate(v);
-                return b;
-            }
-        }
-
-        public void Clear()
-        {
-            vertices = new Vector3[0];
-            uv = new Vector2[0];
-            normals = new Vector3[0];
-            triangles = new int[0];
-            colors = new Color[0];
-        }
-
-        public void RecalculateBounds() { }
-        public void RecalculateNormals() { }
     }
 
     public sealed class MeshFilter : Component
@@ -346,12 +251,7 @@ namespace UnityEngine
         }
     }
 
-    public sealed class Font : Object
-    {
-        public Material material { get; set; }
-        public bool dynamic { get { return true; } }
-        public bool HasCharacter(char c) { return true; }
-    }
+    public sealed class Font : Object { }
 
     public sealed class AnimationClip : Object
     {
@@ -360,6 +260,5 @@ namespace UnityEngine
         public float length { get; set; }
         public float frameRate { get; set; }
         public WrapMode wrapMode { get; set; }
-        public bool legacy { get; set; }
     }
 }

@@ -205,6 +205,8 @@ namespace UnityEngine
                     if (t == typeof(string)) n = "";
                     else if (t.IsArray) n = Array.CreateInstance(t.GetElementType(), 0);
                     else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) n = Activator.CreateInstance(t);
+                    // A curve that the missing scene would have held: a plain 0..1 ramp over one second.
+                    else if (t == typeof(AnimationCurve)) n = AnimationCurve.Linear(0f, 0f, 1f, 1f);
                     else if (t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract))
                     {
                         if (depth >= MaxPlaceholderDepth) continue;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Mathf (float maths with Unity's rounding) and Random (seeded generator, Unity's ranges).
+// Stand-in for the Unity engine's Mathf (float maths with Unity's rounding) and Random (Unity's ranges).
 using System;
 
 namespace UnityEngine
@@ -7,7 +7,6 @@ namespace UnityEngine
     {
         public const float PI = 3.14159274f;
         public const float Infinity = float.PositiveInfinity;
-        public const float NegativeInfinity = float.NegativeInfinity;
         public const float Deg2Rad = 0.0174532924f;
         public const float Rad2Deg = 57.29578f;
         public static readonly float Epsilon = float.Epsilon;
@@ -19,35 +18,14 @@ namespace UnityEngine
         public static float Max(float a, float b) { return a > b ? a : b; }
         public static int Max(int a, int b) { return a > b ? a : b; }
 
-        public static float Min(params float[] values)
-        {
-            if (values.Length == 0) return 0f;
-            float m = values[0];
-            for (int i = 1; i < values.Length; i++) if (values[i] < m) m = values[i];
-            return m;
-        }
-
-        public static float Max(params float[] values)
-        {
-            if (values.Length == 0) return 0f;
-            float m = values[0];
-            for (int i = 1; i < values.Length; i++) if (values[i] > m) m = values[i];
-            return m;
-        }
-
         public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
         public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
-        public static float Exp(float power) { return (float)Math.Exp(power); }
-        public static float Log(float f) { return (float)Math.Log(f); }
-        public static float Log10(float f) { return (float)Math.Log10(f); }
         public static float Sin(float f) { return (float)Math.Sin(f); }
         public static float Cos(float f) { return (float)Math.Cos(f); }
-        public static float Tan(float f) { return (float)Math.Tan(f); }
-        public static float Asin(float f) { return (float)Math.Asin(f); }
-        public static float Acos(float f) { return (float)Math.Acos(f); }
         public static float Atan(float f) { return (float)Math.Atan(f); }
         public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
 
+        // Round, RoundToInt: to even on .5, as Unity
         public static float Floor(float f) { return (float)Math.Floor(f); }
         public static float Ceil(float f) { return (float)Math.Ceiling(f); }
         public static float Round(float f) { return (float)Math.Round(f); }
@@ -78,25 +56,6 @@ namespace UnityEngine
         }
 
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
-        public static float LerpUnclamped(float a, float b, float t) { return a + (b - a) * t; }
-
-        public static float InverseLerp(float a, float b, float value)
-        {
-            return a != b ? Clamp01((value - a) / (b - a)) : 0f;
-        }
-
-        public static float MoveTowards(float current, float target, float maxDelta)
-        {
-            if (Math.Abs(target - current) <= maxDelta) return target;
-            return current + Sign(target - current) * maxDelta;
-        }
-
-        public static float SmoothStep(float from, float to, float t)
-        {
-            t = Clamp01(t);
-            t = -2f * t * t * t + 3f * t * t;
-            return to * t + from * (1f - t);
-        }
 
         public static float Repeat(float t, float length) { return Clamp(t - Floor(t / length) * length, 0f, length); }
 
@@ -105,59 +64,16 @@ namespace UnityEngine
             t = Repeat(t, length * 2f);
             return length - Math.Abs(t - length);
         }
-
-        public static float DeltaAngle(float current, float target)
-        {
-            float delta = Repeat(target - current, 360f);
-            if (delta > 180f) delta -= 360f;
-            return delta;
-        }
-
-        public static float LerpAngle(float a, float b, float t)
-        {
-            return a + DeltaAngle(a, b) * Clamp01(t);
-        }
-
-        public static bool Approximately(float a, float b)
-        {
-            return Math.Abs(b - a) < Math.Max(1E-06f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
-        }
-
-        public static bool IsPowerOfTwo(int value) { return value > 0 && (value & (value - 1)) == 0; }
-
-        public static int NextPowerOfTwo(int value)
-        {
-            int p = 1;
-            while (p < value) p <<= 1;
-            return p;
-        }
     }
 
     public static class Random
     {
-        static readonly object gate = new object();
-        static System.Random rng = new System.Random();
-        static int currentSeed;
-
-        public static int seed
-        {
-            get { return currentSeed; }
-            set { InitState(value); }
-        }
-
-        public static void InitState(int newSeed)
-        {
-            lock (gate)
-            {
-                currentSeed = newSeed;
-                rng = new System.Random(newSeed);
-            }
-        }
+        static readonly System.Random rng = new System.Random();
 
         // A value in [0, 1], both ends included as in Unity.
         public static float value
         {
-            get { lock (gate) return (float)(rng.Next(0, 16777217) / 16777216.0); }
+            get { lock (rng) return (float)(rng.Next(0, 16777217) / 16777216.0); }
         }
 
         public static float Range(float min, float max) { return min + (max - min) * value; }
@@ -166,19 +82,10 @@ namespace UnityEngine
         public static int Range(int min, int max)
         {
             if (min == max) return min;
-            lock (gate)
+            lock (rng)
             {
                 if (min < max) return min + rng.Next(max - min);
                 return min - rng.Next(min - max);
-            }
-        }
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                double angle = value * Math.PI * 2, r = Math.Sqrt(value);
-                return new Vector2((float)(Math.Cos(angle) * r), (float)(Math.Sin(angle) * r));
             }
         }
     }

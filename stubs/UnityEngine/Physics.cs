@@ -12,7 +12,6 @@ namespace UnityEngine
 
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
         public bool isTrigger { get; set; }
-        public float contactOffset { get; set; }
 
         public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
 
@@ -59,58 +58,17 @@ namespace UnityEngine
         }
     }
 
-    public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
-
-    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
-
     public sealed class Rigidbody : Component
     {
-        public Rigidbody()
-        {
-            useGravity = true;
-            mass = 1f;
-            detectCollisions = true;
-        }
+        public Rigidbody() { useGravity = true; }
 
         public bool isKinematic { get; set; }
         public bool useGravity { get; set; }
-        public float mass { get; set; }
-        public float drag { get; set; }
-        public float angularDrag { get; set; }
-        public bool detectCollisions { get; set; }
-        public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
-        public RigidbodyConstraints constraints { get; set; }
-        public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-        public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
-
-        public void MovePosition(Vector3 position) { transform.position = position; }
-        public void MoveRotation(Quaternion rot) { transform.rotation = rot; }
-        public void AddForce(Vector3 force) { }
-        public void AddForce(Vector3 force, ForceMode mode) { }
-        public void Sleep() { }
-        public void WakeUp() { }
-        public bool IsSleeping() { return false; }
     }
 
     public class Physics
     {
-        public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
-        public const int DefaultRaycastLayers = -5;
-
-        public static bool Raycast(Ray ray) { return false; }
-        public static bool Raycast(Ray ray, float maxDistance) { return false; }
-        public static bool Raycast(Ray ray, float maxDistance, int layerMask) { return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo) { hitInfo = new RaycastHit(); return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = new RaycastHit(); return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = new RaycastHit(); return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction) { return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) { return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { hitInfo = new RaycastHit(); return false; }
         public static RaycastHit[] RaycastAll(Ray ray) { return new RaycastHit[0]; }
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance) { return new RaycastHit[0]; }
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask) { return new RaycastHit[0]; }
-        public static Collider[] OverlapSphere(Vector3 position, float radius) { return new Collider[0]; }
 
         struct Pair
         {

@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine's Rect, Bounds, Ray, RaycastHit and LayerMask (plain geometry and a layer name table).
-using System;
 using System.Collections.Generic;
 using System.Globalization;
 
@@ -11,8 +10,6 @@ namespace UnityEngine
 
         public Rect(float x, float y, float width, float height) { m_XMin = x; m_YMin = y; m_Width = width; m_Height = height; }
         public Rect(Vector2 position, Vector2 size) { m_XMin = position.x; m_YMin = position.y; m_Width = size.x; m_Height = size.y; }
-
-        public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) { return new Rect(xmin, ymin, xmax - xmin, ymax - ymin); }
 
         public float x { get { return m_XMin; } set { m_XMin = value; } }
         public float y { get { return m_YMin; } set { m_YMin = value; } }
@@ -37,9 +34,6 @@ namespace UnityEngine
             set { m_XMin = value.x - m_Width / 2f; m_YMin = value.y - m_Height / 2f; }
         }
 
-        public Vector2 min { get { return new Vector2(xMin, yMin); } set { xMin = value.x; yMin = value.y; } }
-        public Vector2 max { get { return new Vector2(xMax, yMax); } set { xMax = value.x; yMax = value.y; } }
-
         public float xMin
         {
             get { return m_XMin; }
@@ -62,18 +56,6 @@ namespace UnityEngine
         {
             get { return m_Height + m_YMin; }
             set { m_Height = value - m_YMin; }
-        }
-
-        public bool Contains(Vector2 point)
-        {
-            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-        }
-
-        public bool Contains(Vector3 point) { return Contains(new Vector2(point.x, point.y)); }
-
-        public bool Overlaps(Rect other)
-        {
-            return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
         }
 
         public static bool operator ==(Rect lhs, Rect rhs)
@@ -106,12 +88,6 @@ namespace UnityEngine
         public Vector3 min { get { return m_Center - m_Extents; } }
         public Vector3 max { get { return m_Center + m_Extents; } }
 
-        public bool Contains(Vector3 point)
-        {
-            Vector3 lo = min, hi = max;
-            return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
-        }
-
         public bool Intersects(Bounds bounds)
         {
             Vector3 lo = min, hi = max, blo = bounds.min, bhi = bounds.max;
@@ -122,13 +98,6 @@ namespace UnityEngine
         {
             Vector3 lo = min, hi = max;
             return new Vector3(Mathf.Clamp(point.x, lo.x, hi.x), Mathf.Clamp(point.y, lo.y, hi.y), Mathf.Clamp(point.z, lo.z, hi.z));
-        }
-
-        public void Encapsulate(Vector3 point)
-        {
-            Vector3 lo = Vector3.Min(min, point), hi = Vector3.Max(max, point);
-            m_Center = (lo + hi) * 0.5f;
-            m_Extents = (hi - lo) * 0.5f;
         }
 
         public override string ToString()
@@ -147,18 +116,13 @@ namespace UnityEngine
         public Vector3 origin { get { return m_Origin; } set { m_Origin = value; } }
         public Vector3 direction { get { return m_Direction; } set { m_Direction = value.normalized; } }
 
-        public Vector3 GetPoint(float distance) { return m_Origin + m_Direction * distance; }
-
         public override string ToString() { return string.Format("Origin: {0}, Dir: {1}", m_Origin, m_Direction); }
     }
 
     public struct RaycastHit
     {
         public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
-        public float distance { get; set; }
         public Collider collider { get; set; }
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
     }
 
     public struct LayerMask
@@ -168,13 +132,6 @@ namespace UnityEngine
         {
             "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", ""
         };
-
-        int m_Mask;
-
-        public int value { get { return m_Mask; } set { m_Mask = value; } }
-
-        public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-        public static implicit operator LayerMask(int intVal) { LayerMask m; m.m_Mask = intVal; return m; }
 
         public static int NameToLayer(string layerName)
         {
@@ -187,23 +144,6 @@ namespace UnityEngine
                 names.Add(layerName);
                 return names.Count - 1;
             }
-        }
-
-        public static string LayerToName(int layer)
-        {
-            lock (names)
-                return layer >= 0 && layer < names.Count ? names[layer] : "";
-        }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames)
-            {
-                int layer = NameToLayer(n);
-                if (layer >= 0) mask |= 1 << layer;
-            }
-            return mask;
         }
     }
 }

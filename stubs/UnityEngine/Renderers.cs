@@ -8,17 +8,11 @@ namespace UnityEngine
     public class Renderer : Component
     {
         Material[] m_Materials;
-        Renderer m_InstancedBy;   // this renderer once it has its own copies; a field copy of a renderer has not
+        int m_InstancedFor;   // this renderer's id once it has its own copies; a copy of the renderer has another id
         bool m_Enabled = true;
 
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
         public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; }
-        public int sortingLayerID { get; set; }
-        public bool isVisible { get { return m_Enabled && gameObject.activeInHierarchy; } }
-        public bool receiveShadows { get; set; }
-
-        public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 
         Material[] Shared
         {
@@ -32,7 +26,7 @@ namespace UnityEngine
         // Like Unity, reading material(s) gives this renderer its own copies the first time.
         void Instance()
         {
-            if (ReferenceEquals(m_InstancedBy, this)) return;
+            if (m_InstancedFor == GetInstanceID()) return;
             Material[] copies = (Material[])Shared.Clone();
             for (int i = 0; i < copies.Length; i++)
             {
@@ -42,31 +36,31 @@ namespace UnityEngine
                 copies[i] = copy;
             }
             m_Materials = copies;
-            m_InstancedBy = this;
+            m_InstancedFor = GetInstanceID();
         }
 
         public Material sharedMaterial
         {
             get { Material[] s = Shared; return s.Length > 0 ? s[0] : null; }
-            set { m_Materials = new Material[] { value }; m_InstancedBy = null; }
+            set { m_Materials = new Material[] { value }; m_InstancedFor = 0; }
         }
 
         public Material[] sharedMaterials
         {
             get { return (Material[])Shared.Clone(); }
-            set { m_Materials = value != null ? (Material[])value.Clone() : new Material[0]; m_InstancedBy = null; }
+            set { m_Materials = value != null ? (Material[])value.Clone() : new Material[0]; m_InstancedFor = 0; }
         }
 
         public Material material
         {
             get { Instance(); Material[] s = Shared; return s.Length > 0 ? s[0] : null; }
-            set { m_Materials = new Material[] { value }; m_InstancedBy = this; }
+            set { m_Materials = new Material[] { value }; m_InstancedFor = GetInstanceID(); }
         }
 
         public Material[] materials
         {
             get { Instance(); return (Material[])Shared.Clone(); }
-            set { m_Materials = value != null ? (Material[])value.Clone() : new Material[0]; m_InstancedBy = this; }
+            set { m_Materials = value != null ? (Material[])value.Clone() : new Material[0]; m_InstancedFor = GetInstanceID(); }
         }
     }
 
@@ -76,22 +70,16 @@ namespace UnityEngine
 
         public Sprite sprite { get; set; }
         public Color color { get { return m_Color; } set { m_Color = value; } }
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
     }
 
     public sealed class MeshRenderer : Renderer { }
 
-    public class SkinnedMeshRenderer : Renderer
-    {
-        public Mesh sharedMesh { get; set; }
-    }
+    public class SkinnedMeshRenderer : Renderer { }
 
     public sealed class ParticleSystemRenderer : Renderer
     {
         public float lengthScale { get; set; }
         public float velocityScale { get; set; }
-        public float maxParticleSize { get; set; }
     }
 
     // Plays for `duration` seconds of game time (or for ever when looping) from Play or, with playOnAwake, from the
@@ -107,9 +95,6 @@ namespace UnityEngine
             duration = 5f;
             startSize = 1f;
             startSpeed = 5f;
-            startLifetime = 5f;
-            startColor = Color.white;
-            playbackSpeed = 1f;
             playOnAwake = true;
         }
 
@@ -126,27 +111,13 @@ namespace UnityEngine
         public bool playOnAwake { get; set; }
         public float startSize { get; set; }
         public float startSpeed { get; set; }
-        public float startLifetime { get; set; }
         public float startDelay { get; set; }
-        public Color startColor { get; set; }
-        public float startRotation { get; set; }
         public float gravityModifier { get; set; }
-        public float playbackSpeed { get; set; }
-        public float emissionRate { get; set; }
-        public bool enableEmission { get; set; }
-        public int particleCount { get { return 0; } }
-
-        public float time
-        {
-            get { return isPlaying ? (Time.time - m_StartTime) % Math.Max(duration, 0.0001f) : 0f; }
-        }
 
         public bool isPlaying
         {
             get { AutoStart(); return m_Playing && (loop || Time.time - m_StartTime < startDelay + duration); }
         }
-
-        public bool isStopped { get { return !isPlaying; } }
 
         ParticleSystem[] Targets(bool withChildren)
         {
@@ -175,16 +146,7 @@ namespace UnityEngine
                 p.m_Playing = false;
             }
         }
-        public void Pause() { Stop(true); }
-        public void Clear() { }
-        public void Clear(bool withChildren) { }
-        public void Simulate(float t) { }
-        public void Emit(int count) { }
-        public bool IsAlive() { return isPlaying; }
-        public bool IsAlive(bool withChildren) { return isPlaying; }
     }
-
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
 
     public sealed class Camera : Behaviour
     {
@@ -193,10 +155,7 @@ namespace UnityEngine
             orthographicSize = 5f;
             fieldOfView = 60f;
             nearClipPlane = 0.3f;
-            farClipPlane = 1000f;
-            cullingMask = -1;
             rect = new Rect(0f, 0f, 1f, 1f);
-            clearFlags = CameraClearFlags.Skybox;
         }
 
         // The first enabled camera on an active object tagged "MainCamera", or null as in Unity.
@@ -211,8 +170,6 @@ namespace UnityEngine
             }
         }
 
-        public static Camera current { get { return main; } }
-
         public static Camera[] allCameras
         {
             get
@@ -226,26 +183,16 @@ namespace UnityEngine
             }
         }
 
-        public static int allCamerasCount { get { return allCameras.Length; } }
-
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; }
         public float fieldOfView { get; set; }
         public float nearClipPlane { get; set; }
-        public float farClipPlane { get; set; }
         public float depth { get; set; }
-        public int cullingMask { get; set; }
-        public int eventMask { get; set; }
-        public CameraClearFlags clearFlags { get; set; }
-        public Color backgroundColor { get; set; }
         public Rect rect { get; set; }
-        public bool useOcclusionCulling { get; set; }
-        public Texture targetTexture { get; set; }
 
         public Rect pixelRect
         {
             get { return new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height); }
-            set { rect = new Rect(value.x / Screen.width, value.y / Screen.height, value.width / Screen.width, value.height / Screen.height); }
         }
 
         public int pixelWidth { get { return (int)pixelRect.width; } }
@@ -297,19 +244,13 @@ namespace UnityEngine
             return ViewportToWorldPoint(ScreenToViewportPoint(position));
         }
 
-        public Vector3 ScreenToViewportPoint(Vector3 position)
+        Vector3 ScreenToViewportPoint(Vector3 position)
         {
             Rect p = pixelRect;
             return new Vector3((position.x - p.x) / p.width, (position.y - p.y) / p.height, position.z);
         }
 
-        public Vector3 ViewportToScreenPoint(Vector3 position)
-        {
-            Rect p = pixelRect;
-            return new Vector3(p.x + position.x * p.width, p.y + position.y * p.height, position.z);
-        }
-
-        public Ray ViewportPointToRay(Vector3 position)
+        Ray ViewportPointToRay(Vector3 position)
         {
             if (orthographic)
                 return new Ray(ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane)), transform.rotation * Vector3.forward);
@@ -318,7 +259,5 @@ namespace UnityEngine
         }
 
         public Ray ScreenPointToRay(Vector3 position) { return ViewportPointToRay(ScreenToViewportPoint(position)); }
-
-        public void Render() { }
     }
 }

@@ -15,18 +15,10 @@ namespace UnityEngine
     {
         readonly List<KeyValuePair<string, byte[]>> fields = new List<KeyValuePair<string, byte[]>>();
 
-        public void AddField(string fieldName, string value) { AddField(fieldName, value, Encoding.UTF8); }
-
-        public void AddField(string fieldName, string value, Encoding e)
+        public void AddField(string fieldName, string value)
         {
-            fields.Add(new KeyValuePair<string, byte[]>(fieldName, (e ?? Encoding.UTF8).GetBytes(value ?? "")));
+            fields.Add(new KeyValuePair<string, byte[]>(fieldName, Encoding.UTF8.GetBytes(value ?? "")));
         }
-
-        public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
-
-        public void AddBinaryData(string fieldName, byte[] contents) { fields.Add(new KeyValuePair<string, byte[]>(fieldName, contents ?? new byte[0])); }
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName) { AddBinaryData(fieldName, contents); }
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType) { AddBinaryData(fieldName, contents); }
 
         public Dictionary<string, string> headers
         {
@@ -64,7 +56,6 @@ namespace UnityEngine
         bool m_Done;
         string m_LocalPath;
         AssetBundle m_Bundle;
-        Dictionary<string, string> m_Headers = new Dictionary<string, string>();
 
         public WWW(string url) : this(url, (byte[])null, null) { }
 
@@ -126,11 +117,6 @@ namespace UnityEngine
                 using (HttpResponseMessage response = client.SendAsync(request).GetAwaiter().GetResult())
                 {
                     byte[] body = response.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult();
-                    Dictionary<string, string> received = new Dictionary<string, string>();
-                    foreach (var h in response.Headers) received[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
-                    foreach (var h in response.Content.Headers) received[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
-                    received["STATUS"] = "HTTP/1.1 " + (int)response.StatusCode + " " + response.ReasonPhrase;
-                    lock (gate) m_Headers = received;
                     Finish(body, response.IsSuccessStatusCode ? null : (int)response.StatusCode + " " + response.ReasonPhrase);
                 }
             }
@@ -153,10 +139,7 @@ namespace UnityEngine
         public string url { get; private set; }
         public bool isDone { get { lock (gate) return m_Done; } }
         public float progress { get { return isDone ? 1f : 0f; } }
-        public float uploadProgress { get { return isDone ? 1f : 0f; } }
-        public int bytesDownloaded { get { lock (gate) return m_Bytes != null ? m_Bytes.Length : 0; } }
         public string error { get { lock (gate) return m_Error; } }
-        public Dictionary<string, string> responseHeaders { get { lock (gate) return m_Headers; } }
 
         public byte[] bytes { get { lock (gate) return m_Bytes ?? new byte[0]; } }
 
@@ -167,16 +150,6 @@ namespace UnityEngine
                 byte[] b = bytes;
                 int skip = b.Length >= 3 && b[0] == 0xEF && b[1] == 0xBB && b[2] == 0xBF ? 3 : 0;
                 return Encoding.UTF8.GetString(b, skip, b.Length - skip);
-            }
-        }
-
-        public Texture2D texture
-        {
-            get
-            {
-                Texture2D t = new Texture2D(2, 2);
-                t.LoadImage(bytes);
-                return t;
             }
         }
 
@@ -193,9 +166,6 @@ namespace UnityEngine
 
         public void Dispose() { }
 
-        public static string EscapeURL(string s) { return EscapeURL(s, Encoding.UTF8); }
-        public static string EscapeURL(string s, Encoding e) { return s == null ? null : WebUtility.UrlEncode(s); }
-        public static string UnEscapeURL(string s) { return s == null ? null : WebUtility.UrlDecode(s); }
-        public static string UnEscapeURL(string s, Encoding e) { return UnEscapeURL(s); }
+        public static string EscapeURL(string s) { return s == null ? null : WebUtility.UrlEncode(s); }
     }
 }

@@ -40,23 +40,18 @@ namespace Host
             if (frames < 0) frames = (int)Math.Ceiling(seconds / FrameTime);
 
             root = Path.GetFullPath(root ?? FindRoot());
-            string run = Path.Combine(Path.GetTempPath(), "game-host-" + Environment.ProcessId);
             EngineHost.DataPath = Path.Combine(root, "src", "Client", "Assets").Replace('\\', '/');
-            EngineHost.PersistentDataPath = Path.GetFullPath(persistent ?? Path.Combine(run, "persistent")).Replace('\\', '/');
+            EngineHost.PersistentDataPath = Path.GetFullPath(persistent ?? Path.Combine(Path.GetTempPath(), "game-host-" + Environment.ProcessId)).Replace('\\', '/');
             Console.WriteLine("[host] dataPath " + Application.dataPath);
             Console.WriteLine("[host] persistentDataPath " + Application.persistentDataPath);
 
             GameServer server = null;
             if (serverUrl == null)
             {
-                server = new GameServer(Path.Combine(root, "stubs", "GameServer", "seed.json"))
-                {
-                    AssetRoot = Prefabs.WriteAssetHost(Path.Combine(run, "assethost")),
-                    DataRoot = Path.Combine(root, "src", "Data"),
-                };
+                server = new GameServer(Path.Combine(root, "stubs", "GameServer", "seed.json")) { DataRoot = Path.Combine(root, "src", "Data") };
                 server.Start();
                 serverUrl = server.Url;
-                Console.WriteLine("[host] game-server stand-in on " + serverUrl + " (asset host " + server.AssetRoot + ")");
+                Console.WriteLine("[host] game-server stand-in on " + serverUrl);
             }
 
             Prefabs.Register();
@@ -89,6 +84,7 @@ namespace Host
             }
             Console.WriteLine(string.Format("[host] stopped after {0:0.0} s of game time in scene '{1}'", Time.realtimeSinceStartup, Application.loadedLevelName));
             player.PrintSummary();
+
             if (server != null) server.Dispose();
             return 0;
         }

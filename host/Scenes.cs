@@ -72,7 +72,7 @@ namespace Host
             Tree.Add<UILabel>(Tree.Make(proc, "Popup/Label"));
             Tree.Add<UIButton>(Tree.Make(proc, "Popup/Btn/Sprite"));
             proc.AddComponent<DownloadAssets>();
-            new GameObject("AssetDownloaderController").AddComponent<AssetDownloaderController>();
+            new GameObject("AssetDownloaderController").AddComponent<AssetDownloaderController>().uiObject = bar;
         }
 
         // the title: Opening and the terms popup (two pages, each closed by its button)
@@ -107,16 +107,16 @@ namespace Host
             var ui = Tree.Make(camera, "UI");
             var world = Tree.Make(uiRoot, "World Root");
 
-            var flow = new GameObject("UIFlow");
+            var flow = new GameObject("NewUIFlow");
             flow.tag = "UIFlow";
             flow.SetActive(false);
-            flow.AddComponent<UIFlow>();
+            Tree.None(flow.AddComponent<UIFlow>(), "topUI");
 
             var container = uiRoot.AddComponent<RootContainer>();
             Tree.Set(container, "UIRoot", ngui);
 
             var views = Tree.Make(ui, "ViewContainer");
-            views.AddComponent<UI.ViewContainer>();
+            views.AddComponent<ViewContainer>();
             var popups = Tree.Make(ui, "PopupContainer");
             popups.AddComponent<PopupContainer>();
             var tops = Tree.Make(ui, "TopViewContainer");

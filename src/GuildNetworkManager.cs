@@ -74,9 +74,9 @@ public class GuildNetworkManager : MonoSingletonWithCreate<GuildNetworkManager>
 		Debug.Log("send Auth");
 		JSONObject data = new JSONObject();
 		// Without a stored session the auth event goes out with an empty object.
-		if(PlayerPrefs.HasKey("SESSION")) 
+		if(PlayerPrefs.HasKey("session")) 
 		{
-			data.AddField("session", PlayerPrefs.GetString("SESSION"));
+			data.AddField("session", PlayerPrefs.GetString("session"));
 		}
 		socketIO.Emit("auth", data, OnAuth);
 	}

@@ -345,12 +345,13 @@ public class NetworkManager : MonoSingletonWithCreate<NetworkManager>
 	}
 
 	/// <summary>
-	/// The message branches do nothing; every call sends the same login request with the anti-cheat
-	/// cookie.
+	/// The message branches do nothing; every call sends the same login request with the stored aid
+	/// and the anti-cheat cookie.
 	/// </summary>
 	public void ReloginGame(string message){
 		JsonData loginInfo = new JsonData ();
 		int aid = PlayerPrefs.GetInt("aid");
+		loginInfo["aid"] = aid;
 		loginInfo["xigncode_cookie"] = MonoSingletonWithCreate<NetworkManager>.GetInstance.GetXignCode;
 
 		if (message == "invalid session") {

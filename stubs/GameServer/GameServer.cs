@@ -2,8 +2,8 @@
 // answers each protocol the client posts (`POST {url}{protocol}`, form field `text` holding the request's JSON) with
 // `status` and the reply fields the client reads. Its answers come from one player's state, kept in memory and seeded
 // from seed.json, and from the request: what a request spends is taken, what it grants is added, and the changed
-// balances go back in `current`. It adds no game rules of its own; costs it cannot read from the request come from the
-// game's own data tables (the shipped Data folder), where it is given one. It also serves the asset host's files.
+// balances go back in `current`. It adds no game rules of its own; the costs and rewards the request does not carry
+// come from the game's own data tables (src/Data, or the folder it is given). It also serves the asset host's files.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,7 +30,7 @@ namespace GameServerStandIn
         public string Url { get { return "http://127.0.0.1:" + Port + "/"; } }
         /// <summary>Folder served under {Url}assets/ (the asset host's version lists and files); may be empty.</summary>
         public string AssetRoot { get; set; }
-        /// <summary>The game's data tables (Data/*.json), read for costs the request does not carry.</summary>
+        /// <summary>The game's data tables (Data/*.json), read for costs and rewards the request does not carry.</summary>
         public string DataRoot { get; set; }
         /// <summary>Protocols received, in order.</summary>
         public readonly List<string> Received = new List<string>();
@@ -45,7 +45,21 @@ namespace GameServerStandIn
             if (seedPath == null)
                 seedPath = Path.Combine(AppContext.BaseDirectory, "seed.json");
             State = JsonNode.Parse(File.ReadAllText(seedPath)).AsObject();
+            DataRoot = ShippedData();
             handlers = MakeHandlers();
+        }
+
+        /// <summary>
+        /// The game's shipped tables, &lt;repo&gt;/src/Data, when the program or the working directory is inside the
+        /// repository; else null.
+        /// </summary>
+        static string ShippedData()
+        {
+            foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
+                for (var d = new DirectoryInfo(start); d != null; d = d.Parent)
+                    if (File.Exists(Path.Combine(d.FullName, "src", "Game.csproj")))
+                        return Path.Combine(d.FullName, "src", "Data");
+            return null;
         }
 
         public void Start(int port = 0)
@@ -118,8 +132,9 @@ namespace GameServerStandIn
             string file = root == null ? null : Path.GetFullPath(Path.Combine(root, relative));
             if (file != null && file.StartsWith(root) && File.Exists(file))
                 return File.ReadAllBytes(file);
-            // The version lists of a category the asset host does not hold are empty: nothing to download.
-            return relative.EndsWith("version.telrivio") || relative.EndsWith("version_compressed.telrivio") ? new byte[0] : null;
+            // The version lists of a category the asset host does not hold list nothing: one empty line, as the client
+            // reads an empty reply as a failed check (and checks again forever).
+            return relative.EndsWith("version.telrivio") || relative.EndsWith("version_compressed.telrivio") ? new byte[] { (byte)'\n' } : null;
         }
 
         /// <summary>The value of one form field of a urlencoded or multipart body.</summary>
@@ -179,6 +194,8 @@ namespace GameServerStandIn
                     reply["status"] = "succeeded";
                 if (protocol != "login" && protocol != "boracay")
                     reply["current"] = Current(reply["current"] as JsonObject);
+                if (changed.Played)
+                    reply["account_play_record"] = Copy(State["account_play_record"]);
                 if (protocol == "login")
                     reply["session"] = Account["session"].GetValue<string>();
                 return reply;
@@ -219,6 +236,16 @@ namespace GameServerStandIn
             public readonly List<JsonObject> NewHeroes = new List<JsonObject>();
             public readonly HashSet<string> Materials = new HashSet<string>();
             public readonly HashSet<string> Balances = new HashSet<string>();
+            public bool Played;
+        }
+
+        /// <summary>Counts what the player did in account_play_record (the counters the client's quests read).</summary>
+        void Played(string field, int count = 1)
+        {
+            var record = State["account_play_record"] as JsonObject;
+            if (record == null) State["account_play_record"] = record = new JsonObject();
+            record[field] = Int(record[field]) + count;
+            changed.Played = true;
         }
         Changes changed = new Changes();
 
@@ -285,12 +312,19 @@ namespace GameServerStandIn
             return hero;
         }
 
+        /// <summary>The grade a hero joins with: its InitGrade in CharacterBaseInfo.</summary>
+        int InitGrade(int cbase)
+        {
+            return Math.Max(1, Int(Row("CharacterBaseInfo", null, cbase.ToString())?["InitGrade"], 1));
+        }
+
         JsonObject NewHero(int cbase, int grade)
         {
             var hero = new JsonObject
             {
                 ["base"] = cbase, ["grade"] = grade, ["level"] = 1, ["exp"] = 0, ["promote"] = 0,
-                ["skills"] = new JsonArray(1, 1, 1, 1),
+                // The ultimate skill is learnt; the passives come with promotion (GeneralInfo AddPassiveSkillByPromote).
+                ["skills"] = new JsonArray(1, 0, 0, 0),
                 ["equipments"] = new JsonArray(false, false, false, false, false, false),
                 ["equiped_legoes"] = new JsonArray(), ["power"] = 0,
             };
@@ -309,14 +343,14 @@ namespace GameServerStandIn
                 {
                     case "heroes":
                         foreach (var id in pair.Value.AsArray())
-                            if (Hero(Int(id)) == null) NewHero(Int(id), 1);
+                            if (Hero(Int(id)) == null) NewHero(Int(id), InitGrade(Int(id)));
                         break;
                     case "materials":
                         foreach (var m in pair.Value.AsArray())
                             AddMaterial((m["base"] ?? m["mbase"]).ToString(), Int(m["amount"] ?? m["count"]));
                         break;
                     case "account_exp":
-                        Account["exp"] = Balance("exp") + Int(pair.Value);
+                        AddAccountExp(Int(pair.Value));
                         break;
                     case "stamina":
                         AddBalance("stamina", Int(pair.Value));
@@ -344,13 +378,16 @@ namespace GameServerStandIn
             }
         }
 
-        /// <summary>One row of a shipped data table (Data/{table}.json), found by the value of its id field.</summary>
+        /// <summary>
+        /// One row of a shipped data table (Data/{table}.json): the entry under the key `id` of a table keyed by id when
+        /// idField is null, else the row whose idField holds `id`.
+        /// </summary>
         JsonObject Row(string table, string idField, string id)
         {
-            if (DataRoot == null) return null;
-            string file = Path.Combine(DataRoot, table + ".json");
-            if (!File.Exists(file)) return null;
-            JsonNode root = JsonNode.Parse(File.ReadAllText(file));
+            JsonNode root = Table(table);
+            if (root == null || id == null) return null;
+            if (idField == null)
+                return root is JsonObject ? root[id] as JsonObject : null;
             IEnumerable<JsonNode> rows = root is JsonArray
                 ? root.AsArray()
                 : root.AsObject().Select(p => p.Value).SelectMany(v => v is JsonArray ? v.AsArray().ToArray() : new[] { v });
@@ -358,6 +395,59 @@ namespace GameServerStandIn
                 if (row is JsonObject && row[idField] != null && row[idField].ToString() == id)
                     return row.AsObject();
             return null;
+        }
+
+        readonly Dictionary<string, JsonNode> tables = new Dictionary<string, JsonNode>();
+
+        /// <summary>A whole shipped data table, read once; null without DataRoot or without the file.</summary>
+        JsonNode Table(string table)
+        {
+            if (DataRoot == null) return null;
+            JsonNode root;
+            string file = Path.Combine(DataRoot, table + ".json");
+            if (!tables.TryGetValue(file, out root))
+                tables[file] = root = File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file)) : null;
+            return root;
+        }
+
+        /// <summary>
+        /// Adds account exp the way the client counts it (ExperienceInfo: AccountExp is the exp of one level), raising the
+        /// level while the bar is full; each new level adds StaminaInfo's LevelUpBonus.
+        /// </summary>
+        void AddAccountExp(int amount)
+        {
+            int level = Balance("level"), exp = Balance("exp") + amount;
+            JsonNode need;
+            while ((need = Row("ExperienceInfo", null, level.ToString())?["AccountExp"]) != null && Row("ExperienceInfo", null, (level + 1).ToString()) != null && exp >= Int(need))
+            {
+                exp -= Int(need);
+                level++;
+                AddBalance("stamina", Int(Table("StaminaInfo")?["MainStamina"]?.AsArray().ElementAtOrDefault(level - 1)?["LevelUpBonus"]));
+            }
+            Account["exp"] = exp;
+            Account["level"] = level;
+        }
+
+        /// <summary>
+        /// Adds hero exp the way the client's training counts it (ExperienceInfo: CharacterExp is the exp of one level):
+        /// levels rise while the bar is full and stop at the account level with the bar full.
+        /// </summary>
+        void AddHeroExp(JsonObject hero, int amount)
+        {
+            int level = Int(hero["level"]), exp = Int(hero["exp"]) + amount, cap = Balance("level");
+            JsonNode need;
+            while ((need = Row("ExperienceInfo", null, level.ToString())?["CharacterExp"]) != null && exp >= Int(need))
+            {
+                if (level >= cap)
+                {
+                    exp = Int(need);
+                    break;
+                }
+                exp -= Int(need);
+                level++;
+            }
+            hero["level"] = level;
+            hero["exp"] = exp;
         }
     }
 }

@@ -20,7 +20,8 @@ namespace GameServerStandIn
                     case "--data": data = args[i + 1]; break;
                 }
             }
-            var server = new GameServer(seed) { AssetRoot = assets, DataRoot = data };
+            var server = new GameServer(seed) { AssetRoot = assets };
+            if (data != null) server.DataRoot = data;
             server.Start(port);
             Console.WriteLine("game server stand-in on " + server.Url);
             Thread.Sleep(Timeout.Infinite);

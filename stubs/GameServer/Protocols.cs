@@ -57,10 +57,12 @@ namespace GameServerStandIn
             h["quest_reward"] = r =>
             {
                 string list = (string)r["quest_type"] == "daily" ? "daily_quest_list" : "quest_list";
-                var quest = State["quest"]?[list]?[r["quest_id"].ToString()] as JsonObject;
+                string id = r["quest_id"].ToString();
+                var quest = State["quest"]?[list]?[id] as JsonObject;
                 if (quest == null) throw new Refusal("no quest");
-                quest["rewarded"] = true;
-                var reward = Grant(Copy(State["quest_rewards"]?[r["quest_id"].ToString()]) as JsonObject ?? new JsonObject());
+                State["quest"][list].AsObject().Remove(id);
+                var info = Row(list == "quest_list" ? "QuestBaseInfo" : "QuestDailyInfo", null, id);
+                var reward = Grant(TableReward(info?["RewardInfo"] as JsonObject));
                 return new JsonObject { ["reward"] = reward, ["account_lv"] = Balance("level"), ["account_exp"] = Balance("exp"), ["quest"] = Copy(State["quest"]) };
             };
             h["reward_event_quest"] = r =>
@@ -68,7 +70,8 @@ namespace GameServerStandIn
                 var sub = State["event_quest"]?[r["qid"].ToString()]?[r["sqid"].ToString()] as JsonObject;
                 if (sub == null) throw new Refusal("no event quest");
                 sub["rewarded"] = true;
-                return new JsonObject { ["reward"] = Grant(Copy(sub["reward"]) as JsonObject ?? new JsonObject()) };
+                var info = Row("EventQuestBaseInfo", null, r["qid"].ToString())?["SubEvents"]?[r["sqid"].ToString()];
+                return new JsonObject { ["reward"] = Grant(TableReward(info?["RewardInfo"] as JsonObject)) };
             };
             h["start_tutorial"] = r => new JsonObject();
             h["end_tutorial"] = r =>
@@ -76,7 +79,8 @@ namespace GameServerStandIn
                 var done = State["tutorials"] as JsonArray;
                 bool first = !done.Any(t => Int(t) == Int(r["tid"]));
                 if (first) done.Add(Int(r["tid"]));
-                return new JsonObject { ["firstComplete"] = first, ["reward"] = first ? Grant(Copy(State["tutorial_reward"]) as JsonObject) : new JsonObject() };
+                int carat = Int(Row("TutorialInfo", null, r["tid"].ToString())?["Carat"]);
+                return new JsonObject { ["firstComplete"] = first, ["reward"] = first ? Grant(new JsonObject { ["carat"] = carat }) : new JsonObject() };
             };
 
             // ---- heroes
@@ -85,29 +89,43 @@ namespace GameServerStandIn
                 int cbase = Int(r["cbase"]);
                 if (Hero(cbase) != null) throw new Refusal("already summoned");
                 Spend(Cost("summon_hero", r, null));
-                return new JsonObject { ["hero"] = Copy(NewHero(cbase, Int(State["summon_grade"], 1))) };
+                Played("summoned");
+                return new JsonObject { ["hero"] = Copy(NewHero(cbase, InitGrade(cbase))) };
             };
-            h["evolution_hero"] = r => Improve("evolution_hero", r, hero => hero["grade"] = Int(hero["grade"]) + 1);
+            h["evolution_hero"] = r => Improve("evolution_hero", r, hero =>
+            {
+                hero["grade"] = Int(hero["grade"]) + 1;
+                Played("evolution");
+            });
             h["promote_hero"] = r => Improve("promote_hero", r, hero =>
             {
                 hero["promote"] = Int(hero["promote"]) + 1;
                 hero["equipments"] = new JsonArray(false, false, false, false, false, false);
+                Played("promoted");
+                // GeneralInfo AddPassiveSkillByPromote: reaching its n-th promote teaches passive skill n.
+                var passives = Table("GeneralInfo")?["AddPassiveSkillByPromote"] as JsonArray;
+                for (int i = 0; passives != null && i < passives.Count && i + 1 < 4; i++)
+                    if (Int(passives[i]) == Int(hero["promote"]) && Int(hero["skills"][i + 1]) < 1)
+                        hero["skills"][i + 1] = 1;
             });
             h["wear_equipment"] = r => Improve("wear_equipment", r, hero =>
             {
                 AddMaterial(r["mbase"].ToString(), -1);
                 hero["equipments"][Int(r["slot_index"])] = true;
+                Played("equip");
             });
             h["skill_levelup"] = r => Improve("skill_levelup", r, hero =>
             {
                 AddBalance("skill_point", -1);
                 hero["skills"][Int(r["skill_index"])] = Int(hero["skills"][Int(r["skill_index"])]) + 1;
+                Played("skill_levelup");
             });
             h["craft_equipment"] = r =>
             {
                 string id = r["mbase"].ToString();
                 Spend(Cost("craft_equipment", r, null));
                 AddMaterial(id, 1);
+                Played("crafted");
                 return new JsonObject
                 {
                     ["materials"] = new JsonArray(changed.Materials.Select(m => (JsonNode)MaterialEntry(m)).ToArray()),
@@ -120,8 +138,8 @@ namespace GameServerStandIn
                 int count = Int(r["mbase_count"]);
                 AddMaterial(r["mbase"].ToString(), -count);
                 var cost = Cost("train_hero", r, hero);
-                hero["exp"] = Int(hero["exp"]) + Int(cost?["exp"]) * count;
-                if (cost?["level"] != null) hero["level"] = Int(cost["level"]);
+                AddHeroExp(hero, Int(cost?["exp"]) * count);
+                Played("train");
                 return new JsonObject { ["level"] = Copy(hero["level"]), ["exp"] = Copy(hero["exp"]), ["power"] = Copy(hero["power"]) };
             };
             h["change_user_character"] = r =>
@@ -130,14 +148,17 @@ namespace GameServerStandIn
                 Account["cbase"] = Int(r["cbase"]);
                 return new JsonObject { ["cbase"] = Int(r["cbase"]) };
             };
-            h["reset_skill_point"] = r => Reset("skill_point", r);
+            h["reset_skill_point"] = r => Reset("reset_skill_point", "skill_point", r);
 
             // ---- stages and battles
             h["start_battle"] = r =>
             {
+                string stage = r["stage"].ToString();
                 Spend(Cost("start_battle", r, null));
-                Limit("stage_limit", "entrance", r["stage"].ToString());
-                return new JsonObject { ["reward"] = new JsonObject { ["materials"] = Copy(State["battle_drops"]) ?? new JsonArray() } };
+                StageLimit("entrance", stage);
+                State["last_deck"] = Copy(r["deck"]) ?? new JsonArray();
+                State["last_drops"] = StageDrops(stage);
+                return new JsonObject { ["reward"] = new JsonObject { ["materials"] = Copy(State["last_drops"]) } };
             };
             h["battle_result"] = r =>
             {
@@ -153,29 +174,49 @@ namespace GameServerStandIn
                     record["star"] = Math.Max(Int(record["star"]), Int(r["clear_rank"]));
                     records[stage] = record;
                     reply["stage_clear_records"] = new JsonObject { [stage] = Copy(record) };
-                    reward = Grant(Copy(State["battle_reward"]) as JsonObject ?? reward);
-                    Limit("stage_limit", "complete", stage);
+                    reply["stage_type_clear_records"] = TypeCleared(stage, 1, 0);
+                    reward = Grant(StageReward(stage, Copy(State["last_drops"]) as JsonArray));
+                    StageLimit("complete", stage);
                 }
+                var row = Row("StageBaseInfo", null, stage);
+                int heroExp = Int(r["battle_result"]) == 1 ? (row?["Sector"] as JsonArray ?? new JsonArray()).Sum(s => Int(s["Exp"])) : 0;
                 foreach (var id in (State["last_deck"] as JsonArray ?? new JsonArray()))
                 {
                     var hero = Hero(Int(id));
-                    if (hero != null) heroes.Add(new JsonObject { ["base"] = Copy(hero["base"]), ["level"] = Copy(hero["level"]), ["exp"] = Copy(hero["exp"]) });
+                    if (hero == null) continue;
+                    AddHeroExp(hero, heroExp);
+                    heroes.Add(new JsonObject { ["base"] = Copy(hero["base"]), ["level"] = Copy(hero["level"]), ["exp"] = Copy(hero["exp"]) });
                 }
                 reply["heroes"] = heroes;
                 reply["reward"] = reward;
                 reply["account_lv"] = Balance("level");
                 reply["account_exp"] = Balance("exp");
                 reply["stage_limit"] = Copy(State["stage_limit"]);
+                reply["stage_type_limit"] = Copy(State["stage_type_limit"]);
                 return reply;
             };
             h["highpass"] = r =>
             {
                 int count = Int(r["count"]);
+                string stage = r["stage"].ToString();
                 Spend(Cost("highpass", r, null));
                 var list = new JsonArray();
                 for (int i = 0; i < count; i++)
-                    list.Add(Grant(Copy(State["battle_reward"]) as JsonObject ?? new JsonObject { ["materials"] = new JsonArray() }));
-                return new JsonObject { ["account_lv"] = Balance("level"), ["account_exp"] = Balance("exp"), ["reward_list"] = list, ["stage_limit"] = Copy(State["stage_limit"]) };
+                {
+                    StageLimit("entrance", stage);
+                    StageLimit("complete", stage);
+                    list.Add(Grant(StageReward(stage, StageDrops(stage))));
+                }
+                var record = State["stage_clear_records"][stage] as JsonObject;
+                if (record != null) record["highpass"] = Int(record["highpass"]) + count;
+                Played("highpass", count);
+                return new JsonObject
+                {
+                    ["account_lv"] = Balance("level"), ["account_exp"] = Balance("exp"), ["reward_list"] = list,
+                    ["stage_limit"] = Copy(State["stage_limit"]), ["stage_type_limit"] = Copy(State["stage_type_limit"]),
+                    ["stage_clear_records"] = record == null ? new JsonObject() : new JsonObject { [stage] = Copy(record) },
+                    ["stage_type_clear_records"] = TypeCleared(stage, 0, count),
+                };
             };
             h["stage_dig_reward"] = r =>
             {
@@ -185,10 +226,24 @@ namespace GameServerStandIn
                 if (taken == null) dig[area] = taken = new JsonArray();
                 if (taken.Any(i => Int(i) == Int(r["reward_index"]))) throw new Refusal("already received");
                 taken.Add(Int(r["reward_index"]));
-                return new JsonObject { ["reward"] = Grant(Copy(State["dig_reward"]) as JsonObject ?? new JsonObject()), ["stage_dig_reward"] = Copy(dig) };
+                // The reward of the star chest is the StageDigInfo entry of the area at that index.
+                var item = (Table("StageDigInfo")?[area] as JsonArray)?.ElementAtOrDefault(Int(r["reward_index"]));
+                if (item == null) throw new Refusal("no reward");
+                var reward = new JsonObject { ["gold"] = Int(item["Gold"]), ["carat"] = Int(item["Carat"]) };
+                var materials = new JsonArray();
+                foreach (var m in (item["MaterialList"] as JsonArray ?? new JsonArray()))
+                    materials.Add(new JsonObject { ["base"] = Int(m[0]), ["amount"] = Int(m[1]) });
+                reward["materials"] = materials;
+                if (Int(item["Character"]) != 0) reward["heroes"] = new JsonArray(Int(item["Character"]));
+                return new JsonObject { ["reward"] = Grant(reward), ["stage_dig_reward"] = Copy(dig) };
             };
             h["get_bonus_gold_daily_stage"] = r => new JsonObject();
-            h["reset_hero_stage"] = r => Reset(r["stage"].ToString(), r);
+            h["reset_hero_stage"] = r =>
+            {
+                string stage = r["stage"].ToString();
+                (State["stage_limit"]?["complete"] as JsonObject)?.Remove(stage);
+                return Reset("reset_hero_stage", stage, r);
+            };
 
             // ---- arena
             h["arena_status"] = r => Copy(State["arena"]).AsObject();
@@ -199,6 +254,7 @@ namespace GameServerStandIn
             };
             h["start_battle_arena"] = r =>
             {
+                Spend(Cost("start_battle_arena", r, null));
                 State["arena"]["entrance_count"] = Int(State["arena"]["entrance_count"]) + 1;
                 return new JsonObject { ["matcher"] = Copy(State["arena_matcher"]) };
             };
@@ -227,15 +283,16 @@ namespace GameServerStandIn
                 var entry = record[id] as JsonObject ?? new JsonObject { ["count"] = 0 };
                 entry["count"] = Int(entry["count"]) + 1;
                 entry["last_updated"] = Now();
+                if (market == "treasure") Played("purchase_treasure_market");
                 entry["expire_ts"] = NowMs() + 86400000L;
                 record[id] = entry;
-                return new JsonObject { ["reward"] = Grant(goods["reward"] as JsonObject), ["purchase_record"] = Copy(records) };
+                return new JsonObject { ["reward"] = Grant(Copy(goods["reward"]) as JsonObject), ["purchase_record"] = Copy(records) };
             };
             h["reset_purchase"] = r =>
             {
                 var record = State["purchase_record"]?[(string)r["market_type"]] as JsonObject;
                 if (record != null) record.Remove(r["product_id"].ToString());
-                return Reset((string)r["market_type"] + ":" + r["product_id"], r);
+                return Reset("reset_purchase", (string)r["market_type"] + ":" + r["product_id"], r);
             };
             h["get_treasure_market_fixed_reward"] = r =>
             {
@@ -246,13 +303,16 @@ namespace GameServerStandIn
             h["purchase_direct"] = r =>
             {
                 string product = (string)r["product_id"];
-                var goods = Copy(State["direct_purchase"]?[product]) as JsonObject;
-                if (goods == null) throw new Refusal("no product");
-                Spend(goods["price"] as JsonObject);
-                Grant(goods["reward"] as JsonObject);
                 var counts = State["purchase_direct"].AsObject();
+                // The n-th buy of the day is priced and filled by row n of the VIP purchase tables, as the client shows it.
+                var row = Row(product == "PurchaseGold" ? "VIPPurchaseGoldInfo" : "VIPPurchaseStaminaInfo", null, (Int(counts[product]) + 1).ToString());
+                if (row == null || (product != "PurchaseGold" && product != "PurchaseStamina")) throw new Refusal("no product");
+                if (Int(row["VIPLevel"]) > Balance("vip_level")) throw new Refusal("vip level");
+                Spend(Cost("purchase_direct", r, null));
+                Grant(product == "PurchaseGold" ? new JsonObject { ["gold"] = Int(row["Gold"]?[0]?[0]) } : new JsonObject { ["stamina"] = Int(row["MainStamina"]) });
                 counts[product] = Int(counts[product]) + 1;
                 counts["ttl"] = 86400;
+                Played(product == "PurchaseGold" ? "purchase_gold" : "purchase_stamina");
                 return new JsonObject { ["purchase_direct"] = Copy(counts) };
             };
             h["issue_payload"] = r =>
@@ -304,8 +364,13 @@ namespace GameServerStandIn
                 invasion["expire_ts"] = DateTime.UtcNow.AddDays(1).ToString("yyyy-MM-ddTHH:mm:ssZ");
                 return new JsonObject { ["invasion"] = Copy(invasion) };
             };
-            h["reset_invasion"] = r => Reset("invasion", r);
-            h["search_invasion_slot"] = r => new JsonObject { ["searched_slot_info"] = Copy(Slot(r["slot"])) };
+            h["reset_invasion"] = r => Reset("reset_invasion", "invasion", r);
+            h["search_invasion_slot"] = r =>
+            {
+                var found = Slot(r["slot"]);
+                Spend(Cost("search_invasion_slot", r, null));
+                return new JsonObject { ["searched_slot_info"] = Copy(found) };
+            };
             h["start_invasion"] = r => new JsonObject();
             h["result_invasion"] = r =>
             {
@@ -318,6 +383,7 @@ namespace GameServerStandIn
                 {
                     reward = Grant(Copy(slot["reward"]) as JsonObject);
                     slot["reward_ts"] = Now();
+                    Played("snapshot_pvp");
                 }
                 else slot["lose_count"] = Int(slot["lose_count"]) + 1;
                 var updated = new JsonArray();
@@ -330,9 +396,11 @@ namespace GameServerStandIn
             };
             h["receive_invasion_bonus"] = r =>
             {
-                var bonus = State["invasion"]["bonus_info"].AsArray().FirstOrDefault(b => Int(b["index"]) == Int(r["bonus_index"]));
-                if (bonus == null) throw new Refusal("no bonus");
-                bonus["reward_ts"] = Now();
+                // bonus_info lists the bonuses already received.
+                var received = State["invasion"]["bonus_info"].AsArray();
+                if (received.Any(b => Int(b["index"]) == Int(r["bonus_index"]))) throw new Refusal("already received");
+                var bonus = new JsonObject { ["index"] = Int(r["bonus_index"]), ["reward_ts"] = Now() };
+                received.Add(bonus);
                 return new JsonObject { ["updated_bonus_info"] = new JsonObject { ["reward_ts"] = Copy(bonus["reward_ts"]) }, ["reward"] = Grant(Copy(State["invasion_bonus_reward"]) as JsonObject ?? new JsonObject()) };
             };
 
@@ -344,12 +412,13 @@ namespace GameServerStandIn
                 var mission = Mission(r);
                 mission["deck"] = Copy(r["deck"]);
                 mission["start_ts"] = Now();
-                mission["end_ts"] = DateTime.UtcNow.AddSeconds(Int(mission["duration"])).ToString("yyyy-MM-ddTHH:mm:ssZ");
+                mission["end_ts"] = DateTime.UtcNow.AddMinutes(Int(mission["duration"])).ToString("yyyy-MM-ddTHH:mm:ssZ");
                 return new JsonObject { ["missions"] = new JsonObject { [r["mindex"].ToString()] = Copy(mission) } };
             };
             h["reward_mission"] = r =>
             {
                 var mission = Mission(r);
+                Played("mission");
                 var reply = new JsonObject
                 {
                     ["main_reward"] = Grant(Copy(mission["main_reward"]) as JsonObject ?? new JsonObject()),
@@ -472,15 +541,27 @@ namespace GameServerStandIn
             return new JsonObject { ["hero"] = Copy(hero) };
         }
 
-        /// <summary>A reset paid in carats; the counts of resets go back in reset_limit.</summary>
-        JsonObject Reset(string key, JsonObject request)
+        /// <summary>A reset paid as its VIP table says (see Cost); the counts of resets go back in reset_limit.</summary>
+        JsonObject Reset(string protocol, string key, JsonObject request)
         {
-            Spend(Cost("reset", request, null));
             var limits = State["reset_limit"].AsObject();
+            request["reset_count"] = Int(limits[key]);
+            Spend(Cost(protocol, request, null));
             limits[key] = Int(limits[key]) + 1;
             if (key == "skill_point")
                 AddBalance("skill_point", Int(State["skill_point_reset_amount"], 0));
             return new JsonObject { ["reset_limit"] = Copy(limits) };
+        }
+
+        /// <summary>
+        /// Counts one entrance or completion of a stage where the client reads it: a stage with a StageTypeTimeConditionId
+        /// in StageBaseInfo counts under that key in stage_type_limit, any other under its id in stage_limit.
+        /// </summary>
+        void StageLimit(string kind, string stage)
+        {
+            string typeKey = Row("StageBaseInfo", null, stage)?["StageTypeTimeConditionId"]?.ToString();
+            if (typeKey != null) Limit("stage_type_limit", kind, typeKey);
+            else Limit("stage_limit", kind, stage);
         }
 
         void Limit(string table, string kind, string stage)
@@ -492,6 +573,67 @@ namespace GameServerStandIn
             entry["count"] = Int(entry["count"]) + 1;
             entry["expire_ts"] = NowMs() + 86400000L;
             byKind[stage] = entry;
+        }
+
+        /// <summary>
+        /// Adds clears and sweeps to stage_type_clear_records under the stage's type, the first digit of its id (1 normal,
+        /// 2 hero, 3 daily, 4 condition: QuestInfo.StageType); gives the changed entry for the reply.
+        /// </summary>
+        JsonObject TypeCleared(string stage, int clears, int highpasses)
+        {
+            var records = State["stage_type_clear_records"] as JsonObject;
+            if (records == null) State["stage_type_clear_records"] = records = new JsonObject();
+            string type = stage.Substring(0, 1);
+            var entry = records[type] as JsonObject ?? new JsonObject { ["clear_count"] = 0, ["highpass"] = 0 };
+            entry["clear_count"] = Int(entry["clear_count"]) + clears;
+            entry["highpass"] = Int(entry["highpass"]) + highpasses;
+            records[type] = entry;
+            return new JsonObject { [type] = Copy(entry) };
+        }
+
+        /// <summary>The drops of a stage: its RewardList in StageBaseInfo ([[material id, count]]), as {mbase, count}.</summary>
+        JsonArray StageDrops(string stage)
+        {
+            var drops = new JsonArray();
+            foreach (var d in (Row("StageBaseInfo", null, stage)?["RewardList"] as JsonArray ?? new JsonArray()))
+                drops.Add(new JsonObject { ["mbase"] = Int(d[0]), ["count"] = Int(d[1]) });
+            return drops;
+        }
+
+        /// <summary>A won stage's reward from StageBaseInfo: the gold of its sectors, its AccountExp and the drops.</summary>
+        JsonObject StageReward(string stage, JsonArray drops)
+        {
+            var row = Row("StageBaseInfo", null, stage);
+            int gold = (row?["Sector"] as JsonArray ?? new JsonArray()).Sum(s => Int(s["Gold"]));
+            return new JsonObject
+            {
+                ["gold"] = gold, ["account_exp"] = Int(row?["AccountExp"]), ["materials"] = drops ?? new JsonArray(), ["heroes"] = new JsonArray(),
+            };
+        }
+
+        /// <summary>
+        /// A RewardInfo block of the quest tables as a reward object: Gold, Carat, MainStamina, AccountExp, VipPoint,
+        /// MaterialId ([id, count] or [[id, count], ...]) and Heroes.
+        /// </summary>
+        static JsonObject TableReward(JsonObject info)
+        {
+            var reward = new JsonObject();
+            if (info == null) return reward;
+            var names = new Dictionary<string, string> { ["Gold"] = "gold", ["Carat"] = "carat", ["MainStamina"] = "stamina", ["AccountExp"] = "account_exp", ["VipPoint"] = "vip_point" };
+            foreach (var pair in info)
+            {
+                if (names.ContainsKey(pair.Key)) reward[names[pair.Key]] = Int(pair.Value);
+                else if (pair.Key == "MaterialId")
+                {
+                    var list = pair.Value.AsArray();
+                    var materials = new JsonArray();
+                    foreach (var m in list.Count > 0 && list[0] is JsonArray ? list.ToArray() : new JsonNode[] { list })
+                        materials.Add(new JsonObject { ["base"] = Int(m[0]), ["amount"] = Int(m[1]) });
+                    reward["materials"] = materials;
+                }
+                else if (pair.Key == "Heroes") reward["heroes"] = Copy(pair.Value);
+            }
+            return reward;
         }
 
         JsonObject CashItem(JsonNode id)
@@ -515,21 +657,196 @@ namespace GameServerStandIn
             return mission;
         }
 
+        /// <summary>Takes what the outcome costs besides the brick, then adds the brick.</summary>
         JsonObject LegoReward(JsonObject outcome)
         {
             string brick = outcome?["brick"]?.ToString();
             if (brick == null) throw new Refusal("no brick");
+            outcome.Remove("brick");
+            Spend(outcome);
             AddMaterial(brick, 1);
             return new JsonObject { ["reward"] = new JsonObject { ["materials"] = new JsonArray(MaterialEntry(brick)) } };
         }
 
         /// <summary>
-        /// What a request costs where the request does not say: read from the game's data tables (DataRoot).
-        /// Null where nothing is known: the request is then free.
+        /// What a request costs where the request does not say: read from the game's data tables (DataRoot), as the client
+        /// reads them before it sends the request. Null where nothing is known: the request is then free.
         /// </summary>
         JsonObject Cost(string protocol, JsonObject request, JsonObject hero)
         {
+            if (DataRoot == null) return null;
+            var cost = new JsonObject();
+            switch (protocol)
+            {
+                case "summon_hero":
+                {
+                    // HeroManager: a hero is summoned with the soul stones of its first evolution step (its InitGrade).
+                    var step = Row("CharacterEvolutionInfo", null, request["cbase"].ToString())?[InitGrade(Int(request["cbase"])).ToString()];
+                    AddStones(cost, step);
+                    return cost;
+                }
+                case "evolution_hero":
+                {
+                    // DetailHeroInfo / MaterialManager: the next step (grade + 1) takes its soul stones and gold.
+                    var step = Row("CharacterEvolutionInfo", null, hero["base"].ToString())?[(Int(hero["grade"]) + 1).ToString()];
+                    if (step == null) throw new Refusal("evolution max");
+                    AddStones(cost, step);
+                    cost["gold"] = Int(step["RequiredEvolutionGoldCost"]);
+                    return cost;
+                }
+                case "promote_hero":
+                {
+                    // HeroPromoteTab: below CharacterPromoteMax, with every slot worn, for the gold of the current promote.
+                    if (Int(hero["promote"]) >= Int(Table("GeneralInfo")?["CharacterPromoteMax"])) throw new Refusal("promote max");
+                    if (hero["equipments"].AsArray().Any(e => !(bool)e)) throw new Refusal("need equipment");
+                    cost["gold"] = Int(Row("CharacterPromoteInfo", null, hero["promote"].ToString())?["RequiredPromoteGoldCost"]);
+                    return cost;
+                }
+                case "skill_levelup":
+                {
+                    // HeroSkillTab: SkillLevelGoldInfo row of the skill slot, entry (current level - 1).
+                    string[] slots = { "ActiveSkill01", "PassiveSkill01", "PassiveSkill02", "PassiveSkill03" };
+                    int index = Int(request["skill_index"]), level = Int(hero["skills"][index]);
+                    var golds = Table("SkillLevelGoldInfo")?[slots[index]] as JsonArray;
+                    if (level > 0 && golds != null) cost["gold"] = level <= golds.Count ? Int(golds[level - 1]) : 999999999;
+                    return cost;
+                }
+                case "craft_equipment":
+                {
+                    // MaterialManager.CraftEquip: the NeedItem of EquipmentCraftInfo and its Gold.
+                    var row = Row("EquipmentCraftInfo", null, request["mbase"].ToString());
+                    if (row == null) throw new Refusal("not craftable");
+                    var materials = new JsonObject();
+                    foreach (var need in row["NeedItem"].AsArray())
+                        materials[need[0].ToString()] = Int(materials[need[0].ToString()]) + Int(need[1]);
+                    cost["gold"] = Int(row["Gold"]);
+                    cost["materials"] = materials;
+                    return cost;
+                }
+                case "train_hero":
+                {
+                    // TrainingInfo: the exp one ticket gives, at the ticket's place in Ticket[].
+                    var info = Table("TrainingInfo");
+                    var tickets = info?["Ticket"] as JsonArray;
+                    for (int i = 0; tickets != null && i < tickets.Count; i++)
+                        if (Int(tickets[i]) == Int(request["mbase"])) return new JsonObject { ["exp"] = Int(info["Exp"][i]) };
+                    throw new Refusal("not a ticket");
+                }
+                case "start_battle":
+                    // StageInfoUI: StaminaCount of the stage.
+                    cost["stamina"] = Int(Row("StageBaseInfo", null, request["stage"].ToString())?["StaminaCount"]);
+                    return cost;
+                case "highpass":
+                {
+                    // StageInfoUI.QuickSearch: stamina for each run and one ancient slate (GeneralInfo.GetHighpassMaterialId)
+                    // each; with use_carat the missing slates are paid at RequiredHighPassCost carats.
+                    const string slate = "10104001";
+                    int count = Int(request["count"]), owned = Int(Materials[slate]);
+                    cost["stamina"] = Int(Row("StageBaseInfo", null, request["stage"].ToString())?["StaminaCount"]) * count;
+                    int used = Int(request["use_carat"]) == 1 ? Math.Min(owned, count) : count;
+                    cost["materials"] = new JsonObject { [slate] = used };
+                    if (count > used) cost["carat"] = (count - used) * Int(Table("GeneralInfo")?["RequiredHighPassCost"]);
+                    return cost;
+                }
+                case "reset_skill_point":
+                case "reset_hero_stage":
+                case "reset_purchase":
+                {
+                    // HeroSkillTab / StageInfoUI / ArenaMarketItemBox: row (resets so far + 1) of the VIP table; the arena
+                    // market reset (read through VIPArenaOverEntranceInfo, which loads VIPArenaMarketResetInfo) is paid in medals.
+                    string table = protocol == "reset_skill_point" ? "VIPSkillPointResetInfo" : protocol == "reset_hero_stage" ? "VIPHeroStageResetInfo" : "VIPArenaMarketResetInfo";
+                    var row = Row(table, null, (Int(request["reset_count"]) + 1).ToString());
+                    if (row == null) throw new Refusal("reset limit");
+                    if (Int(row["VIPLevel"]) > Balance("vip_level")) throw new Refusal("vip level");
+                    cost[protocol == "reset_purchase" ? "medal" : "carat"] = Int(row["Price"]);
+                    return cost;
+                }
+                case "reset_invasion":
+                {
+                    // InvasionUI: VIPInvasionResetInfo has only the VIP level of each reset.
+                    var row = Row("VIPInvasionResetInfo", null, (Int(request["reset_count"]) + 1).ToString());
+                    if (row == null) throw new Refusal("reset limit");
+                    if (Int(row["VIPLevel"]) > Balance("vip_level")) throw new Refusal("vip level");
+                    return cost;
+                }
+                case "start_battle_arena":
+                {
+                    // ArenaUI: past the EntranceLimit of the arena's StageTimeInfo, entry n over the limit costs row n of
+                    // VIPArenaMarketResetInfo in carats; skipping the wait costs ArenaBaseInfo.EntranceStandbyTimeReset.
+                    if (Int(request["over_entrance_limit"]) == 1)
+                    {
+                        string time = Row("StageBaseInfo", null, "50101")?["StageTimeConditionId"]?.ToString();
+                        int limit = Int(Row("StageTimeInfo", null, time)?["EntranceLimit"]);
+                        var row = Row("VIPArenaMarketResetInfo", null, (Int(State["arena"]["entrance_count"]) - limit + 1).ToString());
+                        if (row == null) throw new Refusal("entrance limit");
+                        cost["carat"] = Int(row["Price"]);
+                    }
+                    else if (Int(request["reset_standby_time"]) == 1)
+                        cost["carat"] = Int(Table("ArenaBaseInfo")?["EntranceStandbyTimeReset"]);
+                    return cost;
+                }
+                case "search_invasion_slot":
+                    // WantedPlayer shows StageInvasionInfo.BattleEnterGold on the search button.
+                    cost["gold"] = Int(Table("StageInvasionInfo")?["BattleEnterGold"]);
+                    return cost;
+                case "purchase_direct":
+                {
+                    // PurchaseDirect: row (buys today + 1) of VIPPurchaseGoldInfo / VIPPurchaseStaminaInfo, in carats.
+                    string product = (string)request["product_id"];
+                    var row = Row(product == "PurchaseGold" ? "VIPPurchaseGoldInfo" : "VIPPurchaseStaminaInfo", null, (Int(State["purchase_direct"][product]) + 1).ToString());
+                    cost["carat"] = Int(row?["Price"]);
+                    return cost;
+                }
+                case "promote_lego":
+                {
+                    // LegoEnhance: the next promote digit (place 6) of the brick, for LegoPromoteGold[tier - 1][promote].
+                    string id = request["lego_id"].ToString();
+                    int tier = int.Parse(id.Substring(1, 2)), promote = int.Parse(id.Substring(6, 1));
+                    if (promote >= 3) throw new Refusal("full promote");
+                    cost["gold"] = Int(Table("LegoSystemInfo")?["LegoPromoteGold"]?[tier - 1]?[promote]);
+                    cost["brick"] = id.Substring(0, 6) + (promote + 1) + id.Substring(7);
+                    return Brick(cost);
+                }
+                case "fusion_lego":
+                {
+                    // LegoFusion: the tier digit (place 2) goes up by one, the promote and variant become "01"; of the
+                    // results it shows, the likeliest is taken: the shared stat of the two bricks (EvolutionProbability),
+                    // else the first one it lists (stat 1).
+                    var list = request["lego_list"].AsArray();
+                    string first = list[0].ToString(), second = list.Count > 1 ? list[1].ToString() : first;
+                    string grade = first.Substring(2, 1);
+                    string stat = first.Substring(5, 1) == second.Substring(5, 1) && "123".Contains(first.Substring(5, 1)) ? first.Substring(5, 1) : "1";
+                    cost["gold"] = Int(Row("LegoFusionInfo", null, grade)?["FusionGold"]);
+                    cost["brick"] = first.Substring(0, 2) + (int.Parse(grade) + 1) + first.Substring(3, 2) + stat + "01";
+                    return Brick(cost);
+                }
+                case "change_lego":
+                {
+                    // LegoPopup: LegoChangeGold[tier - 1]; the brick becomes the one of the next stat (1, 2, 3) of the same
+                    // tier and promote.
+                    string id = request["lego_id"].ToString();
+                    int tier = int.Parse(id.Substring(1, 2)), stat = int.Parse(id.Substring(5, 1));
+                    if (tier >= 5) throw new Refusal("full evolution");
+                    cost["gold"] = Int(Table("LegoSystemInfo")?["LegoChangeGold"]?[tier - 1]);
+                    cost["brick"] = id.Substring(0, 5) + (stat % 3 + 1) + id.Substring(6);
+                    return Brick(cost);
+                }
+            }
             return null;
+        }
+
+        /// <summary>The soul stones of one CharacterEvolutionInfo step, added to a cost.</summary>
+        static void AddStones(JsonObject cost, JsonNode step)
+        {
+            if (step == null || step["RequiredEvolutionMaterialId"] == null) return;
+            cost["materials"] = new JsonObject { [step["RequiredEvolutionMaterialId"].ToString()] = Int(step["RequiredEvolutionMaterialCount"]) };
+        }
+
+        /// <summary>A lego outcome is only given when its brick is one of LegoBaseInfo.</summary>
+        JsonObject Brick(JsonObject cost)
+        {
+            if (Row("LegoBaseInfo", null, cost["brick"].ToString()) == null) throw new Refusal("no brick");
+            return cost;
         }
     }
 }

@@ -7,10 +7,12 @@ using System.Reflection;
 using System.Runtime.ExceptionServices;
 using UnityEngine;
 
+[Serializable]
 public class EventDelegate
 {
     public delegate void Callback();
 
+    [Serializable]
     public class Parameter
     {
         public UnityEngine.Object obj;

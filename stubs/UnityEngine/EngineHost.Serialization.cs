@@ -103,11 +103,12 @@ namespace UnityEngine
                 foreach (var e in (IList)v) nl.Add(CopyValue(e, map, depth + 1));
                 return nl;
             }
-            if (depth < 7 && t.Assembly != s_stubs && t.IsDefined(typeof(SerializableAttribute), false) && t.Assembly != typeof(object).Assembly)
+            // [Serializable] classes are copied, the stand-ins' own too (NGUI's EventDelegate: its target is remapped)
+            if (depth < 7 && t.IsDefined(typeof(SerializableAttribute), false) && t.Assembly != typeof(object).Assembly)
             {
                 var n = NewSerializable(t);
                 if (n == null) return v;
-                foreach (var f in SerializedFields(t)) f.SetValue(n, CopyValue(f.GetValue(v), map, depth + 1));
+                foreach (var f in t.Assembly == s_stubs ? CopyFields(t) : SerializedFields(t)) f.SetValue(n, CopyValue(f.GetValue(v), map, depth + 1));
                 return n;
             }
             return v;

@@ -1,0 +1,123 @@
+// The prefabs the scripts load from asset bundles by name (the shipped bundle files under src/AssetBundles list
+// them), as the engine stand-in is told them: each is its root component and the few children the scripts find by
+// path; art stays out, and a prefab not registered here loads as a blank placeholder.
+using System;
+using UnityEngine;
+
+namespace Host
+{
+    public static class Prefabs
+    {
+        public static void Register()
+        {
+            Prefab("simplespinner", () => new GameObject("simplespinner"));
+            Prefab("quest_complete", () => new GameObject("quest_complete").AddComponent<CompletedQuestUI>().gameObject);
+            Prefab("LevelUp", () => new GameObject("LevelUp"));
+            Prefab("popup_emergency", () => new GameObject("popup_emergency").AddComponent<PopupEmergency>().gameObject);
+            Prefab("battle_root", () => new GameObject("battle_root"));
+            Prefab("topUI", TopUI);
+            Prefab("homeUI", HomeUI);
+            Prefab("world", World);
+            Prefab("nickname", Nickname);
+            Prefab("check_attend", () => View<AttendanceUI>("check_attend", UIView.OverlayViewName.check_attend));
+            Prefab("popup_ui", () => View<PopupUI>("popup_ui", UIView.OverlayViewName.popup_ui));
+            Prefab("simple_popup", () => View<SimplePopupUI>("simple_popup", UIView.OverlayViewName.simple_popup));
+            Prefab("chatting", () =>
+            {
+                var go = new GameObject("chatting");
+                View(go, UIView.ViewType.TopView).topViewName = UIView.TopViewName.chatting;
+                go.AddComponent<ChattingManager>();
+                return go;
+            });
+        }
+
+        static void Prefab(string name, Func<GameObject> make) { EngineHost.RegisterPrefab(name, make); }
+
+        static GameObject View<T>(string name, UIView.OverlayViewName overlay) where T : Component
+        {
+            var go = new GameObject(name);
+            View(go, UIView.ViewType.OverlayView).overlayViewName = overlay;
+            go.AddComponent<T>();
+            return go;
+        }
+
+        // a view and its one panel (the view flow gives each panel of a view its depth)
+        static UIView View(GameObject go, UIView.ViewType type)
+        {
+            var view = go.AddComponent<UIView>();
+            view.viewType = type;
+            var panel = go.GetComponent<NewUIPanel>();
+            panel.pivotView = view;
+            view.childPanels.Add(panel);
+            return view;
+        }
+
+        // the header: saved inactive, as its Awake finds its own path once it sits under the UI root
+        static GameObject TopUI()
+        {
+            var go = new GameObject("topUI");
+            go.SetActive(false);
+            var top = go.AddComponent<HomeTopUI>();
+            var resources = Tree.Make(go, "default/resources");
+            foreach (var name in new[] { "stamina", "gold", "carat", "arenaMedal" }) Tree.Make(resources, name);
+            Tree.Set(top, "resources", resources);
+            Tree.Make(go, "default/LeftMenu/eventquest");
+            return go;
+        }
+
+        // the stage screen: saved inactive too, as its Awake finds the view flow, which home activates last
+        static GameObject HomeUI()
+        {
+            var go = new GameObject("homeUI");
+            go.SetActive(false);
+            Tree.Make(go, "interruptTouch");
+            go.AddComponent<StageTileController>();
+            return go;
+        }
+
+        // the world map: a ground marking and a stage node per main area of the stage list, and the dungeon objects
+        static GameObject World()
+        {
+            var go = new GameObject("World");
+            var map = go.AddComponent<WorldMapCameraController>();
+            var world = Tree.Make(go, "world_object");
+            map.worldObject = world;
+            map.worldmap = Tree.Make(world, "map");
+            map.worldmapCollider = Tree.Add<BoxCollider>(map.worldmap);
+            Tree.None(map, "hitedCollider");
+            var ground = Tree.Make(world, "ground").AddComponent<WorldMapGround>();
+            var stages = Tree.Make(world, "dungeons/stages").AddComponent<WorldmapStage>();
+            map.worldmapGround = ground;
+            map.worldMapStage = stages;
+            stages.naviPos = Tree.Make(world, "dungeons/naviPos").transform;
+            var areas = new System.Collections.Generic.List<WorldMapAreaObject>();
+            foreach (string area in TELRIVIO.StageListInfo.GetInstance.GetMainStageAreaList())
+            {
+                var marking = Tree.Make(ground.gameObject, area).AddComponent<WorldMapAreaObject>();
+                marking.PrevAreaObject = areas.Count > 0 ? areas[areas.Count - 1].gameObject : null;
+                if (marking.PrevAreaObject == null) Tree.None(marking, "PrevAreaObject");
+                marking.ObjTexture = Tree.Add<UISprite>(Tree.Make(marking.gameObject, "marker"));
+                areas.Add(marking);
+                Tree.Make(stages.gameObject, area).AddComponent<WorldStage>();
+            }
+            ground.AreaMarking = areas.ToArray();
+            foreach (var name in new[] { "generalObject/CashMarket", "generalObject/Treasurebox", "generalObject/TrannigRoom",
+                                         "special/Arena", "special/Treasure", "special/Scholar", "special/Monster" })
+                Tree.Make(world, "dungeons/" + name);
+            return go;
+        }
+
+        static GameObject Nickname()
+        {
+            var go = new GameObject("nickname");
+            var manager = go.AddComponent<NicknameManager>();
+            var label = Tree.Make(go, "Label");
+            Tree.Add<UILabel>(label);
+            var input = Tree.Add<UIInput>(label);
+            var submit = new EventDelegate(manager, "SubmitNickName");
+            submit.parameters[0] = new EventDelegate.Parameter(input, "value");
+            input.onSubmit.Add(submit);
+            return go;
+        }
+    }
+}

@@ -127,6 +127,7 @@ public class BattleCharacterStatValue
             {
                 // A modifier with a count query has its value scaled by the count the query
                 // returns.
+                mulRate = 1f;
                 if (!string.IsNullOrEmpty(Modifiers[i].CountQuery))
                 {
                     mulRate = MonoSingletonBreakable<BattleTargetQueryDB>.GetInstance.Count(Master, Modifiers[i].CountQuery, Modifiers[i].CountQueryParam);

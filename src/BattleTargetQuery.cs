@@ -363,9 +363,8 @@ public class BattleTargetQueryCharacter
 
 
 				// Only characters that passed the filters are counted, so Max is the number of
-				// targets kept. When Max is zero or below, Count never equals it and every match
-				// is kept.
-				if (result.Count == Max)
+				// targets kept. When Max is zero or below, every match is kept.
+				if (Max > 0 && result.Count == Max)
 				{
 					break;
 				}

@@ -77,7 +77,7 @@ public class BattleQueryTests : BattleTest
 
     // BattleTargetQuery.cs Filter: the "result.Count == Max" check runs after the filter, so with Max 0
     // (no limit) a first candidate that fails the filter ends the query with nothing found.
-    [Fact(Skip = "fault in BattleTargetQuery.Filter (first commit): Max 0 with a filter stops at the first miss")]
+    [Fact]
     public void Unlimited_query_keeps_every_match_of_its_filter()
     {
         Assert.Equal("near", Run("{'Character':{'Team':'Enemy','Alive':true,'Max':0,'Property':'Element'}}", "{'Element':'Fire'}"));
@@ -88,7 +88,7 @@ public class BattleQueryTests : BattleTest
         var go = new GameObject("db");
         go.SetActive(false);
         var db = go.AddComponent<BattleTargetQueryDB>();
-        db.DBScript = new TextAsset(("{'nearest_enemy':{'Character':{'Team':'Enemy','Alive':true,'Max':1,'Property':'Distance','Sort':'Decending'}}," +
+        db.DBScript = new TextAsset(("{'nearest_enemy':{'Character':{'Team':'Enemy','Alive':true,'Max':2,'Property':'Distance','Sort':'Decending'}}," +
             "'dead_enemy':{'Character':{'Team':'Enemy','Alive':false}}," +
             "'nearest_spot':{'Character':{'Team':'Enemy','Alive':true,'Max':1,'Property':'Distance','Sort':'Decending'},'ConvertCharacterToPosition':true,'TargetTeam':'Enemy'}," +
             "'enemy_middle':{'PredefinedPosition':['middle_of_enemy_side'],'TargetTeam':'Enemy'}}").Replace('\'', '"'));
@@ -108,9 +108,10 @@ public class BattleQueryTests : BattleTest
         Assert.Null(none.Get(0));
         var found = db.Query(me, "dead_enemy", Def<QueryParamData>("{'Next':{'Query':'unknown','QueryParam':{'Next':{'Query':'nearest_enemy'}}}}"));
         Assert.Same(near, found.First.Character);
-        Assert.Same(near, found.Get(3).Character);
+        Assert.Same(mid, found.Get(1).Character);
+        Assert.Same(near, found.Get(2).Character);
         Assert.Equal(0, db.Count(me, "unknown", null));
-        Assert.Equal(1, db.Count(me, "nearest_enemy", null));
+        Assert.Equal(2, db.Count(me, "nearest_enemy", null));
     }
 
     [Fact]
@@ -131,11 +132,11 @@ public class BattleQueryTests : BattleTest
 
     // BattleCharacterStat.cs BattleCharacterStatValue.Value: mulRate is set by a modifier with a count
     // query and never reset, so every later modifier is scaled by that count too.
-    [Fact(Skip = "fault in BattleCharacterStatValue.Value (first commit): a count-query rate carries over to later modifiers")]
+    [Fact]
     public void Count_query_scales_only_its_own_modifier()
     {
         Db();
-        me.Stat.AddModifier(new BattleCharacterStatModifier { StatName = "Defence", OpType = BattleCharacterStatModifierDef.OperatorType.Add, Value = 10, CountQuery = "nearest_enemy" });
+        me.Stat.AddModifier(new BattleCharacterStatModifier { StatName = "Defence", OpType = BattleCharacterStatModifierDef.OperatorType.Add, Value = 10, CountQuery = "nearest_spot" });
         me.Stat.AddModifier(new BattleCharacterStatModifier { StatName = "Defence", OpType = BattleCharacterStatModifierDef.OperatorType.Add, Value = 5 });
         Assert.Equal(15f, me.Stat.GetStatByName("Defence"));
         Enemies.Members.Clear();

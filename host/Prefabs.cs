@@ -14,7 +14,7 @@ namespace Host
             Prefab("quest_complete", () => new GameObject("quest_complete").AddComponent<CompletedQuestUI>().gameObject);
             Prefab("LevelUp", () => new GameObject("LevelUp"));
             Prefab("popup_emergency", () => new GameObject("popup_emergency").AddComponent<PopupEmergency>().gameObject);
-            Prefab("battle_root", () => new GameObject("battle_root"));
+            BattlePrefabs.Register();
             Prefab("topUI", TopUI);
             Prefab("homeUI", HomeUI);
             Prefab("world", World);
@@ -33,7 +33,7 @@ namespace Host
 
         static void Prefab(string name, Func<GameObject> make) { EngineHost.RegisterPrefab(name, make); }
 
-        static GameObject View<T>(string name, UIView.OverlayViewName overlay) where T : Component
+        public static GameObject View<T>(string name, UIView.OverlayViewName overlay) where T : Component
         {
             var go = new GameObject(name);
             View(go, UIView.ViewType.OverlayView).overlayViewName = overlay;
@@ -42,7 +42,7 @@ namespace Host
         }
 
         // a view and its one panel (the view flow gives each panel of a view its depth)
-        static UIView View(GameObject go, UIView.ViewType type)
+        public static UIView View(GameObject go, UIView.ViewType type)
         {
             var view = go.AddComponent<UIView>();
             view.viewType = type;

@@ -45,7 +45,7 @@ namespace Host
             generator._anchorCenter = Tree.Add<UIAnchor>(Tree.Make(camera, "Center"));
 
             new GameObject("IABManager").AddComponent<IABManager>();
-            new GameObject("BattlePool").AddComponent<BattlePool>();
+            new GameObject("BattlePool").AddComponent<BattlePool>().BulletPrefab = EngineHost.FindPrefab("BattleBullet").GetComponent<BattleBullet>();
             new GameObject("OperatingNotice").AddComponent<OperatingNotice>();
             new GameObject("OptionController").AddComponent<OptionController>();
             new GameObject("BGMLoader").AddComponent<BGMLoader>();
@@ -107,7 +107,9 @@ namespace Host
             var ui = Tree.Make(camera, "UI");
             var world = Tree.Make(uiRoot, "World Root");
 
-            var flow = new GameObject("NewUIFlow");
+            // the view flow sits under the NGUI root (the brick list reads the UIRoot above it)
+            Tree.Add<UIRoot>(ngui);
+            var flow = Tree.Make(ngui, "NewUIFlow");
             flow.tag = "UIFlow";
             flow.SetActive(false);
             Tree.None(flow.AddComponent<UIFlow>(), "topUI");

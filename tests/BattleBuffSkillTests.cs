@@ -82,8 +82,7 @@ public class BattleBuffSkillTests : BattleTest
         var bc = Fighter(Enemies, 100);
         var buff = Buff("{'Name':'shield','MaxStack':1,'Chance':" + F("1") + ",'Life':{'TimeBased':{'Infinite':true}},'Absorb':{'Type':'" + type + "','Kind':'Any','Op':'Assign','Factor2':" + F(amount.ToString(System.Globalization.CultureInfo.InvariantCulture)) + "}}");
         bc.Buffs.AddBuff(bc, buff, Hit(bc));
-        var data = new BattleBulletHitDamageData { DamageKind = BattleBulletHitDamageDataDef.DamageType.Number, DamageFactor = hit };
-        bc.Damage(attacker, data, false, false, UnityEngine.Vector3.zero, null, true, false);
+        Strike(attacker, bc, Flat(hit));
         Assert.Equal(hpLeft, bc.Stat.Hp.Value());
         bc.Buffs.Update(0.1f);
         Assert.Equal(used, bc.Buffs.Buffs.Count == 0);
@@ -203,9 +202,8 @@ public class BattleBuffSkillTests : BattleTest
         var ally = Fighter(Players, 10);
         var enemy = Fighter(Enemies, 100);
         var actor = who == "owner" ? bc : ally;
-        var data = new BattleBulletHitDamageData { DamageKind = BattleBulletHitDamageDataDef.DamageType.Number, DamageFactor = 1 };
-        if (evt == "onAttack") enemy.Damage(actor, data, false, false, UnityEngine.Vector3.zero, null, true, false);
-        else actor.Damage(enemy, data, false, false, UnityEngine.Vector3.zero, null, true, false);
+        if (evt == "onAttack") Strike(actor, enemy, Flat(1));
+        else Strike(enemy, actor, Flat(1));
         Assert.Equal(fires, bc.sm.IsStateOf(BattleCharacterSM.State.AutoSkill1));
     }
 
@@ -217,9 +215,8 @@ public class BattleBuffSkillTests : BattleTest
         bc.Skills.Update(5f);
         Assert.Equal(0f, skill.TimerTick);
         var enemy = Fighter(Enemies, 100);
-        var data = new BattleBulletHitDamageData { DamageKind = BattleBulletHitDamageDataDef.DamageType.Number, DamageFactor = 1, GenMana = true };
-        enemy.Damage(bc, data, false, false, UnityEngine.Vector3.zero, null, true, false);
-        enemy.Damage(bc, data, false, false, UnityEngine.Vector3.zero, null, true, false);
+        Strike(bc, enemy, Flat(1, true));
+        Strike(bc, enemy, Flat(1, true));
         Assert.Equal(2f, skill.TimerTick);
         bc.Skills.Update(0.1f);
         Assert.True(bc.sm.IsStateOf(BattleCharacterSM.State.AutoSkill1));

@@ -88,7 +88,7 @@ public class BattleStatTests : BattleTest
     {
         var attacker = Fighter(Players, 0, ",'Attack':200" + attackerStats);
         var defender = Fighter(Enemies, 100, defenderStats);
-        var data = new BattleBulletHitDamageData { DamageKind = BattleBulletHitDamageDataDef.DamageType.Number, DamageFactor = 10, GenMana = true };
+        var data = Flat(10, true);
         var result = defender.Stat.CreateDamageResult(attacker.Stat, data, true, true, null);
         Assert.Equal(evaded, result.IsEvaded);
         Assert.Equal(missed, result.IsMissed);
@@ -104,13 +104,11 @@ public class BattleStatTests : BattleTest
         // ApplyDamage reads AttackStiff from the defender's own stats; both carry it here.
         var attacker = Fighter(Players, 0, ",'AttackStiff':30");
         var defender = Fighter(Enemies, 100, ",'AttackStiff':30");
-        var data = new BattleBulletHitDamageData { DamageKind = BattleBulletHitDamageDataDef.DamageType.Number, DamageFactor = 400 };
-        defender.Damage(attacker, data, false, false, UnityEngine.Vector3.zero, null, true, false);
+        Strike(attacker, defender, Flat(400));
         Assert.Equal(600f, defender.Stat.Hp.Value());
         Assert.Equal(70f, defender.Stat.Stiff.Value());
         Assert.True(defender.sm.IsStateOf(BattleCharacterSM.State.Hit));
-        data.DamageFactor = 5000;
-        defender.Damage(attacker, data, false, false, UnityEngine.Vector3.zero, null, true, false);
+        Strike(attacker, defender, Flat(5000));
         Assert.Equal(0f, defender.Stat.Hp.Value());
         Assert.True(defender.sm.IsStateOf(BattleCharacterSM.State.Dead));
     }

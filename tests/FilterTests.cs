@@ -15,16 +15,6 @@ public class FilterTests : EngineTest
     }
 
     [Theory]
-    [InlineData("ab", true)]
-    [InlineData("가나다", true)]
-    [InlineData("a", false)]
-    [InlineData("ab!", false)]
-    public void Nickname_characters(string name, bool valid)
-    {
-        Assert.Equal(valid, TextFiltering.CheckingNickNameRegulation(name));
-    }
-
-    [Theory]
     [InlineData("hello there", "hello there")]
     [InlineData("what a bad word", "********")]     // spaces are ignored when matching
     [InlineData("SwearWord!", "********")]

@@ -35,9 +35,7 @@ public class HomeRulesTests : EngineTest
         EngineHost.RegisterPrefab("rules popup", () => { var p = new GameObject("popup_ui"); p.AddComponent<UIView>(); p.AddComponent<PopupUI>(); return p; });
         var popup = (GameObject)Object.Instantiate(EngineHost.FindPrefab("rules popup"));
         popup.SetActive(false);
-        var dict = (System.Collections.Generic.Dictionary<UIView.OverlayViewName, GameObject>)
-            typeof(PopupContainer).GetField("popupUIs", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(container);
-        dict[UIView.OverlayViewName.popup_ui] = popup;
+        ((System.Collections.Generic.Dictionary<UIView.OverlayViewName, GameObject>)Get(container, "popupUIs"))[UIView.OverlayViewName.popup_ui] = popup;
         return popup.GetComponent<PopupUI>();
     }
 
@@ -61,7 +59,7 @@ public class HomeRulesTests : EngineTest
         SJTimer.GetInstance.Init("2024-01-10T11:00:00Z", 0);
         var popup = Popup();
         Assert.Equal(enterable, PlayRecords.GetInstance.CheckEnterableStage(stage));
-        var label = (SJLabel)typeof(PopupUI).GetField("popupText", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(popup);
+        var label = (SJLabel)Get(popup, "popupText");
         // the popup's locale key, or "text" for a message given as text
         Assert.Equal(message, label.KEY ?? (string.IsNullOrEmpty(label.text) ? "" : "text"));
     }

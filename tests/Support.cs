@@ -52,6 +52,11 @@ public abstract class EngineTest : IDisposable
         catch (TargetInvocationException e) { throw e.InnerException; }
     }
 
+    protected static object Get(object target, string field)
+    {
+        return target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
+    }
+
     protected static void Set(object target, string field, object value)
     {
         var f = target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
@@ -169,6 +174,17 @@ public abstract class BattleTest : EngineTest
         sm.Set(BattleCharacterSM.State.Idle);
         team.Members.Add(bc);
         return bc;
+    }
+
+    protected static BattleBulletHitDamageData Flat(float amount, bool mana = false)
+    {
+        return new BattleBulletHitDamageData { DamageKind = BattleBulletHitDamageDataDef.DamageType.Number, DamageFactor = amount, GenMana = mana };
+    }
+
+    // a hit as bullets land it: crit and miss off, the buff and team hooks on
+    protected static void Strike(BattleCharacter attacker, BattleCharacter target, BattleBulletHitDamageData data)
+    {
+        target.Damage(attacker, data, false, false, Vector3.zero, null, true, false);
     }
 
     protected static T Def<T>(string json) { return JsonMapper.ToObject<T>(json.Replace('\'', '"')); }

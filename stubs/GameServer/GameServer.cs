@@ -333,10 +333,18 @@ namespace GameServerStandIn
             return hero;
         }
 
-        /// <summary>Adds a reward object to the state: {heroes, materials[{base|mbase, amount|count}], gold, ...}.</summary>
-        JsonObject Grant(JsonObject reward)
+        /// <summary>
+        /// Adds a reward object {heroes, materials[{base|mbase, amount|count}], gold, ...} to the state and returns it with both of its lists, which the client reads
+        /// even when empty (a `{type: amount}` prize keeps its one key: listsToo false).
+        /// </summary>
+        JsonObject Grant(JsonObject reward, bool listsToo = true)
         {
             if (reward == null) return null;
+            if (listsToo)
+            {
+                if (reward["heroes"] == null) reward["heroes"] = new JsonArray();
+                if (reward["materials"] == null) reward["materials"] = new JsonArray();
+            }
             foreach (var pair in reward)
             {
                 switch (pair.Key)

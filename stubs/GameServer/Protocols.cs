@@ -525,7 +525,7 @@ namespace GameServerStandIn
                     if (prize != null)
                     {
                         reply["reward"] = new JsonObject { [(string)prize["type"]] = Int(prize["amount"]) };
-                        Grant(reply["reward"].AsObject());
+                        Grant(reply["reward"].AsObject(), false);
                     }
                 }
             }

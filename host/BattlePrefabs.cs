@@ -1,0 +1,278 @@
+// The battle's prefabs, as the engine stand-in is told them: battle_root (the battle's managers, the normal battle's
+// state machine and screen, built into home by RootContainer), the fighter and bullet prefabs, one BattleData prefab
+// a fighter (its four scripts from Data/Battle/<id>/, as the editor packs them into bundle Battle/<id>) and one model
+// an animation bundle (the key bone animation and the Root/Center/Top bones). Art stays out.
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+namespace Host
+{
+    public static class BattlePrefabs
+    {
+        public static void Register()
+        {
+            Prefab("battle_root", BattleRoot);
+            Prefab("deck_setting", DeckSetting);
+            Prefab("BattleCharacter", Character);
+            Prefab("BattleBullet", Bullet);
+            foreach (string dir in Directory.GetDirectories(Path.GetDirectoryName(AssetBundleManager.GetDataLoadPath("Battle/BattleParams"))))
+            {
+                string id = Path.GetFileName(dir);
+                Prefab(id, () => Data(id));
+            }
+            foreach (string file in Directory.GetFiles(Path.GetDirectoryName(AssetBundleManager.GetAssetBundleLoadPath("Characters/Animation/x")), "*.telrivio"))
+            {
+                string name = Path.GetFileNameWithoutExtension(file);
+                Prefab(name, () => Model(name));
+            }
+            string fx = Path.GetDirectoryName(AssetBundleManager.GetAssetBundleLoadPath("Characters/x"));
+            foreach (string file in Directory.GetFiles(Path.Combine(fx, "MeshEffect"), "*.telrivio").Concat(Directory.GetFiles(Path.Combine(fx, "Fx"), "*.telrivio", SearchOption.AllDirectories)))
+            {
+                string name = Path.GetFileNameWithoutExtension(file);
+                Prefab(name, () => Effect(name));
+            }
+        }
+
+        static void Prefab(string name, Func<GameObject> make) { EngineHost.RegisterPrefab(name, make); }
+
+        static TextAsset Text(string name)
+        {
+            var text = new TextAsset(File.ReadAllText(AssetBundleManager.GetDataLoadPath(name)));
+            text.name = Path.GetFileName(name);
+            return text;
+        }
+
+        static GameObject Data(string id)
+        {
+            var go = new GameObject(id);
+            var data = go.AddComponent<BattleData>();
+            data.InfoScript = Text("Battle/" + id + "/Info");
+            data.SkillScript = Text("Battle/" + id + "/Skill");
+            data.ArtScript = Text("Battle/" + id + "/Art");
+            data.DesignScript = Text("Battle/" + id + "/Design");
+            return go;
+        }
+
+        // a fighter's model: the bone animation on "key" (clips come by name), the bones the battle finds
+        static GameObject Model(string name)
+        {
+            var go = new GameObject(name);
+            var key = Tree.Make(go, "key");
+            key.AddComponent<SmoothMoves.BoneAnimation>();
+            key.AddComponent<SkinnedMeshRenderer>();
+            var root = Tree.Make(key, "Root");
+            Tree.Make(root, "Center").transform.localPosition = new Vector3(0f, 100f, 0f);
+            Tree.Make(root, "Top").transform.localPosition = new Vector3(0f, 200f, 0f);
+            return go;
+        }
+
+        // an effect: no animation and no particles, so it ends (back to its pool) a frame after it plays
+        static GameObject Effect(string name)
+        {
+            var go = new GameObject(name);
+            Tree.None(go.AddComponent<CharacterFxInst>(), "Ani");
+            return go;
+        }
+
+        // a fighter: the state machine and visual on one object, whose rigidbody owns the model's hit box
+        static GameObject Character()
+        {
+            var go = new GameObject("BattleCharacter");
+            var body = go.AddComponent<Rigidbody>();
+            body.isKinematic = true;
+            body.useGravity = false;
+            var bc = go.AddComponent<BattleCharacter>();
+            var sm = go.AddComponent<BattleCharacterSM>();
+            var cv = go.AddComponent<BattleCharacterVisual>();
+            bc.sm = sm;
+            bc.cv = cv;
+            sm.bc = bc;
+            foreach (string field in new[] { "HitBox", "Top", "Center", "Root" }) Tree.None(bc, field);
+            Tree.None(sm, "Bound");
+            foreach (string field in new[] { "Ani", "Fx", "VisualObj", "SMR" }) Tree.None(cv, field);
+            return go;
+        }
+
+        // a bullet: its parts, and a trigger box that its collider part switches on
+        static GameObject Bullet()
+        {
+            var go = new GameObject("BattleBullet");
+            go.tag = "BattleBullet";
+            var body = go.AddComponent<Rigidbody>();
+            body.isKinematic = true;
+            body.useGravity = false;
+            var box = go.AddComponent<BoxCollider>();
+            box.isTrigger = true;
+            box.enabled = false;
+            go.AddComponent<BattleBulletLife>();
+            go.AddComponent<BattleBulletCreate>();
+            go.AddComponent<BattleBulletCollider>();
+            Tree.None(go.AddComponent<BattleBulletHit>(), "Bullet");
+            go.AddComponent<BattleBulletMove>();
+            go.AddComponent<BattleBullet>();
+            return go;
+        }
+
+        static GameObject BattleRoot()
+        {
+            var go = new GameObject("battle_root");
+            var cameraObject = Tree.Make(go, "BattleCamera");
+            cameraObject.tag = "MainCamera";
+            var camera = cameraObject.AddComponent<Camera>();
+            camera.orthographic = true;
+            camera.orthographicSize = 360f;
+            var character = EngineHost.FindPrefab("BattleCharacter").GetComponent<BattleCharacter>();
+
+            var manager = go.AddComponent<BattleManager>();
+            Tree.Set(manager, "CharacterPrefab", character);
+            Tree.Set(manager, "BattleParamsJson", Text("Battle/BattleParams"));
+            manager.battleCamera = camera;
+            Tree.None(manager, "PlayerTeam");
+            Tree.None(manager, "EnemyTeam");
+
+            go.AddComponent<BattleTimeScaleManager>();
+            var queries = go.AddComponent<BattleTargetQueryDB>();
+            queries.DBScript = Text("Battle/BattleTargetQueryDB");
+            queries.BattleCamera = camera;
+            go.AddComponent<BattleBackground>().bgRoot = Tree.Make(go, "Background").transform;
+            var cameras = go.AddComponent<CameraContainer>();
+            cameras.mainCamera = camera;
+            // the last kill's slow motion: from 0.3 of the game speed back to all of it in a second
+            cameras.dyingTimeCurve = AnimationCurve.Linear(0f, 0.3f, 1f, 1f);
+            go.AddComponent<BlackoutManager>();
+            go.AddComponent<RenderOrderManager>();
+            go.AddComponent<BattleUIManager>();
+            var fonts = go.AddComponent<FontPool>();
+            foreach (string font in new[] { "DamageLabel", "CriticalLabel", "ShieldLabel", "HealLabel", "BuffLabel", "RivalLabel" })
+                Tree.Set(fonts, font, Font(go, font));
+
+            var normal = Tree.Make(go, "NormalBattle").AddComponent<NormalBattleStateMachine>();
+            Tree.Set(normal, "CharacterPrefab", character);
+            var screen = Tree.Make(go, "NormalBattleUI");
+            screen.SetActive(false);
+            var ui = screen.AddComponent<NormalBattleUI>();
+            Tree.Set(ui, "castSkillUIs", Row<Transform>(screen, "SkillCast", 2).Select(t => SkillCast(t.gameObject)).ToArray());
+            var loading = Tree.Make(screen, "Loading");
+            loading.SetActive(false);
+            loading.AddComponent<BattleLoading>().images = new[] { new Texture2D(2, 2) };
+            Tree.Set(ui, "loading", loading.GetComponent<BattleLoading>());
+            Tree.Set(ui, "damageBars", new System.Collections.Generic.List<DamageBarUI> { Tree.Make(screen, "DamageBars/bar").AddComponent<DamageBarUI>() });
+            var phases = Tree.Make(screen, "Phase");
+            var phaseObjects = new GameObject[5];
+            for (int i = 0; i < phaseObjects.Length; i++) phaseObjects[i] = Tree.Make(phases, "phase" + i);
+            Tree.Set(ui, "phaseObjects", phaseObjects);
+            foreach (string box in new[] { "normalBox", "rareBox", "highLightNoramlBox", "highLightRareBox" })
+            {
+                var template = Tree.Make(screen, "Boxes/" + box);
+                template.SetActive(false);
+                template.AddComponent<RewardBox>();
+                Tree.Set(ui, box, template);
+            }
+            var resultWindow = Tree.Make(screen, "Result");
+            resultWindow.SetActive(false);
+            var result = resultWindow.AddComponent<NormalBattleResult>();
+            Tree.Set(result, "rewardStar", Row<Transform>(resultWindow, "star", 3).Select(t => t.gameObject).ToArray());
+            Tree.Set(result, "heroes", Row<Transform>(resultWindow, "hero", 5).Select(t => t.gameObject).ToArray());
+            Tree.Set(result, "heroIconBox", Row<HeroIconBox>(resultWindow, "heroIcon", 5));
+            Tree.Set(result, "heroExpLabels", Row<IncreaseNumber>(resultWindow, "heroExp", 5));
+            Tree.Set(result, "HeroExpProgresses", Row<ExpUpAni>(resultWindow, "heroExpBar", 5));
+            Tree.Set(result, "rewards", Row<Transform>(resultWindow, "reward", 10).Select(t => t.gameObject).ToArray());
+            Tree.Set(result, "rewadsIcon", Row<UITexture>(resultWindow, "rewardIcon", 10));
+            Tree.Set(result, "rewardsLables", Row<UILabel>(resultWindow, "rewardCount", 10));
+            Tree.Set(result, "rewardsAni", Row<ScaleAnimation>(resultWindow, "rewardAni", 10));
+            Tree.Set(result, "targetRewardNoties", Row<Transform>(resultWindow, "rewardTarget", 10).Select(t => t.gameObject).ToArray());
+            Tree.Set(ui, "resultUI", result);
+            manager.NBSM = normal;
+            manager.NBUI = ui;
+
+            // the arena's and the invasion's pairs: their state machine, and their screen with its result window
+            manager.ABSM = Tree.Make(go, "ArenaBattle").AddComponent<ArenaBattleStateMachine>();
+            Tree.Set(manager.ABSM, "CharacterPrefab", character);
+            manager.ABUI = Screen<ArenaBattleUI, ArenaBattleResult>(go, "ArenaBattleUI");
+            manager.IBSM = Tree.Make(go, "InvasionBattle").AddComponent<InvasionBattleStateMachine>();
+            Tree.Set(manager.IBSM, "CharacterPrefab", character);
+            manager.IBUI = Screen<InvasionBattleUI, InvasionBattleResult>(go, "InvasionBattleUI");
+            return go;
+        }
+
+        // the deck screen: a view saved inactive (the view flow shows it), its five slots and the scroll of the
+        // heroes that may join (each a card the scroll makes from the template)
+        public static GameObject DeckSetting()
+        {
+            var go = new GameObject("deck_setting");
+            go.SetActive(false);
+            Prefabs.View(go, UIView.ViewType.BaseView).baseViewName = UIView.BaseViewName.deck_setting;
+            var deck = go.AddComponent<DeckSettingUI>();
+            for (int i = 0; i < deck.members.Length; i++)
+            {
+                deck.membersBG[i] = Tree.Make(go, "Members/bg" + i);
+                deck.members[i] = Tree.Make(go, "Members/member" + i).AddComponent<DeckMember>();
+            }
+            var view = Tree.Make(go, "Scroll");
+            view.AddComponent<UIPanel>();
+            var grid = Tree.Make(view, "Grid").AddComponent<UIGrid>();
+            grid.cellWidth = grid.cellHeight = 100f;
+            var heroes = view.AddComponent<DecksettingHeros>();
+            var scroll = view.AddComponent<CustomScrollView>();
+            scroll.uiScrollView = heroes.scrollview = view.AddComponent<UIScrollView>();
+            scroll.uiGrid = grid;
+            scroll.baseCustomScrollItem = heroes;
+            scroll.fullCashedItem = true;
+            scroll.autoDragArea = false;
+            Tree.None(scroll, "uiScrollBar");
+            heroes.customScrollView = scroll;
+            var card = Tree.Make(go, "HeroCard");
+            card.SetActive(false);
+            card.AddComponent<UIDragScrollView>();
+            card.AddComponent<DecksettingHero>();
+            Tree.Set(heroes, "scrollItem", card);
+            deck.scrollHeros = heroes;
+            return go;
+        }
+
+        static TUI Screen<TUI, TResult>(GameObject root, string name) where TUI : BattleUIInterface where TResult : Component
+        {
+            var screen = Tree.Make(root, name);
+            screen.SetActive(false);
+            var ui = screen.AddComponent<TUI>();
+            Tree.Set(ui, "damageBars", new System.Collections.Generic.List<DamageBarUI> { Tree.Make(screen, "DamageBars/bar").AddComponent<DamageBarUI>() });
+            Tree.Set(ui, "castSkillUIs", Row<Transform>(screen, "SkillCast", 2).Select(t => SkillCast(t.gameObject)).ToArray());
+            var window = Tree.Make(screen, "Result");
+            window.SetActive(false);
+            Tree.Set(ui, "resultUI", window.AddComponent<TResult>());
+            return ui;
+        }
+
+        // the name of a cast skill shown over its caster: hidden until a cast
+        static GameObject SkillCast(GameObject go)
+        {
+            go.SetActive(false);
+            Tree.Add<UILabel>(Tree.Make(go, "Label"));
+            Tree.Add<UISprite>(Tree.Make(go, "Sprite"));
+            return go;
+        }
+
+        // count children "<name>0".."<name>{count-1}" of parent, each with a T
+        static T[] Row<T>(GameObject parent, string name, int count) where T : Component
+        {
+            var row = new T[count];
+            for (int i = 0; i < count; i++) row[i] = Tree.Add<T>(Tree.Make(parent, name + i));
+            return row;
+        }
+
+        // a floating number: its label and sprite, moved, scaled and faded
+        static GameObject Font(GameObject root, string name)
+        {
+            var font = Tree.Make(root, "Fonts/" + name);
+            font.SetActive(false);
+            Tree.Add<UILabel>(Tree.Make(font, "Label"));
+            Tree.Add<UISprite>(Tree.Make(font, "Sprite"));
+            font.AddComponent<MoveAnimation>();
+            font.AddComponent<ScaleAnimation>();
+            font.AddComponent<AlphaAnimation>();
+            return font;
+        }
+    }
+}

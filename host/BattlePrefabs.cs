@@ -1,8 +1,10 @@
-// The battle's prefabs, as the engine stand-in is told them: battle_root (the battle's managers, the normal battle's
-// state machine and screen, built into home by RootContainer), the fighter and bullet prefabs, one BattleData prefab
-// a fighter (its four scripts from Data/Battle/<id>/, as the editor packs them into bundle Battle/<id>) and one model
-// an animation bundle (the key bone animation and the Root/Center/Top bones). Art stays out.
+// The battle's prefabs, as the engine stand-in is told them: battle_root (the battle's managers and, for the normal,
+// arena and invasion battles, a state machine and a screen; RootContainer builds it into home), the deck screen that
+// starts a battle, the fighter and bullet prefabs, one BattleData prefab a fighter (its four scripts from
+// Data/Battle/<id>/, as the editor packs them into bundle Battle/<id>), one model an animation bundle (the key bone
+// animation and the Root/Center/Top bones) and one inert effect an effect bundle. Art stays out.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -22,13 +24,13 @@ namespace Host
                 string id = Path.GetFileName(dir);
                 Prefab(id, () => Data(id));
             }
-            foreach (string file in Directory.GetFiles(Path.GetDirectoryName(AssetBundleManager.GetAssetBundleLoadPath("Characters/Animation/x")), "*.telrivio"))
+            foreach (string file in Directory.GetFiles(Bundles("Characters/Animation"), "*.telrivio"))
             {
                 string name = Path.GetFileNameWithoutExtension(file);
                 Prefab(name, () => Model(name));
             }
-            string fx = Path.GetDirectoryName(AssetBundleManager.GetAssetBundleLoadPath("Characters/x"));
-            foreach (string file in Directory.GetFiles(Path.Combine(fx, "MeshEffect"), "*.telrivio").Concat(Directory.GetFiles(Path.Combine(fx, "Fx"), "*.telrivio", SearchOption.AllDirectories)))
+            foreach (string file in Directory.GetFiles(Bundles("Characters/MeshEffect"), "*.telrivio")
+                .Concat(Directory.GetFiles(Bundles("Characters/Fx"), "*.telrivio", SearchOption.AllDirectories)))
             {
                 string name = Path.GetFileNameWithoutExtension(file);
                 Prefab(name, () => Effect(name));
@@ -36,6 +38,9 @@ namespace Host
         }
 
         static void Prefab(string name, Func<GameObject> make) { EngineHost.RegisterPrefab(name, make); }
+
+        // the folder of a bundle category
+        static string Bundles(string category) { return Path.GetDirectoryName(AssetBundleManager.GetAssetBundleLoadPath(category + "/_")); }
 
         static TextAsset Text(string name)
         {
@@ -142,7 +147,6 @@ namespace Host
             // the last kill's slow motion: from 0.3 of the game speed back to all of it in a second
             cameras.dyingTimeCurve = AnimationCurve.Linear(0f, 0.3f, 1f, 1f);
             go.AddComponent<BlackoutManager>();
-            go.AddComponent<RenderOrderManager>();
             go.AddComponent<BattleUIManager>();
             var fonts = go.AddComponent<FontPool>();
             foreach (string font in new[] { "DamageLabel", "CriticalLabel", "ShieldLabel", "HealLabel", "BuffLabel", "RivalLabel" })
@@ -153,12 +157,12 @@ namespace Host
             var screen = Tree.Make(go, "NormalBattleUI");
             screen.SetActive(false);
             var ui = screen.AddComponent<NormalBattleUI>();
-            Tree.Set(ui, "castSkillUIs", Row<Transform>(screen, "SkillCast", 2).Select(t => SkillCast(t.gameObject)).ToArray());
+            Tree.Set(ui, "castSkillUIs", Row<Transform>(screen, "SkillCast", 10).Select(t => SkillCast(t.gameObject)).ToArray());
             var loading = Tree.Make(screen, "Loading");
             loading.SetActive(false);
-            loading.AddComponent<BattleLoading>().images = new[] { new Texture2D(2, 2) };
-            Tree.Set(ui, "loading", loading.GetComponent<BattleLoading>());
-            Tree.Set(ui, "damageBars", new System.Collections.Generic.List<DamageBarUI> { Tree.Make(screen, "DamageBars/bar").AddComponent<DamageBarUI>() });
+            Tree.Set(ui, "loading", loading.AddComponent<BattleLoading>());
+            loading.GetComponent<BattleLoading>().images = new[] { new Texture2D(2, 2) };
+            Tree.Set(ui, "damageBars", new List<DamageBarUI> { Tree.Make(screen, "DamageBars/bar").AddComponent<DamageBarUI>() });
             var phases = Tree.Make(screen, "Phase");
             var phaseObjects = new GameObject[5];
             for (int i = 0; i < phaseObjects.Length; i++) phaseObjects[i] = Tree.Make(phases, "phase" + i);
@@ -232,13 +236,14 @@ namespace Host
             return go;
         }
 
+        // a battle screen (hidden until its battle) with a damage bar to copy, ten skill names and its result window
         static TUI Screen<TUI, TResult>(GameObject root, string name) where TUI : BattleUIInterface where TResult : Component
         {
             var screen = Tree.Make(root, name);
             screen.SetActive(false);
             var ui = screen.AddComponent<TUI>();
-            Tree.Set(ui, "damageBars", new System.Collections.Generic.List<DamageBarUI> { Tree.Make(screen, "DamageBars/bar").AddComponent<DamageBarUI>() });
-            Tree.Set(ui, "castSkillUIs", Row<Transform>(screen, "SkillCast", 2).Select(t => SkillCast(t.gameObject)).ToArray());
+            Tree.Set(ui, "damageBars", new List<DamageBarUI> { Tree.Make(screen, "DamageBars/bar").AddComponent<DamageBarUI>() });
+            Tree.Set(ui, "castSkillUIs", Row<Transform>(screen, "SkillCast", 10).Select(t => SkillCast(t.gameObject)).ToArray());
             var window = Tree.Make(screen, "Result");
             window.SetActive(false);
             Tree.Set(ui, "resultUI", window.AddComponent<TResult>());
@@ -254,7 +259,7 @@ namespace Host
             return go;
         }
 
-        // count children "<name>0".."<name>{count-1}" of parent, each with a T
+        // the children "<name>0", "<name>1", ... of parent, each with a T
         static T[] Row<T>(GameObject parent, string name, int count) where T : Component
         {
             var row = new T[count];

@@ -46,6 +46,7 @@ namespace Host
 
             new GameObject("IABManager").AddComponent<IABManager>();
             new GameObject("BattlePool").AddComponent<BattlePool>().BulletPrefab = EngineHost.FindPrefab("BattleBullet").GetComponent<BattleBullet>();
+            new GameObject("RenderOrderManager").AddComponent<RenderOrderManager>();
             new GameObject("OperatingNotice").AddComponent<OperatingNotice>();
             new GameObject("OptionController").AddComponent<OptionController>();
             new GameObject("BGMLoader").AddComponent<BGMLoader>();

@@ -1,4 +1,3 @@
-using System.Linq;
 using TELRIVIO;
 using UnityEngine;
 using Xunit;
@@ -10,13 +9,7 @@ public class BattleJobTest : JobTest
     [Fact]
     public void A_normal_stage_battle_reaches_its_result()
     {
-        // the start to home with the host's scenes and prefabs only (its deck screen has the hero scroll and slots)
-        Server.Start();
-        Host.Prefabs.Register();
-        Host.Scenes.Register();
-        NetworkManager.GetInstance.ServerUrl = Server.Url;
-        Application.LoadLevel(Host.Scenes.First);
-        Until(() => Application.loadedLevelName == "home" && Count("check_attend") > 0, "home", true);
+        Home();
 
         var deck = ViewContainer.GetViewUI(UIView.BaseViewName.deck_setting).GetComponent<DeckSettingUI>();
         deck.OpenDeckSettingUI("10101");
@@ -28,6 +21,8 @@ public class BattleJobTest : JobTest
         screen.ChangeGameSpeed();      // x1.5
         screen.ChangeGameSpeed();      // x2
         int frames = 0;
+        Until(() => ++frames > 0 && BattleManager.GetInstance.SelectedSM.UnderBattle(), "the fight");
+        UICamera.Click(screen.transform.Find("AutoBtn").gameObject);     // a cleared stage: the heroes cast on their own
         Until(() => ++frames > 0 && Count("battle_result") > 0, "battle_result");
         Assert.InRange(frames, 1, 1200);
 
@@ -36,6 +31,7 @@ public class BattleJobTest : JobTest
         Until(() => next.activeInHierarchy, "result screen");
         Assert.Equal(clears + 1, PlayRecords.GetInstance.GetStageClearCount("10101"));
         Assert.True(BattleManager.GetInstance.EnemyTeam.IsAllDead);
+        Assert.Contains(BattleManager.GetInstance.PlayerTeam.Members, m => m.Skills.Items[0].UsableCount < 99);    // ultimates cast
         foreach (var hero in Server.State["heroes"].AsArray())
             Assert.Equal(new[] { Int(hero["level"]), Int(hero["exp"]) }, new[] { Heroes.GetAcquiredHeroById(Int(hero["base"])).level, Heroes.GetAcquiredHeroById(Int(hero["base"])).exp });
         Assert.True(Heroes.GetAcquiredHeroById(200210101).exp > 0);

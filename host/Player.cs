@@ -86,7 +86,23 @@ namespace Host
 
         public void PrintSummary()
         {
-            if (PlayerContext.HasInstance) Console.WriteLine("[host] player: " + Summary());
+            if (!PlayerContext.HasInstance) return;
+            Console.WriteLine("[host] player: " + Summary());
+            if (Application.loadedLevelName != "home") return;
+            // what home shows from the shipped tables: the hero list (names from the locale), the world map's stages
+            var heroes = HeroManager.GetInstance;
+            Console.WriteLine("[host] hero list: owned " + Names(heroes.acquiredHeroes) + "; to summon " + Names(heroes.availableHeroes)
+                + "; locked " + Names(heroes.unacquiredHeroes));
+            var map = UnityEngine.Object.FindObjectOfType<WorldmapStage>();
+            if (map != null)
+                Console.WriteLine("[host] world map stages: " + string.Join(", ", Array.ConvertAll(map.getStages(), go => go.name))
+                    + "; the furthest open: " + map.LastStageObjName);
+        }
+
+        static string Names(List<CommonHeroInfo> list)
+        {
+            return list.Count == 0 ? "none" : string.Join(", ", list.ConvertAll(h => string.Format("{0} ({1}, grade {2}, level {3})",
+                Locale.GetInstance.GetValue(h.name), h.baseHeroInfo.heroId, h.baseHeroInfo.evolution, h.baseHeroInfo.level)));
         }
     }
 }

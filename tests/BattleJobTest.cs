@@ -9,7 +9,7 @@ public class BattleJobTest : JobTest
     [Fact]
     public void A_normal_stage_battle_reaches_its_result()
     {
-        Home();
+        Home(s => s["stage_clear_records"]["10101"]["star"] = 1);
 
         var deck = ViewContainer.GetViewUI(UIView.BaseViewName.deck_setting).GetComponent<DeckSettingUI>();
         deck.OpenDeckSettingUI("10101");
@@ -30,6 +30,7 @@ public class BattleJobTest : JobTest
         var next = BattleManager.GetInstance.transform.Find("NormalBattleUI/Result/nextBtn").gameObject;
         Until(() => next.activeInHierarchy, "result screen");
         Assert.Equal(clears + 1, PlayRecords.GetInstance.GetStageClearCount("10101"));
+        Assert.Equal(3, PlayRecords.GetInstance.GetStageStarCount("10101"));    // no one down, within the time: three stars
         Assert.True(BattleManager.GetInstance.EnemyTeam.IsAllDead);
         Assert.Contains(BattleManager.GetInstance.PlayerTeam.Members, m => m.Skills.Items[0].UsableCount < 99);    // ultimates cast
         foreach (var hero in Server.State["heroes"].AsArray())

@@ -17,7 +17,7 @@ public class JobTests : JobTest
         Assert.Equal(new[] { "boracay", "login", "check_mailbox", "regist_aname", "check_attend" }, got);
         Assert.Equal("home", Application.loadedLevelName);
         Assert.Equal(Host.Player.Nickname, Player.UserName);
-        Assert.NotNull(Find<HomeTopUI>());
+        Assert.True(Find<HomeTopUI>().existNewMail);                        // check_mailbox: the seed's unread mail
     }
 
     [Fact]
@@ -42,7 +42,8 @@ public class JobTests : JobTest
         var hero = Heroes.availableHeroes[0];
         int stones = Owned(10100004);
         Send("summon_hero", () => Heroes.SummonHero(hero, null));
-        Assert.Same(hero, Heroes.GetAcquiredHeroById(200410101));
+        Assert.Same(hero, Heroes.acquiredHeroes.Single(h => h.baseHeroInfo.heroId == 200410101));
+        Assert.Equal(CommonHeroInfo.HeroStatus.acquired, hero.heroStatus);
         Assert.Empty(Heroes.availableHeroes);
         Assert.True(Owned(10100004) < stones);
     }
@@ -113,6 +114,7 @@ public class JobTests : JobTest
         int gold = Int(Account["gold"]);
         Send("receive_mail", window.ClickReceiveBtn);
         Assert.Equal(gold + 1000, Player.Gold);
+        Assert.False(mail.GetMailInfo(0).ExistReceiveReward());              // received, dropped when the box closes
         Assert.Equal(2, Server.State["mail"].AsArray().Count);
     }
 
@@ -126,6 +128,7 @@ public class JobTests : JobTest
         System.Func<bool> shown = () => type == "gold" ? Player.Gold == Int(Account["gold"])
             : type == "carat" ? Player.Carat == Int(Account["carat"]) : Player.Stamina == Int(Account["stamina"]["amount"]);
         Assert.True(attend.activeSelf);
+        Assert.Equal(day, Get(attend.GetComponent<AttendanceUI>(), "today").ToString().Substring(0, 3).ToLower());   // today's card
         Assert.False(shown());                                              // granted on the server, shown after the tap
         UICamera.Click(attend);
         Until(shown, "attendance reward");
@@ -174,6 +177,7 @@ public class JobTests : JobTest
         UIFlow.GetInstance.StageMode("Forest01_1");
         tiles.StageObjs[3].StartBattle();                    // 10104 needs 10103 cleared
         Assert.Equal("Stage_Required_Stage", PopupKey());
+        Assert.False(PopupContainer.GetPopupUI(UIView.OverlayViewName.stage_info_from_home).activeSelf);
         tiles.StageObjs[2].StartBattle();                    // 10103 needs 10102 cleared
         Assert.True(PopupContainer.GetPopupUI(UIView.OverlayViewName.stage_info_from_home).activeSelf);
         int gold = Int(Account["gold"]);
@@ -189,16 +193,20 @@ public class JobTests : JobTest
         var arena = ViewContainer.GetViewUI(UIView.BaseViewName.arena).GetComponent<ArenaUI>();
         Send("arena_status", arena.GetComponent<UIView>().OpenUI);
         Assert.Equal(1000, Player.rating);
+        Assert.Equal(new[] { "라이벌", "용사" }, arena.normalRankList.Select(r => r.userName));     // the ranking rows, best first
         Assert.True(Player.arenaRewad);
         int carat = Int(Account["carat"]);
         Send("arena_reward", arena.RequestAreanaReward);
         Assert.Equal(carat + 50, Player.Carat);
         Assert.Equal("Arena_Reward_ReceiveMessage", PopupKey());
+        Assert.False(Player.arenaRewad);
         var goods = Placed<ArenaMarketItemBox>();
         goods.SetItemBox("ArenaMarketGoods01");
         int slates = Owned(10104001);
         Send("purchase", goods.onClick);
         Assert.Equal(new[] { 80, slates + 3 }, new[] { Player.ArenaMedal, Owned(10104001) });
+        Assert.Equal("남은 수량 2", ((UILabel)Get(goods, "limitedCountLabel")).text);   // ArenaMarketInfo: 3 a day
+        Assert.Equal(1, MarketManager.GetInstance.GetPurcahseRecord(MarketInfo.MarketType.arena, "ArenaMarketGoods01").count);
     }
 
     [Fact]
@@ -299,12 +307,14 @@ public class JobTests : JobTest
             UICamera.Click(item.gameObject);
         Send("start_mission", ready.MissionStart);
         Assert.Equal(2, Server.State["mission_list"]["1"]["deck"].AsArray().Count);
+        Assert.NotNull(Player.GetMissionData("1")["end_ts"]);              // reopening shows it running
         var going = ui.GoingObj.GetComponent<missionGoing>();
         EngineHost.Step(31 * 60f);                                          // its 30 minutes pass
         Assert.True(going.ComplateBtn.activeSelf);
         int gold = Int(Account["gold"]);
         Send("reward_mission", () => going.ReciveReward(going.ComplateBtn));
         Assert.True(Player.Gold >= gold + 1000);                            // main reward, and the sub reward if met
+        Assert.False(Player.IsOpenedMission("1"));
     }
 
     [Fact]
@@ -323,11 +333,11 @@ public class JobTests : JobTest
         Assert.True(lego.promoteTab.SetMaterial(bricks.GetBrickInst("10106101")));   // LegoSystemInfo: 10 points each
         int gold = Int(Account["gold"]);
         Send("promote_lego", lego.promoteTab.RequestPromote);
-        Assert.Equal(new[] { 0, 2, gold - 100 }, new[] { Owned(10106101), Owned(10106111), Player.Gold });
+        Assert.Equal(new[] { 0, 2, 2, gold - 100 }, new[] { Owned(10106101), Owned(10106111), lego.brickList.GetCount("10106111"), Player.Gold });
         var popup = Placed<LegoPopup>();
         popup.SetInfo(bricks.GetBrickInst("10106211"));
         Send("change_lego", popup.ChangeLego);
-        Assert.Equal(new[] { 0, 1, gold - 600 }, new[] { Owned(10106211), Owned(10106311), Player.Gold });
+        Assert.Equal(new[] { 0, 0, 1, gold - 600 }, new[] { Owned(10106211), lego.brickList.GetCount("10106211"), Owned(10106311), Player.Gold });
     }
 
     [Fact]
@@ -355,6 +365,7 @@ public class JobTests : JobTest
         code.text = "welcome";                                              // sent upper-cased
         Send("use_coupon", () => coupon.SendCouponCode(code));
         Assert.Equal(gold + 1000, Player.Gold);
+        Assert.False(coupon.gameObject.activeSelf);                         // closed for the reward list
         code.text = "NOPE";
         Send("use_coupon", () => coupon.SendCouponCode(code));
         Assert.Equal("Coupon_Use_ErrorNumber", PopupKey());
@@ -375,14 +386,22 @@ public class JobTests : JobTest
     [Fact]
     public void Stamina_and_skill_points_regenerate_on_the_server_clock()
     {
-        Home(s => s["account"]["skill_point"]["amount"] = 5);
-        var timers = SJTimer.GetInstance.timeElapse;
-        int stamina = Player.Stamina;
-        Run(timers[SJTimer.Timers.stamina] + 150);                          // GeneralInfo: one each 300 s
-        Assert.Equal(stamina + 1, Player.Stamina);
+        string before = System.DateTime.UtcNow.AddSeconds(-200).ToString("yyyy-MM-ddTHH:mm:ssZ");
+        Home(s =>
+        {
+            var account = s["account"];
+            account["stamina"]["amount"] = 68;                              // StaminaInfo: at most 70 at level 10
+            account["skill_point"]["amount"] = 5;
+            account["stamina"]["last_updated"] = before;
+            account["skill_point"]["last_updated"] = before;
+        });
         int skill = Player.SkillPoint;
-        Run(timers[SJTimer.Timers.skillPoint] + 1);                         // one each 600 s
-        Assert.Equal(skill + 1, Player.SkillPoint);
+        Run(110);                                   // GeneralInfo: stamina each 300 s, skill points each 600 s, from last_updated
+        Assert.Equal(new[] { 69, skill }, new[] { Player.Stamina, Player.SkillPoint });
+        Run(300);
+        Assert.Equal(new[] { 70, skill + 1 }, new[] { Player.Stamina, Player.SkillPoint });
+        Run(300);
+        Assert.Equal(70, Player.Stamina);
     }
 
     [Fact]

@@ -90,7 +90,10 @@ namespace GameServerStandIn
                 if (Hero(cbase) != null) throw new Refusal("already summoned");
                 Spend(Cost("summon_hero", r, null));
                 Played("summoned");
-                return new JsonObject { ["hero"] = Copy(NewHero(cbase, InitGrade(cbase))) };
+                var hero = NewHero(cbase, InitGrade(cbase));
+                // The client moves the summoned hero to its owned list itself, from `hero`: not in current.heroes.
+                changed.NewHeroes.Remove(hero);
+                return new JsonObject { ["hero"] = Copy(hero) };
             };
             h["evolution_hero"] = r => Improve("evolution_hero", r, hero =>
             {

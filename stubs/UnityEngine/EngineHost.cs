@@ -1,5 +1,5 @@
 // Stand-in only (no Unity counterpart): the host side of the engine. The host registers scenes and prefabs and calls
-// Step once a frame; Step runs the main-thread queue, pending scene loads, Start, FixedUpdate (+ trigger physics),
+// Step once a frame; Step runs pending scene loads, Start, the main-thread queue, FixedUpdate (+ trigger physics),
 // Update, coroutines and Invoke, LateUpdate, end-of-frame coroutines and deferred Destroy. Engine messages are found by
 // reflection (most-derived declaration, private ones of base classes too) and sent to every Behaviour.
 using System;
@@ -491,15 +491,17 @@ namespace UnityEngine
             Time.s_deltaTime = deltaSeconds * Time.s_timeScale;
             Time.s_time += Time.s_deltaTime;
 
+            ProcessLoads();
+            FlushDestroyQueue();
+            RunStarts();
+
+            // Posted work (network callbacks) runs after the Starts of the frame, as a plugin's Update would run it.
             Action a;
             for (int n = MainThreadQueue.Count; n > 0 && MainThreadQueue.TryDequeue(out a); n--)
             {
                 try { a(); } catch (Exception e) { Debug.LogException(e); }
             }
-
-            ProcessLoads();
             FlushDestroyQueue();
-            RunStarts();
 
             int steps = 0;
             while (Time.s_fixedTime + Time.s_fixedDeltaTime <= Time.s_time + 1e-5f && steps < 10)

@@ -1,8 +1,8 @@
 // The battle's prefabs, as the engine stand-in is told them: battle_root (the battle's managers and, for the normal,
-// arena and invasion battles, a state machine and a screen; RootContainer builds it into home), the deck screen that
-// starts a battle, the fighter and bullet prefabs, one BattleData prefab a fighter (its four scripts from
-// Data/Battle/<id>/, as the editor packs them into bundle Battle/<id>), one model an animation bundle (the key bone
-// animation and the Root/Center/Top bones) and one inert effect an effect bundle. Art stays out.
+// arena, invasion and cinema battles, a state machine and a screen; RootContainer builds it into home), the deck screen
+// that starts a battle, the dialogue window, the fighter and bullet prefabs, one BattleData prefab a fighter (its four
+// scripts from Data/Battle/<id>/, as the editor packs them into bundle Battle/<id>), one model an animation bundle (the
+// key bone animation and the Root/Center/Top bones) and one inert effect an effect bundle. Art stays out.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,6 +17,7 @@ namespace Host
         {
             Prefab("battle_root", BattleRoot);
             Prefab("deck_setting", DeckSetting);
+            Prefab("dialogue", Dialogue);
             Prefab("BattleCharacter", Character);
             Prefab("BattleBullet", Bullet);
             foreach (string dir in Directory.GetDirectories(Path.GetDirectoryName(AssetBundleManager.GetDataLoadPath("Battle/BattleParams"))))
@@ -174,6 +175,38 @@ namespace Host
                 template.AddComponent<RewardBox>();
                 Tree.Set(ui, box, template);
             }
+            Tree.Set(ui, "resultUI", Result(screen));
+            manager.NBSM = normal;
+            manager.NBUI = ui;
+
+            // the arena's and the invasion's pairs: their state machine, and their screen with its result window
+            manager.ABSM = Tree.Make(go, "ArenaBattle").AddComponent<ArenaBattleStateMachine>();
+            Tree.Set(manager.ABSM, "CharacterPrefab", character);
+            manager.ABUI = Screen<ArenaBattleUI, ArenaBattleResult>(go, "ArenaBattleUI");
+            manager.IBSM = Tree.Make(go, "InvasionBattle").AddComponent<InvasionBattleStateMachine>();
+            Tree.Set(manager.IBSM, "CharacterPrefab", character);
+            manager.IBUI = Screen<InvasionBattleUI, InvasionBattleResult>(go, "InvasionBattleUI");
+            // the cinema's pair: its scripted state machine (CinematicInfo) and its screen
+            manager.CBSM = Tree.Make(go, "CinemaBattle").AddComponent<CinemaBattleStateMachine>();
+            Tree.Set(manager.CBSM, "CharacterPrefab", character);
+            manager.CBUI = Cinema(go);
+            return go;
+        }
+
+        // the dialogue window (bundle UI/dialogue, saved closed): one panel, and a tap on it turns the page
+        static GameObject Dialogue()
+        {
+            var go = new GameObject("dialogue");
+            go.SetActive(false);
+            go.AddComponent<UIPanel>();
+            var ui = go.AddComponent<DialogueUI>();
+            Tree.Button(go, ui, "GoToNext");
+            return go;
+        }
+
+        // the result window of a stage battle: stars, the deck's heroes with their exp, and the rewards
+        static NormalBattleResult Result(GameObject screen)
+        {
             var resultWindow = Tree.Make(screen, "Result");
             resultWindow.SetActive(false);
             var result = resultWindow.AddComponent<NormalBattleResult>();
@@ -187,18 +220,7 @@ namespace Host
             Tree.Set(result, "rewardsLables", Row<UILabel>(resultWindow, "rewardCount", 10));
             Tree.Set(result, "rewardsAni", Row<ScaleAnimation>(resultWindow, "rewardAni", 10));
             Tree.Set(result, "targetRewardNoties", Row<Transform>(resultWindow, "rewardTarget", 10).Select(t => t.gameObject).ToArray());
-            Tree.Set(ui, "resultUI", result);
-            manager.NBSM = normal;
-            manager.NBUI = ui;
-
-            // the arena's and the invasion's pairs: their state machine, and their screen with its result window
-            manager.ABSM = Tree.Make(go, "ArenaBattle").AddComponent<ArenaBattleStateMachine>();
-            Tree.Set(manager.ABSM, "CharacterPrefab", character);
-            manager.ABUI = Screen<ArenaBattleUI, ArenaBattleResult>(go, "ArenaBattleUI");
-            manager.IBSM = Tree.Make(go, "InvasionBattle").AddComponent<InvasionBattleStateMachine>();
-            Tree.Set(manager.IBSM, "CharacterPrefab", character);
-            manager.IBUI = Screen<InvasionBattleUI, InvasionBattleResult>(go, "InvasionBattleUI");
-            return go;
+            return result;
         }
 
         // the deck screen: a view saved inactive (the view flow shows it), its five slots and the scroll of the
@@ -247,6 +269,29 @@ namespace Host
             var window = Tree.Make(screen, "Result");
             window.SetActive(false);
             Tree.Set(ui, "resultUI", window.AddComponent<TResult>());
+            return ui;
+        }
+
+        // the cinema's screen (hidden until its battle): the loading picture, the wave bar (nodes and the lines
+        // between them, each row on its grid), a damage bar to copy, ten skill names and the normal result window
+        static CinemaBattleUI Cinema(GameObject root)
+        {
+            var screen = Tree.Make(root, "CinemaBattleUI");
+            screen.SetActive(false);
+            var ui = screen.AddComponent<CinemaBattleUI>();
+            var loading = Tree.Make(screen, "Loading");
+            loading.SetActive(false);
+            Tree.Set(ui, "loading", loading.AddComponent<BattleLoading>());
+            loading.GetComponent<BattleLoading>().images = new[] { new Texture2D(2, 2) };
+            var phases = Tree.Make(screen, "Phase");
+            Tree.Set(ui, "phaseGrid", Tree.Add<UIGrid>(phases));
+            Tree.Set(ui, "phaseObjects", Row<Transform>(phases, "phase", 5).Select(t => t.gameObject).ToArray());
+            var lines = Tree.Make(screen, "PhaseLine");
+            Tree.Set(ui, "phaseLineGrid", Tree.Add<UIGrid>(lines));
+            Tree.Set(ui, "phaseLines", Row<Transform>(lines, "line", 4).Select(t => t.gameObject).ToArray());
+            Tree.Set(ui, "damageBars", new List<DamageBarUI> { Tree.Make(screen, "DamageBars/bar").AddComponent<DamageBarUI>() });
+            Tree.Set(ui, "castSkillUIs", Row<Transform>(screen, "SkillCast", 10).Select(t => SkillCast(t.gameObject)).ToArray());
+            Tree.Set(ui, "resultUI", Result(screen));
             return ui;
         }
 

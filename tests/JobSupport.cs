@@ -174,6 +174,16 @@ public abstract class JobTest : EngineTest
         Overlay<OptionUI>(UIView.OverlayViewName.option_ui);
         Overlay<VIPBenefitUI>(UIView.OverlayViewName.vip_benefit);
         BaseView<DetailHeroInfo>(UIView.BaseViewName.detail_hero_view, d => Host.Tree.None(d, "loadedCV"));   // no hero shown yet
+        Overlay<AccountInfoUI>(UIView.OverlayViewName.account_info);
+        Overlay<IconChange>(UIView.OverlayViewName.iconchange, IconCards);
+        BaseView<UIGrid>(UIView.BaseViewName.inventory);
+        Overlay<LegoRewardPopup>(UIView.OverlayViewName.lego_rewardpop);
+        Overlay<MaterialRouteNavi>(UIView.OverlayViewName.material_route, n => Host.Tree.Set(n, "routeTab", RouteTab(n)));
+        Overlay<DifficultyUI>(UIView.OverlayViewName.difficulty, d =>
+        {
+            d.difficulties = Children<UIButton>(d, 3);
+            d.blocks = Enumerable.Range(0, 3).Select(i => Host.Tree.Make(d.gameObject, "block" + i)).ToArray();
+        });
     }
 
     // the attendance popup with its week of cards and the Sunday roulette
@@ -192,6 +202,31 @@ public abstract class JobTest : EngineTest
         ui.roulette.maxSpinCount = 1;
         ui.roulette.baseItem = Host.Tree.Make(ui.roulette.gameObject, "item");
         ui.roulette.baseItem.AddComponent<RouletteCard>();
+    }
+
+    // the president icon carousel: five hero cards, each moved and scaled by its own tweens
+    static void IconCards(IconChange icons)
+    {
+        var cards = Children<IconCard>(icons, 5);
+        foreach (var card in cards)
+        {
+            card.moveAni = card.gameObject.AddComponent<MoveAnimation>();
+            card.scaleAni = card.gameObject.AddComponent<ScaleAnimation>();
+        }
+        Host.Tree.Set(icons, "Cards", cards.ToList());
+    }
+
+    // the route tab of the material_route popup: three stage rows
+    static MaterialRouteTab RouteTab(MaterialRouteNavi navi)
+    {
+        var tab = Host.Tree.Make(navi.gameObject, "route").AddComponent<MaterialRouteTab>();
+        Host.Tree.Set(tab, "stageObjs", Enumerable.Range(0, 3).Select(i => Host.Tree.Make(tab.gameObject, "stage" + i)).ToArray());
+        Host.Tree.Set(tab, "openSprites", Enumerable.Range(0, 3).Select(i => Host.Tree.Make(tab.gameObject, "open" + i)).ToArray());
+        Host.Tree.Set(tab, "stageColors", Children<UISprite>(tab, 3));
+        Host.Tree.Set(tab, "stageNames", Children<SJLabel>(tab, 3));
+        Host.Tree.Set(tab, "stageBtns", Children<UIButton>(tab, 3));
+        Host.Tree.Set(tab, "btnSpriteOns", Children<BtnSpriteOn>(tab, 3));
+        return tab;
     }
 
     // the invasion screen's bar prefabs: a rival (with its five heroes) and a bonus
@@ -240,7 +275,7 @@ public abstract class JobTest : EngineTest
         going.RewardCountLabel = Children<UILabel>(going, 2);
     }
 
-    // the brick view: its list of owned bricks, the board tab and the promote tab
+    // the brick view: its list of owned bricks, the board tab, the promote tab and the fusion tab
     static void Lego(LegoView view)
     {
         view.brickList = Host.Tree.Make(view.gameObject, "bricks").AddComponent<LegoBrickList>();
@@ -254,6 +289,8 @@ public abstract class JobTest : EngineTest
         view.promoteTab = Host.Tree.Make(view.gameObject, "promote").AddComponent<LegoEnhance>();
         Host.Tree.Set(view.promoteTab, "brickList", view.brickList);
         Host.Tree.Set(view.promoteTab, "materialIcons", Children<LegoEnhanceMat>(view.promoteTab, 6));
+        view.fusionTab = Host.Tree.Make(view.gameObject, "fusion").AddComponent<LegoFusion>();
+        Host.Tree.Set(view.fusionTab, "brickList", view.brickList);
     }
 
     // the arena's ranking list: ArenaRankingItems hands one ArenaRankerItem row per ranker to the scroll view

@@ -341,6 +341,94 @@ public class JobTests : JobTest
     }
 
     [Fact]
+    public void President_icon_is_changed_to_the_hero_moved_to_the_centre()
+    {
+        Home();
+        Find<HomeTopUI>().OpenAccountInfo();
+        PopupContainer.GetPopupUI(UIView.OverlayViewName.account_info).GetComponent<AccountInfoUI>().OpenIconChange();
+        var icons = PopupContainer.GetPopupUI(UIView.OverlayViewName.iconchange).GetComponent<IconChange>();
+        Until(() => icons.gameObject.activeSelf, "icon change open");
+        int next = Heroes.acquiredHeroes[(Heroes.GetHeroIndex(Player.PresedentCharacter) + 1) % Heroes.acquiredHeroCount].heroId;
+        icons.MoveLeft();                                                   // the next hero slides to the centre
+        Until(() => !(bool)Get(icons, "moving"), "cards moved");
+        Send("change_user_character", icons.SelectIcon);
+        Assert.Equal(new[] { next, next }, new[] { Player.PresedentCharacter, Int(Account["cbase"]) });
+        Assert.False(icons.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void Monster_dungeon_menu_opens_the_stage_info_of_the_open_dungeons_stage()
+    {
+        Home();
+        Find<HomeTopUI>().OpenMonsterDungeon();                             // StageTypeTimeInfo: Monster01 opens every day
+        var menu = PopupContainer.GetPopupUI(UIView.OverlayViewName.difficulty).GetComponent<DifficultyUI>();
+        Until(() => menu.gameObject.activeSelf, "difficulty open");
+        Assert.False(menu.blocks[0].activeSelf);
+        UICamera.Click(menu.difficulties[0].gameObject);
+        var info = PopupContainer.GetPopupUI(UIView.OverlayViewName.stage_info_from_home).GetComponent<StageInfoUI>();
+        Until(() => info.gameObject.activeSelf, "stage info open");
+        Assert.Equal(40501, Get(info, "stageId"));                          // StageListInfo: Monster01's first stage
+        Assert.Equal("Stage_Name_40501", ((SJLabel)Get(info, "stageNameLabel")).KEY);
+    }
+
+    [Fact]
+    public void Inventory_shows_owned_counts_and_a_soul_stone_its_route_to_the_stages()
+    {
+        Home();
+        Find<HomeTopUI>().OpenInventory();
+        Until(() => ViewContainer.GetViewUI(UIView.BaseViewName.inventory).activeSelf, "inventory open");
+        var stone = Placed<InventoryItem>();
+        var none = Placed<InventoryItem>();
+        stone.SetItem("10100003");
+        none.SetItem("10100099");
+        stone.gameObject.SetActive(true);                                   // hidden while empty, drawn when shown again
+        none.gameObject.SetActive(true);
+        Assert.Equal(Server.State["materials"]["10100003"].ToString(), ((UILabel)Get(stone, "count")).text);
+        Assert.False(none.gameObject.activeSelf);                           // nothing owned: hidden
+        UICamera.Click(stone.gameObject);                                   // 200310101's evolution stone
+        var route = PopupContainer.GetPopupUI(UIView.OverlayViewName.material_route).GetComponent<MaterialRouteNavi>();
+        Until(() => route.gameObject.activeSelf, "material route open");
+        var tab = (MaterialRouteTab)Get(route, "routeTab");
+        Assert.Equal(new[] { "Stage_Name_10104", "Stage_Name_20101" }, ((SJLabel[])Get(tab, "stageNames")).Take(2).Select(l => l.KEY));   // MaterialNavigationInfo
+        Assert.Equal(new[] { true, true, false }, ((GameObject[])Get(tab, "stageObjs")).Select(o => o.activeSelf));
+    }
+
+    [Fact]
+    public void Brick_fusion_takes_two_bricks_for_one_of_the_next_tier()
+    {
+        Home();
+        var tab = Placed<HeroLegoTab>();
+        tab.SetLegoTab(Heroes.GetAcquiredHeroById(200110101));
+        tab.OpenLegoView();
+        var lego = ViewContainer.GetViewUI(UIView.BaseViewName.lego_view).GetComponent<LegoView>();
+        lego.OpenFusionTab();
+        var bricks = LegoBaseInfo.GetInstance;
+        Assert.True(lego.fusionTab.SetMaterial(bricks.GetBrickInst("10106111")));   // LegoSystemInfo: tier 1 fuses at promote 1
+        Assert.True(lego.fusionTab.SetMaterial(bricks.GetBrickInst("10106211")));
+        int gold = Int(Account["gold"]);
+        lego.fusionTab.RequestFusion();
+        var confirm = PopupContainer.GetPopupUI(UIView.OverlayViewName.popup_ui).GetComponent<PopupUI>().currentButton;
+        Send("fusion_lego", () => UICamera.Click(confirm.gameObject));
+        Until(() => PopupContainer.GetPopupUI(UIView.OverlayViewName.lego_rewardpop).activeSelf, "fusion animation");
+        Assert.Equal(new[] { 0, 0, 1, gold - 1000 }, new[] { Owned(10106111), Owned(10106211), Owned(10206101), Player.Gold });   // LegoFusionInfo: 1000 gold
+        var shown = PopupContainer.GetPopupUI(UIView.OverlayViewName.lego_rewardpop).GetComponent<LegoRewardPopup>();
+        Assert.Equal(LegoBaseInfo.GetInstance.GetBrickInst("10206101").Name, ((SJLabel)Get(shown, "legoName")).KEY);
+    }
+
+    [Fact]
+    public void Tutorial_with_a_carat_reward_runs_its_steps_and_is_rewarded_at_its_end()
+    {
+        Home();
+        var tutorial = TutorialManager.GetInstance;
+        int carat = Int(Account["carat"]);
+        Send("end_tutorial", () => tutorial.BeginTutorial("10101", false));  // TutorialInfo: one step, no target to tap
+        Assert.Equal(1, Count("start_tutorial"));
+        Assert.Equal(carat + 10, Player.Carat);
+        Assert.True(PopupContainer.GetPopupUI(UIView.OverlayViewName.reward_list).activeSelf);   // the first completion
+        Assert.False(tutorial.UnderTutorial);
+    }
+
+    [Fact]
     public void Sound_mute_from_the_options_is_kept_in_player_prefs()
     {
         Home();

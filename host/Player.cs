@@ -1,7 +1,11 @@
 // The player: after each frame, taps what a player would tap on the way to home (the download OK button, the two
 // terms pages, "touch to start" after login) and types a nickname when home asks for one. A tap is UICamera.Click.
+// From home on, it carries out the actions of a play file (tap, type, hold, wait, show), each once its object is on
+// screen and the game is idle.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using TELRIVIO;
 using UnityEngine;
 
@@ -29,6 +33,8 @@ namespace Host
                 loginShown = true;
                 Console.WriteLine("[host] logged in: " + Summary());
             }
+            if (started) { PlayStep(); return; }
+            PlayStep();
             if (Time.realtimeSinceStartup < nextTap) return;
 
             var ok = GameObject.Find("UI Root/DownloadingProcUI/Popup/Btn/Sprite");
@@ -103,6 +109,158 @@ namespace Host
         {
             return list.Count == 0 ? "none" : string.Join(", ", list.ConvertAll(h => string.Format("{0} ({1}, grade {2}, level {3})",
                 Locale.GetInstance.GetValue(h.name), h.baseHeroInfo.heroId, h.baseHeroInfo.evolution, h.baseHeroInfo.level)));
+        }
+
+        // ---- the player's actions after the start (--play FILE) ----
+
+        readonly Queue<string> actions = new Queue<string>();
+        string acting;          // the action being carried out, or null
+        float since, until;     // when it began waiting; when a hold or wait ends
+        GameObject holding;
+        bool playing, started;
+
+        // true once every action ran and 2 s more passed; Failed if an object never came
+        public bool Done { get; private set; }
+        public bool Failed { get; private set; }
+
+        // the actions of a play file: one a line; blank lines and '#' comments skipped
+        public void Play(IEnumerable<string> lines)
+        {
+            foreach (string line in lines)
+                if (line.Trim().Length > 0 && !line.TrimStart().StartsWith("#")) actions.Enqueue(line.Trim());
+            playing = true;
+        }
+
+        // no request in flight, no reply waiting for the main thread, no view flow changing
+        public static bool Idle()
+        {
+            var block = (List<string>)typeof(NetworkManager).GetField("ProtocolBlock", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(NetworkManager.GetInstance);
+            lock (block) if (block.Count > 0) return false;
+            return EngineHost.MainThreadQueue.IsEmpty && (!UIFlow.HasInstance || !UIFlow.GetInstance.FlowChanging);
+        }
+
+        // home loaded and the start's own taps done (the nickname typed where home asked for one)
+        bool Started()
+        {
+            if (started) return true;
+            // a second of game time with nothing going on, the nickname given
+            if (Application.loadedLevelName != "home" || !PlayerContext.HasInstance || !Idle()
+                || string.IsNullOrEmpty(PlayerContext.GetInstance.UserName) || GameObject.Find("nickname(Clone)/Label") != null)
+                since = Time.realtimeSinceStartup;
+            else if (Time.realtimeSinceStartup - since >= 1f)
+            {
+                started = true;
+                since = Time.realtimeSinceStartup;
+                Console.WriteLine("[host] home is ready: playing " + actions.Count + " actions");
+            }
+            return started;
+        }
+
+        void PlayStep()
+        {
+            if (!playing || Done || !Started()) return;
+            float now = Time.realtimeSinceStartup;
+            if (acting == null)
+            {
+                if (actions.Count == 0)
+                {
+                    if (until == 0) until = now + 2f;
+                    if (now >= until) Done = true;
+                    return;
+                }
+                acting = actions.Dequeue();
+                since = now;
+                until = -1;
+            }
+            string[] words = acting.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+            string verb = words[0], path = words.Length > 1 ? words[1] : "";
+            if (verb == "wait")
+            {
+                if (until < 0) { until = now + Seconds(path); Console.WriteLine("[host] wait " + path + " s"); }
+                if (now >= until) Next();
+                return;
+            }
+            if (holding != null)
+            {
+                if (now < until) return;
+                UICamera.Press(holding, false);
+                Console.WriteLine("[host] release " + path);
+                Next();
+                return;
+            }
+            var go = GameObject.Find(path);
+            if (go == null || !Idle())
+            {
+                if (now - since < 30f) return;
+                Console.WriteLine("[host] not on screen: " + path);
+                Failed = Done = true;
+                return;
+            }
+            switch (verb)
+            {
+                case "tap":
+                    Console.WriteLine("[host] tap " + path);
+                    UICamera.Click(go);
+                    break;
+                case "type":
+                    string text = words.Length > 2 ? words[2] : "";
+                    Console.WriteLine("[host] type '" + text + "' into " + path);
+                    var input = go.GetComponent<UIInput>();
+                    if (input != null) { input.value = text; input.Submit(); }
+                    else go.GetComponent<UILabel>().text = text;
+                    break;
+                case "hold":
+                    Console.WriteLine("[host] hold " + path + " for " + words[2] + " s");
+                    UICamera.Press(go, true);
+                    holding = go;
+                    until = now + Seconds(words[2]);
+                    return;
+                case "show":
+                    Console.WriteLine("[host] show " + path);
+                    Show(go.transform, "");
+                    break;
+                default:
+                    Console.WriteLine("[host] unknown action: " + acting);
+                    Failed = Done = true;
+                    return;
+            }
+            Next();
+        }
+
+        void Next()
+        {
+            acting = null;
+            holding = null;
+            until = 0;
+        }
+
+        static float Seconds(string s) { return float.Parse(s, System.Globalization.CultureInfo.InvariantCulture); }
+
+        // one [screen] line for each active object below that carries a label or that a tap reaches
+        static void Show(Transform t, string below)
+        {
+            if (!t.gameObject.activeInHierarchy) return;
+            var label = t.GetComponent<UILabel>();
+            bool button = Tappable(t.gameObject);
+            if (label != null || button)
+                Console.WriteLine("[screen] " + (below == "" ? "." : below) + (button ? " [button]" : "") + (label != null ? ": " + label.text : ""));
+            for (int i = 0; i < t.childCount; i++)
+            {
+                var child = t.GetChild(i);
+                Show(child, below == "" ? child.name : below + "/" + child.name);
+            }
+        }
+
+        // a button with something to call, or a game script that takes the tap's OnClick/OnPress message itself
+        static bool Tappable(GameObject go)
+        {
+            var button = go.GetComponent<UIButton>();
+            if (button != null && button.onClick.Count > 0) return true;
+            foreach (var c in go.GetComponents<MonoBehaviour>())
+                if (c != null && c.GetType().Assembly == typeof(HomeTopUI).Assembly
+                    && c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Any(m => m.Name == "OnClick" || m.Name == "OnPress"))
+                    return true;
+            return false;
         }
     }
 }

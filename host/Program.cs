@@ -1,7 +1,8 @@
 // The start: a console program that plays the Unity engine's part for the game's scripts. It starts the game-server
 // stand-in (or takes --server URL), points NetworkManager at it, tells the engine stand-in what each scene and prefab
 // holds (Scenes.cs, Prefabs.cs), loads the first scene and runs frames, tapping where a player would (Player.cs).
-// Usage: Host [--server URL] [--root DIR] [--persistent DIR] [--frames N | --seconds S] [--realtime]
+// With --play FILE the player's actions from home on come from that file, and the run ends after them.
+// Usage: Host [--server URL] [--root DIR] [--persistent DIR] [--frames N | --seconds S] [--realtime] [--play FILE]
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,7 +18,7 @@ namespace Host
 
         public static int Main(string[] args)
         {
-            string serverUrl = null, root = null, persistent = null;
+            string serverUrl = null, root = null, persistent = null, play = null;
             int frames = -1;
             float seconds = 150f;
             bool realtime = false;
@@ -32,8 +33,9 @@ namespace Host
                     case "--frames": frames = int.Parse(value); i++; break;
                     case "--seconds": seconds = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture); i++; break;
                     case "--realtime": realtime = true; break;
+                    case "--play": play = value; i++; frames = int.MaxValue; break;
                     default:
-                        Console.Error.WriteLine("usage: Host [--server URL] [--root DIR] [--persistent DIR] [--frames N | --seconds S] [--realtime]");
+                        Console.Error.WriteLine("usage: Host [--server URL] [--root DIR] [--persistent DIR] [--frames N | --seconds S] [--realtime] [--play FILE]");
                         return 2;
                 }
             }
@@ -62,9 +64,10 @@ namespace Host
 
             Application.LoadLevel(Scenes.First);
             var player = new Player();
+            if (play != null) player.Play(File.ReadAllLines(play));
             int seen = 0;
             var clock = System.Diagnostics.Stopwatch.StartNew();
-            for (int frame = 0; frame < frames && !EngineHost.QuitRequested; frame++)
+            for (int frame = 0; frame < frames && !EngineHost.QuitRequested && !player.Done; frame++)
             {
                 EngineHost.Step(FrameTime);
                 player.Act();
@@ -86,7 +89,7 @@ namespace Host
             player.PrintSummary();
 
             if (server != null) server.Dispose();
-            return 0;
+            return player.Failed ? 1 : 0;
         }
 
         // the repository: the folder above this program holding src/Game.csproj

@@ -27,8 +27,24 @@ public abstract class JobTest : EngineTest
     public override void Dispose()
     {
         Server.Dispose();
+        bool thrown = Log.ToString().Contains("[Exception]");
         Console.SetOut(console);
         base.Dispose();
+        Assert.False(thrown, "an [Exception] in the log:\n" + Log);
+    }
+
+    // the player's actions of a play file under host/examples/, as `--play FILE` runs them, to their end
+    protected void Play(string file)
+    {
+        player.Play(File.ReadAllLines(Path.Combine(Repo, "host", "examples", file)));
+        for (int frame = 0; !player.Done; frame++)
+        {
+            Assert.True(frame < 200000, "the play never ended\n" + Tail());
+            EngineHost.Step(Host.Program.FrameTime);
+            player.Act();
+            if (!Host.Player.Idle()) Thread.Sleep(1);
+        }
+        Assert.False(player.Failed, Tail());
     }
 
     // the player's state on the server (seed changes it first), then the start to home with the player's taps

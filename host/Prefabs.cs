@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace Host
 {
-    public static class Prefabs
+    public static partial class Prefabs
     {
         public static void Register()
         {
@@ -22,6 +22,12 @@ namespace Host
             Prefab("check_attend", () => View<AttendanceUI>("check_attend", UIView.OverlayViewName.check_attend));
             Prefab("popup_ui", () => View<PopupUI>("popup_ui", UIView.OverlayViewName.popup_ui));
             Prefab("simple_popup", () => View<SimplePopupUI>("simple_popup", UIView.OverlayViewName.simple_popup));
+            // the screens of each job group (Prefabs.<Group>.cs)
+            Header();
+            Heroes();
+            Stages();
+            Contents();
+            Guild();
             Prefab("chatting", () =>
             {
                 var go = new GameObject("chatting");
@@ -52,17 +58,70 @@ namespace Host
             return view;
         }
 
-        // the header: saved inactive, as its Awake finds its own path once it sits under the UI root
+        // the header: saved inactive, as its Awake finds its own path once it sits under the UI root. Its buttons, each
+        // wired to the HomeTopUI opener it names: the account row, the resources with their "+", the left menu and the
+        // content buttons with their disabled twins.
         static GameObject TopUI()
         {
             var go = new GameObject("topUI");
             go.SetActive(false);
             var top = go.AddComponent<HomeTopUI>();
+            var account = Tree.Make(go, "default/account");
+            Tree.Set(top, "inHomeUI", account);
+            Tree.Button(account, top, "OpenAccountInfo");
+            Tree.Set(top, "lv_ui", Tree.Add<UILabel>(Tree.Make(account, "level")));
+            Tree.Set(top, "nickname", Tree.Add<UILabel>(Tree.Make(account, "nickname")));
+            Tree.Set(top, "heroIcon", Tree.Add<UITexture>(Tree.Make(account, "icon")));
+            Tree.Set(top, "expBar", Tree.Add<UIProgressBar>(Tree.Make(account, "exp")));
+            Tree.Set(top, "expLabel", Tree.Add<UILabel>(Tree.Make(account, "exp/label")));
+            Tree.Set(top, "vipLevel", Tree.Add<UILabel>(Tree.Make(account, "vip")));
+
             var resources = Tree.Make(go, "default/resources");
-            foreach (var name in new[] { "stamina", "gold", "carat", "arenaMedal" }) Tree.Make(resources, name);
             Tree.Set(top, "resources", resources);
-            Tree.Make(go, "default/LeftMenu/eventquest");
+            Resource(resources, "stamina", CurrentLabelUI.CurrentType.Stamina, top, "OpenDirectStaminaPurchase");
+            Resource(resources, "gold", CurrentLabelUI.CurrentType.Gold, top, "OpenDirectGoldPurchase");
+            Resource(resources, "carat", CurrentLabelUI.CurrentType.Carat, top, "OpenDirectCaratPurchse");
+            Resource(resources, "arenaMedal", CurrentLabelUI.CurrentType.ArenaMedal, null, null);
+
+            var menu = Tree.Make(go, "default/LeftMenu");
+            foreach (var b in new[] { "mail:OpenMailBox", "heroes:OpenHeroManage", "quest:OpenMainQuest", "dailyquest:OpenDailyQuest",
+                                      "eventquest:OpenEventQuest", "inventory:OpenInventory", "coupon:OpenCouponUI",
+                                      "option:OpenOptionUI", "chat:OpenChatUI", "scenario:ClickScenarioButton" })
+                Tree.Button(Tree.Make(menu, b.Split(':')[0]), top, b.Split(':')[1]);
+            Tree.Set(top, "EventHighLight", Tree.Make(menu, "eventquest/highlight"));
+
+            var contents = Tree.Make(go, "default/LeftAndRight");
+            Tree.Set(top, "LeftAndRight", contents);
+            Tree.Set(top, "BtnCashMarket", Tree.Button(Tree.Make(contents, "BtnCashMarket"), top, "OpenCashCaratMarket").gameObject);
+            foreach (var b in new[] { "BtnTreasureMarket:OpenTreasureMarket", "BtnTraining:OpenTraining", "BtnArena:OpenArena",
+                                      "BtnDailyDungeon:OpenDailyDungeon", "BtnConditionDungeon:OpenConditionDungeon",
+                                      "BtnMonsterDungeon:OpenMonsterDungeon", "BtnInvaion:OpenInvasion" })
+            {
+                string name = b.Split(':')[0];
+                Tree.Set(top, name, Tree.Button(Tree.Make(contents, name), top, b.Split(':')[1]).gameObject);
+                var disabled = Tree.Make(contents, name + "Disabled");
+                var click = new EventDelegate(top, "OnClickContentDisabledButton");
+                click.parameters[0] = new EventDelegate.Parameter(disabled, null);
+                Tree.Add<UIButton>(disabled).onClick.Add(click);
+                Tree.Set(top, name + "Disabled", disabled);
+            }
+            Tree.Make(contents, "BtnMonsterDungeonDisabled").SetActive(false);   // the code leaves the monster pair as saved
             return go;
+        }
+
+        // a resource of the header: its label kept by CurrentLabelUI, and its "+" button where it has one
+        static void Resource(GameObject resources, string name, CurrentLabelUI.CurrentType type, HomeTopUI top, string plus)
+        {
+            var res = Tree.Make(resources, name);
+            var current = res.AddComponent<CurrentLabelUI>();
+            current.currentType = type;
+            current.targetLabel = Tree.Add<UILabel>(Tree.Make(res, "count"));
+            current.staminaTimerObj = current.skillPointTimerObj = Tree.Make(res, "timer");
+            current.staminaTimerObj.SetActive(false);
+            current.staminaTimer = current.skillPointTimer = Tree.Add<SkillPointTimer>(current.staminaTimerObj);
+            current.staminaTimer.timerLabel = Tree.Add<UILabel>(current.staminaTimerObj);
+            current.skillPointObj = current.targetLabel.gameObject;
+            if (plus != null) Tree.Button(Tree.Make(res, "plus"), top, plus);
         }
 
         // the stage screen: saved inactive too, as its Awake finds the view flow, which home activates last

@@ -21,6 +21,7 @@ namespace Host
             Prefab("nickname", Nickname);
             Prefab("check_attend", () => View<AttendanceUI>("check_attend", UIView.OverlayViewName.check_attend));
             Prefab("popup_ui", () => View<PopupUI>("popup_ui", UIView.OverlayViewName.popup_ui));
+            Prefab("reward_list", RewardList);
             Prefab("simple_popup", () => View<SimplePopupUI>("simple_popup", UIView.OverlayViewName.simple_popup));
             // the screens of each job group (Prefabs.<Group>.cs)
             Header();
@@ -35,6 +36,30 @@ namespace Host
                 go.AddComponent<ChattingManager>();
                 return go;
             });
+        }
+
+        // the reward list many jobs end in: a row per reward in its grid (the row template saved inactive), the confirm
+        // button the code wires itself
+        static GameObject RewardList()
+        {
+            var go = View<RewardList>("reward_list", UIView.OverlayViewName.reward_list);
+            go.SetActive(false);
+            var list = go.GetComponent<RewardList>();
+            var scroll = Tree.Add<UIScrollView>(Tree.Make(go, "scroll"));
+            Tree.Add<UIPanel>(scroll.gameObject);
+            Tree.Set(list, "scrollView", scroll);
+            Tree.Set(list, "grid", Tree.Add<UIGrid>(Tree.Make(scroll.gameObject, "grid")));
+            Tree.Set(list, "confirmBtn", Tree.Add<UIButton>(Tree.Make(go, "confirm")));
+            Tree.Set(list, "digTitle", Tree.Make(go, "digTitle"));
+            var row = Tree.Make(go, "row");
+            row.SetActive(false);
+            var item = row.AddComponent<RewardListItem>();
+            Tree.Set(item, "rewardTex", Tree.Add<UITexture>(Tree.Make(row, "icon")));
+            Tree.Set(item, "rewardSpr", Tree.Add<UISprite>(Tree.Make(row, "sprite")));
+            Tree.Set(item, "rewardName", Tree.Add<SJLabel>(Tree.Make(row, "name")));
+            Tree.Set(item, "rewardAmount", Tree.Add<UILabel>(Tree.Make(row, "amount")));
+            Tree.Set(list, "baseItem", row);
+            return go;
         }
 
         static void Prefab(string name, Func<GameObject> make) { EngineHost.RegisterPrefab(name, make); }

@@ -170,7 +170,6 @@ public abstract class JobTest : EngineTest
     {
         Overlay<SummonHero>(UIView.OverlayViewName.summon_hero);
         Overlay<UpgradeHero>(UIView.OverlayViewName.upgrade_hero);
-        Overlay<RewardList>(UIView.OverlayViewName.reward_list);
         Overlay<RewardPopup>(UIView.OverlayViewName.reward_popup);
         Overlay<MailUI>(UIView.OverlayViewName.mail);
         Overlay<StageInfoUI>(UIView.OverlayViewName.stage_info_from_home);

@@ -252,7 +252,8 @@ namespace Host
             var card = Tree.Make(go, "HeroCard");
             card.SetActive(false);
             card.AddComponent<UIDragScrollView>();
-            card.AddComponent<DecksettingHero>();
+            Tree.Button(card, card.AddComponent<DecksettingHero>(), "onClick");
+            Tree.Button(Tree.Make(go, "Start"), deck, "StartBattle");
             Tree.Set(heroes, "scrollItem", card);
             deck.scrollHeros = heroes;
             return go;

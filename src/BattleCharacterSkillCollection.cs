@@ -3,18 +3,12 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Why a skill can or cannot be cast now.
+/// Whether a skill can be cast now.
 /// </summary>
 public enum IsSkillCastableResult
 {
     Enable,
-    Invalid,
-    NotStarted,
-    Dead,
-    Disabled,
-    Busy,
-    NoCount,
-    NotCharged,
+    Disable,
 }
 
 /// <summary>
@@ -72,24 +66,24 @@ public class BattleCharacterSkillCollection
     {
         if (skill == null || skill.Data == null || skill.Data.Trigger == null || skill.Data.Trigger.Action == null || Owner.sm == null)
         {
-            return IsSkillCastableResult.Invalid;
+            return IsSkillCastableResult.Disable;
         }
 
         if (Owner.sm.IsStateOf(BattleCharacterSM.State.Dead) || Owner.sm.IsStateOf(BattleCharacterSM.State.Corpse))
         {
-            return IsSkillCastableResult.Dead;
+            return IsSkillCastableResult.Disable;
         }
 
         if (!Owner.BattleStarted && !Entering)
         {
-            return IsSkillCastableResult.NotStarted;
+            return IsSkillCastableResult.Disable;
         }
 
         var flag = Owner.StatusFlag;
         if (flag.Stun || flag.Freeze || flag.Paralyze || flag.Silence
             || Owner.sm.IsStateOf(BattleCharacterSM.State.Stun) || Owner.sm.IsStateOf(BattleCharacterSM.State.Stiff))
         {
-            return IsSkillCastableResult.Disabled;
+            return IsSkillCastableResult.Disable;
         }
 
         // A skill that plays a state of its own does not cut into another skill's state.
@@ -99,17 +93,17 @@ public class BattleCharacterSkillCollection
                 || Owner.sm.IsStateOf(BattleCharacterSM.State.AutoSkill2)
                 || Owner.sm.IsStateOf(BattleCharacterSM.State.AutoSkill3)))
         {
-            return IsSkillCastableResult.Busy;
+            return IsSkillCastableResult.Disable;
         }
 
         if (!skill.CheckUsableCount())
         {
-            return IsSkillCastableResult.NoCount;
+            return IsSkillCastableResult.Disable;
         }
 
         if (!IsCharged(skill))
         {
-            return IsSkillCastableResult.NotCharged;
+            return IsSkillCastableResult.Disable;
         }
 
         return IsSkillCastableResult.Enable;

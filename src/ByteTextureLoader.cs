@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Sprite metadata with vectors stored as text such as "(0.5, 0.5)"; parsing uses the current

@@ -2,10 +2,9 @@ using System;
 using System.Globalization;
 
 /// <summary>
-/// Evaluates the level formulas of the design data (DesignFactorItem.expression), e.g. "120 + 15 *
-/// lv" or "floor(lv / 10) * 0.5". Any name that is not a function stands for the skill level.
-/// Numbers, + - * / % ^ (power), parentheses, unary signs and the functions floor, ceil, round,
-/// abs, sqrt, min, max, pow are understood. A formula that cannot be read logs an error and gives 0.
+/// Evaluates the level formulas of the design data (DesignFactorItem.expression), e.g. "120 + 10 *
+/// lv" or "2+0.1*lv": numbers, a minus sign, + and * (before +), and a name, which stands for the
+/// skill level. A formula that cannot be read logs an error and gives 0.
 /// </summary>
 public static class SkillFactorInterpreter
 {
@@ -69,73 +68,24 @@ public static class SkillFactorInterpreter
 			return false;
 		}
 
-		// expression := term (('+' | '-') term)*
+		// expression := term ('+' term)*
 		public double ParseExpression()
 		{
 			double value = ParseTerm();
-			while (true)
+			while (Accept('+'))
 			{
-				if (Accept('+'))
-				{
-					value += ParseTerm();
-				}
-				else if (Accept('-'))
-				{
-					value -= ParseTerm();
-				}
-				else
-				{
-					return value;
-				}
+				value += ParseTerm();
 			}
+			return value;
 		}
 
-		// term := unary (('*' | '/' | '%') unary)*
+		// term := primary ('*' primary)*;  primary := '-' primary | number | name
 		double ParseTerm()
 		{
-			double value = ParseUnary();
-			while (true)
-			{
-				if (Accept('*'))
-				{
-					value *= ParseUnary();
-				}
-				else if (Accept('/'))
-				{
-					value /= ParseUnary();
-				}
-				else if (Accept('%'))
-				{
-					value %= ParseUnary();
-				}
-				else
-				{
-					return value;
-				}
-			}
-		}
-
-		// unary := ('+' | '-') unary | power
-		double ParseUnary()
-		{
-			if (Accept('-'))
-			{
-				return -ParseUnary();
-			}
-			if (Accept('+'))
-			{
-				return ParseUnary();
-			}
-			return ParsePower();
-		}
-
-		// power := primary ('^' unary)?   (right associative)
-		double ParsePower()
-		{
 			double value = ParsePrimary();
-			if (Accept('^'))
+			while (Accept('*'))
 			{
-				value = Math.Pow(value, ParseUnary());
+				value *= ParsePrimary();
 			}
 			return value;
 		}
@@ -148,11 +98,10 @@ public static class SkillFactorInterpreter
 				throw new FormatException("unexpected end");
 			}
 
-			if (Accept('('))
+			// A negative value such as the -1 of an unlimited UsableCount.
+			if (Accept('-'))
 			{
-				double value = ParseExpression();
-				Expect(')');
-				return value;
+				return -ParsePrimary();
 			}
 
 			char c = Current;
@@ -163,81 +112,19 @@ public static class SkillFactorInterpreter
 				{
 					++Pos;
 				}
-				// Exponent form such as 1e-3.
-				if (!AtEnd && (Current == 'e' || Current == 'E'))
-				{
-					int save = Pos;
-					++Pos;
-					if (!AtEnd && (Current == '+' || Current == '-'))
-					{
-						++Pos;
-					}
-					if (!AtEnd && char.IsDigit(Current))
-					{
-						while (!AtEnd && char.IsDigit(Current))
-						{
-							++Pos;
-						}
-					}
-					else
-					{
-						Pos = save;
-					}
-				}
 				return double.Parse(Text.Substring(start, Pos - start), NumberStyles.Float, CultureInfo.InvariantCulture);
 			}
 
 			if (char.IsLetter(c) || c == '_')
 			{
-				int start = Pos;
 				while (!AtEnd && (char.IsLetterOrDigit(Current) || Current == '_'))
 				{
 					++Pos;
-				}
-				string name = Text.Substring(start, Pos - start);
-				if (Accept('('))
-				{
-					return CallFunction(name.ToLowerInvariant());
 				}
 				return Level;
 			}
 
 			throw new FormatException("unexpected '" + c + "'");
-		}
-
-		void Expect(char c)
-		{
-			if (!Accept(c))
-			{
-				throw new FormatException("'" + c + "' expected");
-			}
-		}
-
-		double CallFunction(string name)
-		{
-			double a = ParseExpression();
-			double b = 0;
-			bool two = false;
-			if (Accept(','))
-			{
-				b = ParseExpression();
-				two = true;
-			}
-			Expect(')');
-
-			switch (name)
-			{
-			case "floor": return Math.Floor(a);
-			case "ceil": return Math.Ceiling(a);
-			case "round": return Math.Round(a, MidpointRounding.AwayFromZero);
-			case "abs": return Math.Abs(a);
-			case "sqrt": return Math.Sqrt(a);
-			case "min": return two ? Math.Min(a, b) : a;
-			case "max": return two ? Math.Max(a, b) : a;
-			case "pow": return Math.Pow(a, b);
-			default:
-				throw new FormatException("unknown function " + name);
-			}
 		}
 	}
 }

@@ -13,10 +13,6 @@ public class WorldStage : MonoBehaviour
 	[SerializeField]
 	private GameObject lastMark;
 
-	public bool opened { get; private set; }
-	public bool cleared { get; private set; }
-	public bool isLast { get; private set; }
-
 	/// <summary>
 	/// Called after a record change. A clear here can open the next area, so the whole map is
 	/// refreshed, not just this node.
@@ -28,12 +24,8 @@ public class WorldStage : MonoBehaviour
 
 	public void SetState(bool _opened, bool _cleared, bool _isLast)
 	{
-		opened = _opened;
-		cleared = _cleared;
-		isLast = _isLast;
-
-		lockedMark.SetActive(!opened);
-		clearedMark.SetActive(cleared);
-		lastMark.SetActive(isLast);
+		lockedMark.SetActive(!_opened);
+		clearedMark.SetActive(_cleared);
+		lastMark.SetActive(_isLast);
 	}
 }

@@ -147,14 +147,14 @@ public class BattleBuffSkillTests : BattleTest
     }
 
     [Theory]
-    [InlineData("dead", IsSkillCastableResult.Dead)]
-    [InlineData("waiting", IsSkillCastableResult.NotStarted)]
-    [InlineData("silenced", IsSkillCastableResult.Disabled)]
-    [InlineData("busy", IsSkillCastableResult.Busy)]
-    [InlineData("used", IsSkillCastableResult.NoCount)]
-    [InlineData("charging", IsSkillCastableResult.NotCharged)]
-    [InlineData("ready", IsSkillCastableResult.Enable)]
-    public void Skill_castability(string situation, IsSkillCastableResult expected)
+    [InlineData("dead", false)]
+    [InlineData("waiting", false)]
+    [InlineData("silenced", false)]
+    [InlineData("busy", false)]
+    [InlineData("used", false)]
+    [InlineData("charging", false)]
+    [InlineData("ready", true)]
+    public void Skill_castability(string situation, bool castable)
     {
         var bc = Caster();
         var skill = Skill(bc, Auto1 + ",'onTimer':{'Tick':true,'Length':" + F("2") + "}}}}");
@@ -168,7 +168,7 @@ public class BattleBuffSkillTests : BattleTest
             case "busy": sm.Set(BattleCharacterSM.State.UltimateSkill); break;
             case "used": skill.UsableCount = 0; break;
         }
-        Assert.Equal(expected, bc.Skills.IsSkillCastable(skill));
+        Assert.Equal(castable, bc.Skills.IsSkillCastable(skill) == IsSkillCastableResult.Enable);
     }
 
     [Theory]
@@ -246,11 +246,11 @@ public class BattleBuffSkillTests : BattleTest
         bc.BattleStarted = false;
         var skill = Skill(bc, Auto1 + ",'onEnter':true}}}");
         skill.UsableCount = 0;
-        Assert.Equal(IsSkillCastableResult.NotStarted, bc.Skills.IsSkillCastable(skill));
+        Assert.Equal(IsSkillCastableResult.Disable, bc.Skills.IsSkillCastable(skill));
         bc.StartCoroutine(bc.Skills.OnEnter());
         Assert.True(bc.sm.IsStateOf(BattleCharacterSM.State.AutoSkill1));
         Assert.Equal(1, skill.UsableCount);
         bc.Skills.OnLeave();
-        Assert.Equal(IsSkillCastableResult.NotStarted, bc.Skills.IsSkillCastable(skill));
+        Assert.Equal(IsSkillCastableResult.Disable, bc.Skills.IsSkillCastable(skill));
     }
 }

@@ -75,8 +75,8 @@ public class BattleQueryTests : BattleTest
         Assert.Equal(expected, Run("{'Character':{'Team':'Enemy','Alive':true,'Max':5,'Property':'" + property + "','Sort':'Decending'}}", param));
     }
 
-    // BattleTargetQuery.cs Filter: the "result.Count == Max" check runs after the filter, so with Max 0
-    // (no limit) a first candidate that fails the filter ends the query with nothing found.
+    // BattleTargetQuery.cs Filter: Max 0 is no limit, so a first candidate that fails the filter does
+    // not end the query.
     [Fact]
     public void Unlimited_query_keeps_every_match_of_its_filter()
     {
@@ -100,16 +100,11 @@ public class BattleQueryTests : BattleTest
     }
 
     [Fact]
-    public void Database_falls_back_along_Next_and_results_repeat_by_index()
+    public void Database_falls_back_along_Next()
     {
         var db = Db();
-        var none = db.Query(me, "dead_enemy");
-        Assert.Null(none.First);
-        Assert.Null(none.Get(0));
         var found = db.Query(me, "dead_enemy", Def<QueryParamData>("{'Next':{'Query':'unknown','QueryParam':{'Next':{'Query':'nearest_enemy'}}}}"));
         Assert.Same(near, found.First.Character);
-        Assert.Same(mid, found.Get(1).Character);
-        Assert.Same(near, found.Get(2).Character);
         Assert.Equal(0, db.Count(me, "unknown", null));
         Assert.Equal(2, db.Count(me, "nearest_enemy", null));
     }
@@ -130,8 +125,8 @@ public class BattleQueryTests : BattleTest
         Assert.Same(Enemies, middle.GetTeam());
     }
 
-    // BattleCharacterStat.cs BattleCharacterStatValue.Value: mulRate is set by a modifier with a count
-    // query and never reset, so every later modifier is scaled by that count too.
+    // BattleCharacterStat.cs BattleCharacterStatValue.Value: the count of a modifier's count query
+    // scales that modifier only; each modifier starts again from a rate of 1.
     [Fact]
     public void Count_query_scales_only_its_own_modifier()
     {

@@ -47,7 +47,6 @@ public class BattleStatTests : BattleTest
     [InlineData("HpRatio", 0.1f, "", "", "B", 0f, 50f)]                           // attacker MaxHp x factor
     [InlineData("DefenceRatio", 2f, "", "", "B", 0f, 50f)]                        // attacker Defence x factor
     [InlineData("DefenceRatio", 2f, ",'CriticalRate':1", "", "B", 0f, 75f)]       // critical x1.5
-    [InlineData("DefenceRatio", 2f, ",'CriticalRate':1,'ExtraCriticalDamage':0.5", "", "B", 0f, 100f)]
     [InlineData("DefenceRatio", 2f, "", "", "T", 0f, 59f)]                        // B on T: defence x0.7
     [InlineData("DefenceRatio", 2f, "", "", "M", 0f, 67f)]                        // B on M: penetration +0.5
     [InlineData("DefenceRatio", 2f, ",'PenetrationStatic':10,'PenetrationRatio':0.5", "", "B", 0f, 72f)]

@@ -31,7 +31,19 @@ namespace GameServerStandIn
                 Account["nickname"] = aname;
                 return new JsonObject { ["aname"] = aname };
             };
-            h["regist_platform_login"] = r => new JsonObject { ["msg"] = "" };
+            h["regist_platform_login"] = r =>
+            {
+                // The link: the platform's account id under the platform's name, and the name in the
+                // account's mapping_platforms, which the login reply carries back.
+                string platform = (string)r["login_platform"];
+                var links = State["platform_logins"] as JsonObject;
+                if (links == null) State["platform_logins"] = links = new JsonObject();
+                links[platform] = Copy(r["login_platform_id"]);
+                var mapped = Account["mapping_platforms"] as JsonArray;
+                if (mapped == null) Account["mapping_platforms"] = mapped = new JsonArray();
+                if (!mapped.Any(p => (string)p == platform)) mapped.Add(platform);
+                return new JsonObject { ["msg"] = "" };
+            };
             h["get_word_filtering_info"] = r => new JsonObject
             {
                 ["filter_info"] = new JsonObject { ["KO"] = new JsonArray(), ["EN"] = new JsonArray(), ["JP"] = new JsonArray(), ["OP"] = new JsonArray() },

@@ -35,11 +35,6 @@ namespace GameServerStandIn
         /// <summary>Protocols received, in order.</summary>
         public readonly List<string> Received = new List<string>();
 
-        /// <summary>
-        /// The store behind purchases answers unpaid. Only a test's own call may set this to let a payload verify.
-        /// </summary>
-        public bool StorePaid { get; set; }
-
         public GameServer(string seedPath = null)
         {
             if (seedPath == null)

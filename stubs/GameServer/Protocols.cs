@@ -342,10 +342,8 @@ namespace GameServerStandIn
             {
                 var payload = State["payloads"][r["payload"].ToString()] as JsonObject;
                 if (payload == null) throw new Refusal("invalid payload");
-                // The store behind this stand-in answers unpaid: nothing verifies unless a test said the store was paid.
-                if (!StorePaid) throw new Refusal("unpaid");
-                payload["verified"] = true;
-                return new JsonObject();
+                // The store behind this stand-in answers unpaid: no payload verifies.
+                throw new Refusal("unpaid");
             };
             h["confirm_payload"] = r =>
             {

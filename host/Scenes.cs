@@ -124,6 +124,7 @@ namespace Host
             popups.AddComponent<PopupContainer>();
             var tops = Tree.Make(ui, "TopViewContainer");
             tops.AddComponent<TopViewContainer>();
+            Prefabs.PlaceGuildStart(ui);
 
             var tutorial = new GameObject("TutorialManager");
             var tutorialCamera = Tree.Make(tutorial, "TutorialCamera");

@@ -15,10 +15,14 @@ public class GuildStart : MonoBehaviour
 
     public void OpenGuildSearch()
     {
+        if (guildSearch == null) guildSearch = NGUITools.AddChild(gameObject, m_GuildSearch);
+        guildSearch.GetComponent<UIView>().OpenUI();
     }
 
     public void OpenGuildCreate()
     {
+        if (guildCreate == null) guildCreate = NGUITools.AddChild(gameObject, m_GuildCreate);
+        guildCreate.GetComponent<UIView>().OpenUI();
     }
 
 

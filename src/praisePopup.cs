@@ -72,8 +72,8 @@ public class praisePopup : MonoBehaviour
     {
         for( int i = 0 ; i < ListMemoryPool.Count ; ++i )
         {
-            m_ScrollGrid.RemoveChild(m_ScrollGrid.GetChild(i));
-            DestroyImmediate(m_ScrollGrid.GetChild(i).gameObject);
+            m_ScrollGrid.RemoveChild(m_ScrollGrid.GetChild(0));
+            DestroyImmediate(m_ScrollGrid.GetChild(0).gameObject);
         }
 
         ListMemoryPool.Clear();

@@ -457,14 +457,8 @@ namespace GameServerStandIn
                 return LegoReward(Cost("change_lego", r, null));
             };
 
-            // ---- guild: the client has no way to reach these screens; answered from the state's guild block
-            foreach (string name in new[] { "create_guild", "verify_gname", "signup_guild", "query_guild_info", "leave_guild",
-                "query_searched_guilds", "query_praised_list", "query_guild_signup", "modify_guild", "get_guild_edit_info",
-                "praise_member", "respond_guild_signup", "query_recommended_guilds", "donate_guild_coin", "receive_praised_reward", "" })
-            {
-                string key = name;
-                h[key] = r => Copy(State["guild"]?[key]) as JsonObject ?? new JsonObject();
-            }
+            // ---- guild (Guild.cs)
+            GuildHandlers(h);
             return h;
         }
 

@@ -44,7 +44,7 @@ namespace Host
         {
             var list = Tree.Make(parent, name).AddComponent<CustomScrollView>();
             list.uiScrollView = Tree.Add<UIScrollView>(Tree.Make(list.gameObject, "view"));
-            Tree.Add<UIPanel>(list.uiScrollView.gameObject);
+            Tree.Add<UIPanel>(list.uiScrollView.gameObject).baseClipRegion = new Vector4(0f, 0f, 600f, 600f);
             list.uiGrid = Tree.Add<UIGrid>(Tree.Make(list.uiScrollView.gameObject, "grid"));
             list.uiGrid.cellHeight = 100f;
             Tree.None(list, "uiScrollBar");

@@ -27,15 +27,14 @@ namespace Host
             Tree.Button(Tree.Make(start.gameObject, "create"), start, "OpenGuildCreate");
         }
 
-        // a view of the guild, saved inactive so the flow opens it, with a close button
-        static GameObject GuildView(string name, UIView.OverlayViewName overlay)
+        // a view of the guild, saved inactive so the flow opens it (with a close button where its code has none)
+        static GameObject GuildView(string name, bool close)
         {
             var go = new GameObject(name);
             go.SetActive(false);
             var view = View(go, UIView.ViewType.OverlayView);
-            view.overlayViewName = overlay;
             Tree.None(view, "closeAni");
-            if (overlay != UIView.OverlayViewName.praise) Tree.Button(Tree.Make(go, "close"), view, "CloseUI");
+            if (close) Tree.Button(Tree.Make(go, "close"), view, "CloseUI");
             return go;
         }
 
@@ -77,7 +76,7 @@ namespace Host
         // guild (its members, coins, leave and praise; its management)
         static GameObject GuildSearch()
         {
-            var go = GuildView("guild_search", UIView.OverlayViewName.material_route);
+            var go = GuildView("guild_search", true);
             var main = go.AddComponent<GuildMainManage>();
 
             var search = Tree.Make(go, "recommended").AddComponent<GuildSearchManage>();
@@ -177,7 +176,7 @@ namespace Host
         // name check
         static GameObject GuildCreateScreen()
         {
-            var go = GuildView("guild_create", UIView.OverlayViewName.material_route);
+            var go = GuildView("guild_create", true);
             var create = go.AddComponent<GuildCreate>();
             create.m_GuildName = GuildInput(go, "name", null, null);
             create.m_GuildDesc = GuildInput(go, "desc", null, null);
@@ -199,7 +198,8 @@ namespace Host
         // the praise popup: today's counts, a row per name that praised the player (the row template saved inactive)
         static GameObject GuildPraise()
         {
-            var go = GuildView("praise", UIView.OverlayViewName.praise);
+            var go = GuildView("praise", false);
+            go.GetComponent<UIView>().overlayViewName = UIView.OverlayViewName.praise;
             var popup = go.AddComponent<praisePopup>();
             popup.m_TodayRecivePraise = GuildLabel(go, "received");
             popup.m_TodayRemindPraise = GuildLabel(go, "remain");

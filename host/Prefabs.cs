@@ -29,13 +29,32 @@ namespace Host
             Stages();
             Contents();
             Guild();
-            Prefab("chatting", () =>
-            {
-                var go = new GameObject("chatting");
-                View(go, UIView.ViewType.TopView).topViewName = UIView.TopViewName.chatting;
-                go.AddComponent<ChattingManager>();
-                return go;
-            });
+            Prefab("chatting", Chatting);
+        }
+
+        // the chat: the full window (push) with its lines and the input whose submit sends its label's text, the quick
+        // line (normal), the notice bar (center, shown by the code)
+        static GameObject Chatting()
+        {
+            var go = new GameObject("chatting");
+            View(go, UIView.ViewType.TopView).topViewName = UIView.TopViewName.chatting;
+            var chat = go.AddComponent<ChattingManager>();
+            chat.ChattingPushGo = Tree.Make(go, "push");
+            chat.chatMainPanel = Tree.Add<UIPanel>(Tree.Make(go, "push/panel"));
+            chat.PushLabel = Tree.Add<UILabel>(Tree.Make(go, "push/panel/lines"));
+            var input = Tree.Add<UIInput>(Tree.Make(go, "push/input"));
+            input.label = Tree.Add<UILabel>(Tree.Make(input.gameObject, "Label"));
+            var submit = new EventDelegate(chat, "SendChatMessage");
+            submit.parameters[0].obj = input.label;
+            input.onSubmit.Add(submit);
+            chat.currentChatLabel = input;
+            chat.ChattingNomalGo = Tree.Make(go, "normal");
+            chat.NomalLabel = Tree.Add<UILabel>(Tree.Make(go, "normal/line"));
+            chat.CenterBar = Tree.Make(go, "center");
+            chat.CenterBar.SetActive(false);
+            chat.CenterBarImg = Tree.Add<UISprite>(Tree.Make(go, "center/bar"));
+            chat.CenterText = Tree.Add<UILabel>(Tree.Make(go, "center/text"));
+            return go;
         }
 
         // the reward list many jobs end in: a row per reward in its grid (the row template saved inactive), the confirm

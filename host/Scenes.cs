@@ -132,7 +132,8 @@ namespace Host
             manager.TutorialCamera = Tree.Add<Camera>(tutorialCamera);
             manager.UICamera = camera.GetComponent<Camera>();
 
-            new GameObject("SocketIO").AddComponent<SocketIO.SocketIOComponent>();
+            // the chat socket, at the chat address boracay handed out (the scene's own would be the live server's)
+            new GameObject("SocketIO").AddComponent<SocketIO.SocketIOComponent>().url = NetworkManager.GetInstance.ChatServerUrl;
 
             var load = new GameObject("HomeUILoadManager").AddComponent<HomeUILoadManager>();
             load.UIRoot = ui.transform;

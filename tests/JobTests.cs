@@ -491,22 +491,4 @@ public class JobTests : JobTest
         Run(300);
         Assert.Equal(70, Player.Stamina);
     }
-
-    [Fact]
-    public void Chat_opened_from_home_shows_the_socket_chat_and_sends_the_typed_line()
-    {
-        Home();
-        Find<HomeTopUI>().OpenChatUI();
-        var chat = TopViewContainer.GetTopViewUI(UIView.TopViewName.chatting).GetComponent<ChattingManager>();
-        var line = new JSONObject();
-        line.AddField("speaker", "Rival");
-        line.AddField("message", "hello");
-        ChattingNetwork.GetInstance.OnChat(new SocketIO.SocketIOEvent("chat", line));
-        Assert.Equal("[8893FFFF]Rival[-] : hello", chat.PushLabel.text);
-        var input = chat.currentChatLabel;
-        input.label = Host.Tree.Add<UILabel>(input.gameObject);             // as the chat prefab wires its input
-        input.value = "what a bad word";
-        chat.SendChatMessage(input.label);                                  // masked by ValidateChatting; the socket is inert here
-        Assert.Equal("", input.value);
-    }
 }

@@ -95,6 +95,7 @@ namespace GameServerStandIn
                 HttpListenerContext ctx;
                 try { ctx = listener.GetContext(); }
                 catch (Exception) { return; }
+                if (ctx.Request.IsWebSocketRequest) { _ = Chat(ctx); continue; }      // the chat (Chat.cs)
                 try { Answer(ctx); }
                 catch (Exception e) { Console.Error.WriteLine("[server] " + e); }
                 finally { ctx.Response.Close(); }

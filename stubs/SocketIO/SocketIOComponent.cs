@@ -143,7 +143,7 @@ namespace SocketIO
                     if (result.MessageType == WebSocketMessageType.Close) break;
                     message.Write(buffer, 0, result.Count);
                     if (!result.EndOfMessage) continue;
-                    Receive(Encoding.UTF8.GetString(message.ToArray()));
+                    Receive(ws, Encoding.UTF8.GetString(message.ToArray()));
                     message.SetLength(0);
                 }
             }
@@ -154,8 +154,8 @@ namespace SocketIO
             if (!token.IsCancellationRequested) Interlocked.Exchange(ref awaiting, 0);
         }
 
-        // one frame from the server, handed to the main thread
-        private void Receive(string text)
+        // one frame from the server, handed to the main thread (and dropped there if the socket was closed meanwhile)
+        private void Receive(ClientWebSocket ws, string text)
         {
             string name = null, data = "null";
             int ack = -1;
@@ -171,7 +171,7 @@ namespace SocketIO
                 EngineHost.Post(() =>
                 {
                     List<Action<SocketIOEvent>> list;
-                    if (!handlers.TryGetValue(name, out list)) return;
+                    if (state.ws != ws || !handlers.TryGetValue(name, out list)) return;
                     foreach (Action<SocketIOEvent> handler in list.ToArray())
                         handler(new SocketIOEvent(name, new JSONObject(data)));
                 });
@@ -181,6 +181,7 @@ namespace SocketIO
                 EngineHost.Post(() =>
                 {
                     Action<JSONObject> action;
+                    if (state.ws != ws) return;
                     lock (acks)
                     {
                         if (acks.TryGetValue(ack, out action)) acks.Remove(ack);

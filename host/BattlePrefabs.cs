@@ -11,7 +11,7 @@ using UnityEngine;
 
 namespace Host
 {
-    public static class BattlePrefabs
+    public static partial class BattlePrefabs
     {
         public static void Register()
         {
@@ -20,6 +20,7 @@ namespace Host
             Prefab("dialogue", Dialogue);
             Prefab("BattleCharacter", Character);
             Prefab("BattleBullet", Bullet);
+            Backgrounds();
             foreach (string dir in Directory.GetDirectories(Path.GetDirectoryName(AssetBundleManager.GetDataLoadPath("Battle/BattleParams"))))
             {
                 string id = Path.GetFileName(dir);

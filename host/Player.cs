@@ -139,19 +139,22 @@ namespace Host
             return EngineHost.MainThreadQueue.IsEmpty && (!UIFlow.HasInstance || !UIFlow.GetInstance.FlowChanging);
         }
 
-        // home loaded and the start's own taps done (the nickname typed where home asked for one)
+        // the scene the actions start in: home, or the tool scene the run started with (--scene)
+        public string Scene = "home";
+
+        // home loaded and the start's own taps done (the nickname typed where home asked for one), or the tool scene loaded
         bool Started()
         {
             if (started) return true;
             // a second of game time with nothing going on, the nickname given
-            if (Application.loadedLevelName != "home" || !PlayerContext.HasInstance || !Idle()
-                || string.IsNullOrEmpty(PlayerContext.GetInstance.UserName) || GameObject.Find("nickname(Clone)/Label") != null)
+            if (Application.loadedLevelName != Scene || !Idle() || Scene == "home" && (!PlayerContext.HasInstance
+                || string.IsNullOrEmpty(PlayerContext.GetInstance.UserName) || GameObject.Find("nickname(Clone)/Label") != null))
                 since = Time.realtimeSinceStartup;
             else if (Time.realtimeSinceStartup - since >= 1f)
             {
                 started = true;
                 since = Time.realtimeSinceStartup;
-                Console.WriteLine("[host] home is ready: playing " + actions.Count + " actions");
+                Console.WriteLine("[host] " + Scene + " is ready: playing " + actions.Count + " actions");
             }
             return started;
         }

@@ -1,8 +1,11 @@
 // The start: a console program that plays the Unity engine's part for the game's scripts. It starts the game-server
 // stand-in (or takes --server URL), points NetworkManager at it, tells the engine stand-in what each scene and prefab
 // holds (Scenes.cs, Prefabs.cs), loads the first scene and runs frames, tapping where a player would (Player.cs).
-// With --play FILE the player's actions from home on come from that file, and the run ends after them.
+// With --play FILE the player's actions from home on come from that file, and the run ends after them. --scene NAME
+// starts in a developer tool's scene instead of the logo (simulator, tiles; the actions start there); --bot CONFIG
+// starts the simulator's battle bot with that configuration, and the run ends when the bot does.
 // Usage: Host [--server URL] [--root DIR] [--persistent DIR] [--frames N | --seconds S] [--realtime] [--play FILE]
+//             [--scene simulator|tiles] [--bot CONFIG]
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,7 +21,7 @@ namespace Host
 
         public static int Main(string[] args)
         {
-            string serverUrl = null, root = null, persistent = null, play = null;
+            string serverUrl = null, root = null, persistent = null, play = null, scene = null, botConfig = null;
             int frames = -1;
             float seconds = 150f;
             bool realtime = false;
@@ -34,12 +37,19 @@ namespace Host
                     case "--seconds": seconds = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture); i++; break;
                     case "--realtime": realtime = true; break;
                     case "--play": play = value; i++; frames = int.MaxValue; break;
+                    case "--scene": scene = value; i++; break;
+                    case "--bot": botConfig = value; i++; scene = scene ?? "simulator"; break;
                     default:
-                        Console.Error.WriteLine("usage: Host [--server URL] [--root DIR] [--persistent DIR] [--frames N | --seconds S] [--realtime] [--play FILE]");
+                        Console.Error.WriteLine("usage: Host [--server URL] [--root DIR] [--persistent DIR] [--frames N | --seconds S] [--realtime] [--play FILE] [--scene simulator|tiles] [--bot CONFIG]");
                         return 2;
                 }
             }
             if (frames < 0) frames = (int)Math.Ceiling(seconds / FrameTime);
+            if (scene != null && Array.IndexOf(Scenes.Tools, scene) < 0 || botConfig != null && scene != "simulator")
+            {
+                Console.Error.WriteLine("--scene is one of: " + string.Join(", ", Scenes.Tools) + "; --bot runs in the simulator");
+                return 2;
+            }
 
             root = Path.GetFullPath(root ?? FindRoot());
             EngineHost.DataPath = Path.Combine(root, "src", "Client", "Assets").Replace('\\', '/');
@@ -62,15 +72,17 @@ namespace Host
             // Before the first scene, as the build's setting would: boracay goes to this server.
             NetworkManager.GetInstance.ServerUrl = serverUrl;
 
-            Application.LoadLevel(Scenes.First);
-            var player = new Player();
+            Application.LoadLevel(scene ?? Scenes.First);
+            var player = new Player { Scene = scene ?? "home" };
+            BattleBot bot = null;
             if (play != null) player.Play(File.ReadAllLines(play));
             int seen = 0;
             var clock = System.Diagnostics.Stopwatch.StartNew();
-            for (int frame = 0; frame < frames && !EngineHost.QuitRequested && !player.Done; frame++)
+            for (int frame = 0; frame < frames && !EngineHost.QuitRequested && !player.Done && (bot == null || bot.playing); frame++)
             {
                 EngineHost.Step(FrameTime);
                 player.Act();
+                if (botConfig != null && bot == null && Application.loadedLevelName == scene) bot = Scenes.StartBot(botConfig, root);
                 if (server != null)
                 {
                     string[] got;

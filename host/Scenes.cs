@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace Host
 {
-    public static class Scenes
+    public static partial class Scenes
     {
         public const string First = "logo";
 
@@ -19,6 +19,7 @@ namespace Host
             Scene("opening", Opening);
             Scene("openning_guillotine", () => Tree.Add<UILabel>(Tree.Make(null, "Opening_BG/Opening_Panel/touchLabel")));
             Scene("home", Home);
+            RegisterTools();
         }
 
         static void Scene(string name, Action build)

@@ -5,4 +5,7 @@ using UnityEngine;
 /// </summary>
 public class BattleUIManager : MonoSingletonBreakable<BattleUIManager>
 {
+    void Awake() {
+        InitializeSingleton();
+    }
 }

@@ -678,6 +678,13 @@ public class NormalBattleStateMachine : BattleStateInterface
                 }));
 			}
 		}
+		else
+		{
+			// a data-file battle (the simulator) has no result to report: its loader cleans up and reopens the simulator
+			bm.StopPhaseUpdator();
+			bm.LoaderOnEndBattle();
+			mUI.gameObject.SetActive(false);
+		}
 	}
 
 	IEnumerator EndBattle_Enter()
@@ -713,6 +720,12 @@ public class NormalBattleStateMachine : BattleStateInterface
                 bm.Loader.OnEndBattle(bm);
                 mUI.gameObject.SetActive(false);
 			}));
+		}
+		else
+		{
+			bm.StopPhaseUpdator();
+			bm.LoaderOnEndBattle();
+			mUI.gameObject.SetActive(false);
 		}
 	}
 	#endregion

@@ -94,7 +94,7 @@ namespace Host
         }
 
         // a team editor, inactive until the character list gives it the characters: tabs for five positions and three
-        // sectors, the selected character's info and its six equipment toggles
+        // sectors, the selected character's info (the levels typed in, then applied) and its six equipment toggles
         static TeamUI Team(GameObject ui, string name, string prefKey)
         {
             var go = Tree.Make(ui, name);
@@ -111,6 +111,7 @@ namespace Host
             team.equipBtns = Enumerable.Range(0, 6).Select(i => Tree.Add<UIButton>(Tree.Make(team.infoTab, "equip" + i))).ToArray();
             team.equipTrues = Enumerable.Range(0, 6).Select(i => Tree.Make(team.infoTab, "equip" + i + "/empty")).ToArray();
             team.equipFlases = Enumerable.Range(0, 6).Select(i => Tree.Make(team.infoTab, "equip" + i + "/worn")).ToArray();
+            Tree.Button(Tree.Make(team.infoTab, "Apply"), team, "ApplyPrefData");
             return team;
         }
 

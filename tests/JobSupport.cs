@@ -60,6 +60,16 @@ public abstract class JobTest : EngineTest
         Until(() => Application.loadedLevelName == "home" && Count("check_attend") > 0 && Idle(), "home", true);
     }
 
+    // a developer tool's scene as the first scene (host --scene NAME): the play file's actions start there
+    protected void Tool(string scene)
+    {
+        Host.Prefabs.Register();
+        Host.Scenes.Register();
+        player.Scene = scene;
+        Application.LoadLevel(scene);
+        Until(() => Application.loadedLevelName == scene, scene);
+    }
+
     // a component as a prefab holds it: wired by `wire`, the rest of its serialized references blank placeholders
     protected static T Placed<T>(Action<T> wire = null) where T : Component
     {

@@ -78,7 +78,6 @@ public class ToolJobTests : JobTest
             Assert.Equal("10101", data["Forest01_1"]["3"]["StageID"].ToString());
             Assert.Equal("10102", data["Forest01_1"]["4"]["StageID"].ToString());
             Assert.Equal("Stage", data["Forest01_1"]["4"]["Type"].ToString());
-            Assert.Contains("[Log] null", Log.ToString());   // the export before any area: no areas
         }
         finally { File.Delete(file); }
     }

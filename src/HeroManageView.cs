@@ -42,9 +42,11 @@ public class HeroManageView : MonoBehaviour
 			{
 				GameObject go = NGUITools.AddChild(grid.gameObject, heroCard);
 				go.name = heroes[i].heroId.ToString();
-				go.SetActive(true);
 				card = go.GetComponent<HeroListCard>();
 				card.heroManageView = this;
+				// the card draws its hero when enabled
+				card.heroInfo = heroes[i];
+				go.SetActive(true);
 			}
 
 			card.SetHeroListCard(heroes[i]);

@@ -235,9 +235,11 @@ namespace Host
             Tree.Set(upgrade, "promoteLabel", Child<SJLabel>(upgrade, "promote/grade"));
             var stats = Tree.Make(go, "stats");
             Tree.Set(upgrade, "statTab", stats);
-            foreach (string stat in new[] { "Attack", "Defence", "Hp", "CriticalRate", "ExtraCritical", "Evasion" })
+            foreach (string f in new[] { "Attack:Attack", "Defence:Defence", "Hp:Hp", "CriticalRate:CiriticalRate", "ExtraCritical:ExtraCritical", "Evasion:Evasion" })
             {
+                string stat = f.Split(':')[0];
                 Tree.Set(upgrade, "pre_" + stat + "Label", Tree.Add<UILabel>(Tree.Make(stats, stat + "/before")));
+                Tree.Set(upgrade, "pre_Equip" + f.Split(':')[1], Tree.Add<UILabel>(Tree.Make(stats, stat + "/equipment")));
                 Tree.Set(upgrade, "post_" + stat + "Label", Tree.Add<UILabel>(Tree.Make(stats, stat + "/after")));
             }
             var skill = Tree.Make(go, "skill");

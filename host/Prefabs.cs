@@ -23,7 +23,7 @@ namespace Host
             Prefab("popup_ui", () =>
             {
                 var go = View<PopupUI>("popup_ui", UIView.OverlayViewName.popup_ui);
-                go.SetActive(false);        // saved closed: the view flow opens it, so closing pops the popup itself
+                go.SetActive(false);        // saved closed: its first OpenUI registers it with the view flow
                 return go;
             });
             Prefab("reward_list", RewardList);

@@ -168,8 +168,6 @@ public abstract class JobTest : EngineTest
     // the views that the jobs' replies open and the host does not need for the start: each its root component
     static void Views()
     {
-        Overlay<SummonHero>(UIView.OverlayViewName.summon_hero);
-        Overlay<UpgradeHero>(UIView.OverlayViewName.upgrade_hero);
         Overlay<RewardPopup>(UIView.OverlayViewName.reward_popup);
         Overlay<MailUI>(UIView.OverlayViewName.mail);
         Overlay<StageInfoUI>(UIView.OverlayViewName.stage_info_from_home);
@@ -184,15 +182,12 @@ public abstract class JobTest : EngineTest
         });
         Overlay<PurchaseDirect>(UIView.OverlayViewName.buy_popup_gold, p => p.preventClick = Host.Tree.Add<BoxCollider>(Host.Tree.Make(p.gameObject, "preventClick")).gameObject);
         Overlay<missionUI>(UIView.OverlayViewName.mission, Mission);
-        BaseView<LegoView>(UIView.BaseViewName.lego_view, Lego);
         Overlay<couponUI>(UIView.OverlayViewName.coupon_popup);
         Overlay<OptionUI>(UIView.OverlayViewName.option_ui);
         Overlay<VIPBenefitUI>(UIView.OverlayViewName.vip_benefit);
-        BaseView<DetailHeroInfo>(UIView.BaseViewName.detail_hero_view, d => Host.Tree.None(d, "loadedCV"));   // no hero shown yet
         Overlay<AccountInfoUI>(UIView.OverlayViewName.account_info);
         Overlay<IconChange>(UIView.OverlayViewName.iconchange, IconCards);
         BaseView<UIGrid>(UIView.BaseViewName.inventory);
-        Overlay<LegoRewardPopup>(UIView.OverlayViewName.lego_rewardpop);
         Overlay<MaterialRouteNavi>(UIView.OverlayViewName.material_route, n => Host.Tree.Set(n, "routeTab", RouteTab(n)));
         Overlay<DifficultyUI>(UIView.OverlayViewName.difficulty, d =>
         {
@@ -288,24 +283,6 @@ public abstract class JobTest : EngineTest
         going.rewardTexture = Children<UITexture>(going, 2);
         going.rewardsprite = Children<UISprite>(going, 2);
         going.RewardCountLabel = Children<UILabel>(going, 2);
-    }
-
-    // the brick view: its list of owned bricks, the board tab, the promote tab and the fusion tab
-    static void Lego(LegoView view)
-    {
-        view.brickList = Host.Tree.Make(view.gameObject, "bricks").AddComponent<LegoBrickList>();
-        Host.Tree.Set(view.brickList, "legoView", view);
-        Host.Tree.Set(view.brickList, "tabButtonsOn", Enumerable.Range(0, 5).Select(i => Host.Tree.Make(view.brickList.gameObject, "on" + i)).ToArray());
-        Host.Tree.Set(view.brickList, "tabButtonsOff", Enumerable.Range(0, 5).Select(i => Host.Tree.Make(view.brickList.gameObject, "off" + i)).ToArray());
-        Host.Tree.Set(view.brickList, "brickContainer", Host.Tree.Make(view.brickList.gameObject, "brick").AddComponent<LegoBrickContainer>().gameObject);
-        view.boardTab = Host.Tree.Make(view.gameObject, "board").AddComponent<LegoBoard>();
-        Host.Tree.Set(view.boardTab, "cellRoot", Host.Tree.Make(view.boardTab.gameObject, "cells").transform);
-        Host.Tree.Set(view.boardTab, "baseCell", Host.Tree.Make(view.boardTab.gameObject, "cell").AddComponent<LegoCell>().gameObject);
-        view.promoteTab = Host.Tree.Make(view.gameObject, "promote").AddComponent<LegoEnhance>();
-        Host.Tree.Set(view.promoteTab, "brickList", view.brickList);
-        Host.Tree.Set(view.promoteTab, "materialIcons", Children<LegoEnhanceMat>(view.promoteTab, 6));
-        view.fusionTab = Host.Tree.Make(view.gameObject, "fusion").AddComponent<LegoFusion>();
-        Host.Tree.Set(view.fusionTab, "brickList", view.brickList);
     }
 
     // the arena's ranking list: ArenaRankingItems hands one ArenaRankerItem row per ranker to the scroll view

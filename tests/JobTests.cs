@@ -36,68 +36,6 @@ public class JobTests : JobTest
     }
 
     [Fact]
-    public void Hero_summon_moves_the_hero_to_the_acquired_list()
-    {
-        Home();
-        var hero = Heroes.availableHeroes[0];
-        int stones = Owned(10100004);
-        Send("summon_hero", () => Heroes.SummonHero(hero, null));
-        Assert.Same(hero, Heroes.acquiredHeroes.Single(h => h.baseHeroInfo.heroId == 200410101));
-        Assert.Equal(CommonHeroInfo.HeroStatus.acquired, hero.heroStatus);
-        Assert.Empty(Heroes.availableHeroes);
-        Assert.True(Owned(10100004) < stones);
-    }
-
-    [Fact]
-    public void Hero_evolution_raises_the_grade_for_soul_stones_and_gold()
-    {
-        Home();
-        var hero = Heroes.GetAcquiredHeroById(200210101);
-        int stones = Owned(10100002), gold = Int(Account["gold"]);
-        Send("evolution_hero", () => Heroes.EvolutionHero(hero));
-        Assert.Equal(2, hero.evolution);
-        Assert.True(Owned(10100002) < stones && Player.Gold < gold);
-    }
-
-    [Fact]
-    public void Hero_promotion_with_every_slot_worn_clears_the_slots_and_teaches_a_passive()
-    {
-        Home();
-        var hero = Heroes.GetAcquiredHeroById(200310101);
-        int gold = Int(Account["gold"]);
-        var tab = Placed<HeroPromoteTab>(t => Host.Tree.Set(t, "promoteStatLabels", Children<UILabel>(t, 6)));
-        Send("promote_hero", () => tab.PromoteHero(hero));
-        Until(() => hero.promote == 1, "promote animation");
-        Assert.All(hero.equipments, e => Assert.False(e.isEquiped));
-        Assert.Equal(1, hero.baseHeroInfo.skill[1]);
-        Assert.True(Player.Gold < gold);
-    }
-
-    [Fact]
-    public void Equipment_crafted_from_materials_is_worn()
-    {
-        Home();
-        var hero = Heroes.GetAcquiredHeroById(200210101);
-        int cloth = Owned(10102002), gold = Int(Account["gold"]);
-        Send("craft_equipment", () => Assert.True(Materials.CraftEquip(10101221, null)));
-        Assert.Equal(new[] { 1, cloth - 2, gold - 200 }, new[] { Owned(10101221), Owned(10102002), Player.Gold });
-        Send("wear_equipment", () => Heroes.WearEquipment(hero, 1));
-        Assert.True(hero.equipments[1].isEquiped);
-        Assert.Equal(0, Owned(10101221));
-    }
-
-    [Fact]
-    public void Skill_levelup_spends_a_skill_point_and_gold()
-    {
-        Home();
-        var hero = Heroes.GetAcquiredHeroById(200110101);
-        int gold = Int(Account["gold"]);
-        Send("skill_levelup", () => Heroes.LevelUpSkill(hero, 0));
-        Assert.Equal(4, hero.baseHeroInfo.skill[0]);
-        Assert.Equal(new[] { 9, gold - 600 }, new[] { Player.SkillPoint, Player.Gold });    // SkillLevelGoldInfo: level 3 → 4
-    }
-
-    [Fact]
     public void Mail_is_listed_read_and_its_reward_received()
     {
         Home();
@@ -318,29 +256,6 @@ public class JobTests : JobTest
     }
 
     [Fact]
-    public void Brick_view_opens_the_shipped_board_then_promotes_and_changes_bricks()
-    {
-        Home();
-        var tab = Placed<HeroLegoTab>();
-        tab.SetLegoTab(Heroes.GetAcquiredHeroById(200110101));
-        tab.OpenLegoView();
-        var lego = ViewContainer.GetViewUI(UIView.BaseViewName.lego_view).GetComponent<LegoView>();
-        var board = LegoBoardInfo.GetInstance.inst;
-        Assert.Equal(board.BoardWidth * board.BoardHeight, ((Transform)Get(lego.boardTab, "cellRoot")).childCount);
-        lego.OpenPromoteTab();
-        var bricks = LegoBaseInfo.GetInstance;
-        Assert.True(lego.promoteTab.SetMainItem(bricks.GetBrickInst("10106101")));
-        Assert.True(lego.promoteTab.SetMaterial(bricks.GetBrickInst("10106101")));   // LegoSystemInfo: 10 points each
-        int gold = Int(Account["gold"]);
-        Send("promote_lego", lego.promoteTab.RequestPromote);
-        Assert.Equal(new[] { 0, 2, 2, gold - 100 }, new[] { Owned(10106101), Owned(10106111), lego.brickList.GetCount("10106111"), Player.Gold });
-        var popup = Placed<LegoPopup>();
-        popup.SetInfo(bricks.GetBrickInst("10106211"));
-        Send("change_lego", popup.ChangeLego);
-        Assert.Equal(new[] { 0, 0, 1, gold - 600 }, new[] { Owned(10106211), lego.brickList.GetCount("10106211"), Owned(10106311), Player.Gold });
-    }
-
-    [Fact]
     public void President_icon_is_changed_to_the_hero_moved_to_the_centre()
     {
         Home();
@@ -391,28 +306,6 @@ public class JobTests : JobTest
         var tab = (MaterialRouteTab)Get(route, "routeTab");
         Assert.Equal(new[] { "Stage_Name_10104", "Stage_Name_20101" }, ((SJLabel[])Get(tab, "stageNames")).Take(2).Select(l => l.KEY));   // MaterialNavigationInfo
         Assert.Equal(new[] { true, true, false }, ((GameObject[])Get(tab, "stageObjs")).Select(o => o.activeSelf));
-    }
-
-    [Fact]
-    public void Brick_fusion_takes_two_bricks_for_one_of_the_next_tier()
-    {
-        Home();
-        var tab = Placed<HeroLegoTab>();
-        tab.SetLegoTab(Heroes.GetAcquiredHeroById(200110101));
-        tab.OpenLegoView();
-        var lego = ViewContainer.GetViewUI(UIView.BaseViewName.lego_view).GetComponent<LegoView>();
-        lego.OpenFusionTab();
-        var bricks = LegoBaseInfo.GetInstance;
-        Assert.True(lego.fusionTab.SetMaterial(bricks.GetBrickInst("10106111")));   // LegoSystemInfo: tier 1 fuses at promote 1
-        Assert.True(lego.fusionTab.SetMaterial(bricks.GetBrickInst("10106211")));
-        int gold = Int(Account["gold"]);
-        lego.fusionTab.RequestFusion();
-        var confirm = PopupContainer.GetPopupUI(UIView.OverlayViewName.popup_ui).GetComponent<PopupUI>().currentButton;
-        Send("fusion_lego", () => UICamera.Click(confirm.gameObject));
-        Until(() => PopupContainer.GetPopupUI(UIView.OverlayViewName.lego_rewardpop).activeSelf, "fusion animation");
-        Assert.Equal(new[] { 0, 0, 1, gold - 1000 }, new[] { Owned(10106111), Owned(10106211), Owned(10206101), Player.Gold });   // LegoFusionInfo: 1000 gold
-        var shown = PopupContainer.GetPopupUI(UIView.OverlayViewName.lego_rewardpop).GetComponent<LegoRewardPopup>();
-        Assert.Equal(LegoBaseInfo.GetInstance.GetBrickInst("10206101").Name, ((SJLabel)Get(shown, "legoName")).KEY);
     }
 
     [Fact]

@@ -13,13 +13,13 @@ namespace Host
             Prefab("detail_hero_view", DetailHero);
             Prefab("upgrade_hero", UpgradeHeroPopup);
             Prefab("equip_selected", EquipSelected);
-            Prefab("lego_view", Lego);
+            Prefab("lego_view", BrickView);
             Prefab("lego_popup", LegoPopupPrefab);
             Prefab("lego_rewardpop", LegoReward);
         }
 
         // a base view or an overlay, saved inactive before its script is added (its Awake runs when the flow opens it)
-        static T Screen<T>(string name, UIView.ViewType type, Action<UIView> names) where T : Component
+        static T HeroScreen<T>(string name, UIView.ViewType type, Action<UIView> names) where T : Component
         {
             var go = new GameObject(name);
             go.SetActive(false);
@@ -27,46 +27,46 @@ namespace Host
             return go.AddComponent<T>();
         }
 
-        static T Base<T>(string name, UIView.BaseViewName view) where T : Component
+        static T HeroBase<T>(string name, UIView.BaseViewName view) where T : Component
         {
-            return Screen<T>(name, UIView.ViewType.BaseView, v => v.baseViewName = view);
+            return HeroScreen<T>(name, UIView.ViewType.BaseView, v => v.baseViewName = view);
         }
 
-        static T Overlay<T>(string name, UIView.OverlayViewName view) where T : Component
+        static T HeroOverlay<T>(string name, UIView.OverlayViewName view) where T : Component
         {
-            return Screen<T>(name, UIView.ViewType.OverlayView, v => v.overlayViewName = view);
+            return HeroScreen<T>(name, UIView.ViewType.OverlayView, v => v.overlayViewName = view);
         }
 
         // the close button of an overlay, wired to its view's CloseUI
-        static void Close(Component screen, string path = "close")
+        static void HeroClose(Component screen, string path = "close")
         {
             Tree.Button(Tree.Make(screen.gameObject, path), screen.GetComponent<UIView>(), "CloseUI");
         }
 
         // n objects path0..path(n-1)/sub under parent, each with a T
-        static T[] Row<T>(GameObject parent, string path, int n, string sub = null) where T : Component
+        static T[] HeroRow<T>(GameObject parent, string path, int n, string sub = null) where T : Component
         {
             var list = new T[n];
             for (int i = 0; i < n; i++) list[i] = Tree.Add<T>(Tree.Make(parent, path + i + (sub == null ? "" : "/" + sub)));
             return list;
         }
 
-        static GameObject[] Objects(GameObject parent, string path, int n, string sub = null, bool active = true)
+        static GameObject[] HeroObjects(GameObject parent, string path, int n, string sub = null, bool active = true)
         {
             var list = new GameObject[n];
             for (int i = 0; i < n; i++) { list[i] = Tree.Make(parent, path + i + (sub == null ? "" : "/" + sub)); list[i].SetActive(active); }
             return list;
         }
 
-        static T Child<T>(Component owner, string path) where T : Component { return Tree.Add<T>(Tree.Make(owner.gameObject, path)); }
+        static T HeroChild<T>(Component owner, string path) where T : Component { return Tree.Add<T>(Tree.Make(owner.gameObject, path)); }
 
         // the hero list: a card per hero in its grid, made from the card template saved inactive
         static GameObject HeroManage()
         {
-            var view = Base<HeroManageView>("hero_manage_view", UIView.BaseViewName.hero_manage_view);
-            var scroll = Child<UIScrollView>(view, "scroll");
+            var view = HeroBase<HeroManageView>("hero_manage_view", UIView.BaseViewName.hero_manage_view);
+            var scroll = HeroChild<UIScrollView>(view, "scroll");
             Tree.Add<UIPanel>(scroll.gameObject);
-            Tree.Set(view, "grid", Child<UIGrid>(scroll, "grid"));
+            Tree.Set(view, "grid", HeroChild<UIGrid>(scroll, "grid"));
             Tree.Set(view, "heroCard", HeroCard(view.gameObject));
             return view.gameObject;
         }
@@ -80,18 +80,18 @@ namespace Host
             var card = go.AddComponent<HeroListCard>();
             Tree.None(card, "heroManageView");                     // the list sets it
             Tree.Set(card, "heroCardBtn", Tree.Add<UIButton>(go));
-            Tree.Set(card, "heroIconBox", Child<HeroIconBox>(card, "icon"));
+            Tree.Set(card, "heroIconBox", HeroChild<HeroIconBox>(card, "icon"));
             var owned = Tree.Make(go, "owned");
             Tree.Set(card, "acquiredObjs", owned);
-            Tree.Set(card, "stars_a", Objects(owned, "stars/", 5));
+            Tree.Set(card, "stars_a", HeroObjects(owned, "stars/", 5));
             Tree.Set(card, "levelLabel_a", Tree.Add<UILabel>(Tree.Make(owned, "level")));
             Tree.Set(card, "heroNameLabel_a", Tree.Add<UILabel>(Tree.Make(owned, "name")));
-            Tree.Set(card, "equipmentsIcons", Row<UITexture>(owned, "equipments/", 6, "icon"));
-            Tree.Set(card, "equipmentAvailables", Objects(owned, "equipments/", 6, "available"));
-            Tree.Set(card, "equipmentUnequiped", Objects(owned, "equipments/", 6, "unequiped"));
+            Tree.Set(card, "equipmentsIcons", HeroRow<UITexture>(owned, "equipments/", 6, "icon"));
+            Tree.Set(card, "equipmentAvailables", HeroObjects(owned, "equipments/", 6, "available"));
+            Tree.Set(card, "equipmentUnequiped", HeroObjects(owned, "equipments/", 6, "unequiped"));
             var locked = Tree.Make(go, "locked");
             Tree.Set(card, "unacquiredObjs", locked);
-            Tree.Set(card, "stars_u", Objects(locked, "stars/", 5));
+            Tree.Set(card, "stars_u", HeroObjects(locked, "stars/", 5));
             Tree.Set(card, "levelLabel_u", Tree.Add<UILabel>(Tree.Make(locked, "level")));
             Tree.Set(card, "heroNameLabel_u", Tree.Add<SJLabel>(Tree.Make(locked, "name")));
             var bar = Tree.Make(locked, "stones");
@@ -99,7 +99,7 @@ namespace Host
             Tree.Set(card, "evolBar", Tree.Add<UIProgressBar>(bar));
             Tree.Set(card, "evolBarLabel", Tree.Add<UILabel>(Tree.Make(bar, "count")));
             Tree.Set(card, "summonBtnGO", Tree.Make(locked, "summon"));
-            var mark = Child<HighLight>(card, "highlight");        // the hero's own mark, named by the card
+            var mark = HeroChild<HighLight>(card, "highlight");        // the hero's own mark, named by the card
             mark.type = TELRIVIO.HighLightType.battleResult_hero_card;
             mark.highLight = Tree.Make(mark.gameObject, "on");
             Tree.Set(card, "hightLight", mark);
@@ -109,19 +109,19 @@ namespace Host
         // the summoned (or evolved) hero's picture, closed by its button
         static GameObject SummonHeroPopup()
         {
-            var summon = Overlay<SummonHero>("summon_hero", UIView.OverlayViewName.summon_hero);
-            Tree.Set(summon, "heroIllust", Illust(summon.gameObject));
+            var summon = HeroOverlay<SummonHero>("summon_hero", UIView.OverlayViewName.summon_hero);
+            Tree.Set(summon, "heroIllust", HeroPicture(summon.gameObject));
             Tree.Button(Tree.Make(summon.gameObject, "close"), summon, "CloseUI");
             return summon.gameObject;
         }
 
-        static HeroIllust Illust(GameObject parent)
+        static HeroIllust HeroPicture(GameObject parent)
         {
             var illust = Tree.Make(parent, "illust").AddComponent<HeroIllust>();
-            Tree.Set(illust, "stars", Objects(illust.gameObject, "stars/", 5));
-            Tree.Set(illust, "heroNameLabel", Child<SJLabel>(illust, "name"));
-            Tree.Set(illust, "levelLabel", Child<UILabel>(illust, "level"));
-            Tree.Set(illust, "storyLabel", Child<UILabel>(illust, "story"));
+            Tree.Set(illust, "stars", HeroObjects(illust.gameObject, "stars/", 5));
+            Tree.Set(illust, "heroNameLabel", HeroChild<SJLabel>(illust, "name"));
+            Tree.Set(illust, "levelLabel", HeroChild<UILabel>(illust, "level"));
+            Tree.Set(illust, "storyLabel", HeroChild<UILabel>(illust, "story"));
             return illust;
         }
 
@@ -129,9 +129,9 @@ namespace Host
         // their buttons, the previous and next hero (the code wires these buttons)
         static GameObject DetailHero()
         {
-            var detail = Base<DetailHeroInfo>("detail_hero_view", UIView.BaseViewName.detail_hero_view);
+            var detail = HeroBase<DetailHeroInfo>("detail_hero_view", UIView.BaseViewName.detail_hero_view);
             var go = detail.gameObject;
-            Tree.Set(detail, "illust", Illust(go));
+            Tree.Set(detail, "illust", HeroPicture(go));
             var model = Tree.Make(go, "model");
             Tree.Add<UIPanel>(model);
             Tree.Set(detail, "characterVisualPanel", model.AddComponent<CharacterVisualPanel>());
@@ -155,11 +155,11 @@ namespace Host
             Tree.Set(detail, "preHeroBtn", Tree.Add<UIButton>(Tree.Make(go, "prev")));
             Tree.Set(detail, "nextHeroObj", Tree.Make(go, "next"));
             Tree.Set(detail, "nextHeroBtn", Tree.Add<UIButton>(Tree.Make(go, "next")));
-            Tree.Set(detail, "promoteTab", PromoteTab(go));
-            Tree.Set(detail, "skillTab", SkillTab(go));
+            Tree.Set(detail, "promoteTab", HeroPromote(go));
+            Tree.Set(detail, "skillTab", HeroSkills(go));
             Tree.Set(detail, "statsTab", Tree.Make(go, "statsTab").AddComponent<HeroStatsTab>());
             var lego = Tree.Make(go, "storyTab").AddComponent<HeroLegoTab>();
-            Tree.Set(lego, "nameLabel", Child<SJLabel>(lego, "name"));
+            Tree.Set(lego, "nameLabel", HeroChild<SJLabel>(lego, "name"));
             Tree.Button(Tree.Make(lego.gameObject, "bricks"), lego, "OpenLegoView");
             Tree.Set(detail, "legoTab", lego);
             return go;
@@ -167,11 +167,11 @@ namespace Host
 
         // the promote tab: six equipment slots (each a button the code wires to the equipment popup), the promote
         // grade and button, the next passive, and what the promote animation moves (the slots' icons) and shows
-        static HeroPromoteTab PromoteTab(GameObject parent)
+        static HeroPromoteTab HeroPromote(GameObject parent)
         {
             var tab = Tree.Make(parent, "promoteTab").AddComponent<HeroPromoteTab>();
             var slots = Tree.Make(tab.gameObject, "equipments");
-            var icons = Row<UITexture>(slots, "", 6, "icon");
+            var icons = HeroRow<UITexture>(slots, "", 6, "icon");
             foreach (var icon in icons)
             {
                 icon.gameObject.AddComponent<MoveAnimation>();
@@ -182,57 +182,57 @@ namespace Host
             Tree.Set(tab, "equipmentsIcons", icons);
             Tree.Set(tab, "equipObjs", Array.ConvertAll(icons, i => i.gameObject));
             Tree.Set(tab, "equipParant", slots.transform);
-            Tree.Set(tab, "equipmentAvailables", Objects(slots, "", 6, "available"));
-            Tree.Set(tab, "equipmentUnequiped", Objects(slots, "", 6, "unequiped"));
-            Tree.Set(tab, "equipmentDescLabels", Row<SJLabel>(slots, "", 6, "desc"));
-            Tree.Set(tab, "equipmentBtns", Row<UIButton>(slots, "", 6));
-            Tree.Set(tab, "currentPromote", Child<SJLabel>(tab, "grade"));
-            Tree.Set(tab, "promoteBtn", Child<UIButton>(tab, "promote"));
+            Tree.Set(tab, "equipmentAvailables", HeroObjects(slots, "", 6, "available"));
+            Tree.Set(tab, "equipmentUnequiped", HeroObjects(slots, "", 6, "unequiped"));
+            Tree.Set(tab, "equipmentDescLabels", HeroRow<SJLabel>(slots, "", 6, "desc"));
+            Tree.Set(tab, "equipmentBtns", HeroRow<UIButton>(slots, "", 6));
+            Tree.Set(tab, "currentPromote", HeroChild<SJLabel>(tab, "grade"));
+            Tree.Set(tab, "promoteBtn", HeroChild<UIButton>(tab, "promote"));
             Tree.Set(tab, "promoteAvailable", Tree.Make(tab.gameObject, "promote/ready"));
-            var gains = Row<UILabel>(tab.gameObject, "gains/", 6);
+            var gains = HeroRow<UILabel>(tab.gameObject, "gains/", 6);
             foreach (var label in gains) label.gameObject.SetActive(false);
             Tree.Set(tab, "promoteStatLabels", gains);
             var blocker = Tree.Make(tab.gameObject, "blocker");
             blocker.SetActive(false);
             Tree.Set(tab, "blocker", blocker);
-            Tree.Set(tab, "nextSkillName", Child<SJLabel>(tab, "nextSkill/name"));
-            Tree.Set(tab, "nextSkillText", Child<SJLabel>(tab, "nextSkill/condition"));
+            Tree.Set(tab, "nextSkillName", HeroChild<SJLabel>(tab, "nextSkill/name"));
+            Tree.Set(tab, "nextSkillText", HeroChild<SJLabel>(tab, "nextSkill/condition"));
             tab.PromotePopupDelay = 0.5f;
             return tab;
         }
 
         // the skill tab: four skill rows (icon, level, name; opened: cost and level-up button; locked: its
         // condition), the skill point reset button (the code wires the buttons)
-        static HeroSkillTab SkillTab(GameObject parent)
+        static HeroSkillTab HeroSkills(GameObject parent)
         {
             var tab = Tree.Make(parent, "skillTab").AddComponent<HeroSkillTab>();
             var go = tab.gameObject;
-            Tree.Set(tab, "skillIcons", Row<UITexture>(go, "skills/", 4, "icon"));
-            Tree.Set(tab, "skillIconBtns", Row<UIButton>(go, "skills/", 4, "icon"));
-            Tree.Set(tab, "skillDescBtns", Row<HeroSkillDesc>(go, "skills/", 4, "icon"));
-            Tree.Set(tab, "skillLevelLabels", Row<UILabel>(go, "skills/", 4, "level"));
-            Tree.Set(tab, "skillNameLabels", Row<SJLabel>(go, "skills/", 4, "name"));
-            Tree.Set(tab, "skillOpends", Objects(go, "skills/", 4, "opened"));
-            Tree.Set(tab, "skillCostLabels", Row<UILabel>(go, "skills/", 4, "opened/gold"));
-            Tree.Set(tab, "skillLvUpBtns", Row<UIButton>(go, "skills/", 4, "opened/levelup"));
-            Tree.Set(tab, "skillNotOpends", Objects(go, "skills/", 4, "locked"));
-            Tree.Set(tab, "unAcquiredMsg", Row<SJLabel>(go, "skills/", 4, "locked/condition"));
-            Tree.Set(tab, "skillPointReset", Child<UIButton>(tab, "reset"));
+            Tree.Set(tab, "skillIcons", HeroRow<UITexture>(go, "skills/", 4, "icon"));
+            Tree.Set(tab, "skillIconBtns", HeroRow<UIButton>(go, "skills/", 4, "icon"));
+            Tree.Set(tab, "skillDescBtns", HeroRow<HeroSkillDesc>(go, "skills/", 4, "icon"));
+            Tree.Set(tab, "skillLevelLabels", HeroRow<UILabel>(go, "skills/", 4, "level"));
+            Tree.Set(tab, "skillNameLabels", HeroRow<SJLabel>(go, "skills/", 4, "name"));
+            Tree.Set(tab, "skillOpends", HeroObjects(go, "skills/", 4, "opened"));
+            Tree.Set(tab, "skillCostLabels", HeroRow<UILabel>(go, "skills/", 4, "opened/gold"));
+            Tree.Set(tab, "skillLvUpBtns", HeroRow<UIButton>(go, "skills/", 4, "opened/levelup"));
+            Tree.Set(tab, "skillNotOpends", HeroObjects(go, "skills/", 4, "locked"));
+            Tree.Set(tab, "unAcquiredMsg", HeroRow<SJLabel>(go, "skills/", 4, "locked/condition"));
+            Tree.Set(tab, "skillPointReset", HeroChild<UIButton>(tab, "reset"));
             return tab;
         }
 
         // the popup after an evolution or a promote: the figures before and after, the new grade, a learnt passive
         static GameObject UpgradeHeroPopup()
         {
-            var upgrade = Overlay<UpgradeHero>("upgrade_hero", UIView.OverlayViewName.upgrade_hero);
+            var upgrade = HeroOverlay<UpgradeHero>("upgrade_hero", UIView.OverlayViewName.upgrade_hero);
             var go = upgrade.gameObject;
-            Tree.Set(upgrade, "titleLabel", Child<SJLabel>(upgrade, "title"));
-            Tree.Set(upgrade, "heroIcon", Child<HeroIconBox>(upgrade, "icon"));
+            Tree.Set(upgrade, "titleLabel", HeroChild<SJLabel>(upgrade, "title"));
+            Tree.Set(upgrade, "heroIcon", HeroChild<HeroIconBox>(upgrade, "icon"));
             Tree.Set(upgrade, "evolTab", Tree.Make(go, "evolution"));
-            Tree.Set(upgrade, "stars", Objects(go, "evolution/stars/", 5));
-            Tree.Set(upgrade, "starGrid", Child<UIGrid>(upgrade, "evolution/stars"));
+            Tree.Set(upgrade, "stars", HeroObjects(go, "evolution/stars/", 5));
+            Tree.Set(upgrade, "starGrid", HeroChild<UIGrid>(upgrade, "evolution/stars"));
             Tree.Set(upgrade, "promoteTab", Tree.Make(go, "promote"));
-            Tree.Set(upgrade, "promoteLabel", Child<SJLabel>(upgrade, "promote/grade"));
+            Tree.Set(upgrade, "promoteLabel", HeroChild<SJLabel>(upgrade, "promote/grade"));
             var stats = Tree.Make(go, "stats");
             Tree.Set(upgrade, "statTab", stats);
             foreach (string f in new[] { "Attack:Attack", "Defence:Defence", "Hp:Hp", "CriticalRate:CiriticalRate", "ExtraCritical:ExtraCritical", "Evasion:Evasion" })
@@ -246,7 +246,7 @@ namespace Host
             Tree.Set(upgrade, "skillTab", skill);
             Tree.Set(upgrade, "skillName", Tree.Add<SJLabel>(Tree.Make(skill, "name")));
             Tree.Set(upgrade, "skillDesc", Tree.Add<SJLabel>(Tree.Make(skill, "desc")));
-            Close(upgrade);
+            HeroClose(upgrade);
             return go;
         }
 
@@ -255,7 +255,7 @@ namespace Host
         // the route tab
         static GameObject EquipSelected()
         {
-            var popup = Overlay<EquipSelectPopup>("equip_selected", UIView.OverlayViewName.equip_selected);
+            var popup = HeroOverlay<EquipSelectPopup>("equip_selected", UIView.OverlayViewName.equip_selected);
             var go = popup.gameObject;
             var main = Tree.Make(go, "main");
             Tree.Set(popup, "equipmentMainPopup", main);
@@ -263,9 +263,9 @@ namespace Host
             Tree.Set(popup, "itemNameLabel", Tree.Add<SJLabel>(Tree.Make(main, "name")));
             Tree.Set(popup, "owningAmountLabel", Tree.Add<UILabel>(Tree.Make(main, "owned")));
             Tree.Set(popup, "statGrid", Tree.Add<UIGrid>(Tree.Make(main, "stats")));
-            Tree.Set(popup, "statLabelObj", Objects(main, "stats/", 6));
-            Tree.Set(popup, "statLabelStatName", Row<SJLabel>(main, "stats/", 6, "name"));
-            Tree.Set(popup, "statLabelStatValue", Row<UILabel>(main, "stats/", 6, "value"));
+            Tree.Set(popup, "statLabelObj", HeroObjects(main, "stats/", 6));
+            Tree.Set(popup, "statLabelStatName", HeroRow<SJLabel>(main, "stats/", 6, "name"));
+            Tree.Set(popup, "statLabelStatValue", HeroRow<UILabel>(main, "stats/", 6, "value"));
             Tree.Set(popup, "itemRequiredLvLabel", Tree.Add<UILabel>(Tree.Make(main, "level/value")));
             var wear = Tree.Make(main, "wear");
             Tree.Set(popup, "itemSeceltViewBtn", Tree.Add<UIButton>(wear));
@@ -282,27 +282,27 @@ namespace Host
             var arrow = Tree.Make(extra, "routeArrow");
             arrow.SetActive(false);
             Tree.Set(popup, "OrderListArrow", arrow);
-            Tree.Set(popup, "equipCraftTab", CraftTab(extra));
-            Tree.Set(popup, "materialRouteTab", RouteTab(extra));
+            Tree.Set(popup, "equipCraftTab", EquipCraftTab(extra));
+            Tree.Set(popup, "materialRouteTab", EquipRouteTab(extra));
             return go;
         }
 
         // the craft tab: up to four materials (each an "Icon" that flies to the result when crafting, its counts, a
         // button the code wires to show that material's own recipe), the gold and the craft button (the code wires it)
-        static EquipmentCraftTab CraftTab(GameObject parent)
+        static EquipmentCraftTab EquipCraftTab(GameObject parent)
         {
             var tab = Tree.Make(parent, "craftTab").AddComponent<EquipmentCraftTab>();
             var go = tab.gameObject;
-            Tree.Set(tab, "itemNameLabel", Child<SJLabel>(tab, "name"));
-            Tree.Set(tab, "materialsGrid", Child<UIGrid>(tab, "materials"));
-            Tree.Set(tab, "materials", Objects(go, "materials/", 4));
-            var icons = Row<UITexture>(go, "materials/", 4, "Icon");
+            Tree.Set(tab, "itemNameLabel", HeroChild<SJLabel>(tab, "name"));
+            Tree.Set(tab, "materialsGrid", HeroChild<UIGrid>(tab, "materials"));
+            Tree.Set(tab, "materials", HeroObjects(go, "materials/", 4));
+            var icons = HeroRow<UITexture>(go, "materials/", 4, "Icon");
             foreach (var icon in icons) icon.gameObject.AddComponent<MoveAnimation>();
             Tree.Set(tab, "materialTextures", icons);
-            Tree.Set(tab, "owningMaterialLabels", Row<UILabel>(go, "materials/", 4, "owned"));
-            Tree.Set(tab, "requiredMaterialLabels", Row<UILabel>(go, "materials/", 4, "required"));
-            Tree.Set(tab, "materialButtons", Row<UIButton>(go, "materials/", 4));
-            Tree.Set(tab, "lines", Objects(go, "lines/", 4));
+            Tree.Set(tab, "owningMaterialLabels", HeroRow<UILabel>(go, "materials/", 4, "owned"));
+            Tree.Set(tab, "requiredMaterialLabels", HeroRow<UILabel>(go, "materials/", 4, "required"));
+            Tree.Set(tab, "materialButtons", HeroRow<UIButton>(go, "materials/", 4));
+            Tree.Set(tab, "lines", HeroObjects(go, "lines/", 4));
             var craft = Tree.Make(go, "craft");
             Tree.Set(tab, "craftBtn", Tree.Add<UIButton>(craft));
             Tree.Set(tab, "craftBtnBlock", Tree.Make(craft, "block"));
@@ -314,17 +314,17 @@ namespace Host
         }
 
         // where a material drops: three stage rows (the code wires their buttons) or the no-route note
-        static MaterialRouteTab RouteTab(GameObject parent)
+        static MaterialRouteTab EquipRouteTab(GameObject parent)
         {
             var tab = Tree.Make(parent, "routeTab").AddComponent<MaterialRouteTab>();
             var go = tab.gameObject;
-            Tree.Set(tab, "itemNameLabel", Child<SJLabel>(tab, "name"));
-            Tree.Set(tab, "stageObjs", Objects(go, "stages/", 3));
-            Tree.Set(tab, "openSprites", Objects(go, "stages/", 3, "open"));
-            Tree.Set(tab, "stageColors", Row<UISprite>(go, "stages/", 3, "color"));
-            Tree.Set(tab, "stageNames", Row<SJLabel>(go, "stages/", 3, "name"));
-            Tree.Set(tab, "stageBtns", Row<UIButton>(go, "stages/", 3));
-            Tree.Set(tab, "btnSpriteOns", Row<BtnSpriteOn>(go, "stages/", 3));
+            Tree.Set(tab, "itemNameLabel", HeroChild<SJLabel>(tab, "name"));
+            Tree.Set(tab, "stageObjs", HeroObjects(go, "stages/", 3));
+            Tree.Set(tab, "openSprites", HeroObjects(go, "stages/", 3, "open"));
+            Tree.Set(tab, "stageColors", HeroRow<UISprite>(go, "stages/", 3, "color"));
+            Tree.Set(tab, "stageNames", HeroRow<SJLabel>(go, "stages/", 3, "name"));
+            Tree.Set(tab, "stageBtns", HeroRow<UIButton>(go, "stages/", 3));
+            Tree.Set(tab, "btnSpriteOns", HeroRow<BtnSpriteOn>(go, "stages/", 3));
             Tree.Set(tab, "noRoute", Tree.Make(go, "noRoute"));
             return tab;
         }
@@ -332,9 +332,9 @@ namespace Host
         // the brick view: the owned bricks by size (five tabs the code wires, a container per brick made from the
         // template saved inactive, a tap on it goes to the open tab), the board, the promote and fusion tabs, and the
         // buttons that open each tab and start a promote or a fusion
-        static GameObject Lego()
+        static GameObject BrickView()
         {
-            var view = Base<LegoView>("lego_view", UIView.BaseViewName.lego_view);
+            var view = HeroBase<LegoView>("lego_view", UIView.BaseViewName.lego_view);
             var go = view.gameObject;
             var drag = Tree.Make(go, "dragging").transform;
 
@@ -344,30 +344,30 @@ namespace Host
             cell.SetActive(false);
             var cellScript = cell.AddComponent<LegoCell>();
             Tree.Set(cellScript, "sprite", Tree.Add<UISprite>(cell));
-            Tree.Set(cellScript, "label", Child<UILabel>(cellScript, "label"));
+            Tree.Set(cellScript, "label", HeroChild<UILabel>(cellScript, "label"));
             Tree.Set(board, "baseCell", cell);
             view.boardTab = board;
 
             var list = Tree.Make(go, "bricks").AddComponent<LegoBrickList>();
             view.brickList = list;
             Tree.Set(list, "legoView", view);
-            var scroll = Child<UIScrollView>(list, "scroll");
+            var scroll = HeroChild<UIScrollView>(list, "scroll");
             Tree.Add<UIPanel>(scroll.gameObject);
             Tree.Set(list, "scrollView", scroll);
-            Tree.Set(list, "grid", Child<UIGrid>(scroll, "grid"));
-            Tree.Set(list, "tabButtons", Row<UIButton>(list.gameObject, "tabs/", 5));
-            Tree.Set(list, "tabButtonsOn", Objects(list.gameObject, "tabs/", 5, "on"));
-            Tree.Set(list, "tabButtonsOff", Objects(list.gameObject, "tabs/", 5, "off"));
+            Tree.Set(list, "grid", HeroChild<UIGrid>(scroll, "grid"));
+            Tree.Set(list, "tabButtons", HeroRow<UIButton>(list.gameObject, "tabs/", 5));
+            Tree.Set(list, "tabButtonsOn", HeroObjects(list.gameObject, "tabs/", 5, "on"));
+            Tree.Set(list, "tabButtonsOff", HeroObjects(list.gameObject, "tabs/", 5, "off"));
             var container = Tree.Make(list.gameObject, "brick");
             container.SetActive(false);
             var brick = container.AddComponent<LegoBrickContainer>();
             brick.legoView = view;
             Tree.Set(brick, "board", board);
             Tree.Set(brick, "intermediateRoot", drag);
-            Tree.Set(brick, "icon", Child<UITexture>(brick, "icon"));
-            Tree.Set(brick, "countLabel", Child<UILabel>(brick, "count"));
-            Tree.Set(brick, "enhanceLabel", Child<UILabel>(brick, "promote"));
-            var dragged = Child<LegoBrick>(brick, "dragged");          // the brick a drag lifts out of the list
+            Tree.Set(brick, "icon", HeroChild<UITexture>(brick, "icon"));
+            Tree.Set(brick, "countLabel", HeroChild<UILabel>(brick, "count"));
+            Tree.Set(brick, "enhanceLabel", HeroChild<UILabel>(brick, "promote"));
+            var dragged = HeroChild<LegoBrick>(brick, "dragged");          // the brick a drag lifts out of the list
             dragged.brickList = list;
             dragged.cellRoot = Tree.Make(dragged.gameObject, "cells").transform;
             Tree.Set(dragged, "board", board);
@@ -379,9 +379,9 @@ namespace Host
             var promote = Tree.Make(go, "promote").AddComponent<LegoEnhance>();
             view.promoteTab = promote;
             Tree.Set(promote, "brickList", list);
-            Tree.Set(promote, "mainIcon", Child<UITexture>(promote, "main"));
-            Tree.Set(promote, "matGrid", Child<UIGrid>(promote, "materials"));
-            var mats = Row<LegoEnhanceMat>(promote.gameObject, "materials/", 6);
+            Tree.Set(promote, "mainIcon", HeroChild<UITexture>(promote, "main"));
+            Tree.Set(promote, "matGrid", HeroChild<UIGrid>(promote, "materials"));
+            var mats = HeroRow<LegoEnhanceMat>(promote.gameObject, "materials/", 6);
             foreach (var mat in mats)
             {
                 var icon = Tree.Add<UITexture>(mat.gameObject);
@@ -392,11 +392,11 @@ namespace Host
                 mat.gameObject.SetActive(false);
             }
             Tree.Set(promote, "materialIcons", mats);
-            Tree.Set(promote, "PointLabel", Child<UILabel>(promote, "points"));
-            Tree.Set(promote, "pointBar", Child<UIProgressBar>(promote, "points/bar"));
-            Tree.Set(promote, "preStat", Child<UILabel>(promote, "before"));
-            Tree.Set(promote, "postStat", Child<UILabel>(promote, "after"));
-            Tree.Set(promote, "costLabel", Child<UILabel>(promote, "gold"));
+            Tree.Set(promote, "PointLabel", HeroChild<UILabel>(promote, "points"));
+            Tree.Set(promote, "pointBar", HeroChild<UIProgressBar>(promote, "points/bar"));
+            Tree.Set(promote, "preStat", HeroChild<UILabel>(promote, "before"));
+            Tree.Set(promote, "postStat", HeroChild<UILabel>(promote, "after"));
+            Tree.Set(promote, "costLabel", HeroChild<UILabel>(promote, "gold"));
             Tree.Set(promote, "animationDuration", 0.5f);
             foreach (string field in new[] { "animationObject", "blockTouch" })
             {
@@ -417,12 +417,12 @@ namespace Host
             }
             foreach (string result in new[] { "U", "L", "R", "D" })
             {
-                Tree.Set(fusion, result, Child<UITexture>(fusion, "results/" + result));
-                Tree.Set(fusion, result + "_prob", Child<UILabel>(fusion, "results/" + result + "/chance"));
+                Tree.Set(fusion, result, HeroChild<UITexture>(fusion, "results/" + result));
+                Tree.Set(fusion, result + "_prob", HeroChild<UILabel>(fusion, "results/" + result + "/chance"));
             }
             Tree.Set(fusion, "D_block", Tree.Make(fusion.gameObject, "results/D/block"));
-            Tree.Set(fusion, "startingAnis", Objects(fusion.gameObject, "starting/", 1, null, false));
-            Tree.Set(fusion, "selectedHighLights", Objects(fusion.gameObject, "results/", 4, "selected", false));
+            Tree.Set(fusion, "startingAnis", HeroObjects(fusion.gameObject, "starting/", 1, null, false));
+            Tree.Set(fusion, "selectedHighLights", HeroObjects(fusion.gameObject, "results/", 4, "selected", false));
             var block = Tree.Make(fusion.gameObject, "blockTouch");
             block.SetActive(false);
             Tree.Set(fusion, "blockTouch", block);
@@ -443,32 +443,32 @@ namespace Host
         // ChangeLego, with its gold, or its free twin) and a close button
         static GameObject LegoPopupPrefab()
         {
-            var popup = Overlay<LegoPopup>("lego_popup", UIView.OverlayViewName.lego_popup);
+            var popup = HeroOverlay<LegoPopup>("lego_popup", UIView.OverlayViewName.lego_popup);
             var go = popup.gameObject;
-            Tree.Set(popup, "legoName", Child<SJLabel>(popup, "name"));
-            Tree.Set(popup, "legoCount", Child<UILabel>(popup, "count"));
-            Tree.Set(popup, "statGos", Objects(go, "stats/", 3));
-            Tree.Set(popup, "statLabels", Row<UILabel>(go, "stats/", 3));
+            Tree.Set(popup, "legoName", HeroChild<SJLabel>(popup, "name"));
+            Tree.Set(popup, "legoCount", HeroChild<UILabel>(popup, "count"));
+            Tree.Set(popup, "statGos", HeroObjects(go, "stats/", 3));
+            Tree.Set(popup, "statLabels", HeroRow<UILabel>(go, "stats/", 3));
             var change = Tree.Make(go, "change");
             Tree.Button(change, popup, "ChangeLego");
             Tree.Set(popup, "CostBtn", change);
             Tree.Set(popup, "costLabel", Tree.Add<UILabel>(Tree.Make(change, "gold")));
             Tree.Set(popup, "noCostBtn", Tree.Button(Tree.Make(go, "changeFree"), popup, "ChangeLego").gameObject);
             Tree.Set(popup, "btnBlock", Tree.Make(go, "block"));
-            Close(popup);
+            HeroClose(popup);
             return go;
         }
 
         // the brick a promote or a fusion gave: title, name, stats, and a close button
         static GameObject LegoReward()
         {
-            var reward = Overlay<LegoRewardPopup>("lego_rewardpop", UIView.OverlayViewName.lego_rewardpop);
+            var reward = HeroOverlay<LegoRewardPopup>("lego_rewardpop", UIView.OverlayViewName.lego_rewardpop);
             var go = reward.gameObject;
-            Tree.Set(reward, "title", Child<SJLabel>(reward, "title"));
-            Tree.Set(reward, "legoName", Child<SJLabel>(reward, "name"));
-            Tree.Set(reward, "statGos", Objects(go, "stats/", 3));
-            Tree.Set(reward, "statLabels", Row<UILabel>(go, "stats/", 3));
-            Close(reward, "confirm");
+            Tree.Set(reward, "title", HeroChild<SJLabel>(reward, "title"));
+            Tree.Set(reward, "legoName", HeroChild<SJLabel>(reward, "name"));
+            Tree.Set(reward, "statGos", HeroObjects(go, "stats/", 3));
+            Tree.Set(reward, "statLabels", HeroRow<UILabel>(go, "stats/", 3));
+            HeroClose(reward, "confirm");
             return go;
         }
     }

@@ -19,7 +19,6 @@ namespace Host
             Prefab("homeUI", HomeUI);
             Prefab("world", World);
             Prefab("nickname", Nickname);
-            Prefab("check_attend", () => View<AttendanceUI>("check_attend", UIView.OverlayViewName.check_attend));
             Prefab("popup_ui", () => View<PopupUI>("popup_ui", UIView.OverlayViewName.popup_ui));
             Prefab("reward_list", RewardList);
             Prefab("simple_popup", () => View<SimplePopupUI>("simple_popup", UIView.OverlayViewName.simple_popup));

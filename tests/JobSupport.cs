@@ -171,77 +171,24 @@ public abstract class JobTest : EngineTest
         Overlay<SummonHero>(UIView.OverlayViewName.summon_hero);
         Overlay<UpgradeHero>(UIView.OverlayViewName.upgrade_hero);
         Overlay<RewardPopup>(UIView.OverlayViewName.reward_popup);
-        Overlay<MailUI>(UIView.OverlayViewName.mail);
         Overlay<StageInfoUI>(UIView.OverlayViewName.stage_info_from_home);
-        BaseView<TrainingUI>(UIView.BaseViewName.training_reform, t => t.ticketAmountAni = Children<DecreaseNumber>(t, 4));
         BaseView<ArenaUI>(UIView.BaseViewName.arena, a => Host.Tree.Set(a, "scrollView", RankingList(a.gameObject)));
-        Overlay<AttendanceUI>(UIView.OverlayViewName.check_attend, Attendance);
         BaseView<InvasionUI>(UIView.BaseViewName.invasion, Invasion);
         BaseView<MarketNewUI>(UIView.BaseViewName.market_newtreasure, m =>
         {
             Host.Tree.Set(m, "NormalItemBox", Treasure(m, "Common"));
             Host.Tree.Set(m, "RareItemBox", Treasure(m, "Rare"));
         });
-        Overlay<PurchaseDirect>(UIView.OverlayViewName.buy_popup_gold, p => p.preventClick = Host.Tree.Add<BoxCollider>(Host.Tree.Make(p.gameObject, "preventClick")).gameObject);
         Overlay<missionUI>(UIView.OverlayViewName.mission, Mission);
         BaseView<LegoView>(UIView.BaseViewName.lego_view, Lego);
-        Overlay<couponUI>(UIView.OverlayViewName.coupon_popup);
-        Overlay<OptionUI>(UIView.OverlayViewName.option_ui);
         Overlay<VIPBenefitUI>(UIView.OverlayViewName.vip_benefit);
         BaseView<DetailHeroInfo>(UIView.BaseViewName.detail_hero_view, d => Host.Tree.None(d, "loadedCV"));   // no hero shown yet
-        Overlay<AccountInfoUI>(UIView.OverlayViewName.account_info);
-        Overlay<IconChange>(UIView.OverlayViewName.iconchange, IconCards);
-        BaseView<UIGrid>(UIView.BaseViewName.inventory);
         Overlay<LegoRewardPopup>(UIView.OverlayViewName.lego_rewardpop);
-        Overlay<MaterialRouteNavi>(UIView.OverlayViewName.material_route, n => Host.Tree.Set(n, "routeTab", RouteTab(n)));
         Overlay<DifficultyUI>(UIView.OverlayViewName.difficulty, d =>
         {
             d.difficulties = Children<UIButton>(d, 3);
             d.blocks = Enumerable.Range(0, 3).Select(i => Host.Tree.Make(d.gameObject, "block" + i)).ToArray();
         });
-    }
-
-    // the attendance popup with its week of cards and the Sunday roulette
-    static void Attendance(AttendanceUI ui)
-    {
-        var cards = new List<BaseAttendCard>();
-        for (int d = 1; d <= 6; d++) cards.Add(Host.Tree.Make(ui.gameObject, "day" + d).AddComponent<AttendCard>());
-        var sunday = Host.Tree.Make(ui.gameObject, "day0").AddComponent<AttendCardSunday>();
-        sunday.chestBox = new[] { Host.Tree.Make(sunday.gameObject, "c0"), Host.Tree.Make(sunday.gameObject, "c1"), Host.Tree.Make(sunday.gameObject, "c2") };
-        sunday.chestBoxAni = Children<AlphaAnimation>(sunday, 3);
-        cards.Add(sunday);
-        for (int i = 0; i < cards.Count; i++) cards[i].day = (DayOfWeek)((i + 1) % 7);
-        ui.attendCards = cards.ToArray();
-        ui.roulette = Host.Tree.Make(ui.gameObject, "roulette").AddComponent<AttendaceRoulette>();
-        ui.roulette.speed = 3000f;
-        ui.roulette.maxSpinCount = 1;
-        ui.roulette.baseItem = Host.Tree.Make(ui.roulette.gameObject, "item");
-        ui.roulette.baseItem.AddComponent<RouletteCard>();
-    }
-
-    // the president icon carousel: five hero cards, each moved and scaled by its own tweens
-    static void IconCards(IconChange icons)
-    {
-        var cards = Children<IconCard>(icons, 5);
-        foreach (var card in cards)
-        {
-            card.moveAni = card.gameObject.AddComponent<MoveAnimation>();
-            card.scaleAni = card.gameObject.AddComponent<ScaleAnimation>();
-        }
-        Host.Tree.Set(icons, "Cards", cards.ToList());
-    }
-
-    // the route tab of the material_route popup: three stage rows
-    static MaterialRouteTab RouteTab(MaterialRouteNavi navi)
-    {
-        var tab = Host.Tree.Make(navi.gameObject, "route").AddComponent<MaterialRouteTab>();
-        Host.Tree.Set(tab, "stageObjs", Enumerable.Range(0, 3).Select(i => Host.Tree.Make(tab.gameObject, "stage" + i)).ToArray());
-        Host.Tree.Set(tab, "openSprites", Enumerable.Range(0, 3).Select(i => Host.Tree.Make(tab.gameObject, "open" + i)).ToArray());
-        Host.Tree.Set(tab, "stageColors", Children<UISprite>(tab, 3));
-        Host.Tree.Set(tab, "stageNames", Children<SJLabel>(tab, 3));
-        Host.Tree.Set(tab, "stageBtns", Children<UIButton>(tab, 3));
-        Host.Tree.Set(tab, "btnSpriteOns", Children<BtnSpriteOn>(tab, 3));
-        return tab;
     }
 
     // the invasion screen's bar prefabs: a rival (with its five heroes) and a bonus

@@ -77,6 +77,19 @@ namespace Host
             return list;
         }
 
+        // the generator's message popup (the options' sign-in failure among others): its text and its one button, whose
+        // handlers the popup sets itself
+        static GameObject Emergency()
+        {
+            var go = new GameObject("popup_emergency");
+            var popup = go.AddComponent<PopupEmergency>();
+            popup.popupText = SJ(go, "text");
+            popup.commonButtonGO = Tree.Make(go, "button");
+            popup.commonButton = Tree.Add<UIButton>(popup.commonButtonGO);
+            popup.commonButtonText = SJ(popup.commonButtonGO, "label");
+            return go;
+        }
+
         // the mail box: the normal list (saved hidden: the reply shows it) with its row template, and the mail window
         // with four attached-item slots and the receive button
         static GameObject Mail()
@@ -192,6 +205,7 @@ namespace Host
         {
             var go = new GameObject("TrainingHeroCard");
             var card = go.AddComponent<TrainingCardUI>();
+            Tree.None(card, "trainingUI");     // the list sets it on each card
             card.ani = Tree.Make(go, "exp").AddComponent<ProgressAnimation>();
             card.ani.bar = Tree.Add<UIProgressBar>(card.ani.gameObject);
             card.ani.levelLabel = Label(go, "level");

@@ -13,7 +13,7 @@ namespace Host
             Prefab("simplespinner", () => new GameObject("simplespinner"));
             Prefab("quest_complete", () => new GameObject("quest_complete").AddComponent<CompletedQuestUI>().gameObject);
             Prefab("LevelUp", () => new GameObject("LevelUp"));
-            Prefab("popup_emergency", () => new GameObject("popup_emergency").AddComponent<PopupEmergency>().gameObject);
+            Prefab("popup_emergency", Emergency);
             BattlePrefabs.Register();
             Prefab("topUI", TopUI);
             Prefab("homeUI", HomeUI);

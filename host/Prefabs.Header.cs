@@ -45,6 +45,16 @@ namespace Host
             return go.AddComponent<T>();
         }
 
+        // a fade of the widget at path ("" = parent itself)
+        static AlphaAnimation Fade(GameObject parent, string path)
+        {
+            var go = path == "" ? parent : Tree.Make(parent, path);
+            var fade = go.AddComponent<AlphaAnimation>();
+            fade.targetObj = Tree.Add<UISprite>(go);
+            fade.curve = AnimationCurve.Linear(0f, 0f, 0.3f, 1f);
+            return fade;
+        }
+
         static UILabel Label(GameObject parent, string path) { return Tree.Add<UILabel>(Tree.Make(parent, path)); }
 
         static SJLabel SJ(GameObject parent, string path)
@@ -135,12 +145,13 @@ namespace Host
             return go;
         }
 
-        // the attendance popup the start opens: six weekday cards and the Sunday card (each with its day), the Sunday
+        // the attendance popup the start opens (saved closed, as the other overlays: its OpenUI registers it with the view
+        // flow only when it is closed, and the flow's pop closes it): six weekday cards and the Sunday card (each with its day), the Sunday
         // roulette with its card template. Tapping the popup itself takes the reward and closes it (AttendanceUI.OnClick).
         static GameObject Attendance()
         {
-            var go = View<AttendanceUI>("check_attend", UIView.OverlayViewName.check_attend);
-            var ui = go.GetComponent<AttendanceUI>();
+            var ui = HeaderOverlay<AttendanceUI>(UIView.OverlayViewName.check_attend);
+            var go = ui.gameObject;
             ui.attendaceGO = Tree.Make(go, "attendance");
             ui.daysGO = Tree.Make(ui.attendaceGO, "days");
             var cards = new BaseAttendCard[7];
@@ -152,13 +163,26 @@ namespace Host
                 card.rewardLabel = SJ(card.gameObject, "name");
                 card.rewardCountLabel = SJ(card.gameObject, "count");
                 card.completedGO = Tree.Make(card.gameObject, "completed");
+                card.cardTab = Tree.Add<UISprite>(card.gameObject);
+                card.completeAni1 = Tree.Make(card.completedGO, "stamp").AddComponent<ScaleAnimation>();
+                card.completeAni2 = Fade(card.completedGO, "shade");
+                card.completeAni3 = Fade(card.completedGO, "glow");
+                card.colorAni = Tree.Add<ColorAnimation>(card.gameObject);
+                card.colorAni.targetObj = card.cardTab;
+                card.colorAni.curve = AnimationCurve.Linear(0f, 0f, 0.3f, 1f);
                 cards[d - 1] = card;
             }
-            var sunday = Tree.Make(ui.daysGO, "Sunday").AddComponent<AttendCardSunday>();
+            var sunday = Tree.Make(ui.attendaceGO, "Sunday").AddComponent<AttendCardSunday>();   // stays when the days close
             sunday.unknownBox = Tree.Make(sunday.gameObject, "unknown");
             sunday.chestBox = Objs(sunday.gameObject, "chest", 3);
-            sunday.chestBoxAni = sunday.chestBox.Select(c => c.AddComponent<AlphaAnimation>()).ToArray();
+            sunday.chestBoxAni = sunday.chestBox.Select(c => Fade(c, "")).ToArray();
+            sunday.unknownBoxAni = Fade(sunday.gameObject, "unknown");
+            sunday.moveAni = sunday.gameObject.AddComponent<MoveAnimation>();
+            sunday.cardTab = Tree.Add<UISprite>(sunday.gameObject);
             sunday.completeGo = Tree.Make(sunday.gameObject, "completed");
+            sunday.completeAni1 = Fade(sunday.completeGo, "shade");
+            sunday.completeAni2 = Fade(sunday.completeGo, "glow");
+            sunday.completeAni3 = Tree.Make(sunday.completeGo, "stamp").AddComponent<ScaleAnimation>();
             cards[6] = sunday;
             for (int i = 0; i < cards.Length; i++) cards[i].day = (DayOfWeek)((i + 1) % 7);
             ui.attendCards = cards;
@@ -167,6 +191,11 @@ namespace Host
             ui.roulette = ui.rouletteGO.AddComponent<AttendaceRoulette>();
             ui.roulette.roulette = Tree.Add<UIGrid>(Tree.Make(ui.rouletteGO, "strip"));
             ui.roulette.roulette.cellWidth = 150f;
+            ui.roulette.edgeAni = Tree.Add<ColorAnimation>(ui.roulette.roulette.gameObject);
+            ui.roulette.edgeAni.targetObj = Tree.Add<UISprite>(ui.roulette.roulette.gameObject);
+            ui.roulette.edgeAni.curve = AnimationCurve.Linear(0f, 0f, 0.3f, 1f);
+            ui.daysCloseAni = Fade(ui.daysGO, "");
+            ui.rouletteOpenAni = Fade(ui.rouletteGO, "");
             ui.roulette.speed = 3000f;
             ui.roulette.maxSpinCount = 1;
             var item = Tree.Make(ui.rouletteGO, "card");

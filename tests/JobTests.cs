@@ -98,59 +98,6 @@ public class JobTests : JobTest
     }
 
     [Fact]
-    public void Mail_is_listed_read_and_its_reward_received()
-    {
-        Home();
-        Send("get_mail_list", Find<HomeTopUI>().OpenMailBox);
-        var mail = PopupContainer.GetPopupUI(UIView.OverlayViewName.mail).GetComponent<MailUI>();
-        Assert.Equal(3, mail.ReceivedMailCount());
-        var window = Placed<ReceivedMailWindow>(w => w.attachedItems = Children<MailAttachedItem>(w, 4));
-        window.mailUI = mail;
-        var item = Placed<MailItem>(i => { i.mailUI = mail; i.mailwindow = window.gameObject; });
-        item.SetMailItem(0, m => { });
-        Send("read_mail", item.OnClick);
-        Assert.False(mail.GetMailInfo(0).newMail);
-        Assert.NotNull(Server.State["mail"][0]["read_time"]);
-        int gold = Int(Account["gold"]);
-        Send("receive_mail", window.ClickReceiveBtn);
-        Assert.Equal(gold + 1000, Player.Gold);
-        Assert.False(mail.GetMailInfo(0).ExistReceiveReward());              // received, dropped when the box closes
-        Assert.Equal(2, Server.State["mail"].AsArray().Count);
-    }
-
-    [Fact]
-    public void Attendance_reward_of_the_day_is_applied_when_the_player_taps()
-    {
-        Home();
-        var attend = PopupContainer.GetPopupUI(UIView.OverlayViewName.check_attend);
-        var day = Server.State["attend"]["days"].AsArray().Last().GetValue<string>();
-        string type = Server.State["attend"]["rewards"][day]["type"].GetValue<string>();
-        System.Func<bool> shown = () => type == "gold" ? Player.Gold == Int(Account["gold"])
-            : type == "carat" ? Player.Carat == Int(Account["carat"]) : Player.Stamina == Int(Account["stamina"]["amount"]);
-        Assert.True(attend.activeSelf);
-        Assert.Equal(day, Get(attend.GetComponent<AttendanceUI>(), "today").ToString().Substring(0, 3).ToLower());   // today's card
-        Assert.False(shown());                                              // granted on the server, shown after the tap
-        UICamera.Click(attend);
-        Until(shown, "attendance reward");
-    }
-
-    [Fact]
-    public void Training_a_hero_with_one_ticket_adds_its_exp()
-    {
-        Home();
-        Find<HomeTopUI>().OpenTraining();
-        var training = ViewContainer.GetViewUI(UIView.BaseViewName.training_reform).GetComponent<TrainingUI>();
-        var card = Placed<TrainingCardUI>(c => { c.trainingUI = training; c.duration = 0.5f; });
-        card.SetInfo(Heroes.GetAcquiredHeroById(200210101));
-        int tickets = Owned(10104011);
-        card.SendMessage("OnPress", true);
-        EngineHost.Step(Host.Program.FrameTime);
-        Send("train_hero", () => card.SendMessage("OnPress", false));
-        Assert.Equal(new[] { 5, 50 }, new[] { card.heroInfo.level, card.heroInfo.exp });     // TrainingInfo: 50 exp a ticket
-        Assert.Equal(tickets - 1, Owned(10104011));
-    }
-
-    [Fact]
     public void Arena_defence_deck_is_sent_and_saved()
     {
         Home();
@@ -245,19 +192,6 @@ public class JobTests : JobTest
     }
 
     [Fact]
-    public void Direct_gold_purchase_spends_carats_for_gold()
-    {
-        Home();
-        Find<HomeTopUI>().OpenDirectGoldPurchase();
-        var buy = PopupContainer.GetPopupUI(UIView.OverlayViewName.buy_popup_gold).GetComponent<PurchaseDirect>();
-        int gold = Int(Account["gold"]), carat = Int(Account["carat"]);
-        Send("purchase_direct", buy.PurchaseOnClick);
-        Assert.Equal(1, PlayRecords.GetInstance.GetGoldPurchaseRecord());
-        Assert.Equal(carat - VIPPurchaseGoldInfo.GetInstance.GetPrice(1), Player.Carat);
-        Assert.Equal(gold + VIPPurchaseGoldInfo.GetInstance.GetGold(1)[0], Player.Gold);
-    }
-
-    [Fact]
     public void Cash_market_purchase_unpaid_by_the_store_grants_nothing()
     {
         Home();
@@ -266,31 +200,6 @@ public class JobTests : JobTest
         Assert.Equal("CashShop_GoodsLimit_Fail", PopupKey());
         Assert.Equal(0, Count("verify_payload") + Count("confirm_payload"));
         Assert.Equal(new[] { carat, 1000 }, new[] { Player.Carat, Int(Account["carat"]) });
-    }
-
-    [Fact]
-    public void Completed_main_quest_reward_is_received()
-    {
-        Home();
-        var card = Placed<QuestCard>();
-        card.SetQuest(QuestManager.GetInstance.GetQuestInfo("10101", QuestInfo.QuestType.MainQuest));
-        Assert.True(card.rewardButton.gameObject.activeSelf);
-        int gold = Int(Account["gold"]);
-        Send("quest_reward", card.receiveReward);
-        Assert.Equal(gold + 500, Player.Gold);                            // QuestBaseInfo 10101
-        Assert.False(QuestManager.GetInstance.CheckCompleteMainQuest());
-    }
-
-    [Fact]
-    public void Completed_event_quest_reward_is_received()
-    {
-        Home();
-        var item = Placed<SubEventQuestItem>();
-        item.SetSubEvent("", "1", "1");
-        int carat = Int(Account["carat"]);
-        Send("reward_event_quest", item.ComplateEvent);
-        Assert.Equal(carat + 30, Player.Carat);                            // EventQuestBaseInfo 1/1
-        Assert.True(Player.isEventQuestReward("1", "1"));
     }
 
     [Fact]
@@ -341,22 +250,6 @@ public class JobTests : JobTest
     }
 
     [Fact]
-    public void President_icon_is_changed_to_the_hero_moved_to_the_centre()
-    {
-        Home();
-        Find<HomeTopUI>().OpenAccountInfo();
-        PopupContainer.GetPopupUI(UIView.OverlayViewName.account_info).GetComponent<AccountInfoUI>().OpenIconChange();
-        var icons = PopupContainer.GetPopupUI(UIView.OverlayViewName.iconchange).GetComponent<IconChange>();
-        Until(() => icons.gameObject.activeSelf, "icon change open");
-        int next = Heroes.acquiredHeroes[(Heroes.GetHeroIndex(Player.PresedentCharacter) + 1) % Heroes.acquiredHeroCount].heroId;
-        icons.MoveLeft();                                                   // the next hero slides to the centre
-        Until(() => !(bool)Get(icons, "moving"), "cards moved");
-        Send("change_user_character", icons.SelectIcon);
-        Assert.Equal(new[] { next, next }, new[] { Player.PresedentCharacter, Int(Account["cbase"]) });
-        Assert.False(icons.gameObject.activeSelf);
-    }
-
-    [Fact]
     public void Monster_dungeon_menu_opens_the_stage_info_of_the_open_dungeons_stage()
     {
         Home();
@@ -369,28 +262,6 @@ public class JobTests : JobTest
         Until(() => info.gameObject.activeSelf, "stage info open");
         Assert.Equal(40501, Get(info, "stageId"));                          // StageListInfo: Monster01's first stage
         Assert.Equal("Stage_Name_40501", ((SJLabel)Get(info, "stageNameLabel")).KEY);
-    }
-
-    [Fact]
-    public void Inventory_shows_owned_counts_and_a_soul_stone_its_route_to_the_stages()
-    {
-        Home();
-        Find<HomeTopUI>().OpenInventory();
-        Until(() => ViewContainer.GetViewUI(UIView.BaseViewName.inventory).activeSelf, "inventory open");
-        var stone = Placed<InventoryItem>();
-        var none = Placed<InventoryItem>();
-        stone.SetItem("10100003");
-        none.SetItem("10100099");
-        stone.gameObject.SetActive(true);                                   // hidden while empty, drawn when shown again
-        none.gameObject.SetActive(true);
-        Assert.Equal(Server.State["materials"]["10100003"].ToString(), ((UILabel)Get(stone, "count")).text);
-        Assert.False(none.gameObject.activeSelf);                           // nothing owned: hidden
-        UICamera.Click(stone.gameObject);                                   // 200310101's evolution stone
-        var route = PopupContainer.GetPopupUI(UIView.OverlayViewName.material_route).GetComponent<MaterialRouteNavi>();
-        Until(() => route.gameObject.activeSelf, "material route open");
-        var tab = (MaterialRouteTab)Get(route, "routeTab");
-        Assert.Equal(new[] { "Stage_Name_10104", "Stage_Name_20101" }, ((SJLabel[])Get(tab, "stageNames")).Take(2).Select(l => l.KEY));   // MaterialNavigationInfo
-        Assert.Equal(new[] { true, true, false }, ((GameObject[])Get(tab, "stageObjs")).Select(o => o.activeSelf));
     }
 
     [Fact]
@@ -426,37 +297,6 @@ public class JobTests : JobTest
         Assert.Equal(carat + 10, Player.Carat);
         Assert.True(PopupContainer.GetPopupUI(UIView.OverlayViewName.reward_list).activeSelf);   // the first completion
         Assert.False(tutorial.UnderTutorial);
-    }
-
-    [Fact]
-    public void Sound_mute_from_the_options_is_kept_in_player_prefs()
-    {
-        Home();
-        Find<HomeTopUI>().OpenOptionUI();
-        var options = PopupContainer.GetPopupUI(UIView.OverlayViewName.option_ui).GetComponent<OptionUI>();
-        Until(() => options.gameObject.activeSelf, "options open");
-        Assert.True(options.SoundToggle.value);
-        options.SoundToggle.value = false;
-        options.SoundSetting();
-        Assert.Equal(1, PlayerPrefs.GetInt("SOUND_MUTE"));
-        Assert.True(OptionController.GetInstance.Sound_Mute);
-    }
-
-    [Fact]
-    public void Coupon_code_gives_its_reward_and_an_unknown_code_its_message()
-    {
-        Home();
-        Find<HomeTopUI>().OpenCouponUI();
-        var coupon = PopupContainer.GetPopupUI(UIView.OverlayViewName.coupon_popup).GetComponent<couponUI>();
-        var code = new GameObject("code").AddComponent<UILabel>();
-        int gold = Int(Account["gold"]);
-        code.text = "welcome";                                              // sent upper-cased
-        Send("use_coupon", () => coupon.SendCouponCode(code));
-        Assert.Equal(gold + 1000, Player.Gold);
-        Assert.False(coupon.gameObject.activeSelf);                         // closed for the reward list
-        code.text = "NOPE";
-        Send("use_coupon", () => coupon.SendCouponCode(code));
-        Assert.Equal("Coupon_Use_ErrorNumber", PopupKey());
     }
 
     [Fact]

@@ -499,7 +499,8 @@ namespace GameServerStandIn
         JsonObject CheckAttend(JsonObject request)
         {
             var attend = State["attend"].AsObject();
-            string today = DayKeys[(int)DateTime.UtcNow.DayOfWeek];
+            // the day of the week by the server's clock, unless the state names it (a seed may fix the day)
+            string today = (string)attend["today"] ?? DayKeys[(int)DateTime.UtcNow.DayOfWeek];
             string date = DateTime.UtcNow.ToString("yyyy-MM-dd");
             bool first = (string)attend["last_date"] != date;
             var days = attend["days"].AsArray();

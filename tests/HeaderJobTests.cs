@@ -1,0 +1,147 @@
+using System.Linq;
+using System.Text.Json.Nodes;
+using TELRIVIO;
+using UnityEngine;
+using Xunit;
+
+// The jobs of the screens the header opens, each played from home as `--play host/examples/header-*.play` plays it.
+public class HeaderJobTests : JobTest
+{
+    static GameObject Popup(UIView.OverlayViewName name) { return PopupContainer.GetPopupUI(name); }
+
+    JsonNode ServerHero(int id) { return Server.State["heroes"].AsArray().Single(h => Int(h["base"]) == id); }
+
+    [Fact]
+    public void Mail_is_read_and_its_reward_received()
+    {
+        Home();
+        int gold = Int(Account["gold"]);                                   // the day's attendance granted
+        Play("header-mail.play");
+        Assert.Equal(new[] { 1, 1 }, new[] { Count("read_mail"), Count("receive_mail") });
+        Assert.Equal(2, Server.State["mail"].AsArray().Count);            // the received one is gone
+        Assert.Equal(new[] { gold + 1000, gold + 1000 }, new[] { Player.Gold, Int(Account["gold"]) });
+        Assert.Contains("[screen] scroll/grid/row(Clone)/amount: 1000", Log.ToString());   // what the reward list showed
+    }
+
+    [Fact]
+    public void Attendance_on_a_sunday_takes_the_days_reward_and_spins_the_roulette_to_its_prize()
+    {
+        int carat = 0, gold = 0;
+        Home(s => { s["attend"]["today"] = "sun"; carat = Int(s["account"]["carat"]); gold = Int(s["account"]["gold"]); });
+        carat += Int(Server.State["attend"]["rewards"]["sun"]["amount"]);
+        gold += Int(Server.State["attend"]["roulette"][0]["amount"]);     // the prize the server draws
+        Assert.NotEqual(carat, Player.Carat);                             // granted on the server, shown after the tap
+        Play("header-attendance.play");
+        Assert.Equal(new[] { carat, gold }, new[] { Player.Carat, Player.Gold });
+        Assert.Equal(new[] { Player.Carat, Player.Gold }, new[] { Int(Account["carat"]), Int(Account["gold"]) });
+        var ui = Popup(UIView.OverlayViewName.check_attend).GetComponent<AttendanceUI>();
+        Assert.True(ui.rouletteGO.activeSelf && !ui.daysGO.activeSelf);
+        Assert.Equal(9, ui.roulette.roulette.transform.childCount);       // three prizes repeated up to eight cards or more
+        Assert.False(ui.gameObject.activeSelf);                          // closed by the second tap
+    }
+
+    [Fact]
+    public void Training_a_hero_held_on_its_card_spends_tickets_for_exp()
+    {
+        Home();
+        int tickets = Owned(10104011);
+        Play("header-training.play");
+        int used = tickets - Owned(10104011);
+        Assert.True(used > 0);
+        Assert.Equal(tickets - used, Int(Server.State["materials"]["10104011"]));
+        var hero = Heroes.GetAcquiredHeroById(200210101);
+        Assert.Equal(new[] { Int(ServerHero(200210101)["level"]), Int(ServerHero(200210101)["exp"]) }, new[] { hero.level, hero.exp });
+        int gained = hero.exp + Enumerable.Range(5, hero.level - 5).Sum(l => ExperienceInfo.GetInstance.GetHeroExp(l.ToString()));
+        Assert.Equal(50 * used, gained);                                  // from level 5, exp 0; TrainingInfo: 50 exp a ticket
+        Assert.Equal(1, Count("train_hero"));
+    }
+
+    [Fact]
+    public void President_icon_is_changed_to_the_hero_moved_to_the_centre()
+    {
+        Home();
+        int next = Heroes.acquiredHeroes[(Heroes.GetHeroIndex(Player.PresedentCharacter) + 1) % Heroes.acquiredHeroCount].heroId;
+        Play("header-president-icon.play");
+        Assert.Equal(new[] { next, next }, new[] { Player.PresedentCharacter, Int(Account["cbase"]) });
+        Assert.False(Popup(UIView.OverlayViewName.iconchange).activeSelf);
+    }
+
+    [Fact]
+    public void Options_keep_the_sound_off_and_a_platform_login_is_refused_by_the_sign_in()
+    {
+        Home();
+        Play("header-options.play");
+        Assert.Equal(1, PlayerPrefs.GetInt("SOUND_MUTE"));
+        Assert.True(OptionController.GetInstance.Sound_Mute);
+        Assert.Equal(0, Count("regist_platform_login"));
+        Assert.Equal("Common_SNS_Fail", Find<PopupEmergency>().popupText.KEY);
+    }
+
+    [Fact]
+    public void Coupon_code_gives_its_reward_and_unknown_or_empty_codes_their_message()
+    {
+        Home();
+        int gold = Int(Account["gold"]);
+        Play("header-coupon.play");
+        Assert.Equal(new[] { gold + 1000, gold + 1000 }, new[] { Player.Gold, Int(Account["gold"]) });   // sent upper-cased
+        Assert.True((bool)Server.State["coupons"]["WELCOME"]["used"]);
+        Assert.Equal(3, Count("use_coupon"));
+        Assert.Equal("Coupon_Use_ErrorNumber", PopupKey());
+    }
+
+    [Fact]
+    public void Completed_main_and_daily_quests_give_their_rewards()
+    {
+        Home();
+        int gold = Int(Account["gold"]), carat = Int(Account["carat"]);
+        Play("header-quests.play");
+        Assert.Equal(new[] { gold + 500, carat + 10 }, new[] { Player.Gold, Player.Carat });   // QuestBaseInfo 10101, QuestDailyInfo 20002
+        Assert.Null(Server.State["quest"]["quest_list"]["10101"]);
+        Assert.Null(Server.State["quest"]["daily_quest_list"]["20002"]);
+        Assert.False(QuestManager.GetInstance.CheckCompleteMainQuest());
+    }
+
+    [Fact]
+    public void Completed_event_quest_reward_is_received()
+    {
+        Home();
+        int carat = Int(Account["carat"]);
+        Play("header-event-quest.play");
+        Assert.Equal(carat + 30, Player.Carat);                          // EventQuestBaseInfo 1/1
+        Assert.True(Player.isEventQuestReward("1", "1"));
+        Assert.True((bool)Server.State["event_quest"]["1"]["1"]["rewarded"]);
+    }
+
+    [Fact]
+    public void Inventory_lists_the_owned_materials_and_a_soul_stone_its_route_to_the_stages()
+    {
+        Home();
+        Play("header-inventory.play");
+        var grid = ViewContainer.GetViewUI(UIView.BaseViewName.inventory).GetComponent<InventoryUI>().grid.transform;
+        var shown = Enumerable.Range(0, grid.childCount).Select(i => grid.GetChild(i)).Where(t => t.gameObject.activeSelf).ToList();
+        var owned = Server.State["materials"].AsObject().Where(m => Int(m.Value) > 0).ToList();
+        Assert.Equal(owned.Select(m => m.Key).OrderBy(k => k), shown.Select(t => t.name));
+        foreach (var t in shown)
+            Assert.Equal(Server.State["materials"][t.name].ToString(), t.Find("count").GetComponent<UILabel>().text);
+        var route = Popup(UIView.OverlayViewName.material_route).GetComponent<MaterialRouteNavi>();
+        Assert.True(route.gameObject.activeSelf);                        // 10100003: 200310101's evolution stone
+        var tab = (MaterialRouteTab)Get(route, "routeTab");
+        Assert.Equal(new[] { "Stage_Name_10104", "Stage_Name_20101" }, ((SJLabel[])Get(tab, "stageNames")).Take(2).Select(l => l.KEY));   // MaterialNavigationInfo
+        Assert.Equal(new[] { true, true, false }, ((GameObject[])Get(tab, "stageObjs")).Select(o => o.activeSelf));
+    }
+
+    [Fact]
+    public void Direct_purchase_spends_carats_for_gold_and_for_stamina()
+    {
+        Home();
+        int gold = Int(Account["gold"]), carat = Int(Account["carat"]), stamina = Int(Account["stamina"]["amount"]);
+        Play("header-purchase.play");
+        var goldInfo = VIPPurchaseGoldInfo.GetInstance;
+        var staminaInfo = VIPPurchaseStaminaInfo.GetInstance;
+        Assert.Equal(new[] { 1, 1 }, new[] { PlayRecords.GetInstance.GetGoldPurchaseRecord(), PlayRecords.GetInstance.GetStaminaPurchaseRecord() });
+        Assert.Equal(carat - goldInfo.GetPrice(1) - staminaInfo.GetPrice(1), Player.Carat);
+        Assert.Equal(gold + goldInfo.GetGold(1)[0], Player.Gold);
+        Assert.Equal(stamina + staminaInfo.GetStamina(1), Player.Stamina);
+        Assert.Equal(new[] { Player.Carat, Player.Gold }, new[] { Int(Account["carat"]), Int(Account["gold"]) });
+    }
+}

@@ -13,13 +13,12 @@ namespace Host
             Prefab("simplespinner", () => new GameObject("simplespinner"));
             Prefab("quest_complete", () => new GameObject("quest_complete").AddComponent<CompletedQuestUI>().gameObject);
             Prefab("LevelUp", () => new GameObject("LevelUp"));
-            Prefab("popup_emergency", () => new GameObject("popup_emergency").AddComponent<PopupEmergency>().gameObject);
+            Prefab("popup_emergency", Emergency);
             BattlePrefabs.Register();
             Prefab("topUI", TopUI);
             Prefab("homeUI", HomeUI);
             Prefab("world", World);
             Prefab("nickname", Nickname);
-            Prefab("check_attend", () => View<AttendanceUI>("check_attend", UIView.OverlayViewName.check_attend));
             Prefab("popup_ui", () =>
             {
                 var go = View<PopupUI>("popup_ui", UIView.OverlayViewName.popup_ui);

@@ -24,6 +24,20 @@ public class HeroJobTests : JobTest
     }
 
     [Fact]
+    public void A_locked_heros_card_shows_where_its_soul_stones_drop()
+    {
+        Home();
+        int sent = Server.Received.Count;
+        Play("heroes-material-route.play");
+        var tab = Find<MaterialRouteTab>();
+        Assert.True(tab.gameObject.activeInHierarchy);
+        Assert.Equal(new[] { "Stage_Name_10104", "Stage_Name_20101" }, ((SJLabel[])Get(tab, "stageNames")).Take(2).Select(l => l.KEY));   // MaterialNavigationInfo of 10100005
+        Assert.Equal(new[] { true, true, false }, ((GameObject[])Get(tab, "stageObjs")).Select(o => o.activeSelf));
+        Assert.Equal(MaterialBaseInfo.GetInstance.GetName("10100005"), ((SJLabel)Get(tab, "itemNameLabel")).KEY);
+        Assert.Equal(sent, Server.Received.Count);
+    }
+
+    [Fact]
     public void Evolution_spends_the_soul_stones_and_gold_for_the_next_grade()
     {
         Home();

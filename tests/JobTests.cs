@@ -9,7 +9,7 @@ using Xunit;
 public class JobTests : JobTest
 {
     [Fact]
-    public void Start_runs_from_the_logo_to_home_and_checks_mail_and_attendance()
+    public void Start_runs_from_the_logo_to_home_and_the_login_reply_fills_the_account_heroes_and_materials()
     {
         Home();
         string[] got;
@@ -18,12 +18,6 @@ public class JobTests : JobTest
         Assert.Equal("home", Application.loadedLevelName);
         Assert.Equal(Host.Player.Nickname, Player.UserName);
         Assert.True(Find<HomeTopUI>().existNewMail);                        // check_mailbox: the seed's unread mail
-    }
-
-    [Fact]
-    public void Login_reply_fills_the_account_heroes_and_materials()
-    {
-        Home();
         Assert.Equal(new[] { 100000, 1000, 100, 10, 10 }, new[] { Player.Gold, Player.Carat, Player.ArenaMedal, Player.Level, Player.SkillPoint });
         Assert.Equal(new[] { 200110101, 200210101, 200310101 }, Heroes.acquiredHeroes.Select(h => h.heroId).OrderBy(i => i));
         var hero = Heroes.GetAcquiredHeroById(200110101);

@@ -138,7 +138,7 @@ public class RewardPopup : MonoBehaviour
                     }
                     rewardTex_m[index].gameObject.SetActive(true);
                     rewardSpr_m[index].gameObject.SetActive(false);
-                    rewardLabel_m[index].text = ExJsonData.GetField(singleReward.rewardData, "count").ToString();
+                    rewardLabel_m[index].text = ExJsonData.GetField(singleReward.rewardData, "amount").ToString();
                     rewardsGO_m[index].SetActive(true);
                     // StopAni clears showAnimation, so items revealed after a tap appear without
                     // animating.
@@ -236,7 +236,7 @@ public class RewardPopup : MonoBehaviour
                     }
                     rewardTex_s.gameObject.SetActive(true);
                     rewardSpr_s.gameObject.SetActive(false);
-                    rewardLabel_s.text = ExJsonData.GetField(reward.rewardData, "count").ToString();
+                    rewardLabel_s.text = ExJsonData.GetField(reward.rewardData, "amount").ToString();
                     rewardsGO_s.SetActive(true);
                     if (showAnimation)
                     {

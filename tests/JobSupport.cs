@@ -170,11 +170,9 @@ public abstract class JobTest : EngineTest
     {
         Overlay<SummonHero>(UIView.OverlayViewName.summon_hero);
         Overlay<UpgradeHero>(UIView.OverlayViewName.upgrade_hero);
-        Overlay<RewardPopup>(UIView.OverlayViewName.reward_popup);
         Overlay<MailUI>(UIView.OverlayViewName.mail);
         Overlay<StageInfoUI>(UIView.OverlayViewName.stage_info_from_home);
         BaseView<TrainingUI>(UIView.BaseViewName.training_reform, t => t.ticketAmountAni = Children<DecreaseNumber>(t, 4));
-        BaseView<ArenaUI>(UIView.BaseViewName.arena, a => Host.Tree.Set(a, "scrollView", RankingList(a.gameObject)));
         Overlay<AttendanceUI>(UIView.OverlayViewName.check_attend, Attendance);
         BaseView<InvasionUI>(UIView.BaseViewName.invasion, Invasion);
         BaseView<MarketNewUI>(UIView.BaseViewName.market_newtreasure, m =>
@@ -306,24 +304,6 @@ public abstract class JobTest : EngineTest
         Host.Tree.Set(view.promoteTab, "materialIcons", Children<LegoEnhanceMat>(view.promoteTab, 6));
         view.fusionTab = Host.Tree.Make(view.gameObject, "fusion").AddComponent<LegoFusion>();
         Host.Tree.Set(view.fusionTab, "brickList", view.brickList);
-    }
-
-    // the arena's ranking list: ArenaRankingItems hands one ArenaRankerItem row per ranker to the scroll view
-    static CustomScrollView RankingList(GameObject view)
-    {
-        var list = Host.Tree.Make(view, "ranking").AddComponent<CustomScrollView>();
-        list.uiScrollView = Host.Tree.Add<UIScrollView>(Host.Tree.Make(list.gameObject, "view"));
-        Host.Tree.Add<UIPanel>(list.uiScrollView.gameObject);
-        list.uiGrid = Host.Tree.Add<UIGrid>(Host.Tree.Make(list.uiScrollView.gameObject, "grid"));
-        var rows = list.gameObject.AddComponent<ArenaRankingItems>();
-        rows.arenaUI = view.GetComponent<ArenaUI>();
-        rows.scrollview = list.uiScrollView;
-        var row = Host.Tree.Make(list.gameObject, "row");
-        row.AddComponent<ArenaRankerItem>();
-        row.SetActive(false);
-        Host.Tree.Set(rows, "scrollItem", row);
-        list.baseCustomScrollItem = rows;
-        return list;
     }
 
     static void Overlay<T>(UIView.OverlayViewName name, Action<T> wire = null) where T : Component

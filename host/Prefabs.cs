@@ -20,7 +20,12 @@ namespace Host
             Prefab("world", World);
             Prefab("nickname", Nickname);
             Prefab("check_attend", () => View<AttendanceUI>("check_attend", UIView.OverlayViewName.check_attend));
-            Prefab("popup_ui", () => View<PopupUI>("popup_ui", UIView.OverlayViewName.popup_ui));
+            Prefab("popup_ui", () =>
+            {
+                var go = View<PopupUI>("popup_ui", UIView.OverlayViewName.popup_ui);
+                go.SetActive(false);        // saved closed: its first OpenUI registers it with the view flow
+                return go;
+            });
             Prefab("reward_list", RewardList);
             Prefab("simple_popup", () => View<SimplePopupUI>("simple_popup", UIView.OverlayViewName.simple_popup));
             // the screens of each job group (Prefabs.<Group>.cs)

@@ -270,7 +270,12 @@ namespace GameServerStandIn
                 var reward = Grant(won ? Copy(State["arena_win_reward"]) as JsonObject : new JsonObject { ["medal"] = 0 });
                 return new JsonObject { ["rating"] = Copy(arena["rating"]), ["reward"] = reward, ["current"] = new JsonObject { ["medal"] = Balance("medal") } };
             };
-            h["arena_reward"] = r => new JsonObject { ["reward"] = Grant(Copy(State["arena_season_reward"]) as JsonObject ?? new JsonObject { ["carat"] = 0 }) };
+            h["arena_reward"] = r =>
+            {
+                // the last season's ranking is rewarded once: arena_status stops offering it
+                if (!State["arena"].AsObject().Remove("preseason_ranking")) throw new Refusal("no preseason reward");
+                return new JsonObject { ["reward"] = Grant(Copy(State["arena_season_reward"]) as JsonObject ?? new JsonObject { ["carat"] = 0 }) };
+            };
 
             // ---- markets and purchases
             h["purchase"] = r =>

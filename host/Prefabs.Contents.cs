@@ -17,6 +17,9 @@ namespace Host
             });
             Prefab("market_arena", ArenaMarket);
             Prefab("reward_popup", RewardPopup);
+            Prefab("market_newtreasure", TreasureMarket);
+            Prefab("market_cash", CashMarket);
+            Prefab("vip_benefit", VipBenefit);
         }
 
         // a base view saved inactive (the view flow opens it), with its root script
@@ -135,6 +138,148 @@ namespace Host
             Tree.Set(popup, "rewardAni_m", ani);
             Tree.Set(popup, "rewardLabel_m", labels);
             Tree.Set(popup, "backPanel", Tree.Add<UIButton>(Tree.Make(go, "back")));
+            return go;
+        }
+        // the treasure market: the normal and rare categories (each its free, one and ten box goods of
+        // TreasureMarketInfo, and its fixed reward), the doors and back panels of the reveal, the one box and the ten
+        // boxes (each as MarketNewItemBox finds its parts), and the acquire button
+        static GameObject TreasureMarket()
+        {
+            var go = Closed(Base<MarketNewUI>("market_newtreasure", UIView.BaseViewName.market_newtreasure));
+            var market = go.GetComponent<MarketNewUI>();
+            Tree.Set(market, "NormalItemBox", Treasure(market, "Common"));
+            Tree.Set(market, "RareItemBox", Treasure(market, "Rare"));
+            Tree.Set(market, "CenterDoorAni", Label<MoveAnimation>(go, "door"));
+            Tree.Set(market, "CenterDoorsOpen", new[] { Label<MoveAnimation>(go, "door/openLeft"), Label<MoveAnimation>(go, "door/openRight") });
+            Tree.Set(market, "CenterDoorsClose", new[] { Label<MoveAnimation>(go, "door/closeLeft"), Label<MoveAnimation>(go, "door/closeRight") });
+            Tree.Set(market, "BackPanelOpen", Tree.Make(go, "backOpen"));
+            Tree.Set(market, "BackPanelOpenEffect", Label<AlphaAnimation>(go, "backOpen/effect"));
+            Tree.Set(market, "BackPanelClose", Tree.Make(go, "backClose"));
+            Tree.Set(market, "BackPanelCloseEffect", Label<AlphaAnimation>(go, "backClose/effect"));
+            Tree.Add<UIPanel>(Tree.Make(go, "fx"));
+            Tree.Set(market, "FxPanel", Label<FxPanel>(go, "fx"));
+            var one = RevealBox(Tree.Make(go, "OneItem"));
+            one.SetActive(false);
+            Tree.Set(market, "OneItem", one);
+            var ten = Tree.Make(go, "TenItem");
+            ten.SetActive(false);
+            ten.AddComponent<Animator>();
+            var boxes = new MarketNewItemBox[10];
+            for (int i = 0; i < boxes.Length; i++) boxes[i] = RevealBox(Tree.Make(ten, "box" + i)).GetComponent<MarketNewItemBox>();
+            Tree.Set(market, "TenItem", ten);
+            Tree.Set(market, "TenItemBoxes", boxes);
+            var acquire = Tree.Make(go, "acquire");
+            Tree.Button(acquire, market, "onOpen");
+            Tree.Set(market, "AcquireButtonLabel", Label<UISprite>(acquire, "label"));
+            Tree.Set(market, "WaitTime", 0.5f);
+            Tree.Set(market, "TenBoxWaitTime", 0.2f);
+            return go;
+        }
+
+        static MarketNewItemCategory Treasure(MarketNewUI market, string kind)
+        {
+            var box = Tree.Make(market.gameObject, kind).AddComponent<MarketNewItemCategory>();
+            box.itemNameAcquire = kind + "Treasure03";
+            box.itemName1x = kind + "Treasure01";
+            box.itemName10x = kind + "Treasure02";
+            box.Master = market;
+            box.acquireButtonOn = Tree.Button(Tree.Make(box.gameObject, "free"), box, "onClickAcquire").gameObject;
+            box.acquireButtonOff = Tree.Make(box.gameObject, "freeWait");
+            box.acquireDesc = Label<UILabel>(box.gameObject, "freeDesc");
+            Tree.Button(Tree.Make(box.gameObject, "buy1"), box, "onClickBuyOne");
+            box.currencyType1x = Label<UISprite>(box.gameObject, "buy1/currency");
+            box.currencyAmount1x = Label<UILabel>(box.gameObject, "buy1/price");
+            Tree.Button(Tree.Make(box.gameObject, "buy10"), box, "onClickBuyTen");
+            box.currencyType10x = Label<UISprite>(box.gameObject, "buy10/currency");
+            box.currencyAmount10x = Label<UILabel>(box.gameObject, "buy10/price");
+            var fixedReward = Tree.Make(box.gameObject, "fixed").AddComponent<MarketFixedReward>();
+            var slots = new GameObject[3];
+            var icons = new UITexture[3];
+            var counts = new UILabel[3];
+            for (int i = 0; i < slots.Length; i++)
+            {
+                slots[i] = Tree.Make(fixedReward.gameObject, "reward" + i);
+                icons[i] = Label<UITexture>(slots[i], "icon");
+                counts[i] = Label<UILabel>(slots[i], "count");
+            }
+            Tree.Set(fixedReward, "iconGos", slots);
+            Tree.Set(fixedReward, "icons", icons);
+            Tree.Set(fixedReward, "counts", counts);
+            Tree.Set(fixedReward, "remainTime", Label<UILabel>(fixedReward.gameObject, "remain"));
+            box.Fixed = fixedReward;
+            return box;
+        }
+
+        // a box of the reveal, with the parts MarketNewItemBox finds by name; a tap opens it
+        static GameObject RevealBox(GameObject go)
+        {
+            var box = go.AddComponent<MarketNewItemBox>();
+            Tree.Add<UIButton>(go).onClick.Add(new EventDelegate(box, "onClick"));
+            Label<UITexture>(go, "Icon/Texture");
+            Label<UILabel>(go, "Icon/count");
+            Tree.Make(go, "Box/Sprite_Box01");
+            Tree.Make(go, "Box/Sprite_Box02");
+            Tree.Make(go, "Sprite_Effect");
+            Tree.Make(go, "BgEffect/Sprite_BgEffect01");
+            Tree.Make(go, "BgEffect/Sprite_BgEffect02");
+            return go;
+        }
+
+        // the cash market: its three card templates (carat, package, subscription; each card's buy button calls
+        // OnPurchaseClick), the grid and scroll they go in, four tabs, the VIP record with its benefits button and the
+        // subscription's daily reward button
+        static GameObject CashMarket()
+        {
+            var go = Closed(Base<CashMarketUI>("market_cash", UIView.BaseViewName.market_cash));
+            var market = go.GetComponent<CashMarketUI>();
+            Tree.Set(market, "CaratBox", CashCard<CashMarketItemCarat>(go, "Carat"));
+            Tree.Set(market, "PackageBox", CashCard<CashMarketItemPackage>(go, "Package"));
+            Tree.Set(market, "SubscriptBox", CashCard<CashMarketItemSubscript>(go, "Subscript"));
+            var scroll = Tree.Make(go, "scroll");
+            Tree.Add<UIPanel>(scroll);
+            Tree.Set(market, "scoll", Tree.Add<UIScrollView>(scroll));
+            Tree.Set(market, "itemGrid", Label<UIGrid>(scroll, "grid"));
+            var tabs = Tree.Make(go, "tabs").AddComponent<TabControllerUI>();
+            tabs.tabUIs = new TabUI[4];
+            int t = 0;
+            foreach (var b in new[] { "recommend:OnRecommendTabSelect", "package:OnPcakgeTabSelect", "carat:OnCaratTabSelect", "premium:OnPreminumTabSelect" })
+            {
+                var tab = Tree.Make(tabs.gameObject, b.Split(':')[0]).AddComponent<TabUI>();
+                tab.selectedObj = Tree.Make(tab.gameObject, "on");
+                tab.unselectedObj = Tree.Make(tab.gameObject, "off");
+                tab.onClick.Add(new EventDelegate(market, b.Split(':')[1]));
+                tabs.tabUIs[t++] = tab;
+            }
+            Tree.Set(market, "tabUI", tabs);
+            var vip = Tree.Make(go, "vip");
+            Tree.Set(market, "VipLevel", Label<UILabel>(vip, "level"));
+            Tree.Set(market, "RequireVipPoint", Label<UILabel>(vip, "require"));
+            Tree.Set(market, "CurrentVipPoint", Label<UILabel>(vip, "point"));
+            Tree.Set(market, "vipPoint", Label<UIProgressBar>(vip, "bar"));
+            Tree.Button(Tree.Make(vip, "benefits"), market, "OpenVIPBenfit");
+            var subscription = Tree.Make(go, "subscription").AddComponent<SubscriptingUI>();
+            Tree.Button(subscription.gameObject, subscription, "SubscriptingClick");
+            return go;
+        }
+
+        static CashMarketItemBox CashCard<T>(GameObject market, string name) where T : CashMarketItemBox
+        {
+            var card = Tree.Make(market, "templates/" + name).AddComponent<T>();
+            card.gameObject.SetActive(false);
+            Tree.Button(Tree.Make(card.gameObject, "buy"), card, "OnPurchaseClick");
+            return card;
+        }
+
+        // the VIP benefits: the player's level and points to the next, a page per level with its previous and next
+        static GameObject VipBenefit()
+        {
+            var go = Closed(View<VIPBenefitUI>("vip_benefit", UIView.OverlayViewName.vip_benefit));
+            var vip = go.GetComponent<VIPBenefitUI>();
+            foreach (string label in new[] { "VipLevel", "RequireVipPoint", "CurrentVipPoint", "leftVIPLevel", "leftLabel", "rightVIPLevel", "rightLabel" })
+                Tree.Set(vip, label, Label<UILabel>(go, label));
+            Tree.Set(vip, "vipPoint", Label<UIProgressBar>(go, "vipPoint"));
+            Tree.Set(vip, "preBtn", Tree.Button(Tree.Make(go, "pre"), vip, "ViewPrePage").gameObject);
+            Tree.Set(vip, "nextBtn", Tree.Button(Tree.Make(go, "next"), vip, "ViewNextPage").gameObject);
             return go;
         }
     }

@@ -175,17 +175,11 @@ public abstract class JobTest : EngineTest
         BaseView<TrainingUI>(UIView.BaseViewName.training_reform, t => t.ticketAmountAni = Children<DecreaseNumber>(t, 4));
         Overlay<AttendanceUI>(UIView.OverlayViewName.check_attend, Attendance);
         BaseView<InvasionUI>(UIView.BaseViewName.invasion, Invasion);
-        BaseView<MarketNewUI>(UIView.BaseViewName.market_newtreasure, m =>
-        {
-            Host.Tree.Set(m, "NormalItemBox", Treasure(m, "Common"));
-            Host.Tree.Set(m, "RareItemBox", Treasure(m, "Rare"));
-        });
         Overlay<PurchaseDirect>(UIView.OverlayViewName.buy_popup_gold, p => p.preventClick = Host.Tree.Add<BoxCollider>(Host.Tree.Make(p.gameObject, "preventClick")).gameObject);
         Overlay<missionUI>(UIView.OverlayViewName.mission, Mission);
         BaseView<LegoView>(UIView.BaseViewName.lego_view, Lego);
         Overlay<couponUI>(UIView.OverlayViewName.coupon_popup);
         Overlay<OptionUI>(UIView.OverlayViewName.option_ui);
-        Overlay<VIPBenefitUI>(UIView.OverlayViewName.vip_benefit);
         BaseView<DetailHeroInfo>(UIView.BaseViewName.detail_hero_view, d => Host.Tree.None(d, "loadedCV"));   // no hero shown yet
         Overlay<AccountInfoUI>(UIView.OverlayViewName.account_info);
         Overlay<IconChange>(UIView.OverlayViewName.iconchange, IconCards);
@@ -252,17 +246,6 @@ public abstract class JobTest : EngineTest
         Host.Tree.Set(ui, "scrollbarParent", Host.Tree.Add<UIGrid>(Host.Tree.Make(ui.gameObject, "bars")).transform);
         Host.Tree.Set(ui, "wanted", wanted.gameObject);
         Host.Tree.Set(ui, "bonus", Host.Tree.Make(ui.gameObject, "bonus").AddComponent<InvasionBonus>().gameObject);
-    }
-
-    // a treasure category: the free, one and ten box goods of TreasureMarketInfo
-    static MarketNewItemCategory Treasure(MarketNewUI market, string kind)
-    {
-        var box = Host.Tree.Make(market.gameObject, kind).AddComponent<MarketNewItemCategory>();
-        box.itemNameAcquire = kind + "Treasure03";
-        box.itemName1x = kind + "Treasure01";
-        box.itemName10x = kind + "Treasure02";
-        box.Master = market;
-        return box;
     }
 
     // the mission popup: its ready page (hero list items, deck slots, reward slots) and its running page

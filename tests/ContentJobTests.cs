@@ -19,12 +19,40 @@ public class ContentJobTests : JobTest
         Assert.Equal(1, Int(arena["win_count"]) + Int(arena["lose_count"]));
         Assert.Null(arena["preseason_ranking"]);                              // the season reward is taken once
         Assert.Equal(1050, Player.Carat);                                     // its 50 carats
-        Assert.Equal(new[] { "라이벌", "용사" }, Find<ArenaUI>().normalRankList.Select(r => r.userName));
+        Assert.Equal(new[] { "라이벌", "용사" }, ViewContainer.GetViewUI(UIView.BaseViewName.arena).GetComponent<ArenaUI>().normalRankList.Select(r => r.userName));
         // three slates bought for 20 medals each, then the sold-out reset for 20 more
         Assert.Equal(Int(Account["medal"]), Player.ArenaMedal);
         Assert.Equal(100 + (Int(arena["win_count"]) == 1 ? 10 : 0) - 80, Player.ArenaMedal);
         Assert.Equal(5 + 9, Owned(10104001));
         Assert.Equal(1, Int(Server.State["reset_limit"]["arena:ArenaMarketGoods01"]));
-        Assert.Null(MarketManager.GetInstance.GetPurcahseRecord(MarketInfo.MarketType.arena, "ArenaMarketGoods01"));
+        Assert.Null(Server.State["purchase_record"]["arena"]["ArenaMarketGoods01"]);
+    }
+    [Fact]
+    public void Treasure_market_box_and_ten_box_for_gold_with_the_fixed_reward_shown()
+    {
+        Home();
+        Play("contents-treasure.play");
+        Assert.Equal(2, Count("get_treasure_market_fixed_reward"));                // one a category
+        Assert.Equal(2, Count("purchase"));
+        var record = Server.State["purchase_record"]["treasure"].AsObject();
+        Assert.Equal(new[] { 1, 1 }, new[] { Int(record["CommonTreasure01"]["count"]), Int(record["CommonTreasure02"]["count"]) });
+        Assert.Equal(Int(Account["gold"]), Player.Gold);
+        Assert.Equal(1, MarketManager.GetInstance.GetPurcahseRecord(MarketInfo.MarketType.treasure, "CommonTreasure02").count);
+        Assert.Equal(1, ViewContainer.GetViewUI(UIView.BaseViewName.market_newtreasure).GetComponentInChildren<MarketFixedReward>(true).id);
+    }
+
+    [Fact]
+    public void Cash_item_unpaid_by_the_store_grants_nothing_and_VIP_benefits_show_the_next_level()
+    {
+        Home();
+        Play("contents-cash.play");
+        Assert.Equal(1, Count("issue_payload"));
+        Assert.Equal(0, Count("verify_payload") + Count("confirm_payload"));
+        Assert.Equal(new[] { 1000, 1000 }, new[] { Player.Carat, Int(Account["carat"]) });
+        Assert.True(Count("check_subscriptings") > 0);
+        Assert.Equal(0, Count("subscription_reward"));                          // seed: today's reward taken
+        var vip = PopupContainer.GetPopupUI(UIView.OverlayViewName.vip_benefit).GetComponent<VIPBenefitUI>();
+        Assert.Equal("VIP 0", ((UILabel)Get(vip, "VipLevel")).text);
+        Assert.Equal("0/100", ((UILabel)Get(vip, "CurrentVipPoint")).text);     // VIPLevelInfo: 100 for VIP 1
     }
 }

@@ -20,6 +20,13 @@ namespace Host
             Prefab("market_newtreasure", TreasureMarket);
             Prefab("market_cash", CashMarket);
             Prefab("vip_benefit", VipBenefit);
+            Prefab("invasion", Invasion);
+            Prefab("invasion_rule", () =>
+            {
+                var go = new GameObject("invasion_rule");
+                View(go, UIView.ViewType.OverlayView).overlayViewName = UIView.OverlayViewName.invasion_rule;
+                return Closed(go);
+            });
         }
 
         // a base view saved inactive (the view flow opens it), with its root script
@@ -280,6 +287,70 @@ namespace Host
             Tree.Set(vip, "vipPoint", Label<UIProgressBar>(go, "vipPoint"));
             Tree.Set(vip, "preBtn", Tree.Button(Tree.Make(go, "pre"), vip, "ViewPrePage").gameObject);
             Tree.Set(vip, "nextBtn", Tree.Button(Tree.Make(go, "next"), vip, "ViewNextPage").gameObject);
+            return go;
+        }
+        // the invasion: the rival bar and the bonus bar templates (InvasionUI copies nine and three into the grid), the
+        // player's gold, and the reset and rule buttons. A rival bar's search button sits on its unknown mark (shown
+        // while no rival is found), its enter button beside; both call WantedPlayer.onClick, as a tap on a bonus bar
+        // calls InvasionBonus.onClick
+        static GameObject Invasion()
+        {
+            var go = Closed(Base<InvasionUI>("invasion", UIView.BaseViewName.invasion));
+            var ui = go.GetComponent<InvasionUI>();
+            var scroll = Tree.Make(go, "scroll");
+            Tree.Add<UIPanel>(scroll);
+            Tree.Set(ui, "scrollView", Tree.Add<UIScrollView>(scroll));
+            Tree.Set(ui, "scrollbarParent", Label<UIGrid>(scroll, "bars").transform);
+            Tree.Set(ui, "userGold", Label<UILabel>(go, "gold"));
+            Tree.Button(Tree.Make(go, "reset"), ui, "ResetInvasion");
+            Tree.Button(Tree.Make(go, "rule"), ui, "ShowRule");
+
+            var wanted = Tree.Make(go, "wanted").AddComponent<WantedPlayer>();
+            var bar = wanted.gameObject;
+            Tree.Set(wanted, "subject", Label<UILabel>(bar, "subject"));
+            Tree.Set(wanted, "lockedMark", Tree.Make(bar, "locked"));
+            var unknown = Tree.Make(bar, "unknown");
+            Tree.Set(wanted, "unknownMark", unknown);
+            Tree.Set(wanted, "accountHeroIcon", Label<UITexture>(bar, "icon"));
+            Tree.Set(wanted, "accountLevelUI", Label<UILabel>(bar, "level"));
+            Tree.Set(wanted, "accountNameUI", Label<UILabel>(bar, "name"));
+            Tree.Set(wanted, "clearMark", Tree.Make(bar, "clear"));
+            Tree.Set(wanted, "totalBattlePower", Label<UILabel>(bar, "power"));
+            foreach (string reward in new[] { "reward01", "reward02", "reward03", "recoverGold" })
+            {
+                var r = Tree.Make(bar, reward).AddComponent<InvasionReward>();
+                Tree.Set(r, "unknownMark", Tree.Make(r.gameObject, "unknown"));
+                Tree.Set(r, "uiSprite", Label<UISprite>(r.gameObject, "sprite"));
+                Tree.Set(r, "uiTexture", Label<UITexture>(r.gameObject, "icon"));
+                Tree.Set(r, "amountLabel", Label<UILabel>(r.gameObject, "amount"));
+                Tree.Set(wanted, reward, r);
+            }
+            var heroes = new WantedPlayerHero[5];
+            for (int i = 0; i < heroes.Length; i++)
+            {
+                var hero = Tree.Make(bar, "hero" + i);
+                var remain = hero.AddComponent<HeroRemaininfoUI>();
+                Tree.Set(remain, "hpBar", Label<UIProgressBar>(hero, "hp"));
+                Tree.Set(remain, "mpBar", Label<UIProgressBar>(hero, "mp"));
+                Tree.Set(remain, "dieMark", Tree.Make(hero, "die"));
+                heroes[i] = hero.AddComponent<WantedPlayerHero>();
+                Tree.Set(heroes[i], "remainInfoUI", remain);
+                Tree.Set(heroes[i], "lvUI", Label<UILabel>(hero, "level"));
+                Tree.Set(heroes[i], "gradeUI", Label<UIGrid>(hero, "grade"));
+            }
+            Tree.Set(wanted, "heros", heroes);
+            Tree.Set(wanted, "battleCharge", Label<UILabel>(bar, "charge"));
+            Tree.Set(wanted, "searchBtn", Tree.Button(Tree.Make(unknown, "search"), wanted, "onClick").gameObject);
+            Tree.Set(wanted, "enterBtn", Tree.Button(Tree.Make(bar, "enter"), wanted, "onClick").gameObject);
+            Tree.Set(ui, "wanted", bar);
+
+            var bonus = Tree.Make(go, "bonus").AddComponent<InvasionBonus>();
+            Tree.Button(bonus.gameObject, bonus, "onClick");
+            Tree.Set(bonus, "locked", Tree.Make(bonus.gameObject, "locked"));
+            Tree.Set(bonus, "received", Tree.Make(bonus.gameObject, "received"));
+            Tree.Set(bonus, "subject", Label<UILabel>(bonus.gameObject, "subject"));
+            Tree.Set(bonus, "story", Label<UILabel>(bonus.gameObject, "story"));
+            Tree.Set(ui, "bonus", bonus.gameObject);
             return go;
         }
     }

@@ -55,4 +55,21 @@ public class ContentJobTests : JobTest
         Assert.Equal("VIP 0", ((UILabel)Get(vip, "VipLevel")).text);
         Assert.Equal("0/100", ((UILabel)Get(vip, "CurrentVipPoint")).text);     // VIPLevelInfo: 100 for VIP 1
     }
+    // Skipped until battle_root's InvasionBattleResult holds its star and reward rows (host/BattlePrefabs.cs, issue 20):
+    // with empty arrays its result animation throws (src/InvasionBattleResult.cs:113 and :306).
+    [Fact(Skip = "the invasion result window's rows come with battle_root (issue 20)")]
+    public void Invasion_search_battle_bonus_and_reset()
+    {
+        Home();
+        Play("contents-invasion.play");
+        Assert.Equal(1, Count("search_invasion_slot"));
+        Assert.Equal(1, Count("result_invasion"));
+        Assert.Equal(1, Count("receive_invasion_bonus"));                     // opened by the third rival beaten
+        Assert.Equal(1020, Player.Carat);
+        Assert.Equal(1, Int(Server.State["reset_limit"]["invasion"]));
+        var slots = Server.State["invasion"]["slot_info"].AsArray();
+        Assert.All(slots, s => Assert.Null(s["found"] ?? s["reward_ts"]));       // the reset hides every rival again
+        Assert.Empty(InvasionManager.GetInstance.invaderList);
+        Assert.Empty(Server.State["invasion"]["bonus_info"].AsArray());
+    }
 }

@@ -174,7 +174,6 @@ public abstract class JobTest : EngineTest
         Overlay<StageInfoUI>(UIView.OverlayViewName.stage_info_from_home);
         BaseView<TrainingUI>(UIView.BaseViewName.training_reform, t => t.ticketAmountAni = Children<DecreaseNumber>(t, 4));
         Overlay<AttendanceUI>(UIView.OverlayViewName.check_attend, Attendance);
-        BaseView<InvasionUI>(UIView.BaseViewName.invasion, Invasion);
         Overlay<PurchaseDirect>(UIView.OverlayViewName.buy_popup_gold, p => p.preventClick = Host.Tree.Add<BoxCollider>(Host.Tree.Make(p.gameObject, "preventClick")).gameObject);
         Overlay<missionUI>(UIView.OverlayViewName.mission, Mission);
         BaseView<LegoView>(UIView.BaseViewName.lego_view, Lego);
@@ -234,18 +233,6 @@ public abstract class JobTest : EngineTest
         Host.Tree.Set(tab, "stageBtns", Children<UIButton>(tab, 3));
         Host.Tree.Set(tab, "btnSpriteOns", Children<BtnSpriteOn>(tab, 3));
         return tab;
-    }
-
-    // the invasion screen's bar prefabs: a rival (with its five heroes) and a bonus
-    static void Invasion(InvasionUI ui)
-    {
-        var wanted = Host.Tree.Make(ui.gameObject, "wanted").AddComponent<WantedPlayer>();
-        var heroes = Children<WantedPlayerHero>(wanted, 5);
-        foreach (var hero in heroes) hero.gameObject.AddComponent<HeroRemaininfoUI>();
-        Host.Tree.Set(wanted, "heros", heroes);
-        Host.Tree.Set(ui, "scrollbarParent", Host.Tree.Add<UIGrid>(Host.Tree.Make(ui.gameObject, "bars")).transform);
-        Host.Tree.Set(ui, "wanted", wanted.gameObject);
-        Host.Tree.Set(ui, "bonus", Host.Tree.Make(ui.gameObject, "bonus").AddComponent<InvasionBonus>().gameObject);
     }
 
     // the mission popup: its ready page (hero list items, deck slots, reward slots) and its running page

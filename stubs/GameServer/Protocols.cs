@@ -366,18 +366,38 @@ namespace GameServerStandIn
             };
 
             // ---- invasion
+            // slot_info holds the day's rivals; a rival is sent once found ("found", the first by the seed, the next by a
+            // search once the one before is beaten), and a reset hides them all again
             h["open_invasion"] = r =>
             {
                 var invasion = State["invasion"].AsObject();
                 invasion["expire_ts"] = DateTime.UtcNow.AddDays(1).ToString("yyyy-MM-ddTHH:mm:ssZ");
-                return new JsonObject { ["invasion"] = Copy(invasion) };
+                var reply = Copy(invasion).AsObject();
+                reply["slot_info"] = new JsonArray(invasion["slot_info"].AsArray().Where(s => s["found"] != null).Select(Found).ToArray());
+                return new JsonObject { ["invasion"] = reply };
             };
-            h["reset_invasion"] = r => Reset("reset_invasion", "invasion", r);
+            h["reset_invasion"] = r =>
+            {
+                var reply = Reset("reset_invasion", "invasion", r);
+                var invasion = State["invasion"].AsObject();
+                foreach (var slot in invasion["slot_info"].AsArray().Select(s => s.AsObject()))
+                {
+                    slot.Remove("found");
+                    slot.Remove("reward_ts");
+                    slot["lose_count"] = 0;
+                }
+                invasion["bonus_info"] = new JsonArray();
+                invasion["player_remain_info"] = new JsonArray();
+                return reply;
+            };
             h["search_invasion_slot"] = r =>
             {
                 var found = Slot(r["slot"]);
+                var before = Int(r["slot"]) > 0 ? Slot(Int(r["slot"]) - 1) : null;
+                if (found["found"] != null || (before != null && before["reward_ts"] == null)) throw new Refusal("no slot to search");
                 Spend(Cost("search_invasion_slot", r, null));
-                return new JsonObject { ["searched_slot_info"] = Copy(found) };
+                found["found"] = true;
+                return new JsonObject { ["searched_slot_info"] = Found(found) };
             };
             h["start_invasion"] = r => new JsonObject();
             h["result_invasion"] = r =>
@@ -400,7 +420,10 @@ namespace GameServerStandIn
                     var hero = Hero(Int(info["base"]));
                     if (hero != null) updated.Add(new JsonObject { ["base"] = Copy(hero["base"]), ["level"] = Copy(hero["level"]), ["exp"] = Copy(hero["exp"]) });
                 }
-                return new JsonObject { ["clear_rank"] = result == 1 ? 3 : 0, ["updated_player_remain_info"] = updated, ["reward"] = reward, ["account_lv"] = Balance("level"), ["account_exp"] = Balance("exp") };
+                // the stars of a win, as the stage battles count them (NormalBattleStateMachine.GetClearRank): one, and one
+                // more when no hero fell; the request carries no battle time, so the time star is not given
+                int rank = result == 1 ? 1 + ((r["player_remain_info"] as JsonArray ?? new JsonArray()).All(h => Int(h["remain_hp"]) > 0) ? 1 : 0) : 0;
+                return new JsonObject { ["clear_rank"] = rank, ["updated_player_remain_info"] = updated, ["reward"] = reward, ["account_lv"] = Balance("level"), ["account_exp"] = Balance("exp") };
             };
             h["receive_invasion_bonus"] = r =>
             {
@@ -656,6 +679,14 @@ namespace GameServerStandIn
             var found = State["invasion"]["slot_info"].AsArray().FirstOrDefault(s => Int(s["slot"]) == Int(slot));
             if (found == null) throw new Refusal("no slot");
             return found.AsObject();
+        }
+
+        // a found rival as the client gets it
+        static JsonNode Found(JsonNode slot)
+        {
+            var copy = Copy(slot).AsObject();
+            copy.Remove("found");
+            return copy;
         }
 
         JsonObject Mission(JsonObject request)

@@ -21,6 +21,7 @@ namespace Host
             Prefab("market_cash", CashMarket);
             Prefab("vip_benefit", VipBenefit);
             Prefab("invasion", Invasion);
+            Prefab("mission", Mission);
             Prefab("invasion_rule", () =>
             {
                 var go = new GameObject("invasion_rule");
@@ -351,6 +352,95 @@ namespace Host
             Tree.Set(bonus, "subject", Label<UILabel>(bonus.gameObject, "subject"));
             Tree.Set(bonus, "story", Label<UILabel>(bonus.gameObject, "story"));
             Tree.Set(ui, "bonus", bonus.gameObject);
+            return go;
+        }
+        // the mission selecters of the stage screen, one a StageMissionOpen entry in its order: a button (its click set by
+        // the selecter) with the new-mission mark, the done mark and the running mission's timer
+        public static void MissionSelecters(GameObject parent)
+        {
+            var missions = Tree.Make(parent, "missions");
+            for (int i = 0; i < Singleton<TELRIVIO.missionInfo>.GetInstance.GetStageMissionOpen().Count; i++)
+            {
+                var go = Tree.Make(missions, "mission" + i);
+                var selecter = go.AddComponent<MissionSelecter>();
+                var button = Tree.Make(go, "button");
+                Tree.Set(selecter, "btnScript", Tree.Add<UIButton>(button));
+                Tree.Set(selecter, "ExclamationObj", Tree.Make(button, "new"));
+                Tree.Set(selecter, "CheckObj", Tree.Make(button, "done"));
+                var timer = Tree.Make(button, "timer");
+                Tree.Set(selecter, "timerObj", timer);
+                Tree.Set(selecter, "MissionTimeLabel", Label<UILabel>(timer, "time"));
+            }
+        }
+
+        // the mission popup: its ready page (the hero list and its item template, the deck's five slots, the main and
+        // two sub rewards, the start button) and its running page (the deck, the rewards, the reward and the carat
+        // complete buttons)
+        static GameObject Mission()
+        {
+            var go = Closed(View<missionUI>("mission", UIView.OverlayViewName.mission));
+            var ui = go.GetComponent<missionUI>();
+            var ready = Tree.Make(go, "ready").AddComponent<missionReady>();
+            var going = Tree.Make(go, "going").AddComponent<missionGoing>();
+            ui.readyObj = ready.gameObject;
+            ui.GoingObj = going.gameObject;
+            ready.readyGo = ready.gameObject;
+            ready.onGoingGo = going.gameObject;
+            var item = Tree.Make(ready.gameObject, "heroItem");
+            item.SetActive(false);
+            item.AddComponent<UIButton>();
+            item.AddComponent<missionHeroListItem>();
+            ready.HeroListItem = item;
+            ready.HeroListGrid = Label<UIGrid>(ready.gameObject, "heroes");
+            ready.titleLabel = Label<UILabel>(ready.gameObject, "title");
+            ready.desciptionLabel = Label<UILabel>(ready.gameObject, "description");
+            ready.mainRewardCount = Label<UILabel>(ready.gameObject, "mainReward");
+            ready.timeLabel = Label<UILabel>(ready.gameObject, "time");
+            ready.mainConditionLabel = Label<UILabel>(ready.gameObject, "mainCondition");
+            ready.subConditionLabel = Label<UILabel>(ready.gameObject, "subCondition");
+            ready.heroDeckGo = new HeroIconBox[5];
+            for (int i = 0; i < 5; i++) ready.heroDeckGo[i] = Label<HeroIconBox>(ready.gameObject, "deck/hero" + i);
+            ready.diffObjs = new[] { Tree.Make(ready.gameObject, "difficulty/1"), Tree.Make(ready.gameObject, "difficulty/2"), Tree.Make(ready.gameObject, "difficulty/3") };
+            ready.subRewardCounts = new UILabel[2];
+            ready.subRewardTex = new UITexture[2];
+            ready.subRewardSprite = new UISprite[2];
+            for (int i = 0; i < 2; i++)
+            {
+                ready.subRewardCounts[i] = Label<UILabel>(ready.gameObject, "subReward" + i + "/count");
+                ready.subRewardTex[i] = Label<UITexture>(ready.gameObject, "subReward" + i + "/icon");
+                ready.subRewardSprite[i] = Label<UISprite>(ready.gameObject, "subReward" + i + "/sprite");
+            }
+            Tree.Button(Tree.Make(ready.gameObject, "start"), ready, "MissionStart");
+
+            going.missionUIscript = ui;
+            going.titleLabel = Label<UILabel>(going.gameObject, "title");
+            going.desciriptionLabel = Label<UILabel>(going.gameObject, "description");
+            going.timeLabel = Label<UILabel>(going.gameObject, "time");
+            going.CaratLabel = Label<UILabel>(going.gameObject, "Btn/carat");
+            going.HeroDeckObjs = new HeroIconBox[5];
+            for (int i = 0; i < 5; i++) going.HeroDeckObjs[i] = Label<HeroIconBox>(going.gameObject, "deck/hero" + i);
+            going.diffObjs = new[] { Tree.Make(going.gameObject, "difficulty/1"), Tree.Make(going.gameObject, "difficulty/2"), Tree.Make(going.gameObject, "difficulty/3") };
+            going.rewardObjs = new GameObject[2];
+            going.rewardTexture = new UITexture[2];
+            going.rewardsprite = new UISprite[2];
+            going.RewardCountLabel = new UILabel[2];
+            for (int i = 0; i < 2; i++)
+            {
+                going.rewardObjs[i] = Tree.Make(going.gameObject, "reward" + i);
+                going.rewardTexture[i] = Label<UITexture>(going.rewardObjs[i], "icon");
+                going.rewardsprite[i] = Label<UISprite>(going.rewardObjs[i], "sprite");
+                going.RewardCountLabel[i] = Label<UILabel>(going.rewardObjs[i], "count");
+            }
+            // the reward button, and the carat complete button whose name "Btn" ReciveReward reads as the direct reward
+            foreach (string name in new[] { "complete", "Btn" })
+            {
+                var button = Tree.Make(going.gameObject, name);
+                var click = new EventDelegate(going, "ReciveReward");
+                click.parameters[0] = new EventDelegate.Parameter(button, null);
+                Tree.Add<UIButton>(button).onClick.Add(click);
+            }
+            going.ComplateBtn = Tree.Make(going.gameObject, "complete");
+            going.rapidComplateBtn = Tree.Make(going.gameObject, "Btn");
             return go;
         }
     }

@@ -161,6 +161,7 @@ namespace Host
             go.SetActive(false);
             Tree.Make(go, "interruptTouch");
             go.AddComponent<StageTileController>();
+            MissionSelecters(go);
             return go;
         }
 

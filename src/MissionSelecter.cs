@@ -27,6 +27,19 @@ public class MissionSelecter : MonoBehaviour
 
 	Coroutine timerCoroutine;
 	
+	// The selecters stand in the order of StageMissionOpen ([stage, mission index] pairs): each opens its mission once
+	// the content limit "Mission" allows missions and its stage is cleared.
+	void OnEnable()
+	{
+		int[] open = Singleton<TELRIVIO.missionInfo>.GetInstance.GetStageMissionOpen()[transform.GetSiblingIndex()];
+		missionIndex = open[1];
+		bool opened = TELRIVIO.ContentsLimitManager.GetInstance.IsAccessableContent(TELRIVIO.ContentLevelLimitInfo.KEY_MISSION)
+			&& MonoSingletonWithCreate<PlayRecords>.GetInstance.GetStageClearCount(open[0].ToString()) > 0;
+		btnScript.gameObject.SetActive(opened);
+		if (opened)
+			SetMission();
+	}
+
 	public void SetMission()
 	{
 		// Replaces any earlier click handlers so repeated SetMission calls never stack

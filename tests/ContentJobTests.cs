@@ -72,4 +72,16 @@ public class ContentJobTests : JobTest
         Assert.Empty(InvasionManager.GetInstance.invaderList);
         Assert.Empty(Server.State["invasion"]["bonus_info"].AsArray());
     }
+    [Fact]
+    public void Mission_from_its_selecter_is_started_with_two_heroes_and_rewarded_after_its_time()
+    {
+        Home();
+        Play("contents-mission.play");
+        Assert.Equal(new[] { 1, 1, 1 }, new[] { Count("open_mission"), Count("start_mission"), Count("reward_mission") });
+        Assert.Null(Server.State["mission_list"]["1"]["deck"]);                // rewarded: the heroes are back
+        Assert.False(Player.IsOpenedMission("1"));
+        Assert.Equal(Int(Account["gold"]), Player.Gold);
+        Assert.Equal(1010, Player.Carat);                                       // the sub reward: a female hero sent
+        Assert.Equal(1, Int(Server.State["account_play_record"]["mission"]));
+    }
 }

@@ -175,7 +175,6 @@ public abstract class JobTest : EngineTest
         BaseView<TrainingUI>(UIView.BaseViewName.training_reform, t => t.ticketAmountAni = Children<DecreaseNumber>(t, 4));
         Overlay<AttendanceUI>(UIView.OverlayViewName.check_attend, Attendance);
         Overlay<PurchaseDirect>(UIView.OverlayViewName.buy_popup_gold, p => p.preventClick = Host.Tree.Add<BoxCollider>(Host.Tree.Make(p.gameObject, "preventClick")).gameObject);
-        Overlay<missionUI>(UIView.OverlayViewName.mission, Mission);
         BaseView<LegoView>(UIView.BaseViewName.lego_view, Lego);
         Overlay<couponUI>(UIView.OverlayViewName.coupon_popup);
         Overlay<OptionUI>(UIView.OverlayViewName.option_ui);
@@ -233,29 +232,6 @@ public abstract class JobTest : EngineTest
         Host.Tree.Set(tab, "stageBtns", Children<UIButton>(tab, 3));
         Host.Tree.Set(tab, "btnSpriteOns", Children<BtnSpriteOn>(tab, 3));
         return tab;
-    }
-
-    // the mission popup: its ready page (hero list items, deck slots, reward slots) and its running page
-    static void Mission(missionUI ui)
-    {
-        var ready = Host.Tree.Make(ui.gameObject, "ready").AddComponent<missionReady>();
-        var going = Host.Tree.Make(ui.gameObject, "going").AddComponent<missionGoing>();
-        ui.readyObj = ready.gameObject;
-        ui.GoingObj = going.gameObject;
-        ready.onGoingGo = going.gameObject;
-        going.missionUIscript = ui;
-        ready.HeroListItem = Host.Tree.Make(ready.gameObject, "heroItem");
-        ready.HeroListItem.AddComponent<UIButton>();
-        ready.HeroListItem.AddComponent<missionHeroListItem>();
-        ready.heroDeckGo = Children<HeroIconBox>(ready, 5);
-        ready.subRewardSprite = Children<UISprite>(ready, 2);
-        ready.subRewardTex = Children<UITexture>(ready, 2);
-        ready.subRewardCounts = Children<UILabel>(ready, 2);
-        going.HeroDeckObjs = Children<HeroIconBox>(going, 5);
-        going.rewardObjs = new[] { Host.Tree.Make(going.gameObject, "r0"), Host.Tree.Make(going.gameObject, "r1") };
-        going.rewardTexture = Children<UITexture>(going, 2);
-        going.rewardsprite = Children<UISprite>(going, 2);
-        going.RewardCountLabel = Children<UILabel>(going, 2);
     }
 
     // the brick view: its list of owned bricks, the board tab, the promote tab and the fusion tab

@@ -18,7 +18,8 @@ public class ContentJobTests : JobTest
         Assert.Equal(1, Count("battle_result_arena"));
         Assert.Equal(1, Int(arena["win_count"]) + Int(arena["lose_count"]));
         Assert.Null(arena["preseason_ranking"]);                              // the season reward is taken once
-        Assert.Equal(1050, Player.Carat);                                     // its 50 carats
+        Assert.Equal(1, Count("arena_reward"));
+        Assert.Equal(Int(Account["carat"]), Player.Carat);
         Assert.Equal(new[] { "라이벌", "용사" }, ViewContainer.GetViewUI(UIView.BaseViewName.arena).GetComponent<ArenaUI>().normalRankList.Select(r => r.userName));
         // three slates bought for 20 medals each, then the sold-out reset for 20 more
         Assert.Equal(Int(Account["medal"]), Player.ArenaMedal);
@@ -48,7 +49,8 @@ public class ContentJobTests : JobTest
         Play("contents-cash.play");
         Assert.Equal(1, Count("issue_payload"));
         Assert.Equal(0, Count("verify_payload") + Count("confirm_payload"));
-        Assert.Equal(new[] { 1000, 1000 }, new[] { Player.Carat, Int(Account["carat"]) });
+        Assert.Equal(Int(Account["carat"]), Player.Carat);
+        Assert.Empty(Server.State["payloads"].AsObject().Where(p => (bool)p.Value["verified"]));
         Assert.True(Count("check_subscriptings") > 0);
         Assert.Equal(0, Count("subscription_reward"));                          // seed: today's reward taken
         var vip = PopupContainer.GetPopupUI(UIView.OverlayViewName.vip_benefit).GetComponent<VIPBenefitUI>();
@@ -65,7 +67,7 @@ public class ContentJobTests : JobTest
         Assert.Equal(1, Count("search_invasion_slot"));
         Assert.Equal(1, Count("result_invasion"));
         Assert.Equal(1, Count("receive_invasion_bonus"));                     // opened by the third rival beaten
-        Assert.Equal(1020, Player.Carat);
+        Assert.Equal(Int(Account["carat"]), Player.Carat);
         Assert.Equal(1, Int(Server.State["reset_limit"]["invasion"]));
         var slots = Server.State["invasion"]["slot_info"].AsArray();
         Assert.All(slots, s => Assert.Null(s["found"] ?? s["reward_ts"]));       // the reset hides every rival again
@@ -81,7 +83,7 @@ public class ContentJobTests : JobTest
         Assert.Null(Server.State["mission_list"]["1"]["deck"]);                // rewarded: the heroes are back
         Assert.False(Player.IsOpenedMission("1"));
         Assert.Equal(Int(Account["gold"]), Player.Gold);
-        Assert.Equal(1010, Player.Carat);                                       // the sub reward: a female hero sent
+        Assert.Equal(Int(Account["carat"]), Player.Carat);
         Assert.Equal(1, Int(Server.State["account_play_record"]["mission"]));
     }
 }

@@ -18,6 +18,15 @@ namespace Host
             Prefab("market_arena", ArenaMarket);
             Prefab("reward_popup", RewardPopup);
             Prefab("market_newtreasure", TreasureMarket);
+            // the treasure reveal's circle (bundle Characters/Fx/ui_item_get_00): a UI effect whose sprite animation
+            // runs its clip once and tells its end (CharacterFxInst sends the end of an animated effect only)
+            Prefab("ui_item_get_00", () =>
+            {
+                var go = new GameObject("ui_item_get_00");
+                Tree.Make(go, "SpriteAnimation").AddComponent<Animator>();
+                go.AddComponent<CharacterFxInst>();
+                return go;
+            });
             Prefab("market_cash", CashMarket);
             Prefab("vip_benefit", VipBenefit);
             Prefab("invasion", Invasion);
@@ -166,6 +175,7 @@ namespace Host
             Tree.Set(market, "BackPanelCloseEffect", Label<AlphaAnimation>(go, "backClose/effect"));
             Tree.Add<UIPanel>(Tree.Make(go, "fx"));
             Tree.Set(market, "FxPanel", Label<FxPanel>(go, "fx"));
+            Tree.Set(market, "controller", Label<UIFxController>(go, "fx"));
             var one = RevealBox(Tree.Make(go, "OneItem"));
             one.SetActive(false);
             Tree.Set(market, "OneItem", one);

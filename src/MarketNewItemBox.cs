@@ -93,12 +93,12 @@ public class MarketNewItemBox : MonoBehaviour
                 }
 
                 IconTex.gameObject.SetActive(true);
-                int v = (int)data.GetField("count");
+                int v = (int)data.GetField("amount");
                 // The count label is hidden when the count is zero or less.
                 IconLabel.gameObject.SetActive(v > 0);
                 if (IconLabel.gameObject.activeSelf)
                 {
-                    IconLabel.text = data.GetField("count").ToString();
+                    IconLabel.text = data.GetField("amount").ToString();
                 }
                 SetDecoration(idStr);
                 break;

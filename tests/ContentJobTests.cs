@@ -29,7 +29,7 @@ public class ContentJobTests : JobTest
         Assert.Null(Server.State["purchase_record"]["arena"]["ArenaMarketGoods01"]);
     }
     [Fact]
-    public void Treasure_market_box_and_ten_box_for_gold_with_the_fixed_reward_shown()
+    public void Treasure_market_box_and_ten_box_for_gold_revealed_with_the_fixed_reward_shown()
     {
         Home();
         Play("contents-treasure.play");
@@ -39,7 +39,9 @@ public class ContentJobTests : JobTest
         Assert.Equal(new[] { 1, 1 }, new[] { Int(record["CommonTreasure01"]["count"]), Int(record["CommonTreasure02"]["count"]) });
         Assert.Equal(Int(Account["gold"]), Player.Gold);
         Assert.Equal(1, MarketManager.GetInstance.GetPurcahseRecord(MarketInfo.MarketType.treasure, "CommonTreasure02").count);
-        Assert.Equal(1, ViewContainer.GetViewUI(UIView.BaseViewName.market_newtreasure).GetComponentInChildren<MarketFixedReward>(true).id);
+        var market = ViewContainer.GetViewUI(UIView.BaseViewName.market_newtreasure);
+        Assert.Equal(1, market.GetComponentInChildren<MarketFixedReward>(true).id);
+        Assert.Equal("2", market.transform.Find("OneItem/Icon/count").GetComponent<UILabel>().text);   // the one box's 2 stones
     }
 
     [Fact]
@@ -50,7 +52,7 @@ public class ContentJobTests : JobTest
         Assert.Equal(1, Count("issue_payload"));
         Assert.Equal(0, Count("verify_payload") + Count("confirm_payload"));
         Assert.Equal(Int(Account["carat"]), Player.Carat);
-        Assert.Empty(Server.State["payloads"].AsObject().Where(p => (bool)p.Value["verified"]));
+        Assert.DoesNotContain(Server.State["payloads"].AsObject(), p => (bool)p.Value["verified"]);
         Assert.True(Count("check_subscriptings") > 0);
         Assert.Equal(0, Count("subscription_reward"));                          // seed: today's reward taken
         var vip = PopupContainer.GetPopupUI(UIView.OverlayViewName.vip_benefit).GetComponent<VIPBenefitUI>();

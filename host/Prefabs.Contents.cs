@@ -268,6 +268,7 @@ namespace Host
                 tab.onClick.Add(new EventDelegate(market, b.Split(':')[1]));
                 tabs.tabUIs[t++] = tab;
             }
+            tabs.initTab = tabs.tabUIs[0];
             Tree.Set(market, "tabUI", tabs);
             var vip = Tree.Make(go, "vip");
             Tree.Set(market, "VipLevel", Label<UILabel>(vip, "level"));

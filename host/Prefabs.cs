@@ -179,6 +179,7 @@ namespace Host
             go.SetActive(false);
             Tree.Make(go, "interruptTouch");
             go.AddComponent<StageTileController>();
+            MissionSelecters(go);
             return go;
         }
 

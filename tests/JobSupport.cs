@@ -178,86 +178,12 @@ public abstract class JobTest : EngineTest
     // the views that the jobs' replies open and the host does not need for the start: each its root component
     static void Views()
     {
-        Overlay<RewardPopup>(UIView.OverlayViewName.reward_popup);
         Overlay<StageInfoUI>(UIView.OverlayViewName.stage_info_from_home);
-        BaseView<ArenaUI>(UIView.BaseViewName.arena, a => Host.Tree.Set(a, "scrollView", RankingList(a.gameObject)));
-        BaseView<InvasionUI>(UIView.BaseViewName.invasion, Invasion);
-        BaseView<MarketNewUI>(UIView.BaseViewName.market_newtreasure, m =>
-        {
-            Host.Tree.Set(m, "NormalItemBox", Treasure(m, "Common"));
-            Host.Tree.Set(m, "RareItemBox", Treasure(m, "Rare"));
-        });
-        Overlay<missionUI>(UIView.OverlayViewName.mission, Mission);
-        Overlay<VIPBenefitUI>(UIView.OverlayViewName.vip_benefit);
         Overlay<DifficultyUI>(UIView.OverlayViewName.difficulty, d =>
         {
             d.difficulties = Children<UIButton>(d, 3);
             d.blocks = Enumerable.Range(0, 3).Select(i => Host.Tree.Make(d.gameObject, "block" + i)).ToArray();
         });
-    }
-
-    // the invasion screen's bar prefabs: a rival (with its five heroes) and a bonus
-    static void Invasion(InvasionUI ui)
-    {
-        var wanted = Host.Tree.Make(ui.gameObject, "wanted").AddComponent<WantedPlayer>();
-        var heroes = Children<WantedPlayerHero>(wanted, 5);
-        foreach (var hero in heroes) hero.gameObject.AddComponent<HeroRemaininfoUI>();
-        Host.Tree.Set(wanted, "heros", heroes);
-        Host.Tree.Set(ui, "scrollbarParent", Host.Tree.Add<UIGrid>(Host.Tree.Make(ui.gameObject, "bars")).transform);
-        Host.Tree.Set(ui, "wanted", wanted.gameObject);
-        Host.Tree.Set(ui, "bonus", Host.Tree.Make(ui.gameObject, "bonus").AddComponent<InvasionBonus>().gameObject);
-    }
-
-    // a treasure category: the free, one and ten box goods of TreasureMarketInfo
-    static MarketNewItemCategory Treasure(MarketNewUI market, string kind)
-    {
-        var box = Host.Tree.Make(market.gameObject, kind).AddComponent<MarketNewItemCategory>();
-        box.itemNameAcquire = kind + "Treasure03";
-        box.itemName1x = kind + "Treasure01";
-        box.itemName10x = kind + "Treasure02";
-        box.Master = market;
-        return box;
-    }
-
-    // the mission popup: its ready page (hero list items, deck slots, reward slots) and its running page
-    static void Mission(missionUI ui)
-    {
-        var ready = Host.Tree.Make(ui.gameObject, "ready").AddComponent<missionReady>();
-        var going = Host.Tree.Make(ui.gameObject, "going").AddComponent<missionGoing>();
-        ui.readyObj = ready.gameObject;
-        ui.GoingObj = going.gameObject;
-        ready.onGoingGo = going.gameObject;
-        going.missionUIscript = ui;
-        ready.HeroListItem = Host.Tree.Make(ready.gameObject, "heroItem");
-        ready.HeroListItem.AddComponent<UIButton>();
-        ready.HeroListItem.AddComponent<missionHeroListItem>();
-        ready.heroDeckGo = Children<HeroIconBox>(ready, 5);
-        ready.subRewardSprite = Children<UISprite>(ready, 2);
-        ready.subRewardTex = Children<UITexture>(ready, 2);
-        ready.subRewardCounts = Children<UILabel>(ready, 2);
-        going.HeroDeckObjs = Children<HeroIconBox>(going, 5);
-        going.rewardObjs = new[] { Host.Tree.Make(going.gameObject, "r0"), Host.Tree.Make(going.gameObject, "r1") };
-        going.rewardTexture = Children<UITexture>(going, 2);
-        going.rewardsprite = Children<UISprite>(going, 2);
-        going.RewardCountLabel = Children<UILabel>(going, 2);
-    }
-
-    // the arena's ranking list: ArenaRankingItems hands one ArenaRankerItem row per ranker to the scroll view
-    static CustomScrollView RankingList(GameObject view)
-    {
-        var list = Host.Tree.Make(view, "ranking").AddComponent<CustomScrollView>();
-        list.uiScrollView = Host.Tree.Add<UIScrollView>(Host.Tree.Make(list.gameObject, "view"));
-        Host.Tree.Add<UIPanel>(list.uiScrollView.gameObject);
-        list.uiGrid = Host.Tree.Add<UIGrid>(Host.Tree.Make(list.uiScrollView.gameObject, "grid"));
-        var rows = list.gameObject.AddComponent<ArenaRankingItems>();
-        rows.arenaUI = view.GetComponent<ArenaUI>();
-        rows.scrollview = list.uiScrollView;
-        var row = Host.Tree.Make(list.gameObject, "row");
-        row.AddComponent<ArenaRankerItem>();
-        row.SetActive(false);
-        Host.Tree.Set(rows, "scrollItem", row);
-        list.baseCustomScrollItem = rows;
-        return list;
     }
 
     static void Overlay<T>(UIView.OverlayViewName name, Action<T> wire = null) where T : Component

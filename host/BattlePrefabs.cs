@@ -176,6 +176,9 @@ namespace Host
                 Tree.Set(ui, box, template);
             }
             Tree.Set(ui, "resultUI", Result(screen));
+            Tree.Set(ui, "goldResultUI", GoldResult(screen));
+            Tree.Set(ui, "scholarResultUI", ScholarResult(screen));
+            Tree.Set(ui, "thumbnails", Thumbnails(screen));
             manager.NBSM = normal;
             manager.NBUI = ui;
 
@@ -221,6 +224,60 @@ namespace Host
             Tree.Set(result, "rewardsAni", Row<ScaleAnimation>(resultWindow, "rewardAni", 10));
             Tree.Set(result, "targetRewardNoties", Row<Transform>(resultWindow, "rewardTarget", 10).Select(t => t.gameObject).ToArray());
             return result;
+        }
+
+        // the result window of a gold dungeon battle (301xx): stars, the lord's gold and its bonus
+        static GoldBattleResult GoldResult(GameObject screen)
+        {
+            var window = Tree.Make(screen, "GoldResult");
+            window.SetActive(false);
+            var result = window.AddComponent<GoldBattleResult>();
+            Tree.Set(result, "rewardStar", Row<Transform>(window, "star", 3).Select(t => t.gameObject).ToArray());
+            var fx = Tree.Make(window, "fx");
+            fx.AddComponent<UIPanel>();
+            Tree.Set(result, "fxPanel", fx.AddComponent<FxPanel>());
+            Tree.Set(result, "fxController", fx.AddComponent<UIFxController>());
+            Tree.Set(result, "BonusAnis1", new RotateAnimation[0]);
+            Tree.Set(result, "BonusAnis2", new MoveAnimation[0]);
+            return result;
+        }
+
+        // the result window of the other dungeons' battles: stars, the account's gains and a row a reward
+        static ScholarBattleResult ScholarResult(GameObject screen)
+        {
+            var window = Tree.Make(screen, "ScholarResult");
+            window.SetActive(false);
+            var result = window.AddComponent<ScholarBattleResult>();
+            Tree.Set(result, "rewardStar", Row<Transform>(window, "star", 3).Select(t => t.gameObject).ToArray());
+            var fx = Tree.Make(window, "fx");
+            fx.AddComponent<UIPanel>();
+            Tree.Set(result, "fxPanel", fx.AddComponent<FxPanel>());
+            Tree.Set(result, "fxController", fx.AddComponent<UIFxController>());
+            var scroll = Tree.Add<UIScrollView>(Tree.Make(window, "rewards"));
+            Tree.Add<UIPanel>(scroll.gameObject);
+            Tree.Set(result, "scrollView", scroll);
+            Tree.Set(result, "listGrid", Tree.Add<UIGrid>(Tree.Make(scroll.gameObject, "grid")));
+            var row = Tree.Make(window, "row");
+            row.SetActive(false);
+            row.AddComponent<ScholarBattleResultBaseList>();
+            Tree.Set(result, "baseList", row);
+            return result;
+        }
+
+        // the deck's heroes on the battle screen, in formation order: a tap casts the hero's ultimate
+        static CharacterInfoUI[] Thumbnails(GameObject screen)
+        {
+            var thumbnails = Row<CharacterInfoUI>(screen, "Heroes/hero", 5);
+            foreach (var thumbnail in thumbnails)
+            {
+                var go = thumbnail.gameObject;
+                go.SetActive(false);
+                Tree.Set(thumbnail, "HeroIcon", Tree.Make(go, "icon").AddComponent<HeroIconBox>());
+                Tree.Set(thumbnail, "HeroHp", Tree.Add<UIProgressBar>(Tree.Make(go, "hp")));
+                Tree.Set(thumbnail, "UltimateGauge", Tree.Add<UIProgressBar>(Tree.Make(go, "ultimate")));
+                Tree.Set(thumbnail, "UltimateOnGO", Tree.Make(go, "ready"));
+            }
+            return thumbnails;
         }
 
         // the deck screen: a view saved inactive (the view flow shows it), its five slots and the scroll of the
@@ -293,6 +350,7 @@ namespace Host
             Tree.Set(ui, "damageBars", new List<DamageBarUI> { Tree.Make(screen, "DamageBars/bar").AddComponent<DamageBarUI>() });
             Tree.Set(ui, "castSkillUIs", Row<Transform>(screen, "SkillCast", 10).Select(t => SkillCast(t.gameObject)).ToArray());
             Tree.Set(ui, "resultUI", Result(screen));
+            Tree.Set(ui, "thumbnails", Thumbnails(screen));
             return ui;
         }
 

@@ -149,16 +149,6 @@ namespace Host
             if (plus != null) Tree.Button(Tree.Make(res, "plus"), top, plus);
         }
 
-        // the stage screen: saved inactive too, as its Awake finds the view flow, which home activates last
-        static GameObject HomeUI()
-        {
-            var go = new GameObject("homeUI");
-            go.SetActive(false);
-            Tree.Make(go, "interruptTouch");
-            go.AddComponent<StageTileController>();
-            return go;
-        }
-
         // the world map: a ground marking and a stage node per main area of the stage list, and the dungeon objects
         static GameObject World()
         {

@@ -2,7 +2,8 @@
 // arena, invasion and cinema battles, a state machine and a screen; RootContainer builds it into home), the deck screen
 // that starts a battle, the dialogue window, the fighter and bullet prefabs, one BattleData prefab a fighter (its four
 // scripts from Data/Battle/<id>/, as the editor packs them into bundle Battle/<id>), one model an animation bundle (the
-// key bone animation and the Root/Center/Top bones) and one inert effect an effect bundle. Art stays out.
+// key bone animation and the Root/Center/Top bones), one inert effect an effect bundle and one scenery a background
+// bundle. Art stays out.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,6 +26,8 @@ namespace Host
                 string id = Path.GetFileName(dir);
                 Prefab(id, () => Data(id));
             }
+            foreach (string name in Enum.GetNames(typeof(BattleBackground.BGAssets)))
+                if (File.Exists(Path.Combine(Bundles("BG"), name + ".telrivio"))) Prefab("bg_" + name, Background);
             foreach (string file in Directory.GetFiles(Bundles("Characters/Animation"), "*.telrivio"))
             {
                 string name = Path.GetFileNameWithoutExtension(file);
@@ -58,6 +61,21 @@ namespace Host
             data.SkillScript = Text("Battle/" + id + "/Skill");
             data.ArtScript = Text("Battle/" + id + "/Art");
             data.DesignScript = Text("Battle/" + id + "/Design");
+            return go;
+        }
+
+        // a battle's scenery (bundle BG/<name>, holding bg_<name>): its scroll script with a back and a middle layer
+        static GameObject Background()
+        {
+            var go = new GameObject("background");
+            var scroll = go.AddComponent<BGscroll>();
+            scroll.backRenderer = new List<SpriteRenderer> { Tree.Make(go, "back").AddComponent<SpriteRenderer>() };
+            scroll.midRenderer = new List<SpriteRenderer> { Tree.Make(go, "middle").AddComponent<SpriteRenderer>() };
+            scroll.TfrontRenderer = new List<SpriteRenderer>();
+            scroll.BfrontRenderer = new List<SpriteRenderer>();
+            scroll.RightChecker = Tree.Make(go, "right");
+            scroll.LeftChecker = Tree.Make(go, "left");
+            Tree.None(scroll, "LightObj");
             return go;
         }
 

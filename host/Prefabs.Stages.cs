@@ -145,7 +145,7 @@ namespace Host
             return go;
         }
 
-        // the gold and exp dungeons' view: the gold menu (Daily01) and the exp menu (Daily02), three difficulties each
+        // the gold and exp dungeons' view: the gold menu (Daily01) and the exp menu (Daily02), three difficulties each; close
         static GameObject TreasureGoldDungeon()
         {
             var go = new GameObject("treasure_gold_dungeon");
@@ -168,10 +168,12 @@ namespace Host
             exp.titleLabel = Tree.Add<UILabel>(Tree.Make(exp.gameObject, "remain"));
             exp.dayLabel = Label(exp.gameObject, "days");
             Tree.Set(exp, "AccesableDay", Tree.Make(exp.gameObject, "closedToday"));
+            Tree.Button(Tree.Make(go, "close"), go.GetComponent<UIView>(), "CloseUI");
             return go;
         }
 
-        // the scholar dungeons' view: four selectors (the code wires their buttons) sliding away for the difficulty menu
+        // the scholar dungeons' view: four selectors (the code wires their buttons) sliding away for the difficulty menu,
+        // whose back button pops the view flow (its action brings them again), as the close button does
         static GameObject ScholarDungeons()
         {
             var go = new GameObject("scholarDungeons");
@@ -191,6 +193,7 @@ namespace Host
             difficulty.requiredLevels = Enumerable.Range(0, 3).Select(i => Label(menu, "difficulty" + i + "/locked/level")).ToArray();
             difficulty.titleLabel = Tree.Add<UILabel>(Tree.Make(menu, "title"));
             difficulty.descLabel = Tree.Add<UILabel>(Tree.Make(menu, "desc"));
+            Tree.Button(Tree.Make(menu, "back"), ui, "CloseUI");
             return go;
         }
 

@@ -14,6 +14,7 @@ namespace Host
             Prefab("difficulty", Difficulty);
             Prefab("treasure_gold_dungeon", TreasureGoldDungeon);
             Prefab("scholarDungeons", ScholarDungeons);
+            Prefab("contents_open_popup", ContentsOpen);
         }
 
         // the stage screen: saved inactive too, as its Awake finds the view flow, which home activates last. The tiles
@@ -72,8 +73,8 @@ namespace Host
             go.SetActive(false);
             var info = go.GetComponent<StageInfoUI>();
             var view = go.GetComponent<UIView>();
-            Tree.Set(info, "stageNameLabel", Label(go, "name"));
-            Tree.Set(info, "stageDescLabel", Label(go, "desc"));
+            Tree.Set(info, "stageNameLabel", StageLabel(go, "name"));
+            Tree.Set(info, "stageDescLabel", StageLabel(go, "desc"));
             Tree.Set(info, "reamainCountObj", Tree.Make(go, "remain"));
             Tree.Set(info, "remainCountLabel", Tree.Add<UILabel>(Tree.Make(go, "remain/count")));
             foreach (string field in new[] { "monstersObjs", "rewardsObjs" }) Tree.Set(info, field, new GameObject[0]);
@@ -103,7 +104,22 @@ namespace Host
             return go;
         }
 
-        static SJLabel Label(GameObject parent, string path)
+        // the popup a first clear opens for the content it unlocks (ContentOpenInfo): its text, the content's icon among
+        // its siblings (by the content's name), a tap on it closes it
+        static GameObject ContentsOpen()
+        {
+            var go = View<ContentsOpenPopup>("contents_open_popup", UIView.OverlayViewName.contents_open_popup);
+            go.SetActive(false);
+            var popup = go.GetComponent<ContentsOpenPopup>();
+            Tree.Set(popup, "Description", StageLabel(go, "desc"));
+            Tree.Set(popup, "ContentIcon", Tree.Add<UISprite>(Tree.Make(go, "icons/icon")));
+            foreach (string content in new[] { "DailyDungeon", "ConditionDungeon", "MonsterDungeon", "Arena", "Training", "TreasureMarket", "Mission" })
+                Tree.Make(go, "icons/" + content).SetActive(false);
+            Tree.Button(go, popup, "RequestClose");
+            return go;
+        }
+
+        static SJLabel StageLabel(GameObject parent, string path)
         {
             var go = Tree.Make(parent, path);
             Tree.Add<UILabel>(go);
@@ -153,12 +169,12 @@ namespace Host
             View(go, UIView.ViewType.BaseView).baseViewName = UIView.BaseViewName.treasure_gold_dungeon;
             var gold = Tree.Make(go, "gold").AddComponent<GoldDifficultyUI>();
             Tree.Set(gold, "difficulties", Enumerable.Range(0, 3).Select(i => Tree.Add<UIButton>(Tree.Make(gold.gameObject, "difficulty" + i))).ToArray());
-            Tree.Set(gold, "stageNames", Enumerable.Range(0, 3).Select(i => Label(gold.gameObject, "difficulty" + i + "/gold")).ToArray());
+            Tree.Set(gold, "stageNames", Enumerable.Range(0, 3).Select(i => StageLabel(gold.gameObject, "difficulty" + i + "/gold")).ToArray());
             Tree.Set(gold, "requiredLevels", Enumerable.Range(0, 3).Select(i => Tree.Add<UILabel>(Tree.Make(gold.gameObject, "difficulty" + i + "/level"))).ToArray());
-            Tree.Set(gold, "recommendLevels", Enumerable.Range(0, 3).Select(i => Label(gold.gameObject, "difficulty" + i + "/recommend")).ToArray());
+            Tree.Set(gold, "recommendLevels", Enumerable.Range(0, 3).Select(i => StageLabel(gold.gameObject, "difficulty" + i + "/recommend")).ToArray());
             Tree.Set(gold, "locks", Enumerable.Range(0, 3).Select(i => Tree.Make(gold.gameObject, "difficulty" + i + "/locked")).ToArray());
             Tree.Set(gold, "remainDesc", Tree.Add<UILabel>(Tree.Make(gold.gameObject, "remain")));
-            Tree.Set(gold, "dayLabel", Label(gold.gameObject, "days"));
+            Tree.Set(gold, "dayLabel", StageLabel(gold.gameObject, "days"));
             Tree.Set(gold, "dialogue", Tree.Make(gold.gameObject, "dialogue"));
             Tree.Set(gold, "AccesableDay", Tree.Make(gold.gameObject, "closedToday"));
             var exp = Tree.Make(go, "exp").AddComponent<ExpDungeonUI>();
@@ -166,7 +182,7 @@ namespace Host
             exp.blocks = Enumerable.Range(0, 3).Select(i => Tree.Make(exp.gameObject, "difficulty" + i + "/locked")).ToArray();
             exp.bloackLevels = Enumerable.Range(0, 3).Select(i => Tree.Add<UILabel>(Tree.Make(exp.gameObject, "difficulty" + i + "/locked/level"))).ToArray();
             exp.titleLabel = Tree.Add<UILabel>(Tree.Make(exp.gameObject, "remain"));
-            exp.dayLabel = Label(exp.gameObject, "days");
+            exp.dayLabel = StageLabel(exp.gameObject, "days");
             Tree.Set(exp, "AccesableDay", Tree.Make(exp.gameObject, "closedToday"));
             Tree.Button(Tree.Make(go, "close"), go.GetComponent<UIView>(), "CloseUI");
             return go;
@@ -188,9 +204,9 @@ namespace Host
             difficulty.difficulties = Enumerable.Range(0, 3).Select(i => Tree.Add<UIButton>(Tree.Make(menu, "difficulty" + i))).ToArray();
             difficulty.locks = Enumerable.Range(0, 3).Select(i => Tree.Make(menu, "difficulty" + i + "/locked")).ToArray();
             difficulty.unlocks = Enumerable.Range(0, 3).Select(i => Tree.Make(menu, "difficulty" + i + "/open")).ToArray();
-            difficulty.stageNames = Enumerable.Range(0, 3).Select(i => Label(menu, "difficulty" + i + "/name")).ToArray();
-            difficulty.requiredStages = Enumerable.Range(0, 3).Select(i => Label(menu, "difficulty" + i + "/locked/stage")).ToArray();
-            difficulty.requiredLevels = Enumerable.Range(0, 3).Select(i => Label(menu, "difficulty" + i + "/locked/level")).ToArray();
+            difficulty.stageNames = Enumerable.Range(0, 3).Select(i => StageLabel(menu, "difficulty" + i + "/name")).ToArray();
+            difficulty.requiredStages = Enumerable.Range(0, 3).Select(i => StageLabel(menu, "difficulty" + i + "/locked/stage")).ToArray();
+            difficulty.requiredLevels = Enumerable.Range(0, 3).Select(i => StageLabel(menu, "difficulty" + i + "/locked/level")).ToArray();
             difficulty.titleLabel = Tree.Add<UILabel>(Tree.Make(menu, "title"));
             difficulty.descLabel = Tree.Add<UILabel>(Tree.Make(menu, "desc"));
             Tree.Button(Tree.Make(menu, "back"), ui, "CloseUI");
@@ -207,7 +223,7 @@ namespace Host
             selector.On = Tree.Make(go, "open");
             selector.Off = Tree.Make(go, "closed");
             selector.Btn = Tree.Add<UIButton>(go);
-            selector.DayLabel = Label(go, "days");
+            selector.DayLabel = StageLabel(go, "days");
             selector.scrollView = Tree.Add<UIScrollView>(Tree.Make(go, "heroes"));
             Tree.Add<UIPanel>(selector.scrollView.gameObject);
             selector.grid = Tree.Add<UIGrid>(Tree.Make(go, "heroes/grid"));

@@ -2,8 +2,9 @@ using TELRIVIO;
 using UnityEngine;
 using Xunit;
 
-// J17: a cinematic stage never cleared (10106) starts from the deck screen as the cinema battle: its CinematicInfo
-// events play (a dialogue line tapped through, then a scripted partial battle), and it reports a three-star win.
+// J17: the cinematic stage (10106, on tile 4 of the first area, never cleared by the seed) starts from its stage info
+// and the deck as the cinema battle: its CinematicInfo events play (a dialogue line tapped through, then a scripted
+// fight where the hero's thumbnail casts by hand), and it reports a three-star win (host/examples/stages-cinema.play).
 public class CinemaJobTest : JobTest
 {
     [Fact]
@@ -11,28 +12,12 @@ public class CinemaJobTest : JobTest
     {
         Home();
         Assert.Equal(0, PlayRecords.GetInstance.GetStageClearCount("10106"));
-
-        var deck = ViewContainer.GetViewUI(UIView.BaseViewName.deck_setting).GetComponent<DeckSettingUI>();
-        deck.OpenDeckSettingUI("10106");
-        Until(() => deck.readytoclick, "deck screen");
-        foreach (var card in deck.GetComponentsInChildren<DecksettingHero>()) card.onClick();
         int gold = Player.Gold;
-        Send("start_battle", deck.StartBattle);
-        Assert.Same(BattleManager.GetInstance.CBSM, BattleManager.GetInstance.SelectedSM);
+        Play("stages-cinema.play");
 
-        var cinema = (CinemaBattleStateMachine)BattleManager.GetInstance.CBSM;
-        GameObject dialogue = null;
-        Until(() => (dialogue = GameObject.Find("dialogue(Clone)")) != null && dialogue.activeInHierarchy, "the dialogue line");
-        Assert.True(cinema.IsStateOf(CinemaBattleStateMachine.BattleState.PreUnderCinama));
-        UICamera.Click(dialogue);
-        Until(() => cinema.IsStateOf(CinemaBattleStateMachine.BattleState.MidCinemaUnderBattle), "the scripted battle");
-        Until(() => Count("battle_result") > 0, "battle_result");
-        Assert.True(BattleManager.GetInstance.EnemyTeam.IsAllDead);     // the scripted fight was won, not skipped
-
-        // the reply applied: the result screen, the clear record and the gold of `current`
-        var next = BattleManager.GetInstance.transform.Find("CinemaBattleUI/Result/nextBtn").gameObject;
-        Until(() => next.activeInHierarchy, "result screen");
-
+        string log = Log.ToString();
+        Assert.Contains("[screen] textLabel01: 숲이 조용하다. 조심해서 나아가자.", log);        // DialogueInfo 10106 Intro
+        Assert.Contains("[host] tap CinemaBattleUI/Heroes/hero0", log);
         // the server counts a clear only for battle_result 1 and keeps the clear_rank sent as the stars
         var record = Server.State["stage_clear_records"]["10106"];
         Assert.Equal(new[] { 1, 3 }, new[] { Int(record["count"]), Int(record["star"]) });
@@ -40,10 +25,7 @@ public class CinemaJobTest : JobTest
         Assert.Equal(3, PlayRecords.GetInstance.GetStageStarCount("10106"));
         Assert.Equal(Int(Account["gold"]), Player.Gold);
         Assert.True(Player.Gold > gold);
-
-        UICamera.Click(next);
-        Until(() => GameObject.Find("UIRoot/NGUI UI Root") != null, "home again");
         Assert.Equal(1, Count("battle_result"));
-        Assert.DoesNotContain("[Exception]", Log.ToString());
+        Assert.Null(GameObject.Find("battle_root(Clone)"));
     }
 }

@@ -172,7 +172,6 @@ public abstract class JobTest : EngineTest
         Overlay<UpgradeHero>(UIView.OverlayViewName.upgrade_hero);
         Overlay<RewardPopup>(UIView.OverlayViewName.reward_popup);
         Overlay<MailUI>(UIView.OverlayViewName.mail);
-        Overlay<StageInfoUI>(UIView.OverlayViewName.stage_info_from_home);
         BaseView<TrainingUI>(UIView.BaseViewName.training_reform, t => t.ticketAmountAni = Children<DecreaseNumber>(t, 4));
         BaseView<ArenaUI>(UIView.BaseViewName.arena, a => Host.Tree.Set(a, "scrollView", RankingList(a.gameObject)));
         Overlay<AttendanceUI>(UIView.OverlayViewName.check_attend, Attendance);
@@ -194,11 +193,6 @@ public abstract class JobTest : EngineTest
         BaseView<UIGrid>(UIView.BaseViewName.inventory);
         Overlay<LegoRewardPopup>(UIView.OverlayViewName.lego_rewardpop);
         Overlay<MaterialRouteNavi>(UIView.OverlayViewName.material_route, n => Host.Tree.Set(n, "routeTab", RouteTab(n)));
-        Overlay<DifficultyUI>(UIView.OverlayViewName.difficulty, d =>
-        {
-            d.difficulties = Children<UIButton>(d, 3);
-            d.blocks = Enumerable.Range(0, 3).Select(i => Host.Tree.Make(d.gameObject, "block" + i)).ToArray();
-        });
     }
 
     // the attendance popup with its week of cards and the Sunday roulette

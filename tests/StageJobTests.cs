@@ -1,0 +1,76 @@
+using System.Linq;
+using System.Text.Json.Nodes;
+using TELRIVIO;
+using UnityEngine;
+using Xunit;
+
+// The stage jobs from the header, each its play file under host/examples/ on the shipped seed: the stage tiles and
+// their star chest, the sweep and reset, the dungeons, the tutorials.
+public class StageJobTests : JobTest
+{
+    [Fact]
+    public void Stage_select_shows_a_locked_tiles_message_opens_a_stage_and_the_star_chest_gives_its_reward()
+    {
+        Home();
+        int gold = Int(Account["gold"]);
+        Play("stages-select.play");
+        string log = Log.ToString();
+        Assert.Contains("[screen] popupText: 이끼 낀 오솔길에서 별 1개가 필요합니다.", log);   // 10103 needs a star on 10102
+        Assert.Contains("[screen] dig/stars: 3/6", log);                                          // the seed's 10101
+        Assert.Contains("[screen] stars: 6/6", log);                                              // and 10106 won
+        Assert.Equal(new[] { 1, 3 }, new[] { Int(Server.State["stage_clear_records"]["10106"]["count"]), Int(Server.State["stage_clear_records"]["10106"]["star"]) });
+        Assert.Equal(1, Count("stage_dig_reward"));
+        Assert.True(PlayRecords.GetInstance.IsClearDigStage("Forest01_1", 0));
+        Assert.Equal(Int(Account["gold"]), Player.Gold);
+        Assert.Equal(gold + 100 + 1000, Player.Gold);                                             // the win's gold, StageDigInfo's first chest
+    }
+
+    [Fact]
+    public void Sweep_of_a_cleared_stage_and_reset_of_a_used_up_boss_stage()
+    {
+        Home();
+        int stones = Owned(10104001), carat = Int(Account["carat"]);
+        Play("stages-sweep.play");
+        Assert.Equal(3, Count("highpass"));
+        Assert.Equal(stones - 3, Owned(10104001));                                                // a highpass stone a run
+        Assert.Equal(new[] { 1, 1 }, new[] { Int(Server.State["stage_clear_records"]["10101"]["highpass"]), 1 });
+        Assert.Equal(2, Int(Server.State["stage_clear_records"]["20101"]["highpass"]));
+        Assert.Contains("[screen] remain/count: 0/3", Log.ToString());                            // Boss01: three a day, used up
+        Assert.Equal(1, Count("reset_hero_stage"));
+        Assert.Equal(0, PlayRecords.GetInstance.GetStageCompleteConsume("20101"));
+        Assert.Equal(1, PlayRecords.GetInstance.GetResetCount("20101"));
+        Assert.Equal(new[] { carat - 50, carat - 50 }, new[] { Player.Carat, Int(Account["carat"]) });   // VIPHeroStageResetInfo 1
+        Assert.Equal("고블린 족장 [3/3]", GameObject.Find("homeUI(Clone)/CellView/Tiles/tiles/5/name").GetComponent<UILabel>().text);
+    }
+
+    [Fact]
+    public void Gold_monster_and_scholar_dungeons_each_reach_their_result_screen()
+    {
+        Home();
+        Play("stages-dungeons.play");
+        Assert.Equal(3, Count("battle_result"));
+        var records = Server.State["stage_clear_records"];
+        Assert.Equal(new[] { 1, 1, 1 }, new[] { "30101", "40501", "40101" }.Select(s => Int(records[s]["count"])));
+        var played = PlayRecords.GetInstance;
+        Assert.Equal(new[] { 1, 1, 1 }, new[] { played.GetStageCompleteConsume("Daily01"), played.GetStageEnteranceConsume("Monster01"), played.GetStageEnteranceConsume("Condition01") });
+        string log = Log.ToString();
+        Assert.Contains("[screen] totalGoldAmount: 1200", log);                                  // the gold result: both sectors' gold
+        Assert.Contains("[host] show scholarDungeons(Clone)/difficulty/title\n[screen] .: 2", log.Replace("\r", ""));
+        Assert.Equal(Int(Account["gold"]), Player.Gold);
+    }
+
+    [Fact]
+    public void Tutorials_after_the_nickname_and_after_a_first_clear_run_to_their_end()
+    {
+        Home();
+        int carat = Int(Account["carat"]);
+        Play("stages-tutorials.play");
+        Assert.Equal(2, Count("start_tutorial"));
+        Assert.Contains("[screen] textLabel01: 환영합니다! 시나리오 버튼으로 첫 스테이지에 도전해 봅시다.", Log.ToString());
+        Assert.Equal(1, Count("end_tutorial"));                                                   // only the one with carats reports its end
+        Assert.Equal(new[] { 10102 }, Server.State["tutorials"].AsArray().Select(Int));
+        Assert.Equal(new[] { carat + 10, carat + 10 }, new[] { Player.Carat, Int(Account["carat"]) });   // TutorialInfo 10102
+        Assert.Equal(1, PlayRecords.GetInstance.GetStageClearCount("10102"));
+        Assert.False(TutorialManager.GetInstance.UnderTutorial);
+    }
+}

@@ -47,16 +47,16 @@ public class StageJobTests : JobTest
     public void Gold_monster_and_scholar_dungeons_each_reach_their_result_screen()
     {
         Home();
+        int gold = Int(Account["gold"]);
         Play("stages-dungeons.play");
         Assert.Equal(3, Count("battle_result"));
         var records = Server.State["stage_clear_records"];
         Assert.Equal(new[] { 1, 1, 1 }, new[] { "30101", "40501", "40101" }.Select(s => Int(records[s]["count"])));
         var played = PlayRecords.GetInstance;
         Assert.Equal(new[] { 1, 1, 1 }, new[] { played.GetStageCompleteConsume("Daily01"), played.GetStageEnteranceConsume("Monster01"), played.GetStageEnteranceConsume("Condition01") });
-        string log = Log.ToString();
-        Assert.Contains("[screen] totalGoldAmount: 1200", log);                                  // the gold result: both sectors' gold
-        Assert.Contains("[host] show scholarDungeons(Clone)/difficulty/title\n[screen] .: 2", log.Replace("\r", ""));
+        Assert.Contains("[host] show scholarDungeons(Clone)/difficulty/title\n[screen] .: 2", Log.ToString().Replace("\r", ""));
         Assert.Equal(Int(Account["gold"]), Player.Gold);
+        Assert.Equal(gold + 600 + 300 + 200, Player.Gold);                                       // StageBaseInfo: the sectors' gold of 30101, 40501, 40101
     }
 
     [Fact]

@@ -2,7 +2,8 @@
 // arena, invasion and cinema battles, a state machine and a screen; RootContainer builds it into home), the deck screen
 // that starts a battle, the dialogue window, the fighter and bullet prefabs, one BattleData prefab a fighter (its four
 // scripts from Data/Battle/<id>/, as the editor packs them into bundle Battle/<id>), one model an animation bundle (the
-// key bone animation and the Root/Center/Top bones) and one inert effect an effect bundle. Art stays out.
+// key bone animation and the Root/Center/Top bones), one inert effect an effect bundle and one scenery a background
+// bundle. Art stays out.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -26,6 +27,8 @@ namespace Host
                 string id = Path.GetFileName(dir);
                 Prefab(id, () => Data(id));
             }
+            foreach (string name in Enum.GetNames(typeof(BattleBackground.BGAssets)))
+                if (File.Exists(Path.Combine(Bundles("BG"), name + ".telrivio"))) Prefab("bg_" + name, Background);
             foreach (string file in Directory.GetFiles(Bundles("Characters/Animation"), "*.telrivio"))
             {
                 string name = Path.GetFileNameWithoutExtension(file);
@@ -59,6 +62,21 @@ namespace Host
             data.SkillScript = Text("Battle/" + id + "/Skill");
             data.ArtScript = Text("Battle/" + id + "/Art");
             data.DesignScript = Text("Battle/" + id + "/Design");
+            return go;
+        }
+
+        // a battle's scenery (bundle BG/<name>, holding bg_<name>): its scroll script with a back and a middle layer
+        static GameObject Background()
+        {
+            var go = new GameObject("background");
+            var scroll = go.AddComponent<BGscroll>();
+            scroll.backRenderer = new List<SpriteRenderer> { Tree.Make(go, "back").AddComponent<SpriteRenderer>() };
+            scroll.midRenderer = new List<SpriteRenderer> { Tree.Make(go, "middle").AddComponent<SpriteRenderer>() };
+            scroll.TfrontRenderer = new List<SpriteRenderer>();
+            scroll.BfrontRenderer = new List<SpriteRenderer>();
+            scroll.RightChecker = Tree.Make(go, "right");
+            scroll.LeftChecker = Tree.Make(go, "left");
+            Tree.None(scroll, "LightObj");
             return go;
         }
 
@@ -177,6 +195,9 @@ namespace Host
                 Tree.Set(ui, box, template);
             }
             Tree.Set(ui, "resultUI", Result(screen));
+            Tree.Set(ui, "goldResultUI", GoldResult(screen));
+            Tree.Set(ui, "scholarResultUI", ScholarResult(screen));
+            Tree.Set(ui, "thumbnails", Thumbnails(screen));
             manager.NBSM = normal;
             manager.NBUI = ui;
 
@@ -222,6 +243,60 @@ namespace Host
             Tree.Set(result, "rewardsAni", Row<ScaleAnimation>(resultWindow, "rewardAni", 10));
             Tree.Set(result, "targetRewardNoties", Row<Transform>(resultWindow, "rewardTarget", 10).Select(t => t.gameObject).ToArray());
             return result;
+        }
+
+        // the result window of a gold dungeon battle (301xx): stars, the lord's gold and its bonus
+        static GoldBattleResult GoldResult(GameObject screen)
+        {
+            var window = Tree.Make(screen, "GoldResult");
+            window.SetActive(false);
+            var result = window.AddComponent<GoldBattleResult>();
+            Tree.Set(result, "rewardStar", Row<Transform>(window, "star", 3).Select(t => t.gameObject).ToArray());
+            var fx = Tree.Make(window, "fx");
+            fx.AddComponent<UIPanel>();
+            Tree.Set(result, "fxPanel", fx.AddComponent<FxPanel>());
+            Tree.Set(result, "fxController", fx.AddComponent<UIFxController>());
+            Tree.Set(result, "BonusAnis1", new RotateAnimation[0]);
+            Tree.Set(result, "BonusAnis2", new MoveAnimation[0]);
+            return result;
+        }
+
+        // the result window of the other dungeons' battles: stars, the account's gains and a row a reward
+        static ScholarBattleResult ScholarResult(GameObject screen)
+        {
+            var window = Tree.Make(screen, "ScholarResult");
+            window.SetActive(false);
+            var result = window.AddComponent<ScholarBattleResult>();
+            Tree.Set(result, "rewardStar", Row<Transform>(window, "star", 3).Select(t => t.gameObject).ToArray());
+            var fx = Tree.Make(window, "fx");
+            fx.AddComponent<UIPanel>();
+            Tree.Set(result, "fxPanel", fx.AddComponent<FxPanel>());
+            Tree.Set(result, "fxController", fx.AddComponent<UIFxController>());
+            var scroll = Tree.Add<UIScrollView>(Tree.Make(window, "rewards"));
+            Tree.Add<UIPanel>(scroll.gameObject);
+            Tree.Set(result, "scrollView", scroll);
+            Tree.Set(result, "listGrid", Tree.Add<UIGrid>(Tree.Make(scroll.gameObject, "grid")));
+            var row = Tree.Make(window, "row");
+            row.SetActive(false);
+            row.AddComponent<ScholarBattleResultBaseList>();
+            Tree.Set(result, "baseList", row);
+            return result;
+        }
+
+        // the deck's heroes on the battle screen, in formation order: a tap casts the hero's ultimate
+        static CharacterInfoUI[] Thumbnails(GameObject screen)
+        {
+            var thumbnails = Row<CharacterInfoUI>(screen, "Heroes/hero", 5);
+            foreach (var thumbnail in thumbnails)
+            {
+                var go = thumbnail.gameObject;
+                go.SetActive(false);
+                Tree.Set(thumbnail, "HeroIcon", Tree.Make(go, "icon").AddComponent<HeroIconBox>());
+                Tree.Set(thumbnail, "HeroHp", Tree.Add<UIProgressBar>(Tree.Make(go, "hp")));
+                Tree.Set(thumbnail, "UltimateGauge", Tree.Add<UIProgressBar>(Tree.Make(go, "ultimate")));
+                Tree.Set(thumbnail, "UltimateOnGO", Tree.Make(go, "ready"));
+            }
+            return thumbnails;
         }
 
         // the deck screen: a view saved inactive (the view flow shows it), its five slots and the scroll of the
@@ -294,6 +369,7 @@ namespace Host
             Tree.Set(ui, "damageBars", new List<DamageBarUI> { Tree.Make(screen, "DamageBars/bar").AddComponent<DamageBarUI>() });
             Tree.Set(ui, "castSkillUIs", Row<Transform>(screen, "SkillCast", 10).Select(t => SkillCast(t.gameObject)).ToArray());
             Tree.Set(ui, "resultUI", Result(screen));
+            Tree.Set(ui, "thumbnails", Thumbnails(screen));
             return ui;
         }
 

@@ -54,7 +54,6 @@ public abstract class JobTest : EngineTest
         Server.Start();
         Host.Prefabs.Register();
         Host.Scenes.Register();
-        Views();
         NetworkManager.GetInstance.ServerUrl = Server.Url;
         Application.LoadLevel(Host.Scenes.First);
         Until(() => Application.loadedLevelName == "home" && Count("check_attend") > 0 && Idle(), "home", true);
@@ -68,27 +67,6 @@ public abstract class JobTest : EngineTest
         player.Scene = scene;
         Application.LoadLevel(scene);
         Until(() => Application.loadedLevelName == scene, scene);
-    }
-
-    // a component as a prefab holds it: wired by `wire`, the rest of its serialized references blank placeholders
-    protected static T Placed<T>(Action<T> wire = null) where T : Component
-    {
-        string name = "job " + typeof(T).Name;
-        EngineHost.RegisterPrefab(name, () =>
-        {
-            var c = new GameObject(typeof(T).Name).AddComponent<T>();
-            if (wire != null) wire(c);
-            return c.gameObject;
-        });
-        return ((GameObject)UnityEngine.Object.Instantiate(EngineHost.FindPrefab(name))).GetComponent<T>();
-    }
-
-    // n children of `owner` carrying a T each, for the arrays of a prefab
-    protected static T[] Children<T>(Component owner, int n) where T : Component
-    {
-        var list = new T[n];
-        for (int i = 0; i < n; i++) list[i] = Host.Tree.Add<T>(Host.Tree.Make(owner.gameObject, typeof(T).Name + i));
-        return list;
     }
 
     protected static object Get(object target, string field)
@@ -174,39 +152,4 @@ public abstract class JobTest : EngineTest
     protected JsonObject Account { get { return Server.State["account"].AsObject(); } }
     protected static int Owned(int id) { return Materials.GetOwningMaterialCount(id); }
     protected static T Find<T>() where T : Component { return UnityEngine.Object.FindObjectOfType<T>(); }
-
-    // the views that the jobs' replies open and the host does not need for the start: each its root component
-    static void Views()
-    {
-        Overlay<StageInfoUI>(UIView.OverlayViewName.stage_info_from_home);
-        Overlay<DifficultyUI>(UIView.OverlayViewName.difficulty, d =>
-        {
-            d.difficulties = Children<UIButton>(d, 3);
-            d.blocks = Enumerable.Range(0, 3).Select(i => Host.Tree.Make(d.gameObject, "block" + i)).ToArray();
-        });
-    }
-
-    static void Overlay<T>(UIView.OverlayViewName name, Action<T> wire = null) where T : Component
-    {
-        EngineHost.RegisterPrefab(name.ToString(), () =>
-        {
-            var go = Host.Prefabs.View<T>(name.ToString(), name);
-            if (wire != null) wire(go.GetComponent<T>());
-            go.SetActive(false);        // saved closed: the view flow opens it
-            return go;
-        });
-    }
-
-    static void BaseView<T>(UIView.BaseViewName name, Action<T> wire = null) where T : Component
-    {
-        EngineHost.RegisterPrefab(name.ToString(), () =>
-        {
-            var go = new GameObject(name.ToString());
-            Host.Prefabs.View(go, UIView.ViewType.BaseView).baseViewName = name;
-            var c = go.AddComponent<T>();
-            if (wire != null) wire(c);
-            go.SetActive(false);
-            return go;
-        });
-    }
 }

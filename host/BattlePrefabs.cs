@@ -21,7 +21,6 @@ namespace Host
             Prefab("dialogue", Dialogue);
             Prefab("BattleCharacter", Character);
             Prefab("BattleBullet", Bullet);
-            Backgrounds();
             foreach (string dir in Directory.GetDirectories(Path.GetDirectoryName(AssetBundleManager.GetDataLoadPath("Battle/BattleParams"))))
             {
                 string id = Path.GetFileName(dir);
@@ -295,6 +294,7 @@ namespace Host
                 Tree.Set(thumbnail, "HeroHp", Tree.Add<UIProgressBar>(Tree.Make(go, "hp")));
                 Tree.Set(thumbnail, "UltimateGauge", Tree.Add<UIProgressBar>(Tree.Make(go, "ultimate")));
                 Tree.Set(thumbnail, "UltimateOnGO", Tree.Make(go, "ready"));
+                Tree.None(thumbnail, "bc");             // the battle hands each its fighter
             }
             return thumbnails;
         }

@@ -56,7 +56,7 @@ public abstract class JobTest : EngineTest
         Host.Scenes.Register();
         NetworkManager.GetInstance.ServerUrl = Server.Url;
         Application.LoadLevel(Host.Scenes.First);
-        Until(() => Application.loadedLevelName == "home" && Count("check_attend") > 0 && Idle(), "home", true);
+        Until(() => Application.loadedLevelName == "home" && Count("check_attend") > 0 && Host.Player.Idle(), "home", true);
     }
 
     // a developer tool's scene as the first scene (host --scene NAME): the play file's actions start there
@@ -87,13 +87,6 @@ public abstract class JobTest : EngineTest
 
     protected static int Int(JsonNode node) { return node.GetValue<int>(); }
 
-    // no request in flight (NetworkManager's per-protocol lock) and no reply waiting for the main thread
-    static bool Idle()
-    {
-        var block = (List<string>)typeof(NetworkManager).GetField("ProtocolBlock", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(NetworkManager.GetInstance);
-        return block.Count == 0 && EngineHost.MainThreadQueue.IsEmpty;
-    }
-
     // frames (with the player's taps while starting) until done holds, then a few more for what follows the reply
     protected void Until(Func<bool> done, string what, bool tapping = false)
     {
@@ -106,7 +99,7 @@ public abstract class JobTest : EngineTest
             }
             EngineHost.Step(Host.Program.FrameTime);
             if (tapping) player.Act();
-            if (!EngineHost.MainThreadQueue.IsEmpty || !Idle()) Thread.Sleep(1);
+            if (!EngineHost.MainThreadQueue.IsEmpty || !Host.Player.Idle()) Thread.Sleep(1);
         }
         Assert.Fail("never reached: " + what + "\n" + Tail());
     }
@@ -118,30 +111,10 @@ public abstract class JobTest : EngineTest
         return string.Join("\n", lines.Skip(Math.Max(0, lines.Length - 40)));
     }
 
-    // the player taps the attendance popup until it is gone (the day's reward, then the close)
-    protected void CloseAttendance()
-    {
-        var attend = PopupContainer.GetPopupUI(UIView.OverlayViewName.check_attend);
-        int frame = 0;
-        Until(() =>
-        {
-            if (frame++ % 30 == 0 && attend.activeSelf) UICamera.Click(attend);
-            return !attend.activeSelf && !UIFlow.GetInstance.FlowChanging;
-        }, "attendance closed");
-    }
-
     // game time passing, a second a frame
     protected static void Run(double seconds)
     {
         for (double t = 0; t < seconds; t++) EngineHost.Step(1f);
-    }
-
-    // calls a job's entry, then runs frames until the server answered `protocol` and the client applied the reply
-    protected void Send(string protocol, Action call)
-    {
-        int before = Count(protocol);
-        call();
-        Until(() => Count(protocol) > before && Idle(), protocol);
     }
 
     protected int Count(string protocol) { lock (Server.Received) return Server.Received.Count(p => p == protocol); }

@@ -208,6 +208,7 @@ namespace Host
             manager.IBSM = Tree.Make(go, "InvasionBattle").AddComponent<InvasionBattleStateMachine>();
             Tree.Set(manager.IBSM, "CharacterPrefab", character);
             manager.IBUI = Screen<InvasionBattleUI, InvasionBattleResult>(go, "InvasionBattleUI");
+            Rewards(manager.IBUI.transform.Find("Result").GetComponent<InvasionBattleResult>());
             // the cinema's pair: its scripted state machine (CinematicInfo) and its screen
             manager.CBSM = Tree.Make(go, "CinemaBattle").AddComponent<CinemaBattleStateMachine>();
             Tree.Set(manager.CBSM, "CharacterPrefab", character);
@@ -232,17 +233,24 @@ namespace Host
             var resultWindow = Tree.Make(screen, "Result");
             resultWindow.SetActive(false);
             var result = resultWindow.AddComponent<NormalBattleResult>();
-            Tree.Set(result, "rewardStar", Row<Transform>(resultWindow, "star", 3).Select(t => t.gameObject).ToArray());
+            Rewards(result);
             Tree.Set(result, "heroes", Row<Transform>(resultWindow, "hero", 5).Select(t => t.gameObject).ToArray());
             Tree.Set(result, "heroIconBox", Row<HeroIconBox>(resultWindow, "heroIcon", 5));
             Tree.Set(result, "heroExpLabels", Row<IncreaseNumber>(resultWindow, "heroExp", 5));
             Tree.Set(result, "HeroExpProgresses", Row<ExpUpAni>(resultWindow, "heroExpBar", 5));
-            Tree.Set(result, "rewards", Row<Transform>(resultWindow, "reward", 10).Select(t => t.gameObject).ToArray());
-            Tree.Set(result, "rewadsIcon", Row<UITexture>(resultWindow, "rewardIcon", 10));
-            Tree.Set(result, "rewardsLables", Row<UILabel>(resultWindow, "rewardCount", 10));
-            Tree.Set(result, "rewardsAni", Row<ScaleAnimation>(resultWindow, "rewardAni", 10));
-            Tree.Set(result, "targetRewardNoties", Row<Transform>(resultWindow, "rewardTarget", 10).Select(t => t.gameObject).ToArray());
             return result;
+        }
+
+        // a result window's three stars and its ten reward rows (icon, count, animation, the target item's mark)
+        static void Rewards(Component result)
+        {
+            var window = result.gameObject;
+            Tree.Set(result, "rewardStar", Row<Transform>(window, "star", 3).Select(t => t.gameObject).ToArray());
+            Tree.Set(result, "rewards", Row<Transform>(window, "reward", 10).Select(t => t.gameObject).ToArray());
+            Tree.Set(result, "rewadsIcon", Row<UITexture>(window, "rewardIcon", 10));
+            Tree.Set(result, "rewardsLables", Row<UILabel>(window, "rewardCount", 10));
+            Tree.Set(result, "rewardsAni", Row<ScaleAnimation>(window, "rewardAni", 10));
+            Tree.Set(result, "targetRewardNoties", Row<Transform>(window, "rewardTarget", 10).Select(t => t.gameObject).ToArray());
         }
 
         // the result window of a gold dungeon battle (301xx): stars, the lord's gold and its bonus

@@ -59,9 +59,7 @@ public class ContentJobTests : JobTest
         Assert.Equal("VIP 0", ((UILabel)Get(vip, "VipLevel")).text);
         Assert.Equal("0/100", ((UILabel)Get(vip, "CurrentVipPoint")).text);     // VIPLevelInfo: 100 for VIP 1
     }
-    // Skipped until battle_root's InvasionBattleResult holds its star and reward rows (host/BattlePrefabs.cs, issue 20):
-    // with empty arrays its result animation throws (src/InvasionBattleResult.cs:113 and :306).
-    [Fact(Skip = "the invasion result window's rows come with battle_root (issue 20)")]
+    [Fact]
     public void Invasion_search_battle_bonus_and_reset()
     {
         Home();

@@ -176,7 +176,7 @@ namespace Host
             var screen = Tree.Make(go, "NormalBattleUI");
             screen.SetActive(false);
             var ui = screen.AddComponent<NormalBattleUI>();
-            Tree.Set(ui, "castSkillUIs", Row<Transform>(screen, "SkillCast", 10).Select(t => SkillCast(t.gameObject)).ToArray());
+            Tree.Set(ui, "castSkillUIs", Prefabs.Row<Transform>(screen, "SkillCast", 10).Select(t => SkillCast(t.gameObject)).ToArray());
             var loading = Tree.Make(screen, "Loading");
             loading.SetActive(false);
             Tree.Set(ui, "loading", loading.AddComponent<BattleLoading>());
@@ -233,10 +233,10 @@ namespace Host
             resultWindow.SetActive(false);
             var result = resultWindow.AddComponent<NormalBattleResult>();
             Rewards(result);
-            Tree.Set(result, "heroes", Row<Transform>(resultWindow, "hero", 5).Select(t => t.gameObject).ToArray());
-            Tree.Set(result, "heroIconBox", Row<HeroIconBox>(resultWindow, "heroIcon", 5));
-            Tree.Set(result, "heroExpLabels", Row<IncreaseNumber>(resultWindow, "heroExp", 5));
-            Tree.Set(result, "HeroExpProgresses", Row<ExpUpAni>(resultWindow, "heroExpBar", 5));
+            Tree.Set(result, "heroes", Prefabs.Row<Transform>(resultWindow, "hero", 5).Select(t => t.gameObject).ToArray());
+            Tree.Set(result, "heroIconBox", Prefabs.Row<HeroIconBox>(resultWindow, "heroIcon", 5));
+            Tree.Set(result, "heroExpLabels", Prefabs.Row<IncreaseNumber>(resultWindow, "heroExp", 5));
+            Tree.Set(result, "HeroExpProgresses", Prefabs.Row<ExpUpAni>(resultWindow, "heroExpBar", 5));
             return result;
         }
 
@@ -244,25 +244,32 @@ namespace Host
         static void Rewards(Component result)
         {
             var window = result.gameObject;
-            Tree.Set(result, "rewardStar", Row<Transform>(window, "star", 3).Select(t => t.gameObject).ToArray());
-            Tree.Set(result, "rewards", Row<Transform>(window, "reward", 10).Select(t => t.gameObject).ToArray());
-            Tree.Set(result, "rewadsIcon", Row<UITexture>(window, "rewardIcon", 10));
-            Tree.Set(result, "rewardsLables", Row<UILabel>(window, "rewardCount", 10));
-            Tree.Set(result, "rewardsAni", Row<ScaleAnimation>(window, "rewardAni", 10));
-            Tree.Set(result, "targetRewardNoties", Row<Transform>(window, "rewardTarget", 10).Select(t => t.gameObject).ToArray());
+            Tree.Set(result, "rewardStar", Prefabs.Row<Transform>(window, "star", 3).Select(t => t.gameObject).ToArray());
+            Tree.Set(result, "rewards", Prefabs.Row<Transform>(window, "reward", 10).Select(t => t.gameObject).ToArray());
+            Tree.Set(result, "rewadsIcon", Prefabs.Row<UITexture>(window, "rewardIcon", 10));
+            Tree.Set(result, "rewardsLables", Prefabs.Row<UILabel>(window, "rewardCount", 10));
+            Tree.Set(result, "rewardsAni", Prefabs.Row<ScaleAnimation>(window, "rewardAni", 10));
+            Tree.Set(result, "targetRewardNoties", Prefabs.Row<Transform>(window, "rewardTarget", 10).Select(t => t.gameObject).ToArray());
+        }
+
+        // a dungeon's result window, hidden until its battle ends: its three stars and its effect panel
+        static T DungeonResult<T>(GameObject screen, string name) where T : Component
+        {
+            var window = Tree.Make(screen, name);
+            window.SetActive(false);
+            var result = window.AddComponent<T>();
+            Tree.Set(result, "rewardStar", Prefabs.Row<Transform>(window, "star", 3).Select(t => t.gameObject).ToArray());
+            var fx = Tree.Make(window, "fx");
+            fx.AddComponent<UIPanel>();
+            Tree.Set(result, "fxPanel", fx.AddComponent<FxPanel>());
+            Tree.Set(result, "fxController", fx.AddComponent<UIFxController>());
+            return result;
         }
 
         // the result window of a gold dungeon battle (301xx): stars, the lord's gold and its bonus
         static GoldBattleResult GoldResult(GameObject screen)
         {
-            var window = Tree.Make(screen, "GoldResult");
-            window.SetActive(false);
-            var result = window.AddComponent<GoldBattleResult>();
-            Tree.Set(result, "rewardStar", Row<Transform>(window, "star", 3).Select(t => t.gameObject).ToArray());
-            var fx = Tree.Make(window, "fx");
-            fx.AddComponent<UIPanel>();
-            Tree.Set(result, "fxPanel", fx.AddComponent<FxPanel>());
-            Tree.Set(result, "fxController", fx.AddComponent<UIFxController>());
+            var result = DungeonResult<GoldBattleResult>(screen, "GoldResult");
             Tree.Set(result, "BonusAnis1", new RotateAnimation[0]);
             Tree.Set(result, "BonusAnis2", new MoveAnimation[0]);
             return result;
@@ -271,14 +278,8 @@ namespace Host
         // the result window of the other dungeons' battles: stars, the account's gains and a row a reward
         static ScholarBattleResult ScholarResult(GameObject screen)
         {
-            var window = Tree.Make(screen, "ScholarResult");
-            window.SetActive(false);
-            var result = window.AddComponent<ScholarBattleResult>();
-            Tree.Set(result, "rewardStar", Row<Transform>(window, "star", 3).Select(t => t.gameObject).ToArray());
-            var fx = Tree.Make(window, "fx");
-            fx.AddComponent<UIPanel>();
-            Tree.Set(result, "fxPanel", fx.AddComponent<FxPanel>());
-            Tree.Set(result, "fxController", fx.AddComponent<UIFxController>());
+            var result = DungeonResult<ScholarBattleResult>(screen, "ScholarResult");
+            var window = result.gameObject;
             var scroll = Tree.Add<UIScrollView>(Tree.Make(window, "rewards"));
             Tree.Add<UIPanel>(scroll.gameObject);
             Tree.Set(result, "scrollView", scroll);
@@ -293,7 +294,7 @@ namespace Host
         // the deck's heroes on the battle screen, in formation order: a tap casts the hero's ultimate
         static CharacterInfoUI[] Thumbnails(GameObject screen)
         {
-            var thumbnails = Row<CharacterInfoUI>(screen, "Heroes/hero", 5);
+            var thumbnails = Prefabs.Row<CharacterInfoUI>(screen, "Heroes/hero", 5);
             foreach (var thumbnail in thumbnails)
             {
                 var go = thumbnail.gameObject;
@@ -350,7 +351,7 @@ namespace Host
             screen.SetActive(false);
             var ui = screen.AddComponent<TUI>();
             Tree.Set(ui, "damageBars", new List<DamageBarUI> { Tree.Make(screen, "DamageBars/bar").AddComponent<DamageBarUI>() });
-            Tree.Set(ui, "castSkillUIs", Row<Transform>(screen, "SkillCast", 10).Select(t => SkillCast(t.gameObject)).ToArray());
+            Tree.Set(ui, "castSkillUIs", Prefabs.Row<Transform>(screen, "SkillCast", 10).Select(t => SkillCast(t.gameObject)).ToArray());
             var window = Tree.Make(screen, "Result");
             window.SetActive(false);
             Tree.Set(ui, "resultUI", window.AddComponent<TResult>());
@@ -370,12 +371,12 @@ namespace Host
             loading.GetComponent<BattleLoading>().images = new[] { new Texture2D(2, 2) };
             var phases = Tree.Make(screen, "Phase");
             Tree.Set(ui, "phaseGrid", Tree.Add<UIGrid>(phases));
-            Tree.Set(ui, "phaseObjects", Row<Transform>(phases, "phase", 5).Select(t => t.gameObject).ToArray());
+            Tree.Set(ui, "phaseObjects", Prefabs.Row<Transform>(phases, "phase", 5).Select(t => t.gameObject).ToArray());
             var lines = Tree.Make(screen, "PhaseLine");
             Tree.Set(ui, "phaseLineGrid", Tree.Add<UIGrid>(lines));
-            Tree.Set(ui, "phaseLines", Row<Transform>(lines, "line", 4).Select(t => t.gameObject).ToArray());
+            Tree.Set(ui, "phaseLines", Prefabs.Row<Transform>(lines, "line", 4).Select(t => t.gameObject).ToArray());
             Tree.Set(ui, "damageBars", new List<DamageBarUI> { Tree.Make(screen, "DamageBars/bar").AddComponent<DamageBarUI>() });
-            Tree.Set(ui, "castSkillUIs", Row<Transform>(screen, "SkillCast", 10).Select(t => SkillCast(t.gameObject)).ToArray());
+            Tree.Set(ui, "castSkillUIs", Prefabs.Row<Transform>(screen, "SkillCast", 10).Select(t => SkillCast(t.gameObject)).ToArray());
             Tree.Set(ui, "resultUI", Result(screen));
             Tree.Set(ui, "thumbnails", Thumbnails(screen));
             return ui;
@@ -388,14 +389,6 @@ namespace Host
             Tree.Add<UILabel>(Tree.Make(go, "Label"));
             Tree.Add<UISprite>(Tree.Make(go, "Sprite"));
             return go;
-        }
-
-        // the children "<name>0", "<name>1", ... of parent, each with a T
-        static T[] Row<T>(GameObject parent, string name, int count) where T : Component
-        {
-            var row = new T[count];
-            for (int i = 0; i < count; i++) row[i] = Tree.Add<T>(Tree.Make(parent, name + i));
-            return row;
         }
 
         // a floating number: its label and sprite, moved, scaled and faded

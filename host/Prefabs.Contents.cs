@@ -39,16 +39,6 @@ namespace Host
             });
         }
 
-        // a base view saved inactive (the view flow opens it), with its root script
-        static GameObject Base<T>(string name, UIView.BaseViewName view) where T : Component
-        {
-            var go = new GameObject(name);
-            go.SetActive(false);
-            View(go, UIView.ViewType.BaseView).baseViewName = view;
-            go.AddComponent<T>();
-            return go;
-        }
-
         // a view saved closed, with its close button (UIView.CloseUI pops the top of the view flow)
         static GameObject Closed(GameObject go)
         {
@@ -63,7 +53,7 @@ namespace Host
         // ArenaRankerItem row a ranker) and the buttons to the defence deck, the battle, the season reward and the market
         static GameObject Arena()
         {
-            var go = Closed(Base<ArenaUI>("arena", UIView.BaseViewName.arena));
+            var go = Closed(BaseView<ArenaUI>(UIView.BaseViewName.arena).gameObject);
             var arena = go.GetComponent<ArenaUI>();
             var record = Tree.Make(go, "record").AddComponent<ArenaRatingInfoUI>();
             foreach (string label in new[] { "ratingLabel", "rankLabel", "battlePowerLabel", "winLabel", "rowWinLabel" })
@@ -109,7 +99,7 @@ namespace Host
         // buy and sold-out buttons both call its onClick (a purchase, or the reset when sold out)
         static GameObject ArenaMarket()
         {
-            var go = Closed(Base<ArenaMarketUI>("market_arena", UIView.BaseViewName.market_arena));
+            var go = Closed(BaseView<ArenaMarketUI>(UIView.BaseViewName.market_arena).gameObject);
             var box = Tree.Make(go, "goods/box").AddComponent<ArenaMarketItemBox>();
             Tree.Set(box, "titleLabel", Label<UILabel>(box.gameObject, "title"));
             Tree.Set(box, "itemImage", Label<UITexture>(box.gameObject, "image"));
@@ -162,7 +152,7 @@ namespace Host
         // boxes (each as MarketNewItemBox finds its parts), and the acquire button
         static GameObject TreasureMarket()
         {
-            var go = Closed(Base<MarketNewUI>("market_newtreasure", UIView.BaseViewName.market_newtreasure));
+            var go = Closed(BaseView<MarketNewUI>(UIView.BaseViewName.market_newtreasure).gameObject);
             var market = go.GetComponent<MarketNewUI>();
             Tree.Set(market, "NormalItemBox", Treasure(market, "Common"));
             Tree.Set(market, "RareItemBox", Treasure(market, "Rare"));
@@ -248,7 +238,7 @@ namespace Host
         // subscription's daily reward button
         static GameObject CashMarket()
         {
-            var go = Closed(Base<CashMarketUI>("market_cash", UIView.BaseViewName.market_cash));
+            var go = Closed(BaseView<CashMarketUI>(UIView.BaseViewName.market_cash).gameObject);
             var market = go.GetComponent<CashMarketUI>();
             Tree.Set(market, "CaratBox", CashCard<CashMarketItemCarat>(go, "Carat"));
             Tree.Set(market, "PackageBox", CashCard<CashMarketItemPackage>(go, "Package"));
@@ -307,7 +297,7 @@ namespace Host
         // calls InvasionBonus.onClick
         static GameObject Invasion()
         {
-            var go = Closed(Base<InvasionUI>("invasion", UIView.BaseViewName.invasion));
+            var go = Closed(BaseView<InvasionUI>(UIView.BaseViewName.invasion).gameObject);
             var ui = go.GetComponent<InvasionUI>();
             var scroll = Tree.Make(go, "scroll");
             Tree.Add<UIPanel>(scroll);

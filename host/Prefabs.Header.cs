@@ -29,22 +29,6 @@ namespace Host
             Prefab("buy_popup_stamina", () => Purchase(UIView.OverlayViewName.buy_popup_stamina, PurchaseDirect.PurchaseType.stamina));
         }
 
-        // an overlay saved closed (the view flow opens it)
-        static T HeaderOverlay<T>(UIView.OverlayViewName name) where T : Component
-        {
-            var go = View<T>(name.ToString(), name);
-            go.SetActive(false);
-            return go.GetComponent<T>();
-        }
-
-        static T HeaderBase<T>(UIView.BaseViewName name) where T : Component
-        {
-            var go = new GameObject(name.ToString());
-            go.SetActive(false);
-            View(go, UIView.ViewType.BaseView).baseViewName = name;
-            return go.AddComponent<T>();
-        }
-
         // a fade of the widget at path ("" = parent itself)
         static AlphaAnimation Fade(GameObject parent, string path)
         {
@@ -62,16 +46,6 @@ namespace Host
             var go = Tree.Make(parent, path);
             Tree.Add<UILabel>(go);
             return Tree.Add<SJLabel>(go);
-        }
-
-        static T[] Kids<T>(GameObject parent, string name, int n) where T : Component
-        {
-            return Enumerable.Range(0, n).Select(i => Tree.Add<T>(Tree.Make(parent, name + i))).ToArray();
-        }
-
-        static GameObject[] Objs(GameObject parent, string name, int n)
-        {
-            return Enumerable.Range(0, n).Select(i => Tree.Make(parent, name + i)).ToArray();
         }
 
         // a scroll view with its panel and grid, as CustomScrollView and the lists read them
@@ -104,7 +78,7 @@ namespace Host
         // with four attached-item slots and the receive button
         static GameObject Mail()
         {
-            var ui = HeaderOverlay<MailUI>(UIView.OverlayViewName.mail);
+            var ui = Overlay<MailUI>(UIView.OverlayViewName.mail);
             var go = ui.gameObject;
             ui.NotExistMailMsg = Label(go, "empty").gameObject;
             var window = Tree.Make(go, "window").AddComponent<ReceivedMailWindow>();
@@ -112,7 +86,7 @@ namespace Host
             window.mailUI = ui;
             window.titleLabel = Label(window.gameObject, "title");
             window.contentsLabel = Label(window.gameObject, "contents");
-            window.attachedItems = Kids<MailAttachedItem>(window.gameObject, "item", 4);
+            window.attachedItems = Row<MailAttachedItem>(window.gameObject, "item", 4);
             foreach (var item in window.attachedItems)
             {
                 item.textureIcon = Tree.Add<UITexture>(Tree.Make(item.gameObject, "texture"));
@@ -150,7 +124,7 @@ namespace Host
         // roulette with its card template. Tapping the popup itself takes the reward and closes it (AttendanceUI.OnClick).
         static GameObject Attendance()
         {
-            var ui = HeaderOverlay<AttendanceUI>(UIView.OverlayViewName.check_attend);
+            var ui = Overlay<AttendanceUI>(UIView.OverlayViewName.check_attend);
             var go = ui.gameObject;
             ui.attendaceGO = Tree.Make(go, "attendance");
             ui.daysGO = Tree.Make(ui.attendaceGO, "days");
@@ -213,10 +187,10 @@ namespace Host
         // the list until a ticket is chosen, and the hero list whose cards come from the TrainingHeroCard asset
         static GameObject Training()
         {
-            var ui = HeaderBase<TrainingUI>(UIView.BaseViewName.training_reform);
+            var ui = BaseView<TrainingUI>(UIView.BaseViewName.training_reform);
             var go = ui.gameObject;
             ui.trainingCenterLevel = Label(go, "level");
-            ui.tickets = Kids<UIButton>(go, "ticket", 4);
+            ui.tickets = Row<UIButton>(go, "ticket", 4);
             ui.ticketsAmount = ui.tickets.Select(t => Label(t.gameObject, "amount")).ToArray();
             ui.expPerTickets = ui.tickets.Select(t => Label(t.gameObject, "exp")).ToArray();
             ui.ticketAmountAni = ui.ticketsAmount.Select(l => { var d = l.gameObject.AddComponent<DecreaseNumber>(); d.intLabel = l; return d; }).ToArray();
@@ -251,7 +225,7 @@ namespace Host
         // account info: its labels, the icon change and option buttons, close
         static GameObject AccountInfo()
         {
-            var ui = HeaderOverlay<AccountInfoUI>(UIView.OverlayViewName.account_info);
+            var ui = Overlay<AccountInfoUI>(UIView.OverlayViewName.account_info);
             var go = ui.gameObject;
             foreach (var f in new[] { "accountLv", "accountExp", "vipLv", "vipPoint", "maxHeroLv", "nickName", "guildName" })
                 Tree.Set(ui, f, Label(go, f));
@@ -264,9 +238,9 @@ namespace Host
         // the president icon carousel: five hero cards moved and scaled by their tweens, the arrows and select
         static GameObject IconChange()
         {
-            var ui = HeaderOverlay<IconChange>(UIView.OverlayViewName.iconchange);
+            var ui = Overlay<IconChange>(UIView.OverlayViewName.iconchange);
             var go = ui.gameObject;
-            var cards = Kids<IconCard>(go, "card", 5);
+            var cards = Row<IconCard>(go, "card", 5);
             foreach (var card in cards)
             {
                 card.moveAni = card.gameObject.AddComponent<MoveAnimation>();
@@ -286,7 +260,7 @@ namespace Host
         // options: music and sound toggles, volumes, push toggles, battle quality, and a row per platform login
         static GameObject Options()
         {
-            var ui = HeaderOverlay<OptionUI>(UIView.OverlayViewName.option_ui);
+            var ui = Overlay<OptionUI>(UIView.OverlayViewName.option_ui);
             var go = ui.gameObject;
             ui.MusicToggle = Toggle(go, "music", ui, "MusicSetting");
             ui.SoundToggle = Toggle(go, "sound", ui, "SoundSetting");
@@ -319,7 +293,7 @@ namespace Host
         // the coupon popup: the code's input and the button that sends its label
         static GameObject Coupon()
         {
-            var ui = HeaderOverlay<couponUI>(UIView.OverlayViewName.coupon_popup);
+            var ui = Overlay<couponUI>(UIView.OverlayViewName.coupon_popup);
             var go = ui.gameObject;
             var input = Tree.Add<UIInput>(Tree.Make(go, "code"));
             input.label = Label(input.gameObject, "label");
@@ -333,7 +307,7 @@ namespace Host
         // buttons wired by the card's code)
         static GameObject Quests(UIView.OverlayViewName name, QuestInfo.QuestType type)
         {
-            var list = HeaderOverlay<QuestList>(name);
+            var list = Overlay<QuestList>(name);
             var go = list.gameObject;
             var scroll = Tree.Add<UIScrollView>(Tree.Make(go, "scroll"));
             Tree.Add<UIPanel>(scroll.gameObject);
@@ -368,7 +342,7 @@ namespace Host
         // event's button claims its reward
         static GameObject EventQuest()
         {
-            var ui = HeaderBase<EventQuestUI>(UIView.BaseViewName.event_quest);
+            var ui = BaseView<EventQuestUI>(UIView.BaseViewName.event_quest);
             var go = ui.gameObject;
             ui.EventNameLabel = Label(go, "name");
             ui.EventTimeLimitLabel = Label(go, "limit");
@@ -411,7 +385,7 @@ namespace Host
         // the inventory: its grid and the item template InventoryUI fills with the owned materials
         static GameObject Inventory()
         {
-            var ui = HeaderBase<InventoryUI>(UIView.BaseViewName.inventory);
+            var ui = BaseView<InventoryUI>(UIView.BaseViewName.inventory);
             var go = ui.gameObject;
             var scroll = Tree.Add<UIScrollView>(Tree.Make(go, "scroll"));
             Tree.Add<UIPanel>(scroll.gameObject);
@@ -429,7 +403,7 @@ namespace Host
         // tab's code), close
         static GameObject MaterialRoute()
         {
-            var navi = HeaderOverlay<MaterialRouteNavi>(UIView.OverlayViewName.material_route);
+            var navi = Overlay<MaterialRouteNavi>(UIView.OverlayViewName.material_route);
             var go = navi.gameObject;
             var tab = Tree.Make(go, "route").AddComponent<MaterialRouteTab>();
             Tree.Set(tab, "itemNameLabel", SJ(tab.gameObject, "name"));
@@ -449,7 +423,7 @@ namespace Host
         // a direct purchase popup (gold or stamina for carats): its labels, the box, the blocker over the reveal, buy
         static GameObject Purchase(UIView.OverlayViewName name, PurchaseDirect.PurchaseType type)
         {
-            var ui = HeaderOverlay<PurchaseDirect>(name);
+            var ui = Overlay<PurchaseDirect>(name);
             var go = ui.gameObject;
             ui.purchaseType = type;
             ui.remainLabel = SJ(go, "remain");

@@ -18,44 +18,10 @@ namespace Host
             Prefab("lego_rewardpop", LegoReward);
         }
 
-        // a base view or an overlay, saved inactive before its script is added (its Awake runs when the flow opens it)
-        static T HeroScreen<T>(string name, UIView.ViewType type, Action<UIView> names) where T : Component
-        {
-            var go = new GameObject(name);
-            go.SetActive(false);
-            names(View(go, type));
-            return go.AddComponent<T>();
-        }
-
-        static T HeroBase<T>(string name, UIView.BaseViewName view) where T : Component
-        {
-            return HeroScreen<T>(name, UIView.ViewType.BaseView, v => v.baseViewName = view);
-        }
-
-        static T HeroOverlay<T>(string name, UIView.OverlayViewName view) where T : Component
-        {
-            return HeroScreen<T>(name, UIView.ViewType.OverlayView, v => v.overlayViewName = view);
-        }
-
         // the close button of an overlay, wired to its view's CloseUI
         static void HeroClose(Component screen, string path = "close")
         {
             Tree.Button(Tree.Make(screen.gameObject, path), screen.GetComponent<UIView>(), "CloseUI");
-        }
-
-        // n objects path0..path(n-1)/sub under parent, each with a T
-        static T[] HeroRow<T>(GameObject parent, string path, int n, string sub = null) where T : Component
-        {
-            var list = new T[n];
-            for (int i = 0; i < n; i++) list[i] = Tree.Add<T>(Tree.Make(parent, path + i + (sub == null ? "" : "/" + sub)));
-            return list;
-        }
-
-        static GameObject[] HeroObjects(GameObject parent, string path, int n, string sub = null, bool active = true)
-        {
-            var list = new GameObject[n];
-            for (int i = 0; i < n; i++) { list[i] = Tree.Make(parent, path + i + (sub == null ? "" : "/" + sub)); list[i].SetActive(active); }
-            return list;
         }
 
         static T HeroChild<T>(Component owner, string path) where T : Component { return Tree.Add<T>(Tree.Make(owner.gameObject, path)); }
@@ -63,7 +29,7 @@ namespace Host
         // the hero list: a card per hero in its grid, made from the card template saved inactive
         static GameObject HeroManage()
         {
-            var view = HeroBase<HeroManageView>("hero_manage_view", UIView.BaseViewName.hero_manage_view);
+            var view = BaseView<HeroManageView>(UIView.BaseViewName.hero_manage_view);
             var scroll = HeroChild<UIScrollView>(view, "scroll");
             Tree.Add<UIPanel>(scroll.gameObject);
             Tree.Set(view, "grid", HeroChild<UIGrid>(scroll, "grid"));
@@ -83,15 +49,15 @@ namespace Host
             Tree.Set(card, "heroIconBox", HeroChild<HeroIconBox>(card, "icon"));
             var owned = Tree.Make(go, "owned");
             Tree.Set(card, "acquiredObjs", owned);
-            Tree.Set(card, "stars_a", HeroObjects(owned, "stars/", 5));
+            Tree.Set(card, "stars_a", Objs(owned, "stars/", 5));
             Tree.Set(card, "levelLabel_a", Tree.Add<UILabel>(Tree.Make(owned, "level")));
             Tree.Set(card, "heroNameLabel_a", Tree.Add<UILabel>(Tree.Make(owned, "name")));
-            Tree.Set(card, "equipmentsIcons", HeroRow<UITexture>(owned, "equipments/", 6, "icon"));
-            Tree.Set(card, "equipmentAvailables", HeroObjects(owned, "equipments/", 6, "available"));
-            Tree.Set(card, "equipmentUnequiped", HeroObjects(owned, "equipments/", 6, "unequiped"));
+            Tree.Set(card, "equipmentsIcons", Row<UITexture>(owned, "equipments/", 6, "icon"));
+            Tree.Set(card, "equipmentAvailables", Objs(owned, "equipments/", 6, "available"));
+            Tree.Set(card, "equipmentUnequiped", Objs(owned, "equipments/", 6, "unequiped"));
             var locked = Tree.Make(go, "locked");
             Tree.Set(card, "unacquiredObjs", locked);
-            Tree.Set(card, "stars_u", HeroObjects(locked, "stars/", 5));
+            Tree.Set(card, "stars_u", Objs(locked, "stars/", 5));
             Tree.Set(card, "levelLabel_u", Tree.Add<UILabel>(Tree.Make(locked, "level")));
             Tree.Set(card, "heroNameLabel_u", Tree.Add<SJLabel>(Tree.Make(locked, "name")));
             var bar = Tree.Make(locked, "stones");
@@ -109,7 +75,7 @@ namespace Host
         // the summoned (or evolved) hero's picture, closed by its button
         static GameObject SummonHeroPopup()
         {
-            var summon = HeroOverlay<SummonHero>("summon_hero", UIView.OverlayViewName.summon_hero);
+            var summon = Overlay<SummonHero>(UIView.OverlayViewName.summon_hero);
             Tree.Set(summon, "heroIllust", HeroPicture(summon.gameObject));
             Tree.Button(Tree.Make(summon.gameObject, "close"), summon, "CloseUI");
             return summon.gameObject;
@@ -118,7 +84,7 @@ namespace Host
         static HeroIllust HeroPicture(GameObject parent)
         {
             var illust = Tree.Make(parent, "illust").AddComponent<HeroIllust>();
-            Tree.Set(illust, "stars", HeroObjects(illust.gameObject, "stars/", 5));
+            Tree.Set(illust, "stars", Objs(illust.gameObject, "stars/", 5));
             Tree.Set(illust, "heroNameLabel", HeroChild<SJLabel>(illust, "name"));
             Tree.Set(illust, "levelLabel", HeroChild<UILabel>(illust, "level"));
             Tree.Set(illust, "storyLabel", HeroChild<UILabel>(illust, "story"));
@@ -129,7 +95,7 @@ namespace Host
         // their buttons, the previous and next hero (the code wires these buttons)
         static GameObject DetailHero()
         {
-            var detail = HeroBase<DetailHeroInfo>("detail_hero_view", UIView.BaseViewName.detail_hero_view);
+            var detail = BaseView<DetailHeroInfo>(UIView.BaseViewName.detail_hero_view);
             var go = detail.gameObject;
             Tree.Set(detail, "illust", HeroPicture(go));
             var model = Tree.Make(go, "model");
@@ -171,7 +137,7 @@ namespace Host
         {
             var tab = Tree.Make(parent, "promoteTab").AddComponent<HeroPromoteTab>();
             var slots = Tree.Make(tab.gameObject, "equipments");
-            var icons = HeroRow<UITexture>(slots, "", 6, "icon");
+            var icons = Row<UITexture>(slots, "", 6, "icon");
             foreach (var icon in icons)
             {
                 icon.gameObject.AddComponent<MoveAnimation>();
@@ -182,14 +148,14 @@ namespace Host
             Tree.Set(tab, "equipmentsIcons", icons);
             Tree.Set(tab, "equipObjs", Array.ConvertAll(icons, i => i.gameObject));
             Tree.Set(tab, "equipParant", slots.transform);
-            Tree.Set(tab, "equipmentAvailables", HeroObjects(slots, "", 6, "available"));
-            Tree.Set(tab, "equipmentUnequiped", HeroObjects(slots, "", 6, "unequiped"));
-            Tree.Set(tab, "equipmentDescLabels", HeroRow<SJLabel>(slots, "", 6, "desc"));
-            Tree.Set(tab, "equipmentBtns", HeroRow<UIButton>(slots, "", 6));
+            Tree.Set(tab, "equipmentAvailables", Objs(slots, "", 6, "available"));
+            Tree.Set(tab, "equipmentUnequiped", Objs(slots, "", 6, "unequiped"));
+            Tree.Set(tab, "equipmentDescLabels", Row<SJLabel>(slots, "", 6, "desc"));
+            Tree.Set(tab, "equipmentBtns", Row<UIButton>(slots, "", 6));
             Tree.Set(tab, "currentPromote", HeroChild<SJLabel>(tab, "grade"));
             Tree.Set(tab, "promoteBtn", HeroChild<UIButton>(tab, "promote"));
             Tree.Set(tab, "promoteAvailable", Tree.Make(tab.gameObject, "promote/ready"));
-            var gains = HeroRow<UILabel>(tab.gameObject, "gains/", 6);
+            var gains = Row<UILabel>(tab.gameObject, "gains/", 6);
             foreach (var label in gains) label.gameObject.SetActive(false);
             Tree.Set(tab, "promoteStatLabels", gains);
             var blocker = Tree.Make(tab.gameObject, "blocker");
@@ -207,16 +173,16 @@ namespace Host
         {
             var tab = Tree.Make(parent, "skillTab").AddComponent<HeroSkillTab>();
             var go = tab.gameObject;
-            Tree.Set(tab, "skillIcons", HeroRow<UITexture>(go, "skills/", 4, "icon"));
-            Tree.Set(tab, "skillIconBtns", HeroRow<UIButton>(go, "skills/", 4, "icon"));
-            Tree.Set(tab, "skillDescBtns", HeroRow<HeroSkillDesc>(go, "skills/", 4, "icon"));
-            Tree.Set(tab, "skillLevelLabels", HeroRow<UILabel>(go, "skills/", 4, "level"));
-            Tree.Set(tab, "skillNameLabels", HeroRow<SJLabel>(go, "skills/", 4, "name"));
-            Tree.Set(tab, "skillOpends", HeroObjects(go, "skills/", 4, "opened"));
-            Tree.Set(tab, "skillCostLabels", HeroRow<UILabel>(go, "skills/", 4, "opened/gold"));
-            Tree.Set(tab, "skillLvUpBtns", HeroRow<UIButton>(go, "skills/", 4, "opened/levelup"));
-            Tree.Set(tab, "skillNotOpends", HeroObjects(go, "skills/", 4, "locked"));
-            Tree.Set(tab, "unAcquiredMsg", HeroRow<SJLabel>(go, "skills/", 4, "locked/condition"));
+            Tree.Set(tab, "skillIcons", Row<UITexture>(go, "skills/", 4, "icon"));
+            Tree.Set(tab, "skillIconBtns", Row<UIButton>(go, "skills/", 4, "icon"));
+            Tree.Set(tab, "skillDescBtns", Row<HeroSkillDesc>(go, "skills/", 4, "icon"));
+            Tree.Set(tab, "skillLevelLabels", Row<UILabel>(go, "skills/", 4, "level"));
+            Tree.Set(tab, "skillNameLabels", Row<SJLabel>(go, "skills/", 4, "name"));
+            Tree.Set(tab, "skillOpends", Objs(go, "skills/", 4, "opened"));
+            Tree.Set(tab, "skillCostLabels", Row<UILabel>(go, "skills/", 4, "opened/gold"));
+            Tree.Set(tab, "skillLvUpBtns", Row<UIButton>(go, "skills/", 4, "opened/levelup"));
+            Tree.Set(tab, "skillNotOpends", Objs(go, "skills/", 4, "locked"));
+            Tree.Set(tab, "unAcquiredMsg", Row<SJLabel>(go, "skills/", 4, "locked/condition"));
             Tree.Set(tab, "skillPointReset", HeroChild<UIButton>(tab, "reset"));
             return tab;
         }
@@ -224,12 +190,12 @@ namespace Host
         // the popup after an evolution or a promote: the figures before and after, the new grade, a learnt passive
         static GameObject UpgradeHeroPopup()
         {
-            var upgrade = HeroOverlay<UpgradeHero>("upgrade_hero", UIView.OverlayViewName.upgrade_hero);
+            var upgrade = Overlay<UpgradeHero>(UIView.OverlayViewName.upgrade_hero);
             var go = upgrade.gameObject;
             Tree.Set(upgrade, "titleLabel", HeroChild<SJLabel>(upgrade, "title"));
             Tree.Set(upgrade, "heroIcon", HeroChild<HeroIconBox>(upgrade, "icon"));
             Tree.Set(upgrade, "evolTab", Tree.Make(go, "evolution"));
-            Tree.Set(upgrade, "stars", HeroObjects(go, "evolution/stars/", 5));
+            Tree.Set(upgrade, "stars", Objs(go, "evolution/stars/", 5));
             Tree.Set(upgrade, "starGrid", HeroChild<UIGrid>(upgrade, "evolution/stars"));
             Tree.Set(upgrade, "promoteTab", Tree.Make(go, "promote"));
             Tree.Set(upgrade, "promoteLabel", HeroChild<SJLabel>(upgrade, "promote/grade"));
@@ -255,7 +221,7 @@ namespace Host
         // the route tab
         static GameObject EquipSelected()
         {
-            var popup = HeroOverlay<EquipSelectPopup>("equip_selected", UIView.OverlayViewName.equip_selected);
+            var popup = Overlay<EquipSelectPopup>(UIView.OverlayViewName.equip_selected);
             var go = popup.gameObject;
             var main = Tree.Make(go, "main");
             Tree.Set(popup, "equipmentMainPopup", main);
@@ -263,9 +229,9 @@ namespace Host
             Tree.Set(popup, "itemNameLabel", Tree.Add<SJLabel>(Tree.Make(main, "name")));
             Tree.Set(popup, "owningAmountLabel", Tree.Add<UILabel>(Tree.Make(main, "owned")));
             Tree.Set(popup, "statGrid", Tree.Add<UIGrid>(Tree.Make(main, "stats")));
-            Tree.Set(popup, "statLabelObj", HeroObjects(main, "stats/", 6));
-            Tree.Set(popup, "statLabelStatName", HeroRow<SJLabel>(main, "stats/", 6, "name"));
-            Tree.Set(popup, "statLabelStatValue", HeroRow<UILabel>(main, "stats/", 6, "value"));
+            Tree.Set(popup, "statLabelObj", Objs(main, "stats/", 6));
+            Tree.Set(popup, "statLabelStatName", Row<SJLabel>(main, "stats/", 6, "name"));
+            Tree.Set(popup, "statLabelStatValue", Row<UILabel>(main, "stats/", 6, "value"));
             Tree.Set(popup, "itemRequiredLvLabel", Tree.Add<UILabel>(Tree.Make(main, "level/value")));
             var wear = Tree.Make(main, "wear");
             Tree.Set(popup, "itemSeceltViewBtn", Tree.Add<UIButton>(wear));
@@ -295,14 +261,14 @@ namespace Host
             var go = tab.gameObject;
             Tree.Set(tab, "itemNameLabel", HeroChild<SJLabel>(tab, "name"));
             Tree.Set(tab, "materialsGrid", HeroChild<UIGrid>(tab, "materials"));
-            Tree.Set(tab, "materials", HeroObjects(go, "materials/", 4));
-            var icons = HeroRow<UITexture>(go, "materials/", 4, "Icon");
+            Tree.Set(tab, "materials", Objs(go, "materials/", 4));
+            var icons = Row<UITexture>(go, "materials/", 4, "Icon");
             foreach (var icon in icons) icon.gameObject.AddComponent<MoveAnimation>();
             Tree.Set(tab, "materialTextures", icons);
-            Tree.Set(tab, "owningMaterialLabels", HeroRow<UILabel>(go, "materials/", 4, "owned"));
-            Tree.Set(tab, "requiredMaterialLabels", HeroRow<UILabel>(go, "materials/", 4, "required"));
-            Tree.Set(tab, "materialButtons", HeroRow<UIButton>(go, "materials/", 4));
-            Tree.Set(tab, "lines", HeroObjects(go, "lines/", 4));
+            Tree.Set(tab, "owningMaterialLabels", Row<UILabel>(go, "materials/", 4, "owned"));
+            Tree.Set(tab, "requiredMaterialLabels", Row<UILabel>(go, "materials/", 4, "required"));
+            Tree.Set(tab, "materialButtons", Row<UIButton>(go, "materials/", 4));
+            Tree.Set(tab, "lines", Objs(go, "lines/", 4));
             var craft = Tree.Make(go, "craft");
             Tree.Set(tab, "craftBtn", Tree.Add<UIButton>(craft));
             Tree.Set(tab, "craftBtnBlock", Tree.Make(craft, "block"));
@@ -319,12 +285,12 @@ namespace Host
             var tab = Tree.Make(parent, "routeTab").AddComponent<MaterialRouteTab>();
             var go = tab.gameObject;
             Tree.Set(tab, "itemNameLabel", HeroChild<SJLabel>(tab, "name"));
-            Tree.Set(tab, "stageObjs", HeroObjects(go, "stages/", 3));
-            Tree.Set(tab, "openSprites", HeroObjects(go, "stages/", 3, "open"));
-            Tree.Set(tab, "stageColors", HeroRow<UISprite>(go, "stages/", 3, "color"));
-            Tree.Set(tab, "stageNames", HeroRow<SJLabel>(go, "stages/", 3, "name"));
-            Tree.Set(tab, "stageBtns", HeroRow<UIButton>(go, "stages/", 3));
-            Tree.Set(tab, "btnSpriteOns", HeroRow<BtnSpriteOn>(go, "stages/", 3));
+            Tree.Set(tab, "stageObjs", Objs(go, "stages/", 3));
+            Tree.Set(tab, "openSprites", Objs(go, "stages/", 3, "open"));
+            Tree.Set(tab, "stageColors", Row<UISprite>(go, "stages/", 3, "color"));
+            Tree.Set(tab, "stageNames", Row<SJLabel>(go, "stages/", 3, "name"));
+            Tree.Set(tab, "stageBtns", Row<UIButton>(go, "stages/", 3));
+            Tree.Set(tab, "btnSpriteOns", Row<BtnSpriteOn>(go, "stages/", 3));
             Tree.Set(tab, "noRoute", Tree.Make(go, "noRoute"));
             return tab;
         }
@@ -334,7 +300,7 @@ namespace Host
         // buttons that open each tab and start a promote or a fusion
         static GameObject BrickView()
         {
-            var view = HeroBase<LegoView>("lego_view", UIView.BaseViewName.lego_view);
+            var view = BaseView<LegoView>(UIView.BaseViewName.lego_view);
             var go = view.gameObject;
             var drag = Tree.Make(go, "dragging").transform;
 
@@ -355,9 +321,9 @@ namespace Host
             Tree.Add<UIPanel>(scroll.gameObject);
             Tree.Set(list, "scrollView", scroll);
             Tree.Set(list, "grid", HeroChild<UIGrid>(scroll, "grid"));
-            Tree.Set(list, "tabButtons", HeroRow<UIButton>(list.gameObject, "tabs/", 5));
-            Tree.Set(list, "tabButtonsOn", HeroObjects(list.gameObject, "tabs/", 5, "on"));
-            Tree.Set(list, "tabButtonsOff", HeroObjects(list.gameObject, "tabs/", 5, "off"));
+            Tree.Set(list, "tabButtons", Row<UIButton>(list.gameObject, "tabs/", 5));
+            Tree.Set(list, "tabButtonsOn", Objs(list.gameObject, "tabs/", 5, "on"));
+            Tree.Set(list, "tabButtonsOff", Objs(list.gameObject, "tabs/", 5, "off"));
             var container = Tree.Make(list.gameObject, "brick");
             container.SetActive(false);
             var brick = container.AddComponent<LegoBrickContainer>();
@@ -381,7 +347,7 @@ namespace Host
             Tree.Set(promote, "brickList", list);
             Tree.Set(promote, "mainIcon", HeroChild<UITexture>(promote, "main"));
             Tree.Set(promote, "matGrid", HeroChild<UIGrid>(promote, "materials"));
-            var mats = HeroRow<LegoEnhanceMat>(promote.gameObject, "materials/", 6);
+            var mats = Row<LegoEnhanceMat>(promote.gameObject, "materials/", 6);
             foreach (var mat in mats)
             {
                 var icon = Tree.Add<UITexture>(mat.gameObject);
@@ -421,8 +387,8 @@ namespace Host
                 Tree.Set(fusion, result + "_prob", HeroChild<UILabel>(fusion, "results/" + result + "/chance"));
             }
             Tree.Set(fusion, "D_block", Tree.Make(fusion.gameObject, "results/D/block"));
-            Tree.Set(fusion, "startingAnis", HeroObjects(fusion.gameObject, "starting/", 1, null, false));
-            Tree.Set(fusion, "selectedHighLights", HeroObjects(fusion.gameObject, "results/", 4, "selected", false));
+            Tree.Set(fusion, "startingAnis", Objs(fusion.gameObject, "starting/", 1, null, false));
+            Tree.Set(fusion, "selectedHighLights", Objs(fusion.gameObject, "results/", 4, "selected", false));
             var block = Tree.Make(fusion.gameObject, "blockTouch");
             block.SetActive(false);
             Tree.Set(fusion, "blockTouch", block);
@@ -443,12 +409,12 @@ namespace Host
         // ChangeLego, with its gold, or its free twin) and a close button
         static GameObject LegoPopupPrefab()
         {
-            var popup = HeroOverlay<LegoPopup>("lego_popup", UIView.OverlayViewName.lego_popup);
+            var popup = Overlay<LegoPopup>(UIView.OverlayViewName.lego_popup);
             var go = popup.gameObject;
             Tree.Set(popup, "legoName", HeroChild<SJLabel>(popup, "name"));
             Tree.Set(popup, "legoCount", HeroChild<UILabel>(popup, "count"));
-            Tree.Set(popup, "statGos", HeroObjects(go, "stats/", 3));
-            Tree.Set(popup, "statLabels", HeroRow<UILabel>(go, "stats/", 3));
+            Tree.Set(popup, "statGos", Objs(go, "stats/", 3));
+            Tree.Set(popup, "statLabels", Row<UILabel>(go, "stats/", 3));
             var change = Tree.Make(go, "change");
             Tree.Button(change, popup, "ChangeLego");
             Tree.Set(popup, "CostBtn", change);
@@ -462,12 +428,12 @@ namespace Host
         // the brick a promote or a fusion gave: title, name, stats, and a close button
         static GameObject LegoReward()
         {
-            var reward = HeroOverlay<LegoRewardPopup>("lego_rewardpop", UIView.OverlayViewName.lego_rewardpop);
+            var reward = Overlay<LegoRewardPopup>(UIView.OverlayViewName.lego_rewardpop);
             var go = reward.gameObject;
             Tree.Set(reward, "title", HeroChild<SJLabel>(reward, "title"));
             Tree.Set(reward, "legoName", HeroChild<SJLabel>(reward, "name"));
-            Tree.Set(reward, "statGos", HeroObjects(go, "stats/", 3));
-            Tree.Set(reward, "statLabels", HeroRow<UILabel>(go, "stats/", 3));
+            Tree.Set(reward, "statGos", Objs(go, "stats/", 3));
+            Tree.Set(reward, "statLabels", Row<UILabel>(go, "stats/", 3));
             HeroClose(reward, "confirm");
             return go;
         }

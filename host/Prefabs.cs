@@ -95,6 +95,40 @@ namespace Host
             return go;
         }
 
+        // an overlay or a base view saved closed, its root script added while inactive (its Awake runs when the view
+        // flow opens it)
+        public static T Overlay<T>(UIView.OverlayViewName name) where T : Component
+        {
+            var go = new GameObject(name.ToString());
+            go.SetActive(false);
+            View(go, UIView.ViewType.OverlayView).overlayViewName = name;
+            return go.AddComponent<T>();
+        }
+
+        public static T BaseView<T>(UIView.BaseViewName name) where T : Component
+        {
+            var go = new GameObject(name.ToString());
+            go.SetActive(false);
+            View(go, UIView.ViewType.BaseView).baseViewName = name;
+            return go.AddComponent<T>();
+        }
+
+        // n objects path0..path(n-1)/sub under parent, each with a T
+        public static T[] Row<T>(GameObject parent, string path, int n, string sub = null) where T : Component
+        {
+            var list = new T[n];
+            for (int i = 0; i < n; i++) list[i] = Tree.Add<T>(Tree.Make(parent, path + i + (sub == null ? "" : "/" + sub)));
+            return list;
+        }
+
+        // n objects path0..path(n-1)/sub under parent
+        public static GameObject[] Objs(GameObject parent, string path, int n, string sub = null, bool active = true)
+        {
+            var list = new GameObject[n];
+            for (int i = 0; i < n; i++) { list[i] = Tree.Make(parent, path + i + (sub == null ? "" : "/" + sub)); list[i].SetActive(active); }
+            return list;
+        }
+
         // a view and its one panel (the view flow gives each panel of a view its depth)
         public static UIView View(GameObject go, UIView.ViewType type)
         {

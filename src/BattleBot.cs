@@ -53,11 +53,14 @@ public class BattleBot : MonoBehaviour, BattleEventListener {
     string cursorBattleId;
     string cursorClientId;
     string cursorStageId;
+    Dictionary<int, BattleLogDamage> damageCursor;
 
     public void StartBot()
 	{
 		playing = true;
         playLoopCount = 0;
+        // One id a bot run, so the logs of several clients pushed to one place stay apart.
+        cursorClientId = Guid.NewGuid().ToString();
         if(botType == BotType.stageBot)
         {
 		    // Started by name so StopBot can stop it by the same string.
@@ -253,30 +256,112 @@ public class BattleBot : MonoBehaviour, BattleEventListener {
 
     public void StartLoading(BattleReferee referee, List<List<CommonHeroInfo>> pt, List<List<CommonHeroInfo>> et)
     {
+        // Each battle gets its own id; the damage totals start over for its Leave entry.
+        cursorBattleId = Guid.NewGuid().ToString();
+        cursorStageId = referee.StageId;
+        damageCursor = new Dictionary<int, BattleLogDamage>();
+        logCursor.Add(new BattleLogEnter()
+        {
+            tag = "Enter",
+            common = CreateCommonLog(),
+            player = TeamMembers(pt),
+            enemy = TeamMembers(et),
+        });
+    }
+
+    static List<BattleLogTeamMember> TeamMembers(List<List<CommonHeroInfo>> team)
+    {
+        var members = new List<BattleLogTeamMember>();
+        team.ForEach(phase => phase.ForEach(hero => members.Add(new BattleLogTeamMember()
+        {
+            id = hero.heroId,
+            level = hero.level,
+            promote = hero.promote,
+            evolution = hero.evolution,
+        })));
+        return members;
     }
 
     public void CastAutoSkill(int phase, BattleCharacter bc, BattleCharacterSkillInst inst, BattleTimeScaleManager btsm)
     {
+        CastUltimateSkill(phase, bc, inst, btsm);
     }
 
     public void CastUltimateSkill(int phase, BattleCharacter bc, BattleCharacterSkillInst inst, BattleTimeScaleManager btsm)
     {
+        logCursor.Add(new BattleLogCastSkill()
+        {
+            tag = "CastSkill",
+            common = CreateCommonLog(),
+            id = bc.Id,
+            phase = phase,
+            skillType = (int)inst.Data.ConvertToIOSkillType(),
+            time = btsm.BattleElapsedTime,
+        });
     }
 
     public void CharacterDead(int phase, BattleCharacter bc, BattleTimeScaleManager btsm)
     {
+        logCursor.Add(new BattleLogCharacterDead()
+        {
+            tag = "CharacterDead",
+            common = CreateCommonLog(),
+            id = bc.Id,
+            phase = phase,
+            time = btsm.BattleElapsedTime,
+        });
     }
 
     public void ClearPhase(int phase, BattleTimeScaleManager btsm)
     {
+        logCursor.Add(new BattleLogClearPhase()
+        {
+            tag = "ClearPhase",
+            common = CreateCommonLog(),
+            phase = phase,
+            time = btsm.BattleElapsedTime,
+        });
     }
 
     public void Damage(BattleCharacter attacker, BattleDamageResult result, BattleCharacterSkillInst skill)
     {
+        BattleLogDamage damage;
+        if (!damageCursor.TryGetValue(attacker.Id, out damage))
+        {
+            damageCursor.Add(attacker.Id, damage = new BattleLogDamage());
+        }
+        switch (skill == null ? IOSkillInfo.SkillType.Invalid : skill.Data.ConvertToIOSkillType())
+        {
+            case IOSkillInfo.SkillType.Auto_Skill1:
+                damage.auto1 += result.Damage;
+                break;
+            case IOSkillInfo.SkillType.Auto_Skill2:
+                damage.auto2 += result.Damage;
+                break;
+            case IOSkillInfo.SkillType.Auto_Skill3:
+                damage.auto3 += result.Damage;
+                break;
+            case IOSkillInfo.SkillType.Ultimate_Skill:
+                damage.ultimate += result.Damage;
+                break;
+            default:
+                damage.attack += result.Damage;
+                break;
+        }
     }
 
     public void EndBattle(int phase, bool win, bool timeout, BattleTimeScaleManager btsm)
     {
+        logCursor.Add(new BattleLogLeave()
+        {
+            tag = "Leave",
+            common = CreateCommonLog(),
+            win = win,
+            timeout = timeout,
+            phase = phase,
+            time = btsm.BattleElapsedTime,
+            damage = damageCursor,
+        });
     }
 
 	public void SetConfiguration(BattleBotConfiguration config)

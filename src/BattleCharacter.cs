@@ -474,7 +474,7 @@ public class BattleCharacter : MonoBehaviour
         }
 
         //should watch my battle only
-        if (attacker != null && attacker.Team == BattleManager.GetInstance.PlayerTeam)
+        if (attacker == this && attacker.Team == BattleManager.GetInstance.PlayerTeam)
         {
             BattleManager.GetInstance.BroadcastDamageEvent(attacker, result, skill);
         }

@@ -410,6 +410,7 @@ public class NormalBattleStateMachine : BattleStateInterface
 
 	void StartLoading_Finally()
 	{
+		bm.BroadcastStartLoadingEvent(new BattleReferee(Singleton<TELRIVIO.StageBaseInfo>.GetInstance, mStageID));
 		btsm.StartBattleTime();
 		// A LimitTime of 0 or less means no countdown. UnderBattle_Update then checks only the
 		// survivor rule.
@@ -680,7 +681,8 @@ public class NormalBattleStateMachine : BattleStateInterface
 		}
 		else
 		{
-			// a data-file battle (the simulator) has no result to report: its loader cleans up and reopens the simulator
+			// a data-file battle (the simulator) has no result to report: its listeners hear the end, its loader cleans up and reopens the simulator
+			bm.BroadcastEndBattleEvent(mEnemyPhase, !giveUp && IsForceEndWin, !giveUp);
 			bm.StopPhaseUpdator();
 			bm.LoaderOnEndBattle();
 			mUI.gameObject.SetActive(false);
@@ -723,6 +725,7 @@ public class NormalBattleStateMachine : BattleStateInterface
 		}
 		else
 		{
+			bm.BroadcastEndBattleEvent(mEnemyPhase, IsPlayerTeamWin, false);
 			bm.StopPhaseUpdator();
 			bm.LoaderOnEndBattle();
 			mUI.gameObject.SetActive(false);

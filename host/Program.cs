@@ -97,6 +97,12 @@ namespace Host
                 }
                 else Thread.Sleep(1);
             }
+            // the bot's last DataBase post is still under way when it stops: the run lets it arrive, as the editor runs on
+            for (int wait = 0; bot != null && BestHTTP.HTTPRequest.Pending > 0 && wait < 300; wait++)
+            {
+                EngineHost.Step(FrameTime);
+                Thread.Sleep(10);
+            }
             Console.WriteLine(string.Format("[host] stopped after {0:0.0} s of game time in scene '{1}'", Time.realtimeSinceStartup, Application.loadedLevelName));
             player.PrintSummary();
 

@@ -67,8 +67,13 @@ namespace BestHTTP
             formData = wwwForm.data;
         }
 
+        /// <summary>Requests sent whose callback has not run yet (the host's side, no BestHTTP counterpart).</summary>
+        public static int Pending { get { return pending; } }
+        private static int pending;
+
         public HTTPRequest Send()
         {
+            Interlocked.Increment(ref pending);
             State = HTTPRequestStates.Queued;
             Task.Run(Run);
             return this;
@@ -122,7 +127,7 @@ namespace BestHTTP
                 Exception = e;
                 State = HTTPRequestStates.Error;
             }
-            EngineHost.Post(() => { if (Callback != null) Callback(this, Response); });
+            EngineHost.Post(() => { Interlocked.Decrement(ref pending); if (Callback != null) Callback(this, Response); });
         }
     }
 }

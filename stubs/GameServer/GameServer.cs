@@ -115,7 +115,8 @@ namespace GameServerStandIn
                 string text;
                 using (var reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8))
                     text = FormField(reader.ReadToEnd(), ctx.Request.ContentType, "text");
-                body = Encoding.UTF8.GetBytes(Handle(path, text).ToJsonString());
+                // a list, not a request: the battle bot's log, posted to the protocol name its configuration gives
+                body = Encoding.UTF8.GetBytes((text != null && text.StartsWith("[") ? KeepLog(path, text) : Handle(path, text)).ToJsonString());
                 ctx.Response.ContentType = "application/json";
             }
             ctx.Response.ContentLength64 = body.Length;
@@ -131,6 +132,28 @@ namespace GameServerStandIn
             // The version lists of a category the asset host does not hold list nothing: one empty line, as the client
             // reads an empty reply as a failed check (and checks again forever).
             return relative.EndsWith("version.telrivio") || relative.EndsWith("version_compressed.telrivio") ? new byte[] { (byte)'\n' } : null;
+        }
+
+        /// <summary>Keeps a battle log the bot posts: one line a post in &lt;data folder&gt;/&lt;protocol&gt;.log.</summary>
+        JsonObject KeepLog(string protocol, string text)
+        {
+            JsonArray entries;
+            try
+            {
+                entries = JsonNode.Parse(text).AsArray();
+            }
+            catch (Exception)
+            {
+                return new JsonObject { ["status"] = "error", ["msg"] = "invalid request" };
+            }
+            string file = Path.Combine(DataRoot ?? ".", Path.GetFileName(protocol) + ".log");
+            lock (gate)
+            {
+                Received.Add(protocol);
+                File.AppendAllText(file, entries.ToJsonString() + "\n");
+            }
+            Console.WriteLine(string.Format("[server] {0}: a log of {1} entries kept in {2}", protocol, entries.Count, file));
+            return new JsonObject { ["status"] = "succeeded" };
         }
 
         /// <summary>The value of one form field of a urlencoded or multipart body.</summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -46,23 +47,83 @@ public class ToolJobTests : JobTest
         Assert.False(BattleManager.GetInstance.PlayerTeam.gameObject.activeSelf);
     }
 
+    // the example bot configuration with the given changes, run to its end: the bot
+    BattleBot Bot(Action<JsonData> change)
+    {
+        Tool("simulator");
+        string config = Path.Combine(Temp, "config.json");
+        var example = JsonMapper.ToObject(File.ReadAllText(Path.Combine(Repo, "host", "examples", "bot", "config.json")));
+        change(example);
+        File.WriteAllText(config, example.ToJson());
+        var bot = Host.Scenes.StartBot(config, Repo);
+        Until(() => !bot.playing && BestHTTP.HTTPRequest.Pending == 0, "the bot's plays");
+        return bot;
+    }
+
+    // a battle's log as the bot wrote it: each entry in order, with its common part of this battle on stage 10101
+    static void AssertBattle(JsonData battle, string clientId)
+    {
+        var entries = Enumerable.Range(0, battle.Count).Select(i => battle[i]).ToList();
+        Assert.All(entries, e => Assert.Equal(new[] { entries[0]["common"]["battleId"].ToString(), clientId, "10101" },
+            new[] { e["common"]["battleId"].ToString(), e["common"]["clientId"].ToString(), e["common"]["stageId"].ToString() }));
+        var enter = entries.First();
+        Assert.Equal("Enter", enter["tag"].ToString());
+        Assert.Equal(new[] { "200110101 10", "200310101 10" }, Enumerable.Range(0, 2).Select(i => enter["player"][i]["id"] + " " + enter["player"][i]["level"]).ToArray());
+        var enemies = Enumerable.Range(0, enter["enemy"].Count).Select(i => (int)enter["enemy"][i]["id"]).ToArray();
+        Assert.Equal(new[] { 300110101, 300110101, 300210101 }, enemies);
+        // the player's team casts, every enemy falls, both waves are cleared, then the fight's end: won in time
+        Assert.Contains(entries, e => e["tag"].ToString() == "CastSkill" && (int)e["id"] == 200110101);
+        Assert.Equal(enemies, entries.Where(e => e["tag"].ToString() == "CharacterDead").Select(e => (int)e["id"]).OrderBy(id => id).ToArray());
+        Assert.Equal(new[] { 0, 1 }, entries.Where(e => e["tag"].ToString() == "ClearPhase").Select(e => (int)e["phase"]).ToArray());
+        var leave = entries.Last();
+        Assert.Equal("Leave True False 1", string.Join(" ", leave["tag"], leave["win"], leave["timeout"], leave["phase"]));
+        // the damage the player's characters dealt: at least the enemies' hit points, each hit counted once
+        var stats = JsonMapper.ToObject(File.ReadAllText(Path.Combine(Repo, "src", "Data", "CharacterBasicStatInfo.json")));
+        int hp = enemies.Sum(id => (int)stats[id.ToString()]["Hp"]);
+        var damage = leave["damage"];
+        Assert.Equal(new[] { "200110101", "200310101" }, damage.Keys.OrderBy(k => k).ToArray());
+        double dealt = damage.Keys.Sum(k => new[] { "attack", "auto1", "auto2", "auto3", "ultimate" }.Sum(f => (double)damage[k][f]));
+        Assert.InRange(dealt, hp, 2 * hp - 1);
+    }
+
     [Fact]
     public void The_bot_plays_its_presets_and_writes_its_log_file()
     {
-        Tool("simulator");
-        string log = Path.Combine(Temp, "bot-log.json"), config = Path.Combine(Temp, "config.json");
-        var example = JsonMapper.ToObject(File.ReadAllText(Path.Combine(Repo, "host", "examples", "bot", "config.json")));
-        example["LogPath"] = log;
-        example["GameSpeed"] = 30;
-        File.WriteAllText(config, example.ToJson());
-        var bot = Host.Scenes.StartBot(config, Repo);
-        Until(() => !bot.playing, "the bot's plays");
+        string log = Path.Combine(Temp, "bot-log.json");
+        var bot = Bot(config => config["LogPath"] = log);
 
         Assert.Equal(2, bot.playLoopCount);
         Assert.Equal(2, Log.ToString().Split('\n').Count(l => l.StartsWith("[Log] Clear Play")));
-        Assert.Equal("[[],[]]", File.ReadAllText(log));   // a list a battle; the bot's listeners collect nothing
-        Assert.Equal(30f, BattleTimeScaleManager.GetInstance.GameSpeed);
+        var logs = JsonMapper.ToObject(File.ReadAllText(log));   // a list a battle
+        Assert.Equal(2, logs.Count);
+        string clientId = logs[0][0]["common"]["clientId"].ToString();
+        AssertBattle(logs[0], clientId);
+        AssertBattle(logs[1], clientId);
+        Assert.NotEqual(logs[0][0]["common"]["battleId"].ToString(), logs[1][0]["common"]["battleId"].ToString());
+        Assert.Equal(10f, BattleTimeScaleManager.GetInstance.GameSpeed);
         Assert.Equal("10101", BattleManager.GetInstance.StageId);
+    }
+
+    [Fact]
+    public void The_bot_posts_each_battles_log_to_the_server_which_keeps_it()
+    {
+        Server.DataRoot = Temp;
+        Server.Start();
+        Bot(config =>
+        {
+            config["PushResultTo"] = 1;
+            config["DataBaseUrl"] = Server.Url;
+            config["ProtocolName"] = "battle_log";
+        });
+
+        Assert.Equal(new[] { "battle_log", "battle_log" }, Server.Received.ToArray());
+        string file = Path.Combine(Temp, "battle_log.log");
+        Assert.Equal(2, Log.ToString().Split('\n').Count(l => l.StartsWith("[server] battle_log: a log of") && l.TrimEnd().EndsWith(file)));
+        var lines = File.ReadAllLines(file);
+        Assert.Equal(2, lines.Length);
+        var first = JsonMapper.ToObject(lines[0]);
+        AssertBattle(first, first[0]["common"]["clientId"].ToString());
+        AssertBattle(JsonMapper.ToObject(lines[1]), first[0]["common"]["clientId"].ToString());
     }
 
     [Fact]

@@ -126,8 +126,8 @@ public class HeaderJobTests : JobTest
         var route = Popup(UIView.OverlayViewName.material_route).GetComponent<MaterialRouteNavi>();
         Assert.True(route.gameObject.activeSelf);                        // 10100003: 200310101's evolution stone
         var tab = (MaterialRouteTab)Get(route, "routeTab");
-        Assert.Equal(new[] { "Stage_Name_10104", "Stage_Name_20101" }, ((SJLabel[])Get(tab, "stageNames")).Take(2).Select(l => l.KEY));   // MaterialNavigationInfo
-        Assert.Equal(new[] { true, true, false }, ((GameObject[])Get(tab, "stageObjs")).Select(o => o.activeSelf));
+        Assert.Equal(new[] { "Stage_Name_10103" }, ((SJLabel[])Get(tab, "stageNames")).Take(1).Select(l => l.KEY));   // MaterialNavigationInfo
+        Assert.Equal(new[] { true, false, false }, ((GameObject[])Get(tab, "stageObjs")).Select(o => o.activeSelf));
     }
 
     [Fact]

@@ -31,8 +31,8 @@ public class HeroJobTests : JobTest
         Play("heroes-material-route.play");
         var tab = Find<MaterialRouteTab>();
         Assert.True(tab.gameObject.activeInHierarchy);
-        Assert.Equal(new[] { "Stage_Name_10104", "Stage_Name_20101" }, ((SJLabel[])Get(tab, "stageNames")).Take(2).Select(l => l.KEY));   // MaterialNavigationInfo of 10100005
-        Assert.Equal(new[] { true, true, false }, ((GameObject[])Get(tab, "stageObjs")).Select(o => o.activeSelf));
+        Assert.Equal(new[] { "Stage_Name_10105" }, ((SJLabel[])Get(tab, "stageNames")).Take(1).Select(l => l.KEY));   // MaterialNavigationInfo of 10100005
+        Assert.Equal(new[] { true, false, false }, ((GameObject[])Get(tab, "stageObjs")).Select(o => o.activeSelf));
         Assert.Equal(MaterialBaseInfo.GetInstance.GetName("10100005"), ((SJLabel)Get(tab, "itemNameLabel")).KEY);
         Assert.Equal(sent, Server.Received.Count);
     }

@@ -35,7 +35,7 @@ public class ToolJobTests : JobTest
         // the player team as picked; the enemy team as the stage 10101 imported it
         var players = JsonMapper.ToObject(PlayerPrefs.GetString("BattleSimulatorPlayerTeam"));
         Assert.Equal(new[] { "200110101", "200110101" }, new[] { players["0"]["0"]["Id"].ToString(), players["0"]["1"]["Id"].ToString() });
-        Assert.Equal(new[] { 20, 20 }, new[] { (int)players["0"]["0"]["CharacterLevel"], (int)players["0"]["1"]["CharacterLevel"] });
+        Assert.Equal(new[] { 50, 50 }, new[] { (int)players["0"]["0"]["CharacterLevel"], (int)players["0"]["1"]["CharacterLevel"] });
         var enemies = JsonMapper.ToObject(PlayerPrefs.GetString("BattleSimulatorEnemyTeam"));
         Assert.Equal("300210101", enemies["1"]["0"]["Id"].ToString());
         // the first battle: the enemy knight fell; the second: both waves of the stage's monsters, each cleared

@@ -27,10 +27,11 @@ public abstract class JobTest : EngineTest
     public override void Dispose()
     {
         Server.Dispose();
-        bool thrown = Log.ToString().Contains("[Exception]");
+        bool thrown = Log.ToString().Contains("[Exception]"), unknownKey = Log.ToString().Contains("No Value exist for this key");
         Console.SetOut(console);
         base.Dispose();
         Assert.False(thrown, "an [Exception] in the log:\n" + Log);
+        Assert.False(unknownKey, "a locale key the tables lack (shown as NULL):\n" + Log);
     }
 
     // the player's actions of a play file under host/examples/, as `--play FILE` runs them, to their end

@@ -121,7 +121,13 @@ namespace UnityEngine
         internal static bool Call(Component c, string name, object arg, bool hasArg)
         {
             var msg = Methods(c.GetType(), name);
-            var m = hasArg ? (msg.one ?? msg.zero) : (msg.zero ?? msg.one);
+            // with no value sent only a parameterless method is called; a one-parameter one is a mismatch, as Unity reports it
+            var m = hasArg ? (msg.one ?? msg.zero) : msg.zero;
+            if (m == null && msg.one != null)
+            {
+                Debug.LogError("Failed to call function " + name + " of class " + c.GetType().Name + "\nCalling function " + name + " with no parameters but the function requires 1.");
+                return true;
+            }
             if (m == null) return false;
             object[] args = null;
             if (m == msg.one)

@@ -46,7 +46,8 @@ public class AuthManager
 
 	/// <summary>
 	/// The service's name and the receiver method prefix the answer is sent to, e.g. NAVER answers
-	/// OAuthNaverLoginResult. OptionLogin receives Naver, Google Play Games and Google+ only.
+	/// OAuthNaverLoginResult. OptionLogin receives Naver, Google Play Games and Google+; Facebook's
+	/// SDK answers this manager's own delegate.
 	/// </summary>
 	string ServiceName
 	{
@@ -70,7 +71,6 @@ public class AuthManager
 			switch (Target)
 			{
 			case LoginTarget.NAVER: return "OAuthNaver";
-			case LoginTarget.FACEBOOK: return "OAuthFacebook";
 			case LoginTarget.GOOGLEPLAYGAME: return "OAuthGPG";
 			case LoginTarget.GOOGLEPLUS: return "OAuthGooglePlus";
 			default: return "OAuthGameCenter";
@@ -84,13 +84,19 @@ public class AuthManager
 	public void Login(string callbackObjectName, Action<AuthResult> callback)
 	{
 		onResult = callback;
-		SignInService.Login(ServiceName, callbackObjectName, ReceiverPrefix + "LoginResult");
+		if (Target == LoginTarget.FACEBOOK)
+			SignInService.Login(ServiceName, OnLoginResult);
+		else
+			SignInService.Login(ServiceName, callbackObjectName, ReceiverPrefix + "LoginResult");
 	}
 
 	public void Logout(string callbackObjectName, Action<AuthResult> callback)
 	{
 		onResult = callback;
-		SignInService.Logout(ServiceName, callbackObjectName, ReceiverPrefix + "LogoutResult");
+		if (Target == LoginTarget.FACEBOOK)
+			SignInService.Logout(ServiceName, OnLogoutResult);
+		else
+			SignInService.Logout(ServiceName, callbackObjectName, ReceiverPrefix + "LogoutResult");
 	}
 
 	public void OnLoginResult(string resultJson)

@@ -2,7 +2,8 @@
 // Google+, Facebook and Game Center SDKs that AuthManager drives). None of them is rebuilt here:
 // every login is answered that nobody is signed in ({"status":false}) and every logout that the
 // player is signed out ({"status":true}). As the native plugins do, the answer is sent as JSON to a
-// method of the named GameObject, on the next frame.
+// method of the named GameObject, on the next frame; Facebook's SDK answers its caller's delegate instead.
+using System;
 using UnityEngine;
 
 namespace SignIn
@@ -17,6 +18,16 @@ namespace SignIn
         public static void Logout(string service, string callbackObject, string callbackMethod)
         {
             Answer(callbackObject, callbackMethod, "{\"status\":true}");
+        }
+
+        public static void Login(string service, Action<string> callback)
+        {
+            EngineHost.Post(() => callback("{\"status\":false}"));
+        }
+
+        public static void Logout(string service, Action<string> callback)
+        {
+            EngineHost.Post(() => callback("{\"status\":true}"));
         }
 
         static void Answer(string callbackObject, string callbackMethod, string json)

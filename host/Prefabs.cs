@@ -26,7 +26,8 @@ namespace Host
                 return go;
             });
             Prefab("reward_list", RewardList);
-            Prefab("simple_popup", () => View<SimplePopupUI>("simple_popup", UIView.OverlayViewName.simple_popup));
+            // a short message, shown for two seconds (its duration), then closed by its own Update
+            Prefab("simple_popup", () => { var go = View<SimplePopupUI>("simple_popup", UIView.OverlayViewName.simple_popup); go.GetComponent<SimplePopupUI>().duration = 2f; return go; });
             // the screens of each job group (Prefabs.<Group>.cs)
             Header();
             Heroes();

@@ -12,6 +12,7 @@ public class ContentJobTests : JobTest
     {
         Home();
         Play("contents-arena.play");
+        Assert.Contains("[host] show simple_popup(Clone)\n[screen] popupText: 방어 덱을 먼저 정해 주세요.", Log.ToString().Replace("\r", ""));
         var arena = Server.State["arena"];
         Assert.Equal(new[] { 200110101, 200210101, 200310101 }, arena["defense_deck"].AsArray().Select(Int));
         Assert.Equal(new[] { "200110101", "200210101", "200310101" }, DeckSettingUI.GetSavedDeckHeros("ArenaDeffense"));

@@ -191,7 +191,7 @@ namespace Host
                 Next();
                 return;
             }
-            var go = GameObject.Find(path);
+            var go = Find(path);
             if (go == null || !Idle())
             {
                 if (now - since < 30f) return;
@@ -230,6 +230,43 @@ namespace Host
             Next();
         }
 
+        // a path as GameObject.Find takes it, where a name may end in [N]: the Nth (from 1) of the active children of
+        // one parent that bear that name
+        public static GameObject Find(string path)
+        {
+            if (path.IndexOf('[') < 0) return GameObject.Find(path);
+            var names = path.TrimStart('/').Split('/');
+            foreach (var first in UnityEngine.Object.FindObjectsOfType<Transform>())
+            {
+                var t = Is(first, names[0]) ? first : null;
+                for (int i = 1; t != null && i < names.Length; i++)
+                {
+                    Transform next = null;
+                    for (int c = 0; c < t.childCount && next == null; c++) if (Is(t.GetChild(c), names[i])) next = t.GetChild(c);
+                    t = next;
+                }
+                if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
+            }
+            return null;
+        }
+
+        static bool Is(Transform t, string name)
+        {
+            int at = name.LastIndexOf('[');
+            if (at < 0 || !name.EndsWith("]")) return t.name == name;
+            return t.name == name.Substring(0, at) && Index(t) == int.Parse(name.Substring(at + 1, name.Length - at - 2));
+        }
+
+        // 1 + the active siblings before it that bear its name
+        static int Index(Transform t)
+        {
+            if (t.parent == null) return 1;
+            int n = 1;
+            for (int i = 0; i < t.parent.childCount && t.parent.GetChild(i) != t; i++)
+                if (t.parent.GetChild(i).name == t.name && t.parent.GetChild(i).gameObject.activeSelf) n++;
+            return n;
+        }
+
         void Next()
         {
             acting = null;
@@ -250,7 +287,11 @@ namespace Host
             for (int i = 0; i < t.childCount; i++)
             {
                 var child = t.GetChild(i);
-                Show(child, below == "" ? child.name : below + "/" + child.name);
+                // a name that repeats among the active children takes its index, as a path gives it
+                string name = child.name;
+                for (int j = 0; j < t.childCount; j++)
+                    if (j != i && t.GetChild(j).name == name && t.GetChild(j).gameObject.activeSelf) { name += "[" + Index(child) + "]"; break; }
+                Show(child, below == "" ? name : below + "/" + name);
             }
         }
 

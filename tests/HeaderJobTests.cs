@@ -15,12 +15,12 @@ public class HeaderJobTests : JobTest
     public void Mail_is_read_and_its_reward_received()
     {
         Home();
-        int gold = Int(Account["gold"]);                                   // the day's attendance granted
+        int stones = Owned(10104001);
         Play("header-mail.play");
         Assert.Equal(new[] { 1, 1 }, new[] { Count("read_mail"), Count("receive_mail") });
-        Assert.Equal(2, Server.State["mail"].AsArray().Count);            // the received one is gone
-        Assert.Equal(new[] { gold + 1000, gold + 1000 }, new[] { Player.Gold, Int(Account["gold"]) });
-        Assert.Contains("[screen] scroll/grid/row(Clone)/amount: 1000", Log.ToString());   // what the reward list showed
+        Assert.Equal(new[] { 1, 3 }, Server.State["mail"].AsArray().Select(m => Int(m["mid"])));   // the second, received, is gone
+        Assert.Equal(stones + 2, Owned(10104001));
+        Assert.Contains("[screen] scroll/grid/row(Clone)/amount: 2", Log.ToString());   // what the reward list showed
     }
 
     [Fact]

@@ -1,7 +1,7 @@
 // The player: after each frame, taps what a player would tap on the way to home (the download OK button, the two
-// terms pages, "touch to start" after login) and types a nickname when home asks for one. A tap is UICamera.Click.
-// From home on, it carries out the actions of a play file (tap, type, hold, wait, show), each once its object is on
-// screen and the game is idle.
+// terms pages, "touch to start" after login) and types a nickname when home asks for one, unless the play file's first
+// action is on the nickname popup. A tap is UICamera.Click. From home on, it carries out the actions of a play file (tap,
+// type, hold, wait, show), each once its object is on screen and the game is idle.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -49,7 +49,7 @@ namespace Host
             }
 
             var nickname = GameObject.Find("UIRoot/NGUI UI Root/Camera/UI/nickname(Clone)/Label");
-            if (nickname != null && !nicknameTyped)
+            if (nickname != null && !nicknameTyped && !playNames)
             {
                 nicknameTyped = true;
                 Console.WriteLine("[host] types the nickname " + Nickname);
@@ -117,7 +117,7 @@ namespace Host
         string acting;          // the action being carried out, or null
         float since, until;     // when it began waiting; when a hold or wait ends
         GameObject holding;
-        bool playing, started;
+        bool playing, started, playNames;    // playNames: the play's first action is on the nickname popup, which it types
 
         // true once every action ran and 2 s more passed; Failed if an object never came
         public bool Done { get; private set; }
@@ -129,6 +129,7 @@ namespace Host
             foreach (string line in lines)
                 if (line.Trim().Length > 0 && !line.TrimStart().StartsWith("#")) actions.Enqueue(line.Trim());
             playing = true;
+            playNames = actions.Count > 0 && actions.Peek().Contains("nickname(Clone)");
         }
 
         // no request in flight, no reply waiting for the main thread, no view flow changing
@@ -142,13 +143,14 @@ namespace Host
         // the scene the actions start in: home, or the tool scene the run started with (--scene)
         public string Scene = "home";
 
-        // home loaded and the start's own taps done (the nickname typed where home asked for one), or the tool scene loaded
+        // home loaded and the start's own taps done (the nickname typed where home asked for one, unless the play types
+        // it), or the tool scene loaded
         bool Started()
         {
             if (started) return true;
-            // a second of game time with nothing going on, the nickname given
+            // a second of game time with nothing going on, the nickname given or left to the play
             if (Application.loadedLevelName != Scene || !Idle() || Scene == "home" && (!PlayerContext.HasInstance
-                || string.IsNullOrEmpty(PlayerContext.GetInstance.UserName) || GameObject.Find("nickname(Clone)/Label") != null))
+                || !playNames && (string.IsNullOrEmpty(PlayerContext.GetInstance.UserName) || GameObject.Find("nickname(Clone)/Label") != null)))
                 since = Time.realtimeSinceStartup;
             else if (Time.realtimeSinceStartup - since >= 1f)
             {

@@ -33,10 +33,11 @@ public abstract class JobTest : EngineTest
         Assert.False(thrown, "an [Exception] in the log:\n" + Log);
     }
 
-    // the player's actions of a play file under host/examples/, as `--play FILE` runs them, to their end
-    protected void Play(string file)
+    // the player's actions of a play file under host/examples/, as `--play FILE` runs them, to their end (none: the file
+    // Home was given)
+    protected void Play(string file = null)
     {
-        player.Play(File.ReadAllLines(Path.Combine(Repo, "host", "examples", file)));
+        if (file != null) player.Play(File.ReadAllLines(Path.Combine(Repo, "host", "examples", file)));
         for (int frame = 0; !player.Done; frame++)
         {
             Assert.True(frame < 200000, "the play never ended\n" + Tail());
@@ -47,16 +48,18 @@ public abstract class JobTest : EngineTest
         Assert.False(player.Failed, Tail());
     }
 
-    // the player's state on the server (seed changes it first), then the start to home with the player's taps
-    protected void Home(Action<JsonObject> seed = null)
+    // the player's state on the server (seed changes it first), then the start to home with the player's taps; a play
+    // file given here is the player's from the start, as `--play FILE` (its first action may type the nickname)
+    protected void Home(Action<JsonObject> seed = null, string play = null)
     {
         if (seed != null) seed(Server.State);
+        if (play != null) player.Play(File.ReadAllLines(Path.Combine(Repo, "host", "examples", play)));
         Server.Start();
         Host.Prefabs.Register();
         Host.Scenes.Register();
         NetworkManager.GetInstance.ServerUrl = Server.Url;
         Application.LoadLevel(Host.Scenes.First);
-        Until(() => Application.loadedLevelName == "home" && Count("check_attend") > 0 && Host.Player.Idle(), "home", true);
+        Until(() => Application.loadedLevelName == "home" && (play != null || Count("check_attend") > 0) && Host.Player.Idle(), "home", true);
     }
 
     // a developer tool's scene as the first scene (host --scene NAME): the play file's actions start there

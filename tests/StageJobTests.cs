@@ -62,9 +62,11 @@ public class StageJobTests : JobTest
     [Fact]
     public void Tutorials_after_the_nickname_and_after_a_first_clear_run_to_their_end()
     {
-        Home();
+        Home(s => s["attend"]["today"] = "mon", "stages-tutorials.play");      // a day whose attendance pays no carats
         int carat = Int(Account["carat"]);
-        Play("stages-tutorials.play");
+        Play();
+        Assert.Contains("[screen] popupText: 쓸 수 없는 이름입니다.", Log.ToString());               // the listed word refused
+        Assert.Equal(new[] { "모험가", "모험가" }, new[] { Player.UserName, (string)Account["nickname"] });
         Assert.Equal(2, Count("start_tutorial"));
         Assert.Contains("[screen] textLabel01: 환영합니다! 시나리오 버튼으로 첫 스테이지에 도전해 봅시다.", Log.ToString());
         Assert.Equal(1, Count("end_tutorial"));                                                   // only the one with carats reports its end

@@ -10,20 +10,11 @@ public class GuildJobTests : JobTest
     static int[] Aids(JsonNode list, string key = "aid") { return list.AsArray().Select(m => Int(m[key])).ToArray(); }
     static string Shown(string path) { return GameObject.Find(path).GetComponent<UILabel>().text; }
 
-    // attendance gives every day the same prize, so the balances a job spends or gains are exact
-    static System.Action<JsonObject> Attendance(string type, int amount)
-    {
-        return s =>
-        {
-            var rewards = s["attend"]["rewards"].AsObject();
-            foreach (string day in rewards.Select(p => p.Key).ToList()) rewards[day] = new JsonObject { ["type"] = type, ["amount"] = amount };
-        };
-    }
-
     [Fact]
     public void Creating_a_guild_refuses_an_empty_and_a_taken_name_then_stores_the_new_one()
     {
-        Home(Attendance("stamina", 30));
+        Home();
+        int gold = Int(Account["gold"]);                                   // the day's attendance granted
         Play("guild-create.play");
         Assert.Contains("[Log] empty gname", Log.ToString());
         Assert.Contains("[Log] existed gname", Log.ToString());
@@ -32,8 +23,7 @@ public class GuildJobTests : JobTest
         Assert.Equal(Int(guild["gid"]), Player.GuildID);
         Assert.Equal("처음 만든 길드입니다.", (string)guild["gdesc"]);
         Assert.Equal("2", (string)guild["gmarkp"]);
-        Assert.Equal(99000, Int(Account["gold"]));            // the picked pattern's Gold in GuildMarkInfo
-        Assert.Equal(99000, Player.Gold);
+        Assert.Equal(new[] { gold - 1000, gold - 1000 }, new[] { Int(Account["gold"]), Player.Gold });   // the picked pattern's Gold in GuildMarkInfo
         Assert.Equal(new[] { 2, 3 }, Aids(Guild("은빛 기사단")["members"]));   // the guild left goes on under its next member
         Assert.Equal(2, Int(Guild("은빛 기사단")["master"]));
         Assert.Equal("별빛 상단", Shown("guild_search(Clone)/info/name"));
@@ -67,14 +57,14 @@ public class GuildJobTests : JobTest
     [Fact]
     public void Changing_the_mark_pays_its_parts_and_keeps_the_last_marks()
     {
-        Home(Attendance("stamina", 30));
+        Home();
+        int gold = Int(Account["gold"]), carat = Int(Account["carat"]);  // the day's attendance granted
         Play("guild-mark.play");
         var guild = Guild("은빛 기사단");
         Assert.Equal(new[] { "2", "2", "2" }, new[] { "gmarkb", "gmarkp", "gmarks" }.Select(k => (string)guild[k]));
         Assert.Equal("1", (string)guild["last_5marks"][0]["pattern"]);
-        Assert.Equal(99000, Player.Gold);                     // pattern 2: 1000 gold; symbol 2: 50 carats
-        Assert.Equal(950, Player.Carat);
-        Assert.Equal(99000, Int(Account["gold"]));
+        Assert.Equal(new[] { gold - 1000, gold - 1000 }, new[] { Player.Gold, Int(Account["gold"]) });   // pattern 2: 1000 gold
+        Assert.Equal(new[] { carat - 50, carat - 50 }, new[] { Player.Carat, Int(Account["carat"]) });   // symbol 2: 50 carats
         Assert.Equal("2", PlayerPrefs.GetString("MyGuild_MarkSID"));
         Assert.Equal(2, GameObject.Find("markpopup/list/view/grid").transform.childCount);   // the last marks
     }
@@ -82,15 +72,15 @@ public class GuildJobTests : JobTest
     [Fact]
     public void Praising_a_member_spends_a_praise_and_the_praise_received_pays_stamina()
     {
-        Home(Attendance("gold", 1000));
+        Home();
+        int stamina = Int(Account["stamina"]["amount"]);                  // the day's attendance granted
         Play("guild-praise.play");
         var praise = Server.State["praise"];
         Assert.Equal(2, Int(praise["praise_count_remain"]));
         Assert.Equal(1, Int(Guild("은빛 기사단")["members"][1]["praised"]));
         Assert.Equal("오늘 받은 찬양: 2", Shown("praise(Clone)/received"));
         Assert.Equal(0, Int(praise["praised_count"]));
-        Assert.Equal(70, Int(Account["stamina"]["amount"]));  // 2 praises x PraiseReceiveStamina 5
-        Assert.Equal(70, Player.Stamina);
+        Assert.Equal(new[] { stamina + 10, stamina + 10 }, new[] { Int(Account["stamina"]["amount"]), Player.Stamina });   // 2 praises x PraiseReceiveStamina 5
         Assert.Equal(0, GameObject.Find("praise(Clone)/list").transform.childCount);
     }
 

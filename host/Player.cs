@@ -234,7 +234,7 @@ namespace Host
 
         // a path as GameObject.Find takes it, where a name may end in [N]: the Nth (from 1) of the active children of
         // one parent that bear that name
-        public static GameObject Find(string path)
+        static GameObject Find(string path)
         {
             if (path.IndexOf('[') < 0) return GameObject.Find(path);
             var names = path.TrimStart('/').Split('/');

@@ -55,7 +55,7 @@ public class StageJobTests : JobTest
         var played = PlayRecords.GetInstance;
         Assert.Equal(new[] { 1, 1, 1 }, new[] { played.GetStageCompleteConsume("Daily01"), played.GetStageEnteranceConsume("Monster01"), played.GetStageEnteranceConsume("Condition01") });
         Assert.Contains("[host] show scholarDungeons(Clone)/difficulty/title\n[screen] .: 2", Log.ToString().Replace("\r", ""));
-        Assert.Equal(3, Log.ToString().Split('\n').Count(l => l.StartsWith("[screen] grid/row(Clone)/equipAmount: 1")));   // 40101's drops, each a row of ScholarEquipmentInfo
+        Assert.Equal(3, Log.ToString().Split('\n').Count(l => l.StartsWith("[screen] grid/row(Clone)[") && l.Contains("]/equipAmount: 1")));   // 40101's drops, each a row of ScholarEquipmentInfo
         Assert.Equal(Int(Account["gold"]), Player.Gold);
         Assert.Equal(gold + 600 + 300 + 200, Player.Gold);                                       // StageBaseInfo: the sectors' gold of 30101, 40501, 40101
     }

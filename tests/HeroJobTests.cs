@@ -111,6 +111,17 @@ public class HeroJobTests : JobTest
         Assert.Equal(LegoBaseInfo.GetInstance.GetBrickInst("10206101").Name, ((SJLabel)Get(shown, "legoName")).KEY);
     }
 
+    [Fact]
+    public void A_brick_promote_refused_for_gold_takes_nothing()
+    {
+        Home();
+        Account["gold"] = 50;                                      // LegoSystemInfo: the promote costs 100
+        Play("heroes-bricks.play", 17);                            // to the promote's request
+        Assert.Equal(1, Count("promote_lego"));
+        Assert.Equal(new[] { 2, 1, 50 }, new[] { ServerOwned(10106101), ServerOwned(10106111), Int(Account["gold"]) });
+        Assert.Contains("[Log] not enough gold", Log.ToString());
+    }
+
     JsonNode ServerHero(int id) { return Server.State["heroes"].AsArray().FirstOrDefault(h => Int(h["base"]) == id); }
 
     int ServerOwned(int id) { var n = Server.State["materials"][id.ToString()]; return n == null ? 0 : Int(n); }

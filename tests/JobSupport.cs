@@ -33,10 +33,10 @@ public abstract class JobTest : EngineTest
         Assert.False(thrown, "an [Exception] in the log:\n" + Log);
     }
 
-    // the player's actions of a play file under host/examples/, as `--play FILE` runs them, to their end
-    protected void Play(string file)
+    // the player's actions of a play file under host/examples/, as `--play FILE` runs them, to their end (or its first lines)
+    protected void Play(string file, int lines = int.MaxValue)
     {
-        player.Play(File.ReadAllLines(Path.Combine(Repo, "host", "examples", file)));
+        player.Play(File.ReadAllLines(Path.Combine(Repo, "host", "examples", file)).Take(lines));
         for (int frame = 0; !player.Done; frame++)
         {
             Assert.True(frame < 200000, "the play never ended\n" + Tail());

@@ -178,12 +178,15 @@ namespace GameServerStandIn
                     return new JsonObject { ["status"] = "error", ["msg"] = "unknown protocol " + protocol };
                 changed = new Changes();
                 JsonObject reply;
+                // a refusal takes nothing: the state goes back to what it was before the handler
+                var before = Copy(State).AsObject();
                 try
                 {
                     reply = handler(request) ?? new JsonObject();
                 }
                 catch (Refusal refusal)
                 {
+                    State = before;
                     return new JsonObject { ["status"] = "failed", ["msg"] = refusal.Message };
                 }
                 if (!reply.ContainsKey("status"))

@@ -95,10 +95,23 @@ public class HeaderJobTests : JobTest
         Home();
         int gold = Int(Account["gold"]), carat = Int(Account["carat"]);
         Play("header-quests.play");
-        Assert.Equal(new[] { gold + 500, carat + 10 }, new[] { Player.Gold, Player.Carat });   // QuestBaseInfo 10101, QuestDailyInfo 20002
+        var bought = VIPPurchaseGoldInfo.GetInstance;                      // the gold purchase that completes 20002
+        Assert.Equal(new[] { gold + 500 + bought.GetGold(1)[0], carat + 10 - bought.GetPrice(1) }, new[] { Player.Gold, Player.Carat });   // QuestBaseInfo 10101, QuestDailyInfo 20002
         Assert.Null(Server.State["quest"]["quest_list"]["10101"]);
         Assert.Null(Server.State["quest"]["daily_quest_list"]["20002"]);
         Assert.False(QuestManager.GetInstance.CheckCompleteMainQuest());
+    }
+
+    [Fact]
+    public void A_fourth_hero_summoned_completes_the_collect_quest_on_both_sides()
+    {
+        Home();
+        Play("heroes-summon.play");
+        var quests = Server.State["quest"]["quest_list"];
+        Assert.True((bool)quests["10301"]["completed"]);                  // QuestBaseInfo 10301: CollectCharacter 4
+        Assert.False((bool)quests["10201"]["completed"]);                 // AccountLevel 12 at level 10
+        Assert.True(QuestManager.GetInstance.GetQuestInfo("10301", QuestInfo.QuestType.MainQuest).completed);
+        Assert.False(QuestManager.GetInstance.GetQuestInfo("10201", QuestInfo.QuestType.MainQuest).completed);
     }
 
     [Fact]
@@ -107,9 +120,24 @@ public class HeaderJobTests : JobTest
         Home();
         int carat = Int(Account["carat"]);
         Play("header-event-quest.play");
-        Assert.Equal(carat + 30, Player.Carat);                          // EventQuestBaseInfo 1/1
+        Assert.Equal(carat + 30, Player.Carat);                          // EventQuestBaseInfo 1/1, once
+        Assert.Equal(2, Count("reward_event_quest"));                     // the second tap refused
+        Assert.Contains("[Log] already rewarded", Log.ToString());
         Assert.True(Player.isEventQuestReward("1", "1"));
         Assert.True((bool)Server.State["event_quest"]["1"]["1"]["rewarded"]);
+        Assert.True(Player.getSubEventQuestState("1", "1", "rewarded"));      // from the reply's event_quest
+        Assert.False((bool)Server.State["event_quest"]["1"]["2"]["completed"] || Player.getSubEventQuestState("1", "2", "completed"));
+    }
+
+    [Fact]
+    public void An_event_sub_quest_of_a_stage_is_completed_by_the_stages_clear()
+    {
+        Home(s => s["stage_clear_records"]["10104"] = new JsonObject { ["count"] = 1, ["star"] = 3, ["highpass"] = 0 });
+        int gold = Int(Account["gold"]);
+        Play("header-event-quest.play");                                    // its button now takes the reward
+        Assert.True((bool)Server.State["event_quest"]["1"]["2"]["rewarded"]);   // EventQuestBaseInfo 1/2: ClearStageId [10104, 1]
+        Assert.True(Player.getSubEventQuestState("1", "2", "rewarded"));
+        Assert.Equal(gold + 3000, Player.Gold);
     }
 
     [Fact]

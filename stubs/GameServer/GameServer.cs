@@ -177,6 +177,7 @@ namespace GameServerStandIn
                 if (!handlers.TryGetValue(protocol, out handler))
                     return new JsonObject { ["status"] = "error", ["msg"] = "unknown protocol " + protocol };
                 changed = new Changes();
+                Completions();
                 JsonObject reply;
                 // a refusal takes nothing: the state goes back to what it was before the handler
                 var before = Copy(State).AsObject();
@@ -195,6 +196,12 @@ namespace GameServerStandIn
                     reply["current"] = Current(reply["current"] as JsonObject);
                 if (changed.Played)
                     reply["account_play_record"] = Copy(State["account_play_record"]);
+                if (Completions())
+                {
+                    // a quest or event sub quest this request completed: the client's cards follow
+                    reply["quest"] = Copy(State["quest"]);
+                    reply["event_quest"] = Copy(State["event_quest"]);
+                }
                 if (protocol == "login")
                     reply["session"] = Account["session"].GetValue<string>();
                 return reply;

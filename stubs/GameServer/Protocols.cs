@@ -72,6 +72,7 @@ namespace GameServerStandIn
                 string id = r["quest_id"].ToString();
                 var quest = State["quest"]?[list]?[id] as JsonObject;
                 if (quest == null) throw new Refusal("no quest");
+                if (!(bool)quest["completed"]) throw new Refusal("not completed");
                 State["quest"][list].AsObject().Remove(id);
                 var info = Row(list == "quest_list" ? "QuestBaseInfo" : "QuestDailyInfo", null, id);
                 var reward = Grant(TableReward(info?["RewardInfo"] as JsonObject));
@@ -81,9 +82,11 @@ namespace GameServerStandIn
             {
                 var sub = State["event_quest"]?[r["qid"].ToString()]?[r["sqid"].ToString()] as JsonObject;
                 if (sub == null) throw new Refusal("no event quest");
+                if (!(bool)sub["completed"]) throw new Refusal("not completed");
+                if ((bool)sub["rewarded"]) throw new Refusal("already rewarded");
                 sub["rewarded"] = true;
                 var info = Row("EventQuestBaseInfo", null, r["qid"].ToString())?["SubEvents"]?[r["sqid"].ToString()];
-                return new JsonObject { ["reward"] = Grant(TableReward(info?["RewardInfo"] as JsonObject)) };
+                return new JsonObject { ["reward"] = Grant(TableReward(info?["RewardInfo"] as JsonObject)), ["event_quest"] = Copy(State["event_quest"]) };
             };
             h["start_tutorial"] = r => new JsonObject();
             h["end_tutorial"] = r =>
@@ -670,6 +673,57 @@ namespace GameServerStandIn
                 else if (pair.Key == "Heroes") reward["heroes"] = Copy(pair.Value);
             }
             return reward;
+        }
+
+        /// <summary>
+        /// Works out each quest's and event sub quest's `completed` from its CompleteCondition (QuestBaseInfo, QuestDailyInfo,
+        /// EventQuestBaseInfo) against the player's state. True when a flag changed.
+        /// </summary>
+        bool Completions()
+        {
+            bool any = false;
+            foreach (var list in new[] { "quest_list", "daily_quest_list" })
+                foreach (var pair in (State["quest"]?[list] as JsonObject ?? new JsonObject()))
+                    any |= SetCompleted(pair.Value.AsObject(), Row(list == "quest_list" ? "QuestBaseInfo" : "QuestDailyInfo", null, pair.Key)?["CompleteCondition"] as JsonObject);
+            foreach (var quest in (State["event_quest"] as JsonObject ?? new JsonObject()))
+                foreach (var sub in quest.Value.AsObject())
+                    any |= SetCompleted(sub.Value.AsObject(), Row("EventQuestBaseInfo", null, quest.Key)?["SubEvents"]?[sub.Key]?["CompleteCondition"] as JsonObject);
+            return any;
+        }
+
+        bool SetCompleted(JsonObject quest, JsonObject condition)
+        {
+            bool done = condition != null && Completed(condition, Int(quest["start_count"]));
+            if (quest["completed"] != null && (bool)quest["completed"] == done) return false;
+            quest["completed"] = done;
+            return true;
+        }
+
+        /// <summary>One CompleteCondition against the player's state; the counts the quest tracks go above its start_count.</summary>
+        bool Completed(JsonObject c, int start)
+        {
+            var record = State["account_play_record"];
+            if (c["AccountLevel"] != null) return Balance("level") >= Int(c["AccountLevel"]);
+            if (c["CollectCharacter"] != null) return Heroes.Count >= Int(c["CollectCharacter"]);
+            if (c["Evolution"] != null)
+            {
+                // the evolutions of the hero CharacterID: its grade above the grade it joined with
+                var hero = Hero(Int(c["CharacterID"]));
+                return hero != null && Int(hero["grade"]) - InitGrade(Int(c["CharacterID"])) >= Int(c["Evolution"]);
+            }
+            if (c["ClearStageId"] != null)
+            {
+                // a quest's [stage ids] with ClearStageIdCount; an event's [stage id, count]
+                var ids = c["ClearStageId"].AsArray();
+                bool pair = c["ClearStageIdCount"] == null;
+                int clears = (pair ? ids.Take(1) : ids).Sum(id => Int(State["stage_clear_records"]?[id.ToString()]?["count"]));
+                return clears - start >= (pair ? Int(ids[1]) : Int(c["ClearStageIdCount"]));
+            }
+            if (c["ClearStageType"] != null)
+                return c["ClearStageType"].AsArray().Sum(t => Int(State["stage_type_clear_records"]?[t.ToString()]?["clear_count"])) - start >= Int(c["ClearStageTypeCount"]);
+            if (c["PurchaseGoldCount"] != null) return Int(record?["purchase_gold"]) - start >= Int(c["PurchaseGoldCount"]);
+            if (c["IncreaseSkillLevel"] != null) return Int(record?["skill_levelup"]) - start >= Int(c["IncreaseSkillLevel"]);
+            return false;
         }
 
         JsonObject CashItem(JsonNode id)

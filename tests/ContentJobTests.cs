@@ -32,8 +32,14 @@ public class ContentJobTests : JobTest
     public void Treasure_market_box_and_ten_box_for_gold_revealed_with_the_fixed_reward_shown()
     {
         Home();
+        int[] fixedReward = { 10102001, 10102002, 10102003 };
+        var before = fixedReward.Select(Owned).ToArray();
         Play("contents-treasure.play");
         Assert.Equal(2, Count("get_treasure_market_fixed_reward"));                // one a category
+        // the ten box holds the fixed reward the market shows (one of each) besides its draws from the seed's pools,
+        // which hold these stones two at a time
+        Assert.All(fixedReward.Select((m, i) => Owned(m) - before[i]), n => Assert.Equal(1, n % 2));
+        Assert.Equal(fixedReward.Select(m => Int(Server.State["materials"][m.ToString()])), fixedReward.Select(Owned));
         Assert.Equal(2, Count("purchase"));
         var record = Server.State["purchase_record"]["treasure"].AsObject();
         Assert.Equal(new[] { 1, 1 }, new[] { Int(record["CommonTreasure01"]["count"]), Int(record["CommonTreasure02"]["count"]) });
@@ -41,7 +47,8 @@ public class ContentJobTests : JobTest
         Assert.Equal(1, MarketManager.GetInstance.GetPurcahseRecord(MarketInfo.MarketType.treasure, "CommonTreasure02").count);
         var market = ViewContainer.GetViewUI(UIView.BaseViewName.market_newtreasure);
         Assert.Equal(1, market.GetComponentInChildren<MarketFixedReward>(true).id);
-        Assert.Equal("2", market.transform.Find("OneItem/Icon/count").GetComponent<UILabel>().text);   // the one box's 2 stones
+        var pool = Server.State["markets"]["treasure"]["CommonTreasure01"]["pool"].AsArray();
+        Assert.Contains(market.transform.Find("OneItem/Icon/count").GetComponent<UILabel>().text, pool.Select(m => m["amount"].ToString()));   // the one box's draw
     }
 
     [Fact]

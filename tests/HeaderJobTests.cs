@@ -29,10 +29,11 @@ public class HeaderJobTests : JobTest
         int carat = 0, gold = 0;
         Home(s => { s["attend"]["today"] = "sun"; carat = Int(s["account"]["carat"]); gold = Int(s["account"]["gold"]); });
         carat += Int(Server.State["attend"]["rewards"]["sun"]["amount"]);
-        gold += Int(Server.State["attend"]["roulette"][0]["amount"]);     // the prize the server draws
         Assert.NotEqual(carat, Player.Carat);                             // granted on the server, shown after the tap
         Play("header-attendance.play");
-        Assert.Equal(new[] { carat, gold }, new[] { Player.Carat, Player.Gold });
+        // the prize the server draws: one entry of the roulette (gold, carat or stamina)
+        var prizes = Server.State["attend"]["roulette"].AsArray().Select(p => ((string)p["type"] == "gold" ? Int(p["amount"]) : 0, (string)p["type"] == "carat" ? Int(p["amount"]) : 0));
+        Assert.Contains((Player.Gold - gold, Player.Carat - carat), prizes);
         Assert.Equal(new[] { Player.Carat, Player.Gold }, new[] { Int(Account["carat"]), Int(Account["gold"]) });
         var ui = Popup(UIView.OverlayViewName.check_attend).GetComponent<AttendanceUI>();
         Assert.True(ui.rouletteGO.activeSelf && !ui.daysGO.activeSelf);

@@ -102,13 +102,15 @@ public class HeroJobTests : JobTest
         var lego = ViewContainer.GetViewUI(UIView.BaseViewName.lego_view).GetComponent<LegoView>();
         var board = LegoBoardInfo.GetInstance.inst;
         Assert.Equal(board.BoardWidth * board.BoardHeight, ((Transform)Get(lego.boardTab, "cellRoot")).childCount);
-        // promote 10106101 with 10106101 → 10106111; fuse 10106131 and 10106231 → 10206101; change 10106211 → 10106311
-        int[] bricks = { 10106101, 10106111, 10106131, 10106231, 10206101, 10106211, 10106311 };
-        Assert.Equal(new[] { 0, 2, 0, 0, 1, 0, 1 }, bricks.Select(Owned));
-        Assert.Equal(bricks.Select(ServerOwned), bricks.Select(Owned));
+        // promote 10106101 with 10106101 → 10106111; fuse 10106131 and 10106231 → one of 10206101, 10206201, 10206301
+        // (two stats: each as likely); change 10106211 → 10106311
+        int[] bricks = { 10106101, 10106111, 10106131, 10106231, 10106211, 10106311 }, fused = { 10206101, 10206201, 10206301 };
+        Assert.Equal(new[] { 0, 2, 0, 0, 0, 1 }, bricks.Select(Owned));
+        Assert.Equal(bricks.Concat(fused).Select(ServerOwned), bricks.Concat(fused).Select(Owned));
+        int result = fused.Single(b => Owned(b) == 1);
         Assert.Equal(gold - 100 - 1000 - 500, Player.Gold);     // LegoSystemInfo, LegoFusionInfo
         var shown = PopupContainer.GetPopupUI(UIView.OverlayViewName.lego_rewardpop).GetComponent<LegoRewardPopup>();
-        Assert.Equal(LegoBaseInfo.GetInstance.GetBrickInst("10206101").Name, ((SJLabel)Get(shown, "legoName")).KEY);
+        Assert.Equal(LegoBaseInfo.GetInstance.GetBrickInst(result.ToString()).Name, ((SJLabel)Get(shown, "legoName")).KEY);
     }
 
     [Fact]

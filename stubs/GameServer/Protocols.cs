@@ -309,7 +309,8 @@ namespace GameServerStandIn
                 if (market == "treasure") Played("purchase_treasure_market");
                 entry["expire_ts"] = NowMs() + 86400000L;
                 record[id] = entry;
-                return new JsonObject { ["reward"] = Grant(Copy(goods["reward"]) as JsonObject), ["purchase_record"] = Copy(records) };
+                var reward = market == "treasure" ? TreasureReward(goods, r) : Copy(goods["reward"]) as JsonObject;
+                return new JsonObject { ["reward"] = Grant(reward), ["purchase_record"] = Copy(records) };
             };
             h["reset_purchase"] = r =>
             {
@@ -560,7 +561,9 @@ namespace GameServerStandIn
                 if (today == "sun")
                 {
                     reply["roulette"] = Copy(attend["roulette"]) ?? new JsonArray();
-                    var prize = attend["roulette"]?[0];
+                    // the roulette stops where the server's draw says: one of its entries, each as likely
+                    var prizes = attend["roulette"] as JsonArray;
+                    var prize = prizes == null || prizes.Count == 0 ? null : prizes[random.Next(prizes.Count)];
                     if (prize != null)
                     {
                         reply["reward"] = new JsonObject { [(string)prize["type"]] = Int(prize["amount"]) };
@@ -724,6 +727,28 @@ namespace GameServerStandIn
             if (c["PurchaseGoldCount"] != null) return Int(record?["purchase_gold"]) - start >= Int(c["PurchaseGoldCount"]);
             if (c["IncreaseSkillLevel"] != null) return Int(record?["skill_levelup"]) - start >= Int(c["IncreaseSkillLevel"]);
             return false;
+        }
+
+        readonly Random random = new Random();
+
+        /// <summary>
+        /// A treasure box's reward: its `draws` materials (one box, or ten) drawn from its `pool` in the seed. The client
+        /// sends the id of the fixed reward its category shows (MarketFixedReward): a box bought under it must be bought
+        /// under the current one, and a box of several holds that fixed reward's materials among its draws.
+        /// </summary>
+        JsonObject TreasureReward(JsonObject goods, JsonObject request)
+        {
+            var materials = new JsonArray();
+            int draws = Int(goods["draws"], 1);
+            if (request["fixed_reward_id"] != null)
+            {
+                var fixedReward = State["treasure_fixed_reward"];
+                if (Int(request["fixed_reward_id"]) != Int(fixedReward?["id"])) throw new Refusal("fixed reward changed");
+                if (draws > 1) foreach (var m in fixedReward["reward"]["materials"].AsArray()) materials.Add(Copy(m));
+            }
+            var pool = goods["pool"].AsArray();
+            while (materials.Count < draws) materials.Add(Copy(pool[random.Next(pool.Count)]));
+            return new JsonObject { ["materials"] = materials };
         }
 
         JsonObject CashItem(JsonNode id)
@@ -907,13 +932,20 @@ namespace GameServerStandIn
                 }
                 case "fusion_lego":
                 {
-                    // LegoFusion: the tier digit (place 2) goes up by one, the promote and variant become "01"; of the
-                    // results it shows, the likeliest is taken: the shared stat of the two bricks (EvolutionProbability),
-                    // else the first one it lists (stat 1).
+                    // LegoFusion: the tier digit (place 2) goes up by one, the promote and variant become "01"; the stat
+                    // (place 5) is drawn as it shows the chances: the two bricks' shared stat at the grade's
+                    // EvolutionProbability, the other stats of 1, 2, 3 sharing the rest; bricks of two stats give 1, 2, 3 alike.
                     var list = request["lego_list"].AsArray();
                     string first = list[0].ToString(), second = list.Count > 1 ? list[1].ToString() : first;
-                    string grade = first.Substring(2, 1);
-                    string stat = first.Substring(5, 1) == second.Substring(5, 1) && "123".Contains(first.Substring(5, 1)) ? first.Substring(5, 1) : "1";
+                    string grade = first.Substring(2, 1), shared = first.Substring(5, 1);
+                    var others = new List<string> { "1", "2", "3" };
+                    string stat = others[random.Next(others.Count)];
+                    if (shared == second.Substring(5, 1))
+                    {
+                        double chance = (double?)Row("LegoFusionInfo", null, grade)?["EvolutionProbability"] ?? 0, roll = random.NextDouble();
+                        others.Remove(shared);
+                        stat = roll < chance ? shared : others[(int)((roll - chance) / (1 - chance) * others.Count)];
+                    }
                     cost["gold"] = Int(Row("LegoFusionInfo", null, grade)?["FusionGold"]);
                     cost["brick"] = first.Substring(0, 2) + (int.Parse(grade) + 1) + first.Substring(3, 2) + stat + "01";
                     return Brick(cost);

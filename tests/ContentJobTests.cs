@@ -84,7 +84,7 @@ public class ContentJobTests : JobTest
     [Fact]
     public void Mission_from_its_selecter_is_started_with_two_heroes_and_rewarded_after_its_time()
     {
-        Home();
+        Home(s => s["attend"]["today"] = "mon");                               // no carats from the attendance
         Play("contents-mission.play");
         Assert.Equal(new[] { 1, 1, 1 }, new[] { Count("open_mission"), Count("start_mission"), Count("reward_mission") });
         Assert.Null(Server.State["mission_list"]["1"]["deck"]);                // rewarded: the heroes are back
@@ -92,5 +92,22 @@ public class ContentJobTests : JobTest
         Assert.Equal(Int(Account["gold"]), Player.Gold);
         Assert.Equal(Int(Account["carat"]), Player.Carat);
         Assert.Equal(1, Int(Server.State["account_play_record"]["mission"]));
+        Assert.Equal(1000 + 10 + 10, Player.Carat);                            // tutorial 10102 and the sub reward: a woman was sent
+    }
+
+    [Fact]
+    public void A_mission_finished_early_is_charged_its_carats_and_pays_no_sub_reward_the_heroes_miss()
+    {
+        Home(s =>
+        {
+            s["attend"]["today"] = "mon";                                            // no carats from the attendance
+            s["account"]["vip_level"] = 1;                                           // the client asks VIP 1 for an early finish
+            s["mission_list"]["1"]["sub_condition"] = new JsonObject { ["gender"] = new JsonObject { ["0"] = 2 } };   // two men
+        });
+        Play("contents-mission.play", 35);                                       // to the early finish's tap
+        Assert.Equal(new[] { 1, 1 }, new[] { Count("reward_mission"), Int(Server.State["mission_direct_reward"]["count"]) });
+        Assert.Null(Server.State["mission_list"]["1"]["deck"]);
+        // 1000, + 10 (tutorial 10102), - 9 (StageMissionInfo: 10 x (29 of 30 minutes left / 30)^1.5); no sub reward
+        Assert.Equal(new[] { 1001, 1001 }, new[] { Int(Account["carat"]), Player.Carat });
     }
 }

@@ -218,8 +218,13 @@ namespace GameServerStandIn
         JsonArray Heroes { get { return State["heroes"].AsArray(); } }
         JsonObject Materials { get { return State["materials"].AsObject(); } }
 
-        static string Now() { return DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ"); }
-        static long NowMs() { return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(); }
+        /// <summary>
+        /// The server's clock: the wall clock, or the game's where a host runs frames faster than real time (the client
+        /// counts from login's curr_server_time by game time).
+        /// </summary>
+        public Func<DateTime> Clock { get; set; } = () => DateTime.UtcNow;
+        string Now() { return Clock().ToString("yyyy-MM-ddTHH:mm:ssZ"); }
+        long NowMs() { return new DateTimeOffset(Clock()).ToUnixTimeMilliseconds(); }
         static int Int(JsonNode node, int fallback = 0)
         {
             if (node == null) return fallback;

@@ -457,17 +457,22 @@ namespace GameServerStandIn
                 var mission = Mission(r);
                 mission["deck"] = Copy(r["deck"]);
                 mission["start_ts"] = Now();
-                mission["end_ts"] = DateTime.UtcNow.AddMinutes(Int(mission["duration"])).ToString("yyyy-MM-ddTHH:mm:ssZ");
+                mission["end_ts"] = Clock().AddMinutes(Int(mission["duration"])).ToString("yyyy-MM-ddTHH:mm:ssZ");
                 return new JsonObject { ["missions"] = new JsonObject { [r["mindex"].ToString()] = Copy(mission) } };
             };
             h["reward_mission"] = r =>
             {
                 var mission = Mission(r);
+                if (mission["end_ts"] == null) throw new Refusal("not started");
+                // before its end time only the quick completion pays, for its carats
+                var left = DateTime.Parse((string)mission["end_ts"]).ToUniversalTime() - Clock();
+                if (r["direct_reward"] != null) Spend(QuickCompleteCost(mission, left));
+                else if (left > TimeSpan.Zero) throw new Refusal("not finished");
                 Played("mission");
                 var reply = new JsonObject
                 {
                     ["main_reward"] = Grant(Copy(mission["main_reward"]) as JsonObject ?? new JsonObject()),
-                    ["sub_reward"] = Grant(Copy(mission["sub_reward"]) as JsonObject ?? new JsonObject()),
+                    ["sub_reward"] = SubConditionMet(mission) ? Grant(Copy(mission["sub_reward"]) as JsonObject ?? new JsonObject()) : new JsonObject(),
                 };
                 if (r["direct_reward"] != null)
                 {
@@ -518,7 +523,7 @@ namespace GameServerStandIn
             var reply = Copy(Account).AsObject();
             reply.Remove("session");
             reply.Remove("subscriptings");
-            reply["curr_server_time"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
+            reply["curr_server_time"] = Now();
             reply["heroes"] = Copy(Heroes);
             reply["materials"] = new JsonArray(Materials.Select(m => (JsonNode)new JsonArray(int.Parse(m.Key), Int(m.Value))).ToArray());
             foreach (string key in new[] { "purchase_direct", "stage_dig_reward", "purchase_record", "cash_market_items", "subscription_infos",
@@ -778,6 +783,51 @@ namespace GameServerStandIn
             var mission = State["mission_list"]?[request["mindex"].ToString()] as JsonObject;
             if (mission == null) throw new Refusal("no mission");
             return mission;
+        }
+
+        /// <summary>
+        /// The carats of a mission finished early, as missionGoing.SetCaratLabel shows them: StageMissionInfo's CaratBuyCost
+        /// of its difficulty times (whole minutes left / duration)^k, k CaratBuyModulus2 below CaratBuyChangeModulus, else
+        /// CaratBuyModulus1. The n-th early finish needs row n of VIPMissionQuickCompleteInfo's VIP level.
+        /// </summary>
+        JsonObject QuickCompleteCost(JsonObject mission, TimeSpan left)
+        {
+            var row = Row("VIPMissionQuickCompleteInfo", null, (Int(State["mission_direct_reward"]["count"]) + 1).ToString());
+            if (row == null) throw new Refusal("quick complete limit");
+            if (Int(row["VIPLevel"]) > Balance("vip_level")) throw new Refusal("vip level");
+            var info = Table("StageMissionInfo");
+            int minutes = (int)left.TotalMinutes, duration = Int(mission["duration"]);
+            if (info == null || minutes <= 0) return null;
+            double k = (double)minutes / duration < (double)info["CaratBuyChangeModulus"] ? (double)info["CaratBuyModulus2"] : (double)info["CaratBuyModulus1"];
+            var costs = info["CaratBuyCost"].AsArray();
+            int cost = Int(costs[Math.Min(Int(mission["difficult"]), costs.Count) - 1]);
+            return new JsonObject { ["carat"] = (int)Math.Floor(cost / Math.Pow(duration, k) * Math.Pow(minutes, k)) };
+        }
+
+        static readonly Dictionary<string, string[]> SubConditionValues = new Dictionary<string, string[]>
+        {
+            ["gender"] = new[] { "Male", "Female" }, ["attack_type"] = new[] { "Physical", "Magical" },
+            ["attack_range"] = new[] { "Melee", "Middle", "Range" },
+            ["element"] = new[] { "Void", "Fire", "Water", "Wind", "Earth", "Light", "Magic" },
+            ["scholarship"] = new[] { "None", "Kingdom", "Theologist", "AntiKingdom", "AntiTheologist" },
+        };
+
+        /// <summary>
+        /// Whether the heroes sent meet each of the mission's sub conditions, {kind: {value index: count}} as missionReady
+        /// reads them: at least count heroes whose CharacterBaseInfo field (Gender, AttackType, AttackRange, Element,
+        /// Scholarship) holds that value.
+        /// </summary>
+        bool SubConditionMet(JsonObject mission)
+        {
+            var deck = (mission["deck"] as JsonArray ?? new JsonArray()).Select(id => Row("CharacterBaseInfo", null, id.ToString())).ToList();
+            foreach (var kind in (mission["sub_condition"] as JsonObject ?? new JsonObject()))
+                foreach (var leaf in kind.Value.AsObject())
+                {
+                    string field = string.Concat(kind.Key.Split('_').Select(w => char.ToUpper(w[0]) + w.Substring(1)));
+                    string want = SubConditionValues.TryGetValue(kind.Key, out var values) ? values.ElementAtOrDefault(int.Parse(leaf.Key)) : null;
+                    if (deck.Count(row => want != null && (string)row?[field] == want) < Int(leaf.Value)) return false;
+                }
+            return true;
         }
 
         /// <summary>Takes what the outcome costs besides the brick, then adds the brick.</summary>

@@ -187,7 +187,7 @@ namespace GameServerStandIn
                 }
                 catch (Refusal refusal)
                 {
-                    State = before;
+                    Restore(State, before);
                     return new JsonObject { ["status"] = "failed", ["msg"] = refusal.Message };
                 }
                 if (!reply.ContainsKey("status"))
@@ -238,6 +238,28 @@ namespace GameServerStandIn
             return fallback;
         }
         static JsonNode Copy(JsonNode node) { return node == null ? null : JsonNode.Parse(node.ToJsonString()); }
+
+        /// <summary>Puts an object or array back to a saved copy, keeping the objects and arrays both hold (held elsewhere too).</summary>
+        static void Restore(JsonNode node, JsonNode saved)
+        {
+            Func<JsonNode, JsonNode, bool> same = (a, b) => a != null && b != null && !(a is JsonValue) && a.GetType() == b.GetType();
+            if (node is JsonObject obj)
+            {
+                var was = saved.AsObject();
+                foreach (string key in obj.Select(p => p.Key).Where(k => !was.ContainsKey(k)).ToList()) obj.Remove(key);
+                foreach (var pair in was)
+                    if (same(obj[pair.Key], pair.Value)) Restore(obj[pair.Key], pair.Value);
+                    else obj[pair.Key] = Copy(pair.Value);
+                return;
+            }
+            var list = node.AsArray();
+            var wasList = saved.AsArray();
+            while (list.Count > wasList.Count) list.RemoveAt(list.Count - 1);
+            for (int i = 0; i < wasList.Count; i++)
+                if (i >= list.Count) list.Add(Copy(wasList[i]));
+                else if (same(list[i], wasList[i])) Restore(list[i], wasList[i]);
+                else list[i] = Copy(wasList[i]);
+        }
 
         // ---------------------------------------------------------------- state keeping
 

@@ -33,8 +33,14 @@ public class ContentJobTests : JobTest
     public void Treasure_market_box_and_ten_box_for_gold_revealed_with_the_fixed_reward_shown()
     {
         Home();
+        int[] fixedReward = { 10102001, 10102002, 10102003 };
+        var before = fixedReward.Select(Owned).ToArray();
         Play("contents-treasure.play");
         Assert.Equal(2, Count("get_treasure_market_fixed_reward"));                // one a category
+        // the ten box holds the fixed reward the market shows (one of each) besides its draws from the seed's pools,
+        // which hold these stones two at a time
+        Assert.All(fixedReward.Select((m, i) => Owned(m) - before[i]), n => Assert.Equal(1, n % 2));
+        Assert.Equal(fixedReward.Select(m => Int(Server.State["materials"][m.ToString()])), fixedReward.Select(Owned));
         Assert.Equal(2, Count("purchase"));
         var record = Server.State["purchase_record"]["treasure"].AsObject();
         Assert.Equal(new[] { 1, 1 }, new[] { Int(record["CommonTreasure01"]["count"]), Int(record["CommonTreasure02"]["count"]) });
@@ -42,7 +48,8 @@ public class ContentJobTests : JobTest
         Assert.Equal(1, MarketManager.GetInstance.GetPurcahseRecord(MarketInfo.MarketType.treasure, "CommonTreasure02").count);
         var market = ViewContainer.GetViewUI(UIView.BaseViewName.market_newtreasure);
         Assert.Equal(1, market.GetComponentInChildren<MarketFixedReward>(true).id);
-        Assert.Equal("2", market.transform.Find("OneItem/Icon/count").GetComponent<UILabel>().text);   // the one box's 2 stones
+        var pool = Server.State["markets"]["treasure"]["CommonTreasure01"]["pool"].AsArray();
+        Assert.Contains(market.transform.Find("OneItem/Icon/count").GetComponent<UILabel>().text, pool.Select(m => m["amount"].ToString()));   // the one box's draw
     }
 
     [Fact]
@@ -78,7 +85,7 @@ public class ContentJobTests : JobTest
     [Fact]
     public void Mission_from_its_selecter_is_started_with_two_heroes_and_rewarded_after_its_time()
     {
-        Home();
+        Home(s => s["attend"]["today"] = "mon");                               // no carats from the attendance
         Play("contents-mission.play");
         Assert.Equal(new[] { 1, 1, 1 }, new[] { Count("open_mission"), Count("start_mission"), Count("reward_mission") });
         Assert.Null(Server.State["mission_list"]["1"]["deck"]);                // rewarded: the heroes are back
@@ -86,5 +93,22 @@ public class ContentJobTests : JobTest
         Assert.Equal(Int(Account["gold"]), Player.Gold);
         Assert.Equal(Int(Account["carat"]), Player.Carat);
         Assert.Equal(1, Int(Server.State["account_play_record"]["mission"]));
+        Assert.Equal(1000 + 10 + 10, Player.Carat);                            // tutorial 10102 and the sub reward: a woman was sent
+    }
+
+    [Fact]
+    public void A_mission_finished_early_is_charged_its_carats_and_pays_no_sub_reward_the_heroes_miss()
+    {
+        Home(s =>
+        {
+            s["attend"]["today"] = "mon";                                            // no carats from the attendance
+            s["account"]["vip_level"] = 1;                                           // the client asks VIP 1 for an early finish
+            s["mission_list"]["1"]["sub_condition"] = new JsonObject { ["gender"] = new JsonObject { ["0"] = 2 } };   // two men
+        });
+        Play("contents-mission.play", 35);                                       // to the early finish's tap
+        Assert.Equal(new[] { 1, 1 }, new[] { Count("reward_mission"), Int(Server.State["mission_direct_reward"]["count"]) });
+        Assert.Null(Server.State["mission_list"]["1"]["deck"]);
+        // 1000, + 10 (tutorial 10102), - 9 (StageMissionInfo: 10 x (29 of 30 minutes left / 30)^1.5); no sub reward
+        Assert.Equal(new[] { 1001, 1001 }, new[] { Int(Account["carat"]), Player.Carat });
     }
 }

@@ -102,13 +102,26 @@ public class HeroJobTests : JobTest
         var lego = ViewContainer.GetViewUI(UIView.BaseViewName.lego_view).GetComponent<LegoView>();
         var board = LegoBoardInfo.GetInstance.inst;
         Assert.Equal(board.BoardWidth * board.BoardHeight, ((Transform)Get(lego.boardTab, "cellRoot")).childCount);
-        // promote 10106101 with 10106101 → 10106111; fuse 10106131 and 10106231 → 10206101; change 10106211 → 10106311
-        int[] bricks = { 10106101, 10106111, 10106131, 10106231, 10206101, 10106211, 10106311 };
-        Assert.Equal(new[] { 0, 2, 0, 0, 1, 0, 1 }, bricks.Select(Owned));
-        Assert.Equal(bricks.Select(ServerOwned), bricks.Select(Owned));
+        // promote 10106101 with 10106101 → 10106111; fuse 10106131 and 10106231 → one of 10206101, 10206201, 10206301
+        // (two stats: each as likely); change 10106211 → 10106311
+        int[] bricks = { 10106101, 10106111, 10106131, 10106231, 10106211, 10106311 }, fused = { 10206101, 10206201, 10206301 };
+        Assert.Equal(new[] { 0, 2, 0, 0, 0, 1 }, bricks.Select(Owned));
+        Assert.Equal(bricks.Concat(fused).Select(ServerOwned), bricks.Concat(fused).Select(Owned));
+        int result = fused.Single(b => Owned(b) == 1);
         Assert.Equal(gold - 100 - 1000 - 500, Player.Gold);     // LegoSystemInfo, LegoFusionInfo
         var shown = PopupContainer.GetPopupUI(UIView.OverlayViewName.lego_rewardpop).GetComponent<LegoRewardPopup>();
-        Assert.Equal(LegoBaseInfo.GetInstance.GetBrickInst("10206101").Name, ((SJLabel)Get(shown, "legoName")).KEY);
+        Assert.Equal(LegoBaseInfo.GetInstance.GetBrickInst(result.ToString()).Name, ((SJLabel)Get(shown, "legoName")).KEY);
+    }
+
+    [Fact]
+    public void A_brick_promote_refused_for_gold_takes_nothing()
+    {
+        Home();
+        Account["gold"] = 50;                                      // LegoSystemInfo: the promote costs 100
+        Play("heroes-bricks.play", 17);                            // to the promote's request
+        Assert.Equal(1, Count("promote_lego"));
+        Assert.Equal(new[] { 2, 1, 50 }, new[] { ServerOwned(10106101), ServerOwned(10106111), Int(Account["gold"]) });
+        Assert.Contains("[Log] not enough gold", Log.ToString());
     }
 
     JsonNode ServerHero(int id) { return Server.State["heroes"].AsArray().FirstOrDefault(h => Int(h["base"]) == id); }

@@ -34,11 +34,11 @@ public abstract class JobTest : EngineTest
         Assert.False(unknownKey, "a locale key the tables lack (shown as NULL):\n" + Log);
     }
 
-    // the player's actions of a play file under host/examples/, as `--play FILE` runs them, to their end (none: the file
-    // Home was given)
-    protected void Play(string file = null)
+    // the player's actions of a play file under host/examples/, as `--play FILE` runs them, to their end (or its first
+    // lines; none: the file Home was given)
+    protected void Play(string file = null, int lines = int.MaxValue)
     {
-        if (file != null) player.Play(File.ReadAllLines(Path.Combine(Repo, "host", "examples", file)));
+        if (file != null) player.Play(File.ReadAllLines(Path.Combine(Repo, "host", "examples", file)).Take(lines));
         for (int frame = 0; !player.Done; frame++)
         {
             Assert.True(frame < 200000, "the play never ended\n" + Tail());
@@ -55,6 +55,8 @@ public abstract class JobTest : EngineTest
     {
         if (seed != null) seed(Server.State);
         if (play != null) player.Play(File.ReadAllLines(Path.Combine(Repo, "host", "examples", play)));
+        var started = DateTime.UtcNow;
+        Server.Clock = () => started.AddSeconds(Time.realtimeSinceStartup);   // as the host sets it
         Server.Start();
         Host.Prefabs.Register();
         Host.Scenes.Register();

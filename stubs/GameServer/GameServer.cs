@@ -200,13 +200,17 @@ namespace GameServerStandIn
                 if (!handlers.TryGetValue(protocol, out handler))
                     return new JsonObject { ["status"] = "error", ["msg"] = "unknown protocol " + protocol };
                 changed = new Changes();
+                Completions();
                 JsonObject reply;
+                // a refusal takes nothing: the state goes back to what it was before the handler
+                var before = Copy(State).AsObject();
                 try
                 {
                     reply = handler(request) ?? new JsonObject();
                 }
                 catch (Refusal refusal)
                 {
+                    Restore(State, before);
                     return new JsonObject { ["status"] = "failed", ["msg"] = refusal.Message };
                 }
                 if (!reply.ContainsKey("status"))
@@ -215,6 +219,12 @@ namespace GameServerStandIn
                     reply["current"] = Current(reply["current"] as JsonObject);
                 if (changed.Played)
                     reply["account_play_record"] = Copy(State["account_play_record"]);
+                if (Completions())
+                {
+                    // a quest or event sub quest this request completed: the client's cards follow
+                    reply["quest"] = Copy(State["quest"]);
+                    reply["event_quest"] = Copy(State["event_quest"]);
+                }
                 if (protocol == "login")
                     reply["session"] = Account["session"].GetValue<string>();
                 return reply;
@@ -231,8 +241,13 @@ namespace GameServerStandIn
         JsonArray Heroes { get { return State["heroes"].AsArray(); } }
         JsonObject Materials { get { return State["materials"].AsObject(); } }
 
-        static string Now() { return DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ"); }
-        static long NowMs() { return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(); }
+        /// <summary>
+        /// The server's clock: the wall clock, or the game's where a host runs frames faster than real time (the client
+        /// counts from login's curr_server_time by game time).
+        /// </summary>
+        public Func<DateTime> Clock { get; set; } = () => DateTime.UtcNow;
+        string Now() { return Clock().ToString("yyyy-MM-ddTHH:mm:ssZ"); }
+        long NowMs() { return new DateTimeOffset(Clock()).ToUnixTimeMilliseconds(); }
         static int Int(JsonNode node, int fallback = 0)
         {
             if (node == null) return fallback;
@@ -246,6 +261,28 @@ namespace GameServerStandIn
             return fallback;
         }
         static JsonNode Copy(JsonNode node) { return node == null ? null : JsonNode.Parse(node.ToJsonString()); }
+
+        /// <summary>Puts an object or array back to a saved copy, keeping the objects and arrays both hold (held elsewhere too).</summary>
+        static void Restore(JsonNode node, JsonNode saved)
+        {
+            Func<JsonNode, JsonNode, bool> same = (a, b) => a != null && b != null && !(a is JsonValue) && a.GetType() == b.GetType();
+            if (node is JsonObject obj)
+            {
+                var was = saved.AsObject();
+                foreach (string key in obj.Select(p => p.Key).Where(k => !was.ContainsKey(k)).ToList()) obj.Remove(key);
+                foreach (var pair in was)
+                    if (same(obj[pair.Key], pair.Value)) Restore(obj[pair.Key], pair.Value);
+                    else obj[pair.Key] = Copy(pair.Value);
+                return;
+            }
+            var list = node.AsArray();
+            var wasList = saved.AsArray();
+            while (list.Count > wasList.Count) list.RemoveAt(list.Count - 1);
+            for (int i = 0; i < wasList.Count; i++)
+                if (i >= list.Count) list.Add(Copy(wasList[i]));
+                else if (same(list[i], wasList[i])) Restore(list[i], wasList[i]);
+                else list[i] = Copy(wasList[i]);
+        }
 
         // ---------------------------------------------------------------- state keeping
 

@@ -72,6 +72,7 @@ namespace GameServerStandIn
                 string id = r["quest_id"].ToString();
                 var quest = State["quest"]?[list]?[id] as JsonObject;
                 if (quest == null) throw new Refusal("no quest");
+                if (!(bool)quest["completed"]) throw new Refusal("not completed");
                 State["quest"][list].AsObject().Remove(id);
                 var info = Row(list == "quest_list" ? "QuestBaseInfo" : "QuestDailyInfo", null, id);
                 var reward = Grant(TableReward(info?["RewardInfo"] as JsonObject));
@@ -81,9 +82,11 @@ namespace GameServerStandIn
             {
                 var sub = State["event_quest"]?[r["qid"].ToString()]?[r["sqid"].ToString()] as JsonObject;
                 if (sub == null) throw new Refusal("no event quest");
+                if (!(bool)sub["completed"]) throw new Refusal("not completed");
+                if ((bool)sub["rewarded"]) throw new Refusal("already rewarded");
                 sub["rewarded"] = true;
                 var info = Row("EventQuestBaseInfo", null, r["qid"].ToString())?["SubEvents"]?[r["sqid"].ToString()];
-                return new JsonObject { ["reward"] = Grant(TableReward(info?["RewardInfo"] as JsonObject)) };
+                return new JsonObject { ["reward"] = Grant(TableReward(info?["RewardInfo"] as JsonObject)), ["event_quest"] = Copy(State["event_quest"]) };
             };
             h["start_tutorial"] = r => new JsonObject();
             h["end_tutorial"] = r =>
@@ -306,7 +309,8 @@ namespace GameServerStandIn
                 if (market == "treasure") Played("purchase_treasure_market");
                 entry["expire_ts"] = NowMs() + 86400000L;
                 record[id] = entry;
-                return new JsonObject { ["reward"] = Grant(Copy(goods["reward"]) as JsonObject), ["purchase_record"] = Copy(records) };
+                var reward = market == "treasure" ? TreasureReward(goods, r) : Copy(goods["reward"]) as JsonObject;
+                return new JsonObject { ["reward"] = Grant(reward), ["purchase_record"] = Copy(records) };
             };
             h["reset_purchase"] = r =>
             {
@@ -453,17 +457,22 @@ namespace GameServerStandIn
                 var mission = Mission(r);
                 mission["deck"] = Copy(r["deck"]);
                 mission["start_ts"] = Now();
-                mission["end_ts"] = DateTime.UtcNow.AddMinutes(Int(mission["duration"])).ToString("yyyy-MM-ddTHH:mm:ssZ");
+                mission["end_ts"] = Clock().AddMinutes(Int(mission["duration"])).ToString("yyyy-MM-ddTHH:mm:ssZ");
                 return new JsonObject { ["missions"] = new JsonObject { [r["mindex"].ToString()] = Copy(mission) } };
             };
             h["reward_mission"] = r =>
             {
                 var mission = Mission(r);
+                if (mission["end_ts"] == null) throw new Refusal("not started");
+                // before its end time only the quick completion pays, for its carats
+                var left = DateTime.Parse((string)mission["end_ts"]).ToUniversalTime() - Clock();
+                if (r["direct_reward"] != null) Spend(QuickCompleteCost(mission, left));
+                else if (left > TimeSpan.Zero) throw new Refusal("not finished");
                 Played("mission");
                 var reply = new JsonObject
                 {
                     ["main_reward"] = Grant(Copy(mission["main_reward"]) as JsonObject ?? new JsonObject()),
-                    ["sub_reward"] = Grant(Copy(mission["sub_reward"]) as JsonObject ?? new JsonObject()),
+                    ["sub_reward"] = SubConditionMet(mission) ? Grant(Copy(mission["sub_reward"]) as JsonObject ?? new JsonObject()) : new JsonObject(),
                 };
                 if (r["direct_reward"] != null)
                 {
@@ -514,7 +523,7 @@ namespace GameServerStandIn
             var reply = Copy(Account).AsObject();
             reply.Remove("session");
             reply.Remove("subscriptings");
-            reply["curr_server_time"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
+            reply["curr_server_time"] = Now();
             reply["heroes"] = Copy(Heroes);
             reply["materials"] = new JsonArray(Materials.Select(m => (JsonNode)new JsonArray(int.Parse(m.Key), Int(m.Value))).ToArray());
             foreach (string key in new[] { "purchase_direct", "stage_dig_reward", "purchase_record", "cash_market_items", "subscription_infos",
@@ -557,7 +566,9 @@ namespace GameServerStandIn
                 if (today == "sun")
                 {
                     reply["roulette"] = Copy(attend["roulette"]) ?? new JsonArray();
-                    var prize = attend["roulette"]?[0];
+                    // the roulette stops where the server's draw says: one of its entries, each as likely
+                    var prizes = attend["roulette"] as JsonArray;
+                    var prize = prizes == null || prizes.Count == 0 ? null : prizes[random.Next(prizes.Count)];
                     if (prize != null)
                     {
                         reply["reward"] = new JsonObject { [(string)prize["type"]] = Int(prize["amount"]) };
@@ -672,6 +683,79 @@ namespace GameServerStandIn
             return reward;
         }
 
+        /// <summary>
+        /// Works out each quest's and event sub quest's `completed` from its CompleteCondition (QuestBaseInfo, QuestDailyInfo,
+        /// EventQuestBaseInfo) against the player's state. True when a flag changed.
+        /// </summary>
+        bool Completions()
+        {
+            bool any = false;
+            foreach (var list in new[] { "quest_list", "daily_quest_list" })
+                foreach (var pair in (State["quest"]?[list] as JsonObject ?? new JsonObject()))
+                    any |= SetCompleted(pair.Value.AsObject(), Row(list == "quest_list" ? "QuestBaseInfo" : "QuestDailyInfo", null, pair.Key)?["CompleteCondition"] as JsonObject);
+            foreach (var quest in (State["event_quest"] as JsonObject ?? new JsonObject()))
+                foreach (var sub in quest.Value.AsObject())
+                    any |= SetCompleted(sub.Value.AsObject(), Row("EventQuestBaseInfo", null, quest.Key)?["SubEvents"]?[sub.Key]?["CompleteCondition"] as JsonObject);
+            return any;
+        }
+
+        bool SetCompleted(JsonObject quest, JsonObject condition)
+        {
+            bool done = condition != null && Completed(condition, Int(quest["start_count"]));
+            if (quest["completed"] != null && (bool)quest["completed"] == done) return false;
+            quest["completed"] = done;
+            return true;
+        }
+
+        /// <summary>One CompleteCondition against the player's state; the counts the quest tracks go above its start_count.</summary>
+        bool Completed(JsonObject c, int start)
+        {
+            var record = State["account_play_record"];
+            if (c["AccountLevel"] != null) return Balance("level") >= Int(c["AccountLevel"]);
+            if (c["CollectCharacter"] != null) return Heroes.Count >= Int(c["CollectCharacter"]);
+            if (c["Evolution"] != null)
+            {
+                // the evolutions of the hero CharacterID: its grade above the grade it joined with
+                var hero = Hero(Int(c["CharacterID"]));
+                return hero != null && Int(hero["grade"]) - InitGrade(Int(c["CharacterID"])) >= Int(c["Evolution"]);
+            }
+            if (c["ClearStageId"] != null)
+            {
+                // a quest's [stage ids] with ClearStageIdCount; an event's [stage id, count]
+                var ids = c["ClearStageId"].AsArray();
+                bool pair = c["ClearStageIdCount"] == null;
+                int clears = (pair ? ids.Take(1) : ids).Sum(id => Int(State["stage_clear_records"]?[id.ToString()]?["count"]));
+                return clears - start >= (pair ? Int(ids[1]) : Int(c["ClearStageIdCount"]));
+            }
+            if (c["ClearStageType"] != null)
+                return c["ClearStageType"].AsArray().Sum(t => Int(State["stage_type_clear_records"]?[t.ToString()]?["clear_count"])) - start >= Int(c["ClearStageTypeCount"]);
+            if (c["PurchaseGoldCount"] != null) return Int(record?["purchase_gold"]) - start >= Int(c["PurchaseGoldCount"]);
+            if (c["IncreaseSkillLevel"] != null) return Int(record?["skill_levelup"]) - start >= Int(c["IncreaseSkillLevel"]);
+            return false;
+        }
+
+        readonly Random random = new Random();
+
+        /// <summary>
+        /// A treasure box's reward: its `draws` materials (one box, or ten) drawn from its `pool` in the seed. The client
+        /// sends the id of the fixed reward its category shows (MarketFixedReward): a box bought under it must be bought
+        /// under the current one, and a box of several holds that fixed reward's materials among its draws.
+        /// </summary>
+        JsonObject TreasureReward(JsonObject goods, JsonObject request)
+        {
+            var materials = new JsonArray();
+            int draws = Int(goods["draws"], 1);
+            if (request["fixed_reward_id"] != null)
+            {
+                var fixedReward = State["treasure_fixed_reward"];
+                if (Int(request["fixed_reward_id"]) != Int(fixedReward?["id"])) throw new Refusal("fixed reward changed");
+                if (draws > 1) foreach (var m in fixedReward["reward"]["materials"].AsArray()) materials.Add(Copy(m));
+            }
+            var pool = goods["pool"].AsArray();
+            while (materials.Count < draws) materials.Add(Copy(pool[random.Next(pool.Count)]));
+            return new JsonObject { ["materials"] = materials };
+        }
+
         JsonObject CashItem(JsonNode id)
         {
             var item = State["cash_market_items"].AsArray().FirstOrDefault(i => i["id"].ToString() == id.ToString());
@@ -699,6 +783,51 @@ namespace GameServerStandIn
             var mission = State["mission_list"]?[request["mindex"].ToString()] as JsonObject;
             if (mission == null) throw new Refusal("no mission");
             return mission;
+        }
+
+        /// <summary>
+        /// The carats of a mission finished early, as missionGoing.SetCaratLabel shows them: StageMissionInfo's CaratBuyCost
+        /// of its difficulty times (whole minutes left / duration)^k, k CaratBuyModulus2 below CaratBuyChangeModulus, else
+        /// CaratBuyModulus1. The n-th early finish needs row n of VIPMissionQuickCompleteInfo's VIP level.
+        /// </summary>
+        JsonObject QuickCompleteCost(JsonObject mission, TimeSpan left)
+        {
+            var row = Row("VIPMissionQuickCompleteInfo", null, (Int(State["mission_direct_reward"]["count"]) + 1).ToString());
+            if (row == null) throw new Refusal("quick complete limit");
+            if (Int(row["VIPLevel"]) > Balance("vip_level")) throw new Refusal("vip level");
+            var info = Table("StageMissionInfo");
+            int minutes = (int)left.TotalMinutes, duration = Int(mission["duration"]);
+            if (info == null || minutes <= 0) return null;
+            double k = (double)minutes / duration < (double)info["CaratBuyChangeModulus"] ? (double)info["CaratBuyModulus2"] : (double)info["CaratBuyModulus1"];
+            var costs = info["CaratBuyCost"].AsArray();
+            int cost = Int(costs[Math.Min(Int(mission["difficult"]), costs.Count) - 1]);
+            return new JsonObject { ["carat"] = (int)Math.Floor(cost / Math.Pow(duration, k) * Math.Pow(minutes, k)) };
+        }
+
+        static readonly Dictionary<string, string[]> SubConditionValues = new Dictionary<string, string[]>
+        {
+            ["gender"] = new[] { "Male", "Female" }, ["attack_type"] = new[] { "Physical", "Magical" },
+            ["attack_range"] = new[] { "Melee", "Middle", "Range" },
+            ["element"] = new[] { "Void", "Fire", "Water", "Wind", "Earth", "Light", "Magic" },
+            ["scholarship"] = new[] { "None", "Kingdom", "Theologist", "AntiKingdom", "AntiTheologist" },
+        };
+
+        /// <summary>
+        /// Whether the heroes sent meet each of the mission's sub conditions, {kind: {value index: count}} as missionReady
+        /// reads them: at least count heroes whose CharacterBaseInfo field (Gender, AttackType, AttackRange, Element,
+        /// Scholarship) holds that value.
+        /// </summary>
+        bool SubConditionMet(JsonObject mission)
+        {
+            var deck = (mission["deck"] as JsonArray ?? new JsonArray()).Select(id => Row("CharacterBaseInfo", null, id.ToString())).ToList();
+            foreach (var kind in (mission["sub_condition"] as JsonObject ?? new JsonObject()))
+                foreach (var leaf in kind.Value.AsObject())
+                {
+                    string field = string.Concat(kind.Key.Split('_').Select(w => char.ToUpper(w[0]) + w.Substring(1)));
+                    string want = SubConditionValues.TryGetValue(kind.Key, out var values) ? values.ElementAtOrDefault(int.Parse(leaf.Key)) : null;
+                    if (deck.Count(row => want != null && (string)row?[field] == want) < Int(leaf.Value)) return false;
+                }
+            return true;
         }
 
         /// <summary>Takes what the outcome costs besides the brick, then adds the brick.</summary>
@@ -853,13 +982,20 @@ namespace GameServerStandIn
                 }
                 case "fusion_lego":
                 {
-                    // LegoFusion: the tier digit (place 2) goes up by one, the promote and variant become "01"; of the
-                    // results it shows, the likeliest is taken: the shared stat of the two bricks (EvolutionProbability),
-                    // else the first one it lists (stat 1).
+                    // LegoFusion: the tier digit (place 2) goes up by one, the promote and variant become "01"; the stat
+                    // (place 5) is drawn as it shows the chances: the two bricks' shared stat at the grade's
+                    // EvolutionProbability, the other stats of 1, 2, 3 sharing the rest; bricks of two stats give 1, 2, 3 alike.
                     var list = request["lego_list"].AsArray();
                     string first = list[0].ToString(), second = list.Count > 1 ? list[1].ToString() : first;
-                    string grade = first.Substring(2, 1);
-                    string stat = first.Substring(5, 1) == second.Substring(5, 1) && "123".Contains(first.Substring(5, 1)) ? first.Substring(5, 1) : "1";
+                    string grade = first.Substring(2, 1), shared = first.Substring(5, 1);
+                    var others = new List<string> { "1", "2", "3" };
+                    string stat = others[random.Next(others.Count)];
+                    if (shared == second.Substring(5, 1))
+                    {
+                        double chance = (double?)Row("LegoFusionInfo", null, grade)?["EvolutionProbability"] ?? 0, roll = random.NextDouble();
+                        others.Remove(shared);
+                        stat = roll < chance ? shared : others[(int)((roll - chance) / (1 - chance) * others.Count)];
+                    }
                     cost["gold"] = Int(Row("LegoFusionInfo", null, grade)?["FusionGold"]);
                     cost["brick"] = first.Substring(0, 2) + (int.Parse(grade) + 1) + first.Substring(3, 2) + stat + "01";
                     return Brick(cost);

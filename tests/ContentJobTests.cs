@@ -60,19 +60,43 @@ public class ContentJobTests : JobTest
         Assert.Equal("0/100", ((UILabel)Get(vip, "CurrentVipPoint")).text);     // VIPLevelInfo: 100 for VIP 1
     }
     [Fact]
-    public void Invasion_search_battle_bonus_and_reset()
+    public void Invasion_search_battle_bonus_fourth_search_reset_and_a_loss()
     {
         Home();
+        int gold = Int(Account["gold"]);
         Play("contents-invasion.play");
-        Assert.Equal(1, Count("search_invasion_slot"));
-        Assert.Equal(1, Count("result_invasion"));
+        Assert.Equal(3, Count("search_invasion_slot"));                      // the third, the fourth, the first again
+        Assert.Equal(2, Count("result_invasion"));
         Assert.Equal(1, Count("receive_invasion_bonus"));                     // opened by the third rival beaten
         Assert.Equal(Int(Account["carat"]), Player.Carat);
         Assert.Equal(1, Int(Server.State["reset_limit"]["invasion"]));
         var slots = Server.State["invasion"]["slot_info"].AsArray();
-        Assert.All(slots, s => Assert.Null(s["found"] ?? s["reward_ts"]));       // the reset hides every rival again
-        Assert.Empty(InvasionManager.GetInstance.invaderList);
+        Assert.All(slots.Where(s => Int(s["slot"]) != 0), s => Assert.Null(s["found"] ?? s["reward_ts"]));   // hidden by the reset
+        Assert.Equal(1, Int(slots.First(s => Int(s["slot"]) == 0)["lose_count"]));
+        Assert.Single(InvasionManager.GetInstance.invaderList);
         Assert.Empty(Server.State["invasion"]["bonus_info"].AsArray());
+        // three searches for 500, a win of 1000, a loss of 500 * LosePillagedGoldRate 0.5
+        Assert.Equal(new[] { gold - 1500 + 1000 - 250, gold - 750 }, new[] { Player.Gold, Int(Account["gold"]) });
+        Assert.Contains("[screen] loseGold: 250", Log.ToString());
+    }
+    [Fact]
+    public void Invasion_bonus_opens_with_three_wins_once_and_a_win_pays_back_what_losses_took()
+    {
+        var invasion = Server.State["invasion"];
+        int gold = Int(Account["gold"]), carat = Int(Account["carat"]);
+        Assert.Equal("failed", Ask("receive_invasion_bonus", "{\"bonus_index\": 0}")["status"].ToString());   // two rivals beaten
+        Ask("search_invasion_slot", "{\"slot\": 2}");
+        Ask("result_invasion", "{\"slot\": 2, \"battle_result\": 0}");
+        Ask("result_invasion", "{\"slot\": 2, \"battle_result\": 2}");
+        Assert.Equal(gold - 500 - 2 * 250, Int(Account["gold"]));
+        var won = Ask("result_invasion", "{\"slot\": 2, \"battle_result\": 1}");
+        Assert.Equal(1000 + 2 * 250, Int(won["reward"]["gold"]));
+        Assert.Equal(gold - 500 + 1000, Int(Account["gold"]));               // the losses won back
+        Assert.Equal("succeeded", Ask("receive_invasion_bonus", "{\"bonus_index\": 0}")["status"].ToString());
+        Assert.Equal("failed", Ask("receive_invasion_bonus", "{\"bonus_index\": 0}")["status"].ToString());
+        Assert.Equal("failed", Ask("receive_invasion_bonus", "{\"bonus_index\": 1}")["status"].ToString());   // rivals 4-6 not beaten
+        Assert.Equal(carat + 20, Int(Account["carat"]));
+        Assert.Single(invasion["bonus_info"].AsArray());
     }
     [Fact]
     public void Mission_from_its_selecter_is_started_with_two_heroes_and_rewarded_after_its_time()

@@ -117,6 +117,9 @@ public abstract class JobTest : EngineTest
         for (double t = 0; t < seconds; t++) EngineHost.Step(1f);
     }
 
+    // one request straight to the game-server stand-in, as the client would post it
+    protected JsonObject Ask(string protocol, string text = "{}") { return Server.Handle(protocol, text); }
+
     protected int Count(string protocol) { lock (Server.Received) return Server.Received.Count(p => p == protocol); }
 
     protected static PlayerContext Player { get { return PlayerContext.GetInstance; } }

@@ -417,13 +417,23 @@ namespace GameServerStandIn
                 var slot = Slot(r["slot"]);
                 JsonObject reward = new JsonObject();
                 int result = Int(r["battle_result"]);
+                // StageInvasionInfo: a loss takes BattleEnterGold * LosePillagedGoldRate (what the result window shows as
+                // lost), and a win pays it back for each loss to this rival (the bar's recoverGold, the window's next win)
+                var rule = Table("StageInvasionInfo");
+                int lost = (int)((rule?["BattleEnterGold"]?.GetValue<double>() ?? 0) * (rule?["LosePillagedGoldRate"]?.GetValue<double>() ?? 0));
                 if (result == 1)
                 {
-                    reward = Grant(Copy(slot["reward"]) as JsonObject);
+                    reward = Copy(slot["reward"]).AsObject();
+                    reward["gold"] = Int(reward["gold"]) + lost * Int(slot["lose_count"]);
+                    reward = Grant(reward);
                     slot["reward_ts"] = Now();
                     Played("snapshot_pvp");
                 }
-                else slot["lose_count"] = Int(slot["lose_count"]) + 1;
+                else
+                {
+                    slot["lose_count"] = Int(slot["lose_count"]) + 1;
+                    AddBalance("gold", -Math.Min(lost, Balance("gold")));
+                }
                 var updated = new JsonArray();
                 foreach (var info in (r["player_remain_info"] as JsonArray ?? new JsonArray()))
                 {
@@ -437,9 +447,14 @@ namespace GameServerStandIn
             };
             h["receive_invasion_bonus"] = r =>
             {
-                // bonus_info lists the bonuses already received.
+                // bonus_info lists the bonuses already received. Bonus n follows the third rival bar after bonus n - 1 on
+                // the screen (InvasionUI), and the client opens it once those bars are beaten and bonus n - 1 is taken.
                 var received = State["invasion"]["bonus_info"].AsArray();
-                if (received.Any(b => Int(b["index"]) == Int(r["bonus_index"]))) throw new Refusal("already received");
+                int index = Int(r["bonus_index"]);
+                if (received.Any(b => Int(b["index"]) == index)) throw new Refusal("already received");
+                var won = State["invasion"]["slot_info"].AsArray().Where(s => s["reward_ts"] != null).Select(s => Int(s["slot"])).ToList();
+                if (index < 0 || index > 2 || Enumerable.Range(0, 3 * index + 3).Any(i => !won.Contains(i)) || (index > 0 && !received.Any(b => Int(b["index"]) == index - 1)))
+                    throw new Refusal("bonus not opened");
                 var bonus = new JsonObject { ["index"] = Int(r["bonus_index"]), ["reward_ts"] = Now() };
                 received.Add(bonus);
                 return new JsonObject { ["updated_bonus_info"] = new JsonObject { ["reward_ts"] = Copy(bonus["reward_ts"]) }, ["reward"] = Grant(Copy(State["invasion_bonus_reward"]) as JsonObject ?? new JsonObject()) };

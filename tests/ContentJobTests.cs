@@ -15,18 +15,35 @@ public class ContentJobTests : JobTest
         var arena = Server.State["arena"];
         Assert.Equal(new[] { 200110101, 200210101, 200310101 }, arena["defense_deck"].AsArray().Select(Int));
         Assert.Equal(new[] { "200110101", "200210101", "200310101" }, DeckSettingUI.GetSavedDeckHeros("ArenaDeffense"));
-        Assert.Equal(1, Count("battle_result_arena"));
-        Assert.Equal(1, Int(arena["win_count"]) + Int(arena["lose_count"]));
+        Assert.Equal(2, Count("battle_result_arena"));
+        Assert.Equal(2, Int(arena["win_count"]) + Int(arena["lose_count"]));
+        Assert.NotNull(arena["standby_time"]);                                // the second paid its wait off: 10 carats
+        Assert.Contains("[screen] currentButtonText: 10", Log.ToString());
         Assert.Null(arena["preseason_ranking"]);                              // the season reward is taken once
         Assert.Equal(1, Count("arena_reward"));
         Assert.Equal(Int(Account["carat"]), Player.Carat);
         Assert.Equal(new[] { "라이벌", "용사" }, ViewContainer.GetViewUI(UIView.BaseViewName.arena).GetComponent<ArenaUI>().normalRankList.Select(r => r.userName));
         // three slates bought for 20 medals each, then the sold-out reset for 20 more
         Assert.Equal(Int(Account["medal"]), Player.ArenaMedal);
-        Assert.Equal(100 + (Int(arena["win_count"]) == 1 ? 10 : 0) - 80, Player.ArenaMedal);
+        Assert.Equal(100 + Int(arena["win_count"]) * 10 - 80, Player.ArenaMedal);
         Assert.Equal(5 + 9, Owned(10104001));
         Assert.Equal(1, Int(Server.State["reset_limit"]["arena:ArenaMarketGoods01"]));
         Assert.Null(Server.State["purchase_record"]["arena"]["ArenaMarketGoods01"]);
+    }
+    [Fact]
+    public void Arena_entry_during_the_standby_time_needs_its_paid_reset_and_the_rival_is_a_seeded_matcher()
+    {
+        int carat = Int(Account["carat"]);
+        var names = Server.State["arena_matchers"].AsArray().Select(m => (string)m["aname"]).ToList();
+        Assert.Contains((string)Ask("start_battle_arena", "{\"reset_standby_time\": 1}")["matcher"]["aname"], names);   // no wait: free
+        Ask("battle_result_arena", "{\"battle_result\": 1}");
+        Assert.Equal("failed", Ask("start_battle_arena")["status"].ToString());
+        Assert.Equal("succeeded", Ask("start_battle_arena", "{\"reset_standby_time\": 1}")["status"].ToString());
+        Assert.Equal(carat - 10, Int(Account["carat"]));                     // ArenaBaseInfo.EntranceStandbyTimeReset
+        Ask("battle_result_arena", "{\"battle_result\": 0}");
+        Server.State["arena"]["standby_time"] = System.DateTime.UtcNow.AddSeconds(-1).ToString("o");
+        Assert.Equal("succeeded", Ask("start_battle_arena")["status"].ToString());
+        Assert.Equal(new[] { 3, carat - 10 }, new[] { Int(Server.State["arena"]["entrance_count"]), Int(Account["carat"]) });
     }
     [Fact]
     public void Treasure_market_box_and_ten_box_for_gold_revealed_with_the_fixed_reward_shown()

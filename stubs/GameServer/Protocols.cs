@@ -269,9 +269,17 @@ namespace GameServerStandIn
             };
             h["start_battle_arena"] = r =>
             {
+                // standby_time (set by each battle's result): till then a free entry needs its wait paid off
+                var standby = (string)State["arena"]["standby_time"];
+                bool waiting = standby != null && DateTime.Parse(standby).ToUniversalTime() > DateTime.UtcNow;
+                if (!waiting) r.Remove("reset_standby_time");
+                else if (Int(r["over_entrance_limit"]) != 1 && Int(r["reset_standby_time"]) != 1) throw new Refusal("standby time");
                 Spend(Cost("start_battle_arena", r, null));
+                State["arena"].AsObject().Remove("standby_time");
                 State["arena"]["entrance_count"] = Int(State["arena"]["entrance_count"]) + 1;
-                return new JsonObject { ["matcher"] = Copy(State["arena_matcher"]) };
+                // the rival: one of the seed's matchers
+                var matchers = State["arena_matchers"].AsArray();
+                return new JsonObject { ["matcher"] = Copy(matchers[Random.Shared.Next(matchers.Count)]) };
             };
             h["battle_result_arena"] = r =>
             {
@@ -279,6 +287,7 @@ namespace GameServerStandIn
                 var arena = State["arena"];
                 arena[won ? "win_count" : "lose_count"] = Int(arena[won ? "win_count" : "lose_count"]) + 1;
                 arena["winning_streak_count"] = won ? Int(arena["winning_streak_count"]) + 1 : 0;
+                arena["standby_time"] = DateTime.UtcNow.AddSeconds(Int(Table("ArenaBaseInfo")?["EntranceStandbyTime"])).ToString("yyyy-MM-ddTHH:mm:ssZ");
                 var reward = Grant(won ? Copy(State["arena_win_reward"]) as JsonObject : new JsonObject { ["medal"] = 0 });
                 return new JsonObject { ["rating"] = Copy(arena["rating"]), ["reward"] = reward, ["current"] = new JsonObject { ["medal"] = Balance("medal") } };
             };

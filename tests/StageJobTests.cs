@@ -47,7 +47,7 @@ public class StageJobTests : JobTest
     public void Gold_monster_and_scholar_dungeons_each_reach_their_result_screen()
     {
         Home();
-        int gold = Int(Account["gold"]);
+        int gold = Int(Account["gold"]), carat = Int(Account["carat"]);
         Play("stages-dungeons.play");
         Assert.Equal(3, Count("battle_result"));
         var records = Server.State["stage_clear_records"];
@@ -56,7 +56,22 @@ public class StageJobTests : JobTest
         Assert.Equal(new[] { 1, 1, 1 }, new[] { played.GetStageCompleteConsume("Daily01"), played.GetStageEnteranceConsume("Monster01"), played.GetStageEnteranceConsume("Condition01") });
         Assert.Contains("[host] show scholarDungeons(Clone)/difficulty/title\n[screen] .: 2", Log.ToString().Replace("\r", ""));
         Assert.Equal(Int(Account["gold"]), Player.Gold);
-        Assert.Equal(gold + 600 + 300 + 200, Player.Gold);                                       // StageBaseInfo: the sectors' gold of 30101, 40501, 40101
+        Assert.Equal(gold + 600 + 300 + 200 + 600, Player.Gold);                                 // StageBaseInfo: the sectors' gold of 30101, 40501, 40101; 30101's bonus
+        Assert.Equal(new[] { carat - 1, carat - 1 }, new[] { Player.Carat, Int(Account["carat"]) });   // 600 gold / 2000, rounded up
+    }
+
+    [Fact]
+    public void Gold_dungeon_bonus_follows_a_won_gold_battle_once()
+    {
+        int carat = Int(Account["carat"]);
+        Assert.Equal("failed", Ask("get_bonus_gold_daily_stage", "{\"stage\": 30103}")["status"].ToString());
+        Ask("start_battle", "{\"stage\": 30103, \"deck\": []}");
+        Ask("battle_result", "{\"stage\": 30103, \"battle_result\": 1, \"clear_rank\": 3}");
+        int gold = Int(Account["gold"]);
+        Assert.Equal("failed", Ask("get_bonus_gold_daily_stage", "{\"stage\": 30102}")["status"].ToString());
+        Assert.Equal(1800, Int(Ask("get_bonus_gold_daily_stage", "{\"stage\": 30103}")["reward"]["gold"]));
+        Assert.Equal(new[] { gold + 1800, carat - 1 }, new[] { Int(Account["gold"]), Int(Account["carat"]) });
+        Assert.Equal("failed", Ask("get_bonus_gold_daily_stage", "{\"stage\": 30103}")["status"].ToString());
     }
 
     [Fact]

@@ -181,6 +181,7 @@ namespace GameServerStandIn
                 var reply = new JsonObject { ["clear_rank"] = Int(r["clear_rank"]) };
                 var heroes = new JsonArray();
                 var reward = new JsonObject { ["gold"] = 0, ["materials"] = new JsonArray(), ["heroes"] = new JsonArray() };
+                State.Remove("gold_bonus");
                 if (Int(r["battle_result"]) == 1)
                 {
                     var records = State["stage_clear_records"].AsObject();
@@ -192,6 +193,8 @@ namespace GameServerStandIn
                     reply["stage_type_clear_records"] = TypeCleared(stage, 1, 0);
                     reward = Grant(StageReward(stage, Copy(State["last_drops"]) as JsonArray));
                     StageLimit("complete", stage);
+                    // the gold dungeon's result screen (stages 301xx) offers this win's gold once more for carats
+                    if (stage.StartsWith("301")) State["gold_bonus"] = new JsonObject { ["stage"] = stage, ["gold"] = Int(reward["gold"]) };
                 }
                 var row = Row("StageBaseInfo", null, stage);
                 int heroExp = Int(r["battle_result"]) == 1 ? (row?["Sector"] as JsonArray ?? new JsonArray()).Sum(s => Int(s["Exp"])) : 0;
@@ -252,7 +255,16 @@ namespace GameServerStandIn
                 if (Int(item["Character"]) != 0) reward["heroes"] = new JsonArray(Int(item["Character"]));
                 return new JsonObject { ["reward"] = Grant(reward), ["stage_dig_reward"] = Copy(dig) };
             };
-            h["get_bonus_gold_daily_stage"] = r => new JsonObject();
+            h["get_bonus_gold_daily_stage"] = r =>
+            {
+                // GoldBattleResult: the won gold again (the right pile grows to twice it) for gold / 2000 carats, rounded up
+                var bonus = State["gold_bonus"] as JsonObject;
+                if (bonus == null || (string)bonus["stage"] != r["stage"].ToString()) throw new Refusal("no bonus gold");
+                int gold = Int(bonus["gold"]);
+                Spend(new JsonObject { ["carat"] = (int)Math.Ceiling(gold / 2000f) });
+                State.Remove("gold_bonus");
+                return new JsonObject { ["reward"] = Grant(new JsonObject { ["gold"] = gold }, false) };
+            };
             h["reset_hero_stage"] = r =>
             {
                 string stage = r["stage"].ToString();

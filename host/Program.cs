@@ -61,6 +61,9 @@ namespace Host
             if (serverUrl == null)
             {
                 server = new GameServer(Path.Combine(root, "stubs", "GameServer", "seed.json")) { DataRoot = Path.Combine(root, "src", "Data") };
+                // the server's clock goes with the game's, however fast the frames run
+                var started = DateTime.UtcNow;
+                server.Clock = () => started.AddSeconds(Time.realtimeSinceStartup);
                 server.Start();
                 serverUrl = server.Url;
                 Console.WriteLine("[host] game-server stand-in on " + serverUrl);

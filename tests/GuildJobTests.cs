@@ -89,8 +89,8 @@ public class GuildJobTests : JobTest
         Assert.Equal(1, Int(Guild("은빛 기사단")["members"][1]["praised"]));
         Assert.Equal("오늘 받은 찬양: 2", Shown("praise(Clone)/received"));
         Assert.Equal(0, Int(praise["praised_count"]));
-        Assert.Equal(70, Int(Account["stamina"]["amount"]));  // 2 praises x PraiseReceiveStamina 5
-        Assert.Equal(70, Player.Stamina);
+        Assert.Equal(80, Int(Account["stamina"]["amount"]));  // full at login (70), then 2 praises x PraiseReceiveStamina 5
+        Assert.Equal(80, Player.Stamina);
         Assert.Equal(0, GameObject.Find("praise(Clone)/list").transform.childCount);
     }
 

@@ -51,6 +51,8 @@ public abstract class JobTest : EngineTest
     protected void Home(Action<JsonObject> seed = null)
     {
         if (seed != null) seed(Server.State);
+        var started = DateTime.UtcNow;
+        Server.Clock = () => started.AddSeconds(Time.realtimeSinceStartup);   // as the host sets it
         Server.Start();
         Host.Prefabs.Register();
         Host.Scenes.Register();

@@ -28,4 +28,19 @@ public class JobTests : JobTest
         Run(300);
         Assert.Equal(70, Player.Stamina);
     }
+
+    [Fact]
+    public void Stamina_regenerated_since_last_updated_is_kept_by_a_change_up_to_the_levels_maximum()
+    {
+        var stamina = Account["stamina"];
+        var last = System.DateTime.UtcNow.AddSeconds(-650);                  // two points of 300 s, 50 s into the third
+        stamina["amount"] = 60;
+        stamina["last_updated"] = last.ToString("o");
+        Ask("start_battle", "{\"stage\": 10101, \"deck\": []}");             // StageBaseInfo: 6 stamina
+        Assert.Equal(60 + 2 - 6, Int(stamina["amount"]));
+        Assert.Equal(last.AddSeconds(600).ToString("yyyy-MM-ddTHH:mm:ss"), ((string)stamina["last_updated"]).Substring(0, 19));
+        stamina["last_updated"] = System.DateTime.UtcNow.AddDays(-1).ToString("o");
+        Ask("start_battle", "{\"stage\": 10101, \"deck\": []}");
+        Assert.Equal(70 - 6, Int(stamina["amount"]));                        // StaminaInfo: at most 70 at level 10
+    }
 }

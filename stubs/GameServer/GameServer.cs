@@ -208,8 +208,13 @@ namespace GameServerStandIn
         JsonArray Heroes { get { return State["heroes"].AsArray(); } }
         JsonObject Materials { get { return State["materials"].AsObject(); } }
 
-        static string Now() { return DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ"); }
-        static long NowMs() { return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(); }
+        /// <summary>
+        /// The server's clock: the wall clock, or the game's where a host runs frames faster than real time (the client
+        /// counts from login's curr_server_time by game time).
+        /// </summary>
+        public Func<DateTime> Clock { get; set; } = () => DateTime.UtcNow;
+        string Now() { return Clock().ToString("yyyy-MM-ddTHH:mm:ssZ"); }
+        long NowMs() { return new DateTimeOffset(Clock()).ToUnixTimeMilliseconds(); }
         static int Int(JsonNode node, int fallback = 0)
         {
             if (node == null) return fallback;
@@ -272,10 +277,11 @@ namespace GameServerStandIn
             if (key == "stamina" || key == "skill_point")
             {
                 var block = Account[key].AsObject();
+                if (key == "stamina") Regenerate();
                 int value = Int(block["amount"]) + amount;
                 if (value < 0) throw new Refusal("not enough " + key);
                 block["amount"] = value;
-                block["last_updated"] = Now();
+                if (key != "stamina") block["last_updated"] = Now();
                 changed.Balances.Add(key);
                 return;
             }
@@ -283,6 +289,32 @@ namespace GameServerStandIn
             if (now < 0) throw new Refusal("not enough " + key);
             Account[key] = now;
             changed.Balances.Add(key);
+        }
+
+        /// <summary>
+        /// Adds the stamina regenerated since last_updated: a point each GeneralInfo.MainStaminaRecoveryTime seconds, up
+        /// to the level's MaxValue in StaminaInfo. last_updated moves on by the whole periods counted (the client's
+        /// timer keeps its phase), or to now where the stamina is full (no clock runs then).
+        /// </summary>
+        void Regenerate()
+        {
+            var block = Account["stamina"].AsObject();
+            int period = Int(Table("GeneralInfo")?["MainStaminaRecoveryTime"]), amount = Int(block["amount"]);
+            int max = Int(Table("StaminaInfo")?["MainStamina"]?.AsArray().ElementAtOrDefault(Balance("level") - 1)?["MaxValue"]);
+            if (period <= 0) return;
+            DateTime last = DateTime.Parse((string)block["last_updated"]).ToUniversalTime(), now = Clock();
+            int points = (int)Math.Max(0, (now - last).TotalSeconds / period);
+            if (amount + points >= max)
+            {
+                block["amount"] = Math.Max(amount, max);
+                block["last_updated"] = Now();
+            }
+            else
+            {
+                block["amount"] = amount + points;
+                block["last_updated"] = last.AddSeconds(points * period).ToString("yyyy-MM-ddTHH:mm:ssZ");
+            }
+            changed.Balances.Add("stamina");
         }
 
         void AddMaterial(string id, int amount)

@@ -283,7 +283,7 @@ namespace GameServerStandIn
             {
                 // standby_time (set by each battle's result): till then a free entry needs its wait paid off
                 var standby = (string)State["arena"]["standby_time"];
-                bool waiting = standby != null && DateTime.Parse(standby).ToUniversalTime() > DateTime.UtcNow;
+                bool waiting = standby != null && DateTime.Parse(standby).ToUniversalTime() > Clock();
                 if (!waiting) r.Remove("reset_standby_time");
                 else if (Int(r["over_entrance_limit"]) != 1 && Int(r["reset_standby_time"]) != 1) throw new Refusal("standby time");
                 Spend(Cost("start_battle_arena", r, null));
@@ -299,7 +299,7 @@ namespace GameServerStandIn
                 var arena = State["arena"];
                 arena[won ? "win_count" : "lose_count"] = Int(arena[won ? "win_count" : "lose_count"]) + 1;
                 arena["winning_streak_count"] = won ? Int(arena["winning_streak_count"]) + 1 : 0;
-                arena["standby_time"] = DateTime.UtcNow.AddSeconds(Int(Table("ArenaBaseInfo")?["EntranceStandbyTime"])).ToString("yyyy-MM-ddTHH:mm:ssZ");
+                arena["standby_time"] = Clock().AddSeconds(Int(Table("ArenaBaseInfo")?["EntranceStandbyTime"])).ToString("yyyy-MM-ddTHH:mm:ssZ");
                 var reward = Grant(won ? Copy(State["arena_win_reward"]) as JsonObject : new JsonObject { ["medal"] = 0 });
                 return new JsonObject { ["rating"] = Copy(arena["rating"]), ["reward"] = reward, ["current"] = new JsonObject { ["medal"] = Balance("medal") } };
             };
@@ -547,10 +547,11 @@ namespace GameServerStandIn
 
         JsonObject Login(JsonObject request)
         {
+            Regenerate();                                 // the client takes the amount as it is now
             var reply = Copy(Account).AsObject();
             reply.Remove("session");
             reply.Remove("subscriptings");
-            reply["curr_server_time"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
+            reply["curr_server_time"] = Now();
             reply["heroes"] = Copy(Heroes);
             reply["materials"] = new JsonArray(Materials.Select(m => (JsonNode)new JsonArray(int.Parse(m.Key), Int(m.Value))).ToArray());
             foreach (string key in new[] { "purchase_direct", "stage_dig_reward", "purchase_record", "cash_market_items", "subscription_infos",

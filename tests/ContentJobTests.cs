@@ -71,10 +71,26 @@ public class ContentJobTests : JobTest
         Assert.Equal(Int(Account["carat"]), Player.Carat);
         Assert.DoesNotContain(Server.State["payloads"].AsObject(), p => (bool)p.Value["verified"]);
         Assert.True(Count("check_subscriptings") > 0);
-        Assert.Equal(0, Count("subscription_reward"));                          // seed: today's reward taken
+        Assert.Equal(0, Count("subscription_reward"));                          // seed: no subscriber
+        Assert.Equal(PlayerContext.SubScriptState.none, Player.subscriptings);
+        Assert.Contains("[screen] popupText: 구독", Log.ToString());             // its button offers the premium tab
         var vip = PopupContainer.GetPopupUI(UIView.OverlayViewName.vip_benefit).GetComponent<VIPBenefitUI>();
         Assert.Equal("VIP 0", ((UILabel)Get(vip, "VipLevel")).text);
         Assert.Equal("0/100", ((UILabel)Get(vip, "CurrentVipPoint")).text);     // VIPLevelInfo: 100 for VIP 1
+    }
+    [Fact]
+    public void Subscription_key_and_reward_only_for_a_subscriber_once_a_day()
+    {
+        Assert.Null(Ask("check_subscriptings")["subscriptings"]);
+        Assert.Null(Ask("login")["subscriptings"]);
+        Assert.Equal("failed", Ask("subscription_reward")["status"].ToString());
+        Account["subscriptings"] = true;                                      // a subscriber, today's reward there
+        Assert.True((bool)Ask("check_subscriptings")["subscriptings"]);
+        int carat = Int(Account["carat"]);
+        Assert.Equal(30, Int(Ask("subscription_reward")["reward"]["carat"]));
+        Assert.False((bool)Ask("check_subscriptings")["subscriptings"]);
+        Assert.Equal("failed", Ask("subscription_reward")["status"].ToString());
+        Assert.Equal(carat + 30, Int(Account["carat"]));
     }
     [Fact]
     public void Invasion_search_battle_bonus_fourth_search_reset_and_a_loss()

@@ -383,8 +383,15 @@ namespace GameServerStandIn
                 AddBalance("vip_point", Int(item["vip_point"]));
                 return new JsonObject { ["cash_market_item"] = new JsonObject { ["id"] = Copy(item["id"]), ["purchase_count"] = Copy(item["purchase_count"]), ["last_updated"] = Copy(item["last_updated"]) } };
             };
-            h["check_subscriptings"] = r => new JsonObject { ["subscriptings"] = Copy(Account["subscriptings"]) ?? false };
-            h["subscription_reward"] = r => new JsonObject { ["reward"] = Grant(Copy(State["subscription_reward"]) as JsonObject ?? new JsonObject()) };
+            // the account's `subscriptings` only for a subscriber: true while today's reward is there, false once taken;
+            // the client reads the key's absence as no subscription
+            h["check_subscriptings"] = r => Account["subscriptings"] == null ? new JsonObject() : new JsonObject { ["subscriptings"] = Copy(Account["subscriptings"]) };
+            h["subscription_reward"] = r =>
+            {
+                if (Account["subscriptings"] == null || !(bool)Account["subscriptings"]) throw new Refusal("no subscription reward");
+                Account["subscriptings"] = false;
+                return new JsonObject { ["reward"] = Grant(Copy(State["subscription_reward"]) as JsonObject ?? new JsonObject()) };
+            };
             h["use_coupon"] = r =>
             {
                 string code = (string)r["coupon_code"];
@@ -560,7 +567,7 @@ namespace GameServerStandIn
             {
                 if (State[key] != null) reply[key] = Copy(State[key]);
             }
-            reply["subscriptings"] = Copy(Account["subscriptings"]) ?? false;
+            if (Account["subscriptings"] != null) reply["subscriptings"] = Copy(Account["subscriptings"]);
             Account["session"] = Guid.NewGuid().ToString("N");
             return reply;
         }

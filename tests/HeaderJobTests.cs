@@ -12,6 +12,19 @@ public class HeaderJobTests : JobTest
     JsonNode ServerHero(int id) { return Server.State["heroes"].AsArray().Single(h => Int(h["base"]) == id); }
 
     [Fact]
+    public void A_second_login_makes_the_first_session_stale_and_its_next_request_relogs_in()
+    {
+        Home();
+        Ask("login");                                                      // another device
+        Assert.NotEqual((string)Account["session"], NetworkManager.GetInstance.sessionKey);
+        Play("session-relogin.play");
+        Assert.Contains("[screen] text: 오랫동안 접속하지 않아 다시 접속합니다.", Log.ToString());   // PopUp_Error_LongTimeReAccess
+        Assert.Equal(new[] { 3, 2 }, new[] { Count("login"), Count("get_mail_list") });   // the relogin; the mail box asked again
+        Assert.Equal((string)Account["session"], NetworkManager.GetInstance.sessionKey);
+        Assert.Contains("[screen] title: 환영합니다", Log.ToString());              // the mail box opened
+    }
+
+    [Fact]
     public void Mail_is_read_and_its_reward_received()
     {
         Home();

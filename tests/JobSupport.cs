@@ -119,8 +119,14 @@ public abstract class JobTest : EngineTest
         for (double t = 0; t < seconds; t++) EngineHost.Step(1f);
     }
 
-    // one request straight to the game-server stand-in, as the client would post it
-    protected JsonObject Ask(string protocol, string text = "{}") { return Server.Handle(protocol, text); }
+    // one request straight to the game-server stand-in, as the logged-in client would post it (with the session)
+    protected JsonObject Ask(string protocol, string text = "{}")
+    {
+        if (string.IsNullOrEmpty((string)Account["session"])) Server.Handle("login", "{}");
+        var request = JsonNode.Parse(text).AsObject();
+        request["session"] = (string)Account["session"];
+        return Server.Handle(protocol, request.ToJsonString());
+    }
 
     protected int Count(string protocol) { lock (Server.Received) return Server.Received.Count(p => p == protocol); }
 

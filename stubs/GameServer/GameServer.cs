@@ -176,6 +176,11 @@ namespace GameServerStandIn
                 Func<JsonObject, JsonObject> handler;
                 if (!handlers.TryGetValue(protocol, out handler))
                     return new JsonObject { ["status"] = "error", ["msg"] = "unknown protocol " + protocol };
+                // a request of the account carries the session of the last login: another login (another device) makes
+                // an earlier one stale, and the client answers this error with its relogin (NetworkManager.HandleErrorMsg)
+                string session = (string)request["session"];
+                if (!SessionFree.Contains(protocol) && (string.IsNullOrEmpty(session) || session != (string)Account["session"]))
+                    return new JsonObject { ["status"] = "error", ["msg"] = "session" };
                 changed = new Changes();
                 JsonObject reply;
                 try
@@ -197,6 +202,9 @@ namespace GameServerStandIn
                 return reply;
             }
         }
+
+        /// <summary>What the client asks before it has a session (the loading scene's checks and the login).</summary>
+        static readonly string[] SessionFree = { "boracay", "login", "check_server_maintenance", "get_word_filtering_info" };
 
         /// <summary>A request the player's state does not allow: answered `failed` with the message.</summary>
         public class Refusal : Exception

@@ -26,7 +26,13 @@ namespace Host
                 return go;
             });
             Prefab("reward_list", RewardList);
-            Prefab("simple_popup", () => View<SimplePopupUI>("simple_popup", UIView.OverlayViewName.simple_popup));
+            // the short message: shown for two seconds (a duration of 0 closed it on its first frame)
+            Prefab("simple_popup", () =>
+            {
+                var go = View<SimplePopupUI>("simple_popup", UIView.OverlayViewName.simple_popup);
+                go.GetComponent<SimplePopupUI>().duration = 2f;
+                return go;
+            });
             // the screens of each job group (Prefabs.<Group>.cs)
             Header();
             Heroes();

@@ -134,8 +134,11 @@ namespace Host
             manager.TutorialCamera = Tree.Add<Camera>(tutorialCamera);
             manager.UICamera = camera.GetComponent<Camera>();
 
-            // the chat socket, at the chat address boracay handed out (the scene's own would be the live server's)
+            // the chat socket, at the chat address boracay handed out (the scene's own would be the live server's); the
+            // chat's handlers go on it before it connects (its Start), so the server's require_auth is answered with
+            // check_session before the player's first line
             new GameObject("SocketIO").AddComponent<SocketIO.SocketIOComponent>().url = NetworkManager.GetInstance.ChatServerUrl;
+            _ = ChattingNetwork.GetInstance;
 
             var load = new GameObject("HomeUILoadManager").AddComponent<HomeUILoadManager>();
             load.UIRoot = ui.transform;

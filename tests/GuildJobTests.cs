@@ -72,6 +72,7 @@ public class GuildJobTests : JobTest
         var guild = Guild("은빛 기사단");
         Assert.Equal(new[] { "2", "2", "2" }, new[] { "gmarkb", "gmarkp", "gmarks" }.Select(k => (string)guild[k]));
         Assert.Equal("1", (string)guild["last_5marks"][0]["pattern"]);
+        Assert.Equal(2, guild["last_5marks"].AsArray().Count);                // the unchanged second save adds none
         Assert.Equal(99000, Player.Gold);                     // pattern 2: 1000 gold; symbol 2: 50 carats
         Assert.Equal(950, Player.Carat);
         Assert.Equal(99000, Int(Account["gold"]));
@@ -85,7 +86,9 @@ public class GuildJobTests : JobTest
         Home(Attendance("gold", 1000));
         Play("guild-praise.play");
         var praise = Server.State["praise"];
-        Assert.Equal(2, Int(praise["praise_count_remain"]));
+        Assert.Equal(2, Int(praise["praise_count_remain"]));                 // the player's own row refused, taking none
+        Assert.Equal(2, Count("praise_member"));
+        Assert.Contains("[screen] popupText: 오늘은 더 찬양할 수 없습니다.", Log.ToString());
         Assert.Equal(1, Int(Guild("은빛 기사단")["members"][1]["praised"]));
         Assert.Equal("오늘 받은 찬양: 2", Shown("praise(Clone)/received"));
         Assert.Equal(0, Int(praise["praised_count"]));

@@ -23,6 +23,7 @@ public class StageJobTests : JobTest
         Assert.True(PlayRecords.GetInstance.IsClearDigStage("Forest01_1", 0));
         Assert.Equal(Int(Account["gold"]), Player.Gold);
         Assert.Equal(gold + 100 + 1000, Player.Gold);                                             // the win's gold, StageDigInfo's first chest
+        Assert.DoesNotContain("[screen] scroll/grid/row(Clone)/name: 캐럿", log);                 // its carats are 0: no row
     }
 
     [Fact]

@@ -2,8 +2,8 @@
 // WebSocket with the framing of the client's socket stand-in (stubs/SocketIO/SocketIOComponent.cs), not socket.io.
 // On connecting a client is asked for its session (require_auth); check_session with the player's session is answered
 // authSuccess with the chat's history, any other require_auth; a client that sends anything else before its session
-// checked out is asked again. A chat line goes to every connected client under its speaker's nickname, and into the
-// history. Every frame is answered with its ack. Nothing else is said: the notice and system channels stay silent.
+// checked out is asked again and its line dropped. A chat line of a checked client goes to every connected client
+// under its speaker's nickname, and into the history. Every frame is answered with its ack. Nothing else is said: the notice and system channels stay silent.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -84,10 +84,10 @@ namespace GameServerStandIn
                 }
                 else
                 {
-                    // a client that speaks before showing its session is asked for it again
+                    // a client that speaks before showing its session is asked for it again, and its line is not taken
                     if (!client.Authenticated)
                         ChatSend(client, "require_auth", new JsonObject());
-                    if (ev == "chat")
+                    else if (ev == "chat")
                     {
                         var line = new JsonObject { ["speaker"] = (string)data["speaker"], ["message"] = (string)data["message"] };
                         ChatHistory.Add(new JsonObject { ["type"] = "chat", ["msg"] = Copy(line) });

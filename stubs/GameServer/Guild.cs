@@ -94,10 +94,13 @@ namespace GameServerStandIn
                 var mark = r["gmark"] as JsonObject;
                 if (mark != null)
                 {
+                    // the mark it replaces goes first into the last marks; a mark saved unchanged replaces none
                     var last = guild["last_5marks"].AsArray();
-                    last.Insert(0, new JsonObject { ["background"] = Copy(guild["gmarkb"]), ["pattern"] = Copy(guild["gmarkp"]), ["symbol"] = Copy(guild["gmarks"]) });
-                    while (last.Count > 5) last.RemoveAt(5);
+                    var before = new JsonObject { ["background"] = Copy(guild["gmarkb"]), ["pattern"] = Copy(guild["gmarkp"]), ["symbol"] = Copy(guild["gmarks"]) };
                     SetMark(guild, mark);
+                    if (before.ToJsonString() != new JsonObject { ["background"] = Copy(guild["gmarkb"]), ["pattern"] = Copy(guild["gmarkp"]), ["symbol"] = Copy(guild["gmarks"]) }.ToJsonString())
+                        last.Insert(0, before);
+                    while (last.Count > 5) last.RemoveAt(5);
                 }
                 return new JsonObject { ["guild"] = GuildInfo(guild) };
             };
@@ -125,7 +128,7 @@ namespace GameServerStandIn
             h["praise_member"] = r =>
             {
                 var member = OwnGuild()["members"].AsArray().FirstOrDefault(m => Int(m["aid"]) == Int(r["praised_member"]));
-                if (member == null) throw new Refusal("not a member");
+                if (member == null || Int(member["aid"]) == Balance("aid")) throw new Refusal("not a member to praise");
                 if (Int(Praise["praise_count_remain"]) <= 0) throw new Refusal("no praise left");
                 Praise["praise_count_remain"] = Int(Praise["praise_count_remain"]) - 1;
                 member["praised"] = Int(member["praised"]) + 1;

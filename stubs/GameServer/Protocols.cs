@@ -247,7 +247,10 @@ namespace GameServerStandIn
                 // The reward of the star chest is the StageDigInfo entry of the area at that index.
                 var item = (Table("StageDigInfo")?[area] as JsonArray)?.ElementAtOrDefault(Int(r["reward_index"]));
                 if (item == null) throw new Refusal("no reward");
-                var reward = new JsonObject { ["gold"] = Int(item["Gold"]), ["carat"] = Int(item["Carat"]) };
+                // only what it grants: the reward list shows a row for each key
+                var reward = new JsonObject();
+                if (Int(item["Gold"]) > 0) reward["gold"] = Int(item["Gold"]);
+                if (Int(item["Carat"]) > 0) reward["carat"] = Int(item["Carat"]);
                 var materials = new JsonArray();
                 foreach (var m in (item["MaterialList"] as JsonArray ?? new JsonArray()))
                     materials.Add(new JsonObject { ["base"] = Int(m[0]), ["amount"] = Int(m[1]) });

@@ -16,18 +16,35 @@ public class ContentJobTests : JobTest
         var arena = Server.State["arena"];
         Assert.Equal(new[] { 200110101, 200210101, 200310101 }, arena["defense_deck"].AsArray().Select(Int));
         Assert.Equal(new[] { "200110101", "200210101", "200310101" }, DeckSettingUI.GetSavedDeckHeros("ArenaDeffense"));
-        Assert.Equal(1, Count("battle_result_arena"));
-        Assert.Equal(1, Int(arena["win_count"]) + Int(arena["lose_count"]));
+        Assert.Equal(2, Count("battle_result_arena"));
+        Assert.Equal(2, Int(arena["win_count"]) + Int(arena["lose_count"]));
+        Assert.NotNull(arena["standby_time"]);                                // the second paid its wait off: 10 carats
+        Assert.Contains("[screen] currentButtonText: 10", Log.ToString());
         Assert.Null(arena["preseason_ranking"]);                              // the season reward is taken once
         Assert.Equal(1, Count("arena_reward"));
         Assert.Equal(Int(Account["carat"]), Player.Carat);
         Assert.Equal(new[] { "라이벌", "용사" }, ViewContainer.GetViewUI(UIView.BaseViewName.arena).GetComponent<ArenaUI>().normalRankList.Select(r => r.userName));
         // three slates bought for 20 medals each, then the sold-out reset for 20 more
         Assert.Equal(Int(Account["medal"]), Player.ArenaMedal);
-        Assert.Equal(100 + (Int(arena["win_count"]) == 1 ? 10 : 0) - 80, Player.ArenaMedal);
+        Assert.Equal(100 + Int(arena["win_count"]) * 10 - 80, Player.ArenaMedal);
         Assert.Equal(5 + 9, Owned(10104001));
         Assert.Equal(1, Int(Server.State["reset_limit"]["arena:ArenaMarketGoods01"]));
         Assert.Null(Server.State["purchase_record"]["arena"]["ArenaMarketGoods01"]);
+    }
+    [Fact]
+    public void Arena_entry_during_the_standby_time_needs_its_paid_reset_and_the_rival_is_a_seeded_matcher()
+    {
+        int carat = Int(Account["carat"]);
+        var names = Server.State["arena_matchers"].AsArray().Select(m => (string)m["aname"]).ToList();
+        Assert.Contains((string)Ask("start_battle_arena", "{\"reset_standby_time\": 1}")["matcher"]["aname"], names);   // no wait: free
+        Ask("battle_result_arena", "{\"battle_result\": 1}");
+        Assert.Equal("failed", Ask("start_battle_arena")["status"].ToString());
+        Assert.Equal("succeeded", Ask("start_battle_arena", "{\"reset_standby_time\": 1}")["status"].ToString());
+        Assert.Equal(carat - 10, Int(Account["carat"]));                     // ArenaBaseInfo.EntranceStandbyTimeReset
+        Ask("battle_result_arena", "{\"battle_result\": 0}");
+        Server.State["arena"]["standby_time"] = System.DateTime.UtcNow.AddSeconds(-1).ToString("o");
+        Assert.Equal("succeeded", Ask("start_battle_arena")["status"].ToString());
+        Assert.Equal(new[] { 3, carat - 10 }, new[] { Int(Server.State["arena"]["entrance_count"]), Int(Account["carat"]) });
     }
     [Fact]
     public void Treasure_market_box_and_ten_box_for_gold_revealed_with_the_fixed_reward_shown()
@@ -62,25 +79,65 @@ public class ContentJobTests : JobTest
         Assert.Equal(Int(Account["carat"]), Player.Carat);
         Assert.DoesNotContain(Server.State["payloads"].AsObject(), p => (bool)p.Value["verified"]);
         Assert.True(Count("check_subscriptings") > 0);
-        Assert.Equal(0, Count("subscription_reward"));                          // seed: today's reward taken
+        Assert.Equal(0, Count("subscription_reward"));                          // seed: no subscriber
+        Assert.Equal(PlayerContext.SubScriptState.none, Player.subscriptings);
+        Assert.Contains("[screen] popupText: 구독", Log.ToString());             // its button offers the premium tab
         var vip = PopupContainer.GetPopupUI(UIView.OverlayViewName.vip_benefit).GetComponent<VIPBenefitUI>();
         Assert.Equal("VIP 0", ((UILabel)Get(vip, "VipLevel")).text);
         Assert.Equal("0/100", ((UILabel)Get(vip, "CurrentVipPoint")).text);     // VIPLevelInfo: 100 for VIP 1
     }
     [Fact]
-    public void Invasion_search_battle_bonus_and_reset()
+    public void Subscription_key_and_reward_only_for_a_subscriber_once_a_day()
+    {
+        Assert.Null(Ask("check_subscriptings")["subscriptings"]);
+        Assert.Null(Ask("login")["subscriptings"]);
+        Assert.Equal("failed", Ask("subscription_reward")["status"].ToString());
+        Account["subscriptings"] = true;                                      // a subscriber, today's reward there
+        Assert.True((bool)Ask("check_subscriptings")["subscriptings"]);
+        int carat = Int(Account["carat"]);
+        Assert.Equal(30, Int(Ask("subscription_reward")["reward"]["carat"]));
+        Assert.False((bool)Ask("check_subscriptings")["subscriptings"]);
+        Assert.Equal("failed", Ask("subscription_reward")["status"].ToString());
+        Assert.Equal(carat + 30, Int(Account["carat"]));
+    }
+    [Fact]
+    public void Invasion_search_battle_bonus_fourth_search_reset_and_a_loss()
     {
         Home();
+        int gold = Int(Account["gold"]);
         Play("contents-invasion.play");
-        Assert.Equal(1, Count("search_invasion_slot"));
-        Assert.Equal(1, Count("result_invasion"));
+        Assert.Equal(3, Count("search_invasion_slot"));                      // the third, the fourth, the first again
+        Assert.Equal(2, Count("result_invasion"));
         Assert.Equal(1, Count("receive_invasion_bonus"));                     // opened by the third rival beaten
         Assert.Equal(Int(Account["carat"]), Player.Carat);
         Assert.Equal(1, Int(Server.State["reset_limit"]["invasion"]));
         var slots = Server.State["invasion"]["slot_info"].AsArray();
-        Assert.All(slots, s => Assert.Null(s["found"] ?? s["reward_ts"]));       // the reset hides every rival again
-        Assert.Empty(InvasionManager.GetInstance.invaderList);
+        Assert.All(slots.Where(s => Int(s["slot"]) != 0), s => Assert.Null(s["found"] ?? s["reward_ts"]));   // hidden by the reset
+        Assert.Equal(1, Int(slots.First(s => Int(s["slot"]) == 0)["lose_count"]));
+        Assert.Single(InvasionManager.GetInstance.invaderList);
         Assert.Empty(Server.State["invasion"]["bonus_info"].AsArray());
+        // three searches for 500, a win of 1000, a loss of 500 * LosePillagedGoldRate 0.5
+        Assert.Equal(new[] { gold - 1500 + 1000 - 250, gold - 750 }, new[] { Player.Gold, Int(Account["gold"]) });
+        Assert.Contains("[screen] loseGold: 250", Log.ToString());
+    }
+    [Fact]
+    public void Invasion_bonus_opens_with_three_wins_once_and_a_win_pays_back_what_losses_took()
+    {
+        var invasion = Server.State["invasion"];
+        int gold = Int(Account["gold"]), carat = Int(Account["carat"]);
+        Assert.Equal("failed", Ask("receive_invasion_bonus", "{\"bonus_index\": 0}")["status"].ToString());   // two rivals beaten
+        Ask("search_invasion_slot", "{\"slot\": 2}");
+        Ask("result_invasion", "{\"slot\": 2, \"battle_result\": 0}");
+        Ask("result_invasion", "{\"slot\": 2, \"battle_result\": 2}");
+        Assert.Equal(gold - 500 - 2 * 250, Int(Account["gold"]));
+        var won = Ask("result_invasion", "{\"slot\": 2, \"battle_result\": 1}");
+        Assert.Equal(1000 + 2 * 250, Int(won["reward"]["gold"]));
+        Assert.Equal(gold - 500 + 1000, Int(Account["gold"]));               // the losses won back
+        Assert.Equal("succeeded", Ask("receive_invasion_bonus", "{\"bonus_index\": 0}")["status"].ToString());
+        Assert.Equal("failed", Ask("receive_invasion_bonus", "{\"bonus_index\": 0}")["status"].ToString());
+        Assert.Equal("failed", Ask("receive_invasion_bonus", "{\"bonus_index\": 1}")["status"].ToString());   // rivals 4-6 not beaten
+        Assert.Equal(carat + 20, Int(Account["carat"]));
+        Assert.Single(invasion["bonus_info"].AsArray());
     }
     [Fact]
     public void Mission_from_its_selecter_is_started_with_two_heroes_and_rewarded_after_its_time()

@@ -63,6 +63,7 @@ public class GuildJobTests : JobTest
         var guild = Guild("은빛 기사단");
         Assert.Equal(new[] { "2", "2", "2" }, new[] { "gmarkb", "gmarkp", "gmarks" }.Select(k => (string)guild[k]));
         Assert.Equal("1", (string)guild["last_5marks"][0]["pattern"]);
+        Assert.Equal(2, guild["last_5marks"].AsArray().Count);                // the unchanged second save adds none
         Assert.Equal(new[] { gold - 1000, gold - 1000 }, new[] { Player.Gold, Int(Account["gold"]) });   // pattern 2: 1000 gold
         Assert.Equal(new[] { carat - 50, carat - 50 }, new[] { Player.Carat, Int(Account["carat"]) });   // symbol 2: 50 carats
         Assert.Equal("2", PlayerPrefs.GetString("MyGuild_MarkSID"));
@@ -76,7 +77,9 @@ public class GuildJobTests : JobTest
         int stamina = Int(Account["stamina"]["amount"]);                  // the day's attendance granted
         Play("guild-praise.play");
         var praise = Server.State["praise"];
-        Assert.Equal(2, Int(praise["praise_count_remain"]));
+        Assert.Equal(2, Int(praise["praise_count_remain"]));                 // the player's own row refused, taking none
+        Assert.Equal(2, Count("praise_member"));
+        Assert.Contains("[screen] popupText: 오늘은 더 찬양할 수 없습니다.", Log.ToString());
         Assert.Equal(1, Int(Guild("은빛 기사단")["members"][1]["praised"]));
         Assert.Equal("오늘 받은 찬양: 2", Shown("praise(Clone)/received"));
         Assert.Equal(0, Int(praise["praised_count"]));

@@ -199,6 +199,11 @@ namespace GameServerStandIn
                 Func<JsonObject, JsonObject> handler;
                 if (!handlers.TryGetValue(protocol, out handler))
                     return new JsonObject { ["status"] = "error", ["msg"] = "unknown protocol " + protocol };
+                // a request of the account carries the session of the last login: another login (another device) makes
+                // an earlier one stale, and the client answers this error with its relogin (NetworkManager.HandleErrorMsg)
+                string session = (string)request["session"];
+                if (!SessionFree.Contains(protocol) && (string.IsNullOrEmpty(session) || session != (string)Account["session"]))
+                    return new JsonObject { ["status"] = "error", ["msg"] = "session" };
                 changed = new Changes();
                 Completions();
                 JsonObject reply;
@@ -230,6 +235,9 @@ namespace GameServerStandIn
                 return reply;
             }
         }
+
+        /// <summary>What the client asks before it has a session (the loading scene's checks and the login).</summary>
+        static readonly string[] SessionFree = { "boracay", "login", "check_server_maintenance", "get_word_filtering_info" };
 
         /// <summary>A request the player's state does not allow: answered `failed` with the message.</summary>
         public class Refusal : Exception
@@ -332,10 +340,11 @@ namespace GameServerStandIn
             if (key == "stamina" || key == "skill_point")
             {
                 var block = Account[key].AsObject();
+                if (key == "stamina") Regenerate();
                 int value = Int(block["amount"]) + amount;
                 if (value < 0) throw new Refusal("not enough " + key);
                 block["amount"] = value;
-                block["last_updated"] = Now();
+                if (key != "stamina") block["last_updated"] = Now();
                 changed.Balances.Add(key);
                 return;
             }
@@ -343,6 +352,32 @@ namespace GameServerStandIn
             if (now < 0) throw new Refusal("not enough " + key);
             Account[key] = now;
             changed.Balances.Add(key);
+        }
+
+        /// <summary>
+        /// Adds the stamina regenerated since last_updated: a point each GeneralInfo.MainStaminaRecoveryTime seconds, up
+        /// to the level's MaxValue in StaminaInfo. last_updated moves on by the whole periods counted (the client's
+        /// timer keeps its phase), or to now where the stamina is full (no clock runs then).
+        /// </summary>
+        void Regenerate()
+        {
+            var block = Account["stamina"].AsObject();
+            int period = Int(Table("GeneralInfo")?["MainStaminaRecoveryTime"]), amount = Int(block["amount"]);
+            int max = Int(Table("StaminaInfo")?["MainStamina"]?.AsArray().ElementAtOrDefault(Balance("level") - 1)?["MaxValue"]);
+            if (period <= 0) return;
+            DateTime last = DateTime.Parse((string)block["last_updated"]).ToUniversalTime(), now = Clock();
+            int points = (int)Math.Max(0, (now - last).TotalSeconds / period);
+            if (amount + points >= max)
+            {
+                block["amount"] = Math.Max(amount, max);
+                block["last_updated"] = Now();
+            }
+            else
+            {
+                block["amount"] = amount + points;
+                block["last_updated"] = last.AddSeconds(points * period).ToString("yyyy-MM-ddTHH:mm:ssZ");
+            }
+            changed.Balances.Add("stamina");
         }
 
         void AddMaterial(string id, int amount)

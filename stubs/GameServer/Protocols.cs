@@ -184,6 +184,7 @@ namespace GameServerStandIn
                 var reply = new JsonObject { ["clear_rank"] = Int(r["clear_rank"]) };
                 var heroes = new JsonArray();
                 var reward = new JsonObject { ["gold"] = 0, ["materials"] = new JsonArray(), ["heroes"] = new JsonArray() };
+                State.Remove("gold_bonus");
                 if (Int(r["battle_result"]) == 1)
                 {
                     var records = State["stage_clear_records"].AsObject();
@@ -195,6 +196,8 @@ namespace GameServerStandIn
                     reply["stage_type_clear_records"] = TypeCleared(stage, 1, 0);
                     reward = Grant(StageReward(stage, Copy(State["last_drops"]) as JsonArray));
                     StageLimit("complete", stage);
+                    // the gold dungeon's result screen (stages 301xx) offers this win's gold once more for carats
+                    if (stage.StartsWith("301")) State["gold_bonus"] = new JsonObject { ["stage"] = stage, ["gold"] = Int(reward["gold"]) };
                 }
                 var row = Row("StageBaseInfo", null, stage);
                 int heroExp = Int(r["battle_result"]) == 1 ? (row?["Sector"] as JsonArray ?? new JsonArray()).Sum(s => Int(s["Exp"])) : 0;
@@ -247,7 +250,10 @@ namespace GameServerStandIn
                 // The reward of the star chest is the StageDigInfo entry of the area at that index.
                 var item = (Table("StageDigInfo")?[area] as JsonArray)?.ElementAtOrDefault(Int(r["reward_index"]));
                 if (item == null) throw new Refusal("no reward");
-                var reward = new JsonObject { ["gold"] = Int(item["Gold"]), ["carat"] = Int(item["Carat"]) };
+                // only what it grants: the reward list shows a row for each key
+                var reward = new JsonObject();
+                if (Int(item["Gold"]) > 0) reward["gold"] = Int(item["Gold"]);
+                if (Int(item["Carat"]) > 0) reward["carat"] = Int(item["Carat"]);
                 var materials = new JsonArray();
                 foreach (var m in (item["MaterialList"] as JsonArray ?? new JsonArray()))
                     materials.Add(new JsonObject { ["base"] = Int(m[0]), ["amount"] = Int(m[1]) });
@@ -255,7 +261,16 @@ namespace GameServerStandIn
                 if (Int(item["Character"]) != 0) reward["heroes"] = new JsonArray(Int(item["Character"]));
                 return new JsonObject { ["reward"] = Grant(reward), ["stage_dig_reward"] = Copy(dig) };
             };
-            h["get_bonus_gold_daily_stage"] = r => new JsonObject();
+            h["get_bonus_gold_daily_stage"] = r =>
+            {
+                // GoldBattleResult: the won gold again (the right pile grows to twice it) for gold / 2000 carats, rounded up
+                var bonus = State["gold_bonus"] as JsonObject;
+                if (bonus == null || (string)bonus["stage"] != r["stage"].ToString()) throw new Refusal("no bonus gold");
+                int gold = Int(bonus["gold"]);
+                Spend(new JsonObject { ["carat"] = (int)Math.Ceiling(gold / 2000f) });
+                State.Remove("gold_bonus");
+                return new JsonObject { ["reward"] = Grant(new JsonObject { ["gold"] = gold }, false) };
+            };
             h["reset_hero_stage"] = r =>
             {
                 string stage = r["stage"].ToString();
@@ -272,9 +287,17 @@ namespace GameServerStandIn
             };
             h["start_battle_arena"] = r =>
             {
+                // standby_time (set by each battle's result): till then a free entry needs its wait paid off
+                var standby = (string)State["arena"]["standby_time"];
+                bool waiting = standby != null && DateTime.Parse(standby).ToUniversalTime() > Clock();
+                if (!waiting) r.Remove("reset_standby_time");
+                else if (Int(r["over_entrance_limit"]) != 1 && Int(r["reset_standby_time"]) != 1) throw new Refusal("standby time");
                 Spend(Cost("start_battle_arena", r, null));
+                State["arena"].AsObject().Remove("standby_time");
                 State["arena"]["entrance_count"] = Int(State["arena"]["entrance_count"]) + 1;
-                return new JsonObject { ["matcher"] = Copy(State["arena_matcher"]) };
+                // the rival: one of the seed's matchers
+                var matchers = State["arena_matchers"].AsArray();
+                return new JsonObject { ["matcher"] = Copy(matchers[Random.Shared.Next(matchers.Count)]) };
             };
             h["battle_result_arena"] = r =>
             {
@@ -282,6 +305,7 @@ namespace GameServerStandIn
                 var arena = State["arena"];
                 arena[won ? "win_count" : "lose_count"] = Int(arena[won ? "win_count" : "lose_count"]) + 1;
                 arena["winning_streak_count"] = won ? Int(arena["winning_streak_count"]) + 1 : 0;
+                arena["standby_time"] = Clock().AddSeconds(Int(Table("ArenaBaseInfo")?["EntranceStandbyTime"])).ToString("yyyy-MM-ddTHH:mm:ssZ");
                 var reward = Grant(won ? Copy(State["arena_win_reward"]) as JsonObject : new JsonObject { ["medal"] = 0 });
                 return new JsonObject { ["rating"] = Copy(arena["rating"]), ["reward"] = reward, ["current"] = new JsonObject { ["medal"] = Balance("medal") } };
             };
@@ -366,8 +390,15 @@ namespace GameServerStandIn
                 AddBalance("vip_point", Int(item["vip_point"]));
                 return new JsonObject { ["cash_market_item"] = new JsonObject { ["id"] = Copy(item["id"]), ["purchase_count"] = Copy(item["purchase_count"]), ["last_updated"] = Copy(item["last_updated"]) } };
             };
-            h["check_subscriptings"] = r => new JsonObject { ["subscriptings"] = Copy(Account["subscriptings"]) ?? false };
-            h["subscription_reward"] = r => new JsonObject { ["reward"] = Grant(Copy(State["subscription_reward"]) as JsonObject ?? new JsonObject()) };
+            // the account's `subscriptings` only for a subscriber: true while today's reward is there, false once taken;
+            // the client reads the key's absence as no subscription
+            h["check_subscriptings"] = r => Account["subscriptings"] == null ? new JsonObject() : new JsonObject { ["subscriptings"] = Copy(Account["subscriptings"]) };
+            h["subscription_reward"] = r =>
+            {
+                if (Account["subscriptings"] == null || !(bool)Account["subscriptings"]) throw new Refusal("no subscription reward");
+                Account["subscriptings"] = false;
+                return new JsonObject { ["reward"] = Grant(Copy(State["subscription_reward"]) as JsonObject ?? new JsonObject()) };
+            };
             h["use_coupon"] = r =>
             {
                 string code = (string)r["coupon_code"];
@@ -421,13 +452,23 @@ namespace GameServerStandIn
                 var slot = Slot(r["slot"]);
                 JsonObject reward = new JsonObject();
                 int result = Int(r["battle_result"]);
+                // StageInvasionInfo: a loss takes BattleEnterGold * LosePillagedGoldRate (what the result window shows as
+                // lost), and a win pays it back for each loss to this rival (the bar's recoverGold, the window's next win)
+                var rule = Table("StageInvasionInfo");
+                int lost = (int)((rule?["BattleEnterGold"]?.GetValue<double>() ?? 0) * (rule?["LosePillagedGoldRate"]?.GetValue<double>() ?? 0));
                 if (result == 1)
                 {
-                    reward = Grant(Copy(slot["reward"]) as JsonObject);
+                    reward = Copy(slot["reward"]).AsObject();
+                    reward["gold"] = Int(reward["gold"]) + lost * Int(slot["lose_count"]);
+                    reward = Grant(reward);
                     slot["reward_ts"] = Now();
                     Played("snapshot_pvp");
                 }
-                else slot["lose_count"] = Int(slot["lose_count"]) + 1;
+                else
+                {
+                    slot["lose_count"] = Int(slot["lose_count"]) + 1;
+                    AddBalance("gold", -Math.Min(lost, Balance("gold")));
+                }
                 var updated = new JsonArray();
                 foreach (var info in (r["player_remain_info"] as JsonArray ?? new JsonArray()))
                 {
@@ -441,9 +482,14 @@ namespace GameServerStandIn
             };
             h["receive_invasion_bonus"] = r =>
             {
-                // bonus_info lists the bonuses already received.
+                // bonus_info lists the bonuses already received. Bonus n follows the third rival bar after bonus n - 1 on
+                // the screen (InvasionUI), and the client opens it once those bars are beaten and bonus n - 1 is taken.
                 var received = State["invasion"]["bonus_info"].AsArray();
-                if (received.Any(b => Int(b["index"]) == Int(r["bonus_index"]))) throw new Refusal("already received");
+                int index = Int(r["bonus_index"]);
+                if (received.Any(b => Int(b["index"]) == index)) throw new Refusal("already received");
+                var won = State["invasion"]["slot_info"].AsArray().Where(s => s["reward_ts"] != null).Select(s => Int(s["slot"])).ToList();
+                if (index < 0 || index > 2 || Enumerable.Range(0, 3 * index + 3).Any(i => !won.Contains(i)) || (index > 0 && !received.Any(b => Int(b["index"]) == index - 1)))
+                    throw new Refusal("bonus not opened");
                 var bonus = new JsonObject { ["index"] = Int(r["bonus_index"]), ["reward_ts"] = Now() };
                 received.Add(bonus);
                 return new JsonObject { ["updated_bonus_info"] = new JsonObject { ["reward_ts"] = Copy(bonus["reward_ts"]) }, ["reward"] = Grant(Copy(State["invasion_bonus_reward"]) as JsonObject ?? new JsonObject()) };
@@ -520,6 +566,7 @@ namespace GameServerStandIn
 
         JsonObject Login(JsonObject request)
         {
+            Regenerate();                                 // the client takes the amount as it is now
             var reply = Copy(Account).AsObject();
             reply.Remove("session");
             reply.Remove("subscriptings");
@@ -532,7 +579,7 @@ namespace GameServerStandIn
             {
                 if (State[key] != null) reply[key] = Copy(State[key]);
             }
-            reply["subscriptings"] = Copy(Account["subscriptings"]) ?? false;
+            if (Account["subscriptings"] != null) reply["subscriptings"] = Copy(Account["subscriptings"]);
             Account["session"] = Guid.NewGuid().ToString("N");
             return reply;
         }

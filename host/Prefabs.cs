@@ -22,6 +22,14 @@ namespace Host
             Prefab("popup_ui", () =>
             {
                 var go = View<PopupUI>("popup_ui", UIView.OverlayViewName.popup_ui);
+                var popup = go.GetComponent<PopupUI>();     // each button's object, the one the popup shows or hides
+                popup.commonButtonGO = Tree.Make(go, "commonButton");
+                popup.commonButton = Tree.Add<UIButton>(popup.commonButtonGO);
+                popup.commonButtonText = SJ(popup.commonButtonGO, "label");
+                popup.currentButtonGO = Tree.Make(go, "currentButton");
+                popup.currentButton = Tree.Add<UIButton>(popup.currentButtonGO);
+                popup.currentButtonText = Label(popup.currentButtonGO, "label");
+                popup.currentSprite = Tree.Add<UISprite>(Tree.Make(popup.currentButtonGO, "icon"));
                 go.SetActive(false);        // saved closed: its first OpenUI registers it with the view flow
                 return go;
             });

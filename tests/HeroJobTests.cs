@@ -48,6 +48,10 @@ public class HeroJobTests : JobTest
         Assert.Equal(new[] { stones - 20, ServerOwned(10100002) }, new[] { Owned(10100002), Owned(10100002) });   // CharacterEvolutionInfo: 20 for grade 2
         Assert.Equal(gold - 5000, Player.Gold);
         Assert.Equal(Int(Account["gold"]), Player.Gold);
+        var popup = PopupContainer.GetPopupUI(UIView.OverlayViewName.popup_ui).GetComponent<PopupUI>();
+        Assert.Equal("Hero_Info_NeedEvolutionMaterial", PopupKey());                 // the second tap: short of stones, only the confirm shown
+        Assert.False(popup.currentButton.gameObject.activeSelf);
+        Assert.Equal(1, Count("evolution_hero"));
     }
 
     [Fact]

@@ -74,8 +74,8 @@ namespace Host
             return go;
         }
 
-        // the mail box: the normal list (saved hidden: the reply shows it) with its row template, and the mail window
-        // with four attached-item slots and the receive button
+        // the mail box: the normal list (saved hidden: the reply shows it) with its row template, the mail window
+        // with four attached-item slots and the receive button, close
         static GameObject Mail()
         {
             var ui = Overlay<MailUI>(UIView.OverlayViewName.mail);
@@ -116,6 +116,7 @@ namespace Host
             Tree.Set(mail, "mailIcon", Tree.Add<UISprite>(Tree.Make(row, "icon")));
             Tree.Set(mail, "mailFrame", Tree.Add<UISprite>(Tree.Make(row, "frame")));
             Tree.Set(items, "scrollItem", row);
+            Tree.Button(Tree.Make(go, "close"), go.GetComponent<UIView>(), "CloseUI");
             return go;
         }
 
@@ -420,7 +421,8 @@ namespace Host
             return go;
         }
 
-        // a direct purchase popup (gold or stamina for carats): its labels, the box, the blocker over the reveal, buy
+        // a direct purchase popup (gold or stamina for carats): its labels, the box, the blocker over the reveal, buy, close
+        // (the view's, whose close the popup listens to)
         static GameObject Purchase(UIView.OverlayViewName name, PurchaseDirect.PurchaseType type)
         {
             var ui = Overlay<PurchaseDirect>(name);
@@ -442,7 +444,7 @@ namespace Host
             Tree.Add<BoxCollider>(ui.preventClick);
             Tree.Button(ui.preventClick, ui, "PreventClick");
             Tree.Button(Tree.Make(go, "buy"), ui, "PurchaseOnClick");
-            Tree.Button(Tree.Make(go, "close"), ui, "CloseUI");
+            Tree.Button(Tree.Make(go, "close"), go.GetComponent<UIView>(), "CloseUI");
             return go;
         }
     }

@@ -21,6 +21,7 @@ public class HeaderJobTests : JobTest
         Assert.Equal(2, Server.State["mail"].AsArray().Count);            // the received one is gone
         Assert.Equal(new[] { gold + 1000, gold + 1000 }, new[] { Player.Gold, Int(Account["gold"]) });
         Assert.Contains("[screen] scroll/grid/row(Clone)/amount: 1000", Log.ToString());   // what the reward list showed
+        Assert.False(Popup(UIView.OverlayViewName.mail).activeSelf);   // its close button closed it
     }
 
     [Fact]
@@ -143,5 +144,6 @@ public class HeaderJobTests : JobTest
         Assert.Equal(gold + goldInfo.GetGold(1)[0], Player.Gold);
         Assert.Equal(stamina + staminaInfo.GetStamina(1), Player.Stamina);
         Assert.Equal(new[] { Player.Carat, Player.Gold }, new[] { Int(Account["carat"]), Int(Account["gold"]) });
+        Assert.True(((GameObject)Get(Find<HomeTopUI>(), "inHomeUI")).activeInHierarchy);   // the arena after them restored the header
     }
 }

@@ -207,7 +207,8 @@ namespace Host
             manager.IBSM = Tree.Make(go, "InvasionBattle").AddComponent<InvasionBattleStateMachine>();
             Tree.Set(manager.IBSM, "CharacterPrefab", character);
             manager.IBUI = Screen<InvasionBattleUI, InvasionBattleResult>(go, "InvasionBattleUI");
-            Rewards(manager.IBUI.transform.Find("Result").GetComponent<InvasionBattleResult>());
+            var invasion = manager.IBUI.transform.Find("Result").GetComponent<InvasionBattleResult>();
+            Rewards(invasion, Figures(invasion, "accountLevel", "accountExp", "acquiredGold", "loseGold", "nextWindGold01", "nextWindGold02"));
             // the cinema's pair: its scripted state machine (CinematicInfo) and its screen
             manager.CBSM = Tree.Make(go, "CinemaBattle").AddComponent<CinemaBattleStateMachine>();
             Tree.Set(manager.CBSM, "CharacterPrefab", character);
@@ -226,24 +227,44 @@ namespace Host
             return go;
         }
 
-        // the result window of a stage battle: stars, the deck's heroes with their exp, and the rewards
+        // the result window of a stage battle: stars, the account's gains, the deck's heroes with their exp, and the
+        // rewards on its victory side, the hint on its fail side
         static NormalBattleResult Result(GameObject screen)
         {
             var resultWindow = Tree.Make(screen, "Result");
             resultWindow.SetActive(false);
             var result = resultWindow.AddComponent<NormalBattleResult>();
-            Rewards(result);
-            Tree.Set(result, "heroes", Prefabs.Row<Transform>(resultWindow, "hero", 5).Select(t => t.gameObject).ToArray());
-            Tree.Set(result, "heroIconBox", Prefabs.Row<HeroIconBox>(resultWindow, "heroIcon", 5));
-            Tree.Set(result, "heroExpLabels", Prefabs.Row<IncreaseNumber>(resultWindow, "heroExp", 5));
-            Tree.Set(result, "HeroExpProgresses", Prefabs.Row<ExpUpAni>(resultWindow, "heroExpBar", 5));
+            var victory = Figures(result, "accountLevel", "accountExp", "acquiredGold", "Helpmessage");
+            Rewards(result, victory);
+            Tree.Set(result, "heroes", Prefabs.Row<Transform>(victory, "hero", 5).Select(t => t.gameObject).ToArray());
+            Tree.Set(result, "heroIconBox", Prefabs.Row<HeroIconBox>(victory, "heroIcon", 5));
+            Tree.Set(result, "heroExpLabels", Prefabs.Row<IncreaseNumber>(victory, "heroExp", 5));
+            Tree.Set(result, "HeroExpProgresses", Prefabs.Row<ExpUpAni>(victory, "heroExpBar", 5));
             return result;
         }
 
-        // a result window's three stars and its ten reward rows (icon, count, animation, the target item's mark)
-        static void Rewards(Component result)
+        // a result window's two sides, the code showing one: victoryWin and failWin, each the object its fields' own
+        // objects sit under (a label or a number of the field's type; the loss's fields, the rest the win's); returns
+        // the victory side
+        static GameObject Figures(Component result, params string[] fields)
         {
-            var window = result.gameObject;
+            var victory = Tree.Make(result.gameObject, "victory");
+            var fail = Tree.Make(result.gameObject, "fail");
+            Tree.Set(result, "victoryWin", victory);
+            Tree.Set(result, "failWin", fail);
+            foreach (string name in fields)
+            {
+                var type = result.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).FieldType;
+                bool lost = name == "Helpmessage" || name == "loseGold" || name.StartsWith("nextWindGold");
+                var go = Tree.Make(lost ? fail : victory, name);
+                Tree.Set(result, name, type == typeof(GameObject) ? (object)go : go.AddComponent(type));
+            }
+            return victory;
+        }
+
+        // a result window's three stars and its ten reward rows (icon, count, animation, the target item's mark)
+        static void Rewards(Component result, GameObject window)
+        {
             Tree.Set(result, "rewardStar", Prefabs.Row<Transform>(window, "star", 3).Select(t => t.gameObject).ToArray());
             Tree.Set(result, "rewards", Prefabs.Row<Transform>(window, "reward", 10).Select(t => t.gameObject).ToArray());
             Tree.Set(result, "rewadsIcon", Prefabs.Row<UITexture>(window, "rewardIcon", 10));
@@ -252,13 +273,15 @@ namespace Host
             Tree.Set(result, "targetRewardNoties", Prefabs.Row<Transform>(window, "rewardTarget", 10).Select(t => t.gameObject).ToArray());
         }
 
-        // a dungeon's result window, hidden until its battle ends: its three stars and its effect panel
-        static T DungeonResult<T>(GameObject screen, string name) where T : Component
+        // a dungeon's result window, hidden until its battle ends: its figures (on the two sides), its three stars and
+        // its effect panel
+        static T DungeonResult<T>(GameObject screen, string name, params string[] figures) where T : Component
         {
             var window = Tree.Make(screen, name);
             window.SetActive(false);
             var result = window.AddComponent<T>();
-            Tree.Set(result, "rewardStar", Prefabs.Row<Transform>(window, "star", 3).Select(t => t.gameObject).ToArray());
+            var victory = Figures(result, figures);
+            Tree.Set(result, "rewardStar", Prefabs.Row<Transform>(victory, "star", 3).Select(t => t.gameObject).ToArray());
             var fx = Tree.Make(window, "fx");
             fx.AddComponent<UIPanel>();
             Tree.Set(result, "fxPanel", fx.AddComponent<FxPanel>());
@@ -269,7 +292,9 @@ namespace Host
         // the result window of a gold dungeon battle (301xx): stars, the lord's gold and its bonus
         static GoldBattleResult GoldResult(GameObject screen)
         {
-            var result = DungeonResult<GoldBattleResult>(screen, "GoldResult");
+            var result = DungeonResult<GoldBattleResult>(screen, "GoldResult", "Helpmessage", "leftGoldAmount", "rightGoldAmount",
+                "totalGoldAmount", "leftGold", "rightGold", "leftGoldAni", "rightGoldAni", "smileLord", "angryLord", "bonusRequireCarat",
+                "bonusBtn", "diableBonus");
             Tree.Set(result, "BonusAnis1", new RotateAnimation[0]);
             Tree.Set(result, "BonusAnis2", new MoveAnimation[0]);
             return result;
@@ -278,9 +303,9 @@ namespace Host
         // the result window of the other dungeons' battles: stars, the account's gains and a row a reward
         static ScholarBattleResult ScholarResult(GameObject screen)
         {
-            var result = DungeonResult<ScholarBattleResult>(screen, "ScholarResult");
+            var result = DungeonResult<ScholarBattleResult>(screen, "ScholarResult", "accountLevel", "accountExp", "acquiredGold", "Helpmessage");
             var window = result.gameObject;
-            var scroll = Tree.Add<UIScrollView>(Tree.Make(window, "rewards"));
+            var scroll = Tree.Add<UIScrollView>(Tree.Make(result.victoryWin, "rewards"));
             Tree.Add<UIPanel>(scroll.gameObject);
             Tree.Set(result, "scrollView", scroll);
             Tree.Set(result, "listGrid", Tree.Add<UIGrid>(Tree.Make(scroll.gameObject, "grid")));

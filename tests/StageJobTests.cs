@@ -49,11 +49,13 @@ public class StageJobTests : JobTest
         Home();
         int gold = Int(Account["gold"]);
         Play("stages-dungeons.play");
-        Assert.Equal(3, Count("battle_result"));
+        Assert.Equal(4, Count("battle_result"));
         var records = Server.State["stage_clear_records"];
         Assert.Equal(new[] { 1, 1, 1 }, new[] { "30101", "40501", "40101" }.Select(s => Int(records[s]["count"])));
+        Assert.Null(records["40102"]);                                                           // lost: its window shows the hint alone
+        Assert.Contains("[host] show NormalBattleUI/ScholarResult\n[screen] fail/Helpmessage: ", Log.ToString().Replace("\r", ""));   // no gains above it
         var played = PlayRecords.GetInstance;
-        Assert.Equal(new[] { 1, 1, 1 }, new[] { played.GetStageCompleteConsume("Daily01"), played.GetStageEnteranceConsume("Monster01"), played.GetStageEnteranceConsume("Condition01") });
+        Assert.Equal(new[] { 1, 1, 2 }, new[] { played.GetStageCompleteConsume("Daily01"), played.GetStageEnteranceConsume("Monster01"), played.GetStageEnteranceConsume("Condition01") });   // 40101, 40102
         Assert.Contains("[host] show scholarDungeons(Clone)/difficulty/title\n[screen] .: 2", Log.ToString().Replace("\r", ""));
         Assert.Equal(Int(Account["gold"]), Player.Gold);
         Assert.Equal(gold + 600 + 300 + 200, Player.Gold);                                       // StageBaseInfo: the sectors' gold of 30101, 40501, 40101

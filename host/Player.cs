@@ -203,7 +203,7 @@ namespace Host
             {
                 case "tap":
                     Console.WriteLine("[host] tap " + path);
-                    UICamera.Click(go);
+                    UICamera.Click(Cover.Front(go));
                     break;
                 case "type":
                     string text = words.Length > 2 ? words[2] : "";
@@ -214,8 +214,8 @@ namespace Host
                     break;
                 case "hold":
                     Console.WriteLine("[host] hold " + path + " for " + words[2] + " s");
-                    UICamera.Press(go, true);
-                    holding = go;
+                    holding = Cover.Front(go);
+                    UICamera.Press(holding, true);
                     until = now + Seconds(words[2]);
                     return;
                 case "show":

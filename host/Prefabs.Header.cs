@@ -197,8 +197,11 @@ namespace Host
             ui.ticketAmountAni = ui.ticketsAmount.Select(l => { var d = l.gameObject.AddComponent<DecreaseNumber>(); d.intLabel = l; return d; }).ToArray();
             ui.ticketActive = ui.tickets.Select(t => Tree.Make(t.gameObject, "on")).ToArray();
             ui.ticketDeActive = ui.tickets.Select(t => Tree.Make(t.gameObject, "off")).ToArray();
-            ui.scrollViewBlock = Tree.Make(go, "block");
             var cards = Tree.Make(go, "heroes").AddComponent<TrainingHeroCard>();
+            ui.scrollViewBlock = Tree.Make(go, "block");      // over the cards until a ticket is chosen: a tap asks for one
+            Tree.Add<BoxCollider>(ui.scrollViewBlock);
+            Tree.Button(ui.scrollViewBlock, ui, "TicketUnselected");
+            ui.scrollViewBlock.AddComponent<Cover>().over = cards.gameObject;
             Tree.Set(cards, "trainingUI", ui);
             ui.customScrollView = Scroll(cards.gameObject, "list", cards, 150f);
             return go;

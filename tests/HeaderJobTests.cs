@@ -54,7 +54,8 @@ public class HeaderJobTests : JobTest
         Assert.Equal(new[] { Int(ServerHero(200210101)["level"]), Int(ServerHero(200210101)["exp"]) }, new[] { hero.level, hero.exp });
         int gained = hero.exp + Enumerable.Range(5, hero.level - 5).Sum(l => ExperienceInfo.GetInstance.GetHeroExp(l.ToString()));
         Assert.Equal(50 * used, gained);                                  // from level 5, exp 0; TrainingInfo: 50 exp a ticket
-        Assert.Equal(1, Count("train_hero"));
+        Assert.Equal(1, Count("train_hero"));                             // the tap before a ticket reached the block
+        Assert.Equal("Home_TrainingInfo_SelectTicket", PopupKey());
     }
 
     [Fact]

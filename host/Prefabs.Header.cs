@@ -403,12 +403,21 @@ namespace Host
             return go;
         }
 
-        // the material route of a hero's soul stones: the route tab with three stage rows (their buttons wired by the
-        // tab's code), close
+        // the material route of a hero's soul stones: the hero's icon (its frame, picture and element, the level frame the
+        // navi hides, the soul stone bar with owned/needed), the route tab with three stage rows (their buttons wired by
+        // the tab's code), close
         static GameObject MaterialRoute()
         {
             var navi = Overlay<MaterialRouteNavi>(UIView.OverlayViewName.material_route);
             var go = navi.gameObject;
+            var icon = Tree.Make(go, "hero").AddComponent<HeroIconBox>();
+            Tree.Set(icon, "baseSprite", Tree.Add<UISprite>(icon.gameObject));
+            Tree.Set(icon, "iconTexture", Tree.Add<UITexture>(Tree.Make(icon.gameObject, "icon")));
+            Tree.Set(icon, "elementSprite", Tree.Add<UISprite>(Tree.Make(icon.gameObject, "element")));
+            Tree.Set(icon, "levelLabel", Label(icon.gameObject, "level/label"));
+            Tree.Set(icon, "matPercent", Tree.Add<UIProgressBar>(Tree.Make(icon.gameObject, "stones")));
+            Tree.Set(icon, "matPercentLabel", Label(icon.gameObject, "stones/count"));
+            Tree.Set(navi, "heroIcon", icon);
             var tab = Tree.Make(go, "route").AddComponent<MaterialRouteTab>();
             Tree.Set(tab, "itemNameLabel", SJ(tab.gameObject, "name"));
             var stages = Objs(tab.gameObject, "stage", 3);

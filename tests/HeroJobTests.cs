@@ -34,6 +34,7 @@ public class HeroJobTests : JobTest
         Assert.Equal(new[] { "Stage_Name_10104", "Stage_Name_20101" }, ((SJLabel[])Get(tab, "stageNames")).Take(2).Select(l => l.KEY));   // MaterialNavigationInfo of 10100005
         Assert.Equal(new[] { true, true, false }, ((GameObject[])Get(tab, "stageObjs")).Select(o => o.activeSelf));
         Assert.Equal(MaterialBaseInfo.GetInstance.GetName("10100005"), ((SJLabel)Get(tab, "itemNameLabel")).KEY);
+        Assert.Equal("3/20", GameObject.Find("material_route(Clone)/hero/stones/count").GetComponent<UILabel>().text);   // the hero's icon: owned/needed
         Assert.Equal(sent, Server.Received.Count);
     }
 

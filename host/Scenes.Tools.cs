@@ -22,6 +22,7 @@ namespace Host
         }
 
         // the battle simulator: the battle's singletons (as the logo scene places them), the battle root, the simulator
+        // (the stage's settings typed, applied or loaded back, its time condition toggled by a tap; start; reset)
         static void Simulator()
         {
             new GameObject("BattlePool").AddComponent<BattlePool>().BulletPrefab = EngineHost.FindPrefab("BattleBullet").GetComponent<BattleBullet>();
@@ -43,7 +44,11 @@ namespace Host
             simulator.LabelBattleTime = Tree.Add<UILabel>(Tree.Make(ui, "Stage/time"));
             simulator.LabelBattleTimeCondition = Tree.Add<UILabel>(Tree.Make(ui, "Stage/timeCondition"));
             simulator.LabelBattleSurvivorCondition = Tree.Add<UILabel>(Tree.Make(ui, "Stage/survivors"));
+            Tree.Button(simulator.LabelBattleTimeCondition.gameObject, simulator, "ToggleTimeCondition");
+            Tree.Button(Tree.Make(ui, "Stage/Apply"), simulator, "ApplyStageSetting");
+            Tree.Button(Tree.Make(ui, "Stage/Load"), simulator, "LoadStageSetting");
             Tree.Button(Tree.Make(ui, "Start"), simulator, "StartBattle");
+            Tree.Button(Tree.Make(ui, "Reset"), simulator, "ResetData");
             simulator.pt = Team(ui, "PlayerTeam", "BattleSimulatorPlayerTeam");
             simulator.et = Team(ui, "EnemyTeam", "BattleSimulatorEnemyTeam");
             Tree.Button(Tree.Make(simulator.et.gameObject, "Import"), simulator.et, "OpenStageImport");
@@ -77,7 +82,8 @@ namespace Host
             cardUI.unknownGO = Tree.Make(card, "unknown");
             list.baseItem = card;
 
-            // the stage list (hidden until the enemy team's import opens it): an item per stage from the template
+            // the stage list (hidden until the enemy team's import opens it): an item per stage from the template, the
+        // filters (all, main, daily, condition stages) and close
             var stages = Tree.Make(ui, "StageList");
             stages.SetActive(false);
             var stageList = stages.AddComponent<BattleStageListUI>();
@@ -88,13 +94,16 @@ namespace Host
             Tree.Add<UILabel>(Tree.Make(item, "Label"));
             Tree.Add<UIButton>(item);
             stageList.BaseItem = item;
+            foreach (var b in new[] { "All:ViewAllStageList", "Main:ViewMainStageList", "Daily:ViewDailyStageList", "Condition:ViewCondStageList", "Close:CloseUI" })
+                Tree.Button(Tree.Make(stages, b.Split(':')[0]), stageList, b.Split(':')[1]);
             simulator.stageList = stageList;
 
             new GameObject("BattleBot").AddComponent<BattleBot>();
         }
 
         // a team editor, inactive until the character list gives it the characters: tabs for five positions and three
-        // sectors, the selected character's info (the levels typed in, then applied) and its six equipment toggles
+        // sectors, the selected character's info (the levels typed in, then applied; remove) and its six equipment
+        // toggles, clear
         static TeamUI Team(GameObject ui, string name, string prefKey)
         {
             var go = Tree.Make(ui, name);
@@ -112,6 +121,8 @@ namespace Host
             team.equipTrues = Enumerable.Range(0, 6).Select(i => Tree.Make(team.infoTab, "equip" + i + "/empty")).ToArray();
             team.equipFlases = Enumerable.Range(0, 6).Select(i => Tree.Make(team.infoTab, "equip" + i + "/worn")).ToArray();
             Tree.Button(Tree.Make(team.infoTab, "Apply"), team, "ApplyPrefData");
+            Tree.Button(Tree.Make(team.infoTab, "Remove"), team, "RemovePrefData");
+            Tree.Button(Tree.Make(go, "Clear"), team, "RemoveAllData");
             return team;
         }
 

@@ -36,6 +36,12 @@ public class ToolJobTests : JobTest
         var players = JsonMapper.ToObject(PlayerPrefs.GetString("BattleSimulatorPlayerTeam"));
         Assert.Equal(new[] { "200110101", "200110101" }, new[] { players["0"]["0"]["Id"].ToString(), players["0"]["1"]["Id"].ToString() });
         Assert.Equal(new[] { 20, 20 }, new[] { (int)players["0"]["0"]["CharacterLevel"], (int)players["0"]["1"]["CharacterLevel"] });
+        Assert.False(players["0"].Keys.Contains("2"));                        // the third knight removed
+        Assert.Contains("[Error] Enemy Team is Empty", Log.ToString());       // before: the enemy team cleared, then both reset
+        Assert.Contains("[Error] Player Team is Empty", Log.ToString());
+        var setting = BattleSimulator.GetInstance.StageSetting;              // toggled, 120 applied, 5 typed and loaded over
+        Assert.Equal(new object[] { "10101", 120, "Survive" }, new object[] { setting.StageId, setting.BattleTime, setting.BattleTimeCondition });
+        Assert.Equal("120", BattleSimulator.GetInstance.LabelBattleTime.text);
         var enemies = JsonMapper.ToObject(PlayerPrefs.GetString("BattleSimulatorEnemyTeam"));
         Assert.Equal("300210101", enemies["1"]["0"]["Id"].ToString());
         // the first battle: the enemy knight fell; the second: both waves of the stage's monsters, each cleared

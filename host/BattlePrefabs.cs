@@ -243,9 +243,9 @@ namespace Host
             return result;
         }
 
-        // a result window's two sides, the code showing one: victoryWin and failWin, each the object its fields' own
-        // objects sit under (a label or a number of the field's type; the loss's fields, the rest the win's); returns
-        // the victory side
+        // a result window's two sides, of which the code shows one (victoryWin, failWin), and the named fields, each its
+        // own object of the field's type: the loss's (the hint, the invasion's lost gold) under the fail side, the rest
+        // under the victory side, which is returned
         static GameObject Figures(Component result, params string[] fields)
         {
             var victory = Tree.Make(result.gameObject, "victory");

@@ -83,7 +83,7 @@ namespace Host
             list.baseItem = card;
 
             // the stage list (hidden until the enemy team's import opens it): an item per stage from the template, the
-        // filters (all, main, daily, condition stages) and close
+            // filters (all, main, daily, condition stages) and close
             var stages = Tree.Make(ui, "StageList");
             stages.SetActive(false);
             var stageList = stages.AddComponent<BattleStageListUI>();

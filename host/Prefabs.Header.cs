@@ -74,8 +74,8 @@ namespace Host
             return go;
         }
 
-        // the mail box: the normal list (saved hidden: the reply shows it) with its row template, and the mail window
-        // with four attached-item slots and the receive button
+        // the mail box: the normal list (saved hidden: the reply shows it) with its row template, the mail window
+        // with four attached-item slots and the receive button, close
         static GameObject Mail()
         {
             var ui = Overlay<MailUI>(UIView.OverlayViewName.mail);
@@ -116,6 +116,7 @@ namespace Host
             Tree.Set(mail, "mailIcon", Tree.Add<UISprite>(Tree.Make(row, "icon")));
             Tree.Set(mail, "mailFrame", Tree.Add<UISprite>(Tree.Make(row, "frame")));
             Tree.Set(items, "scrollItem", row);
+            Tree.Button(Tree.Make(go, "close"), go.GetComponent<UIView>(), "CloseUI");
             return go;
         }
 
@@ -196,8 +197,11 @@ namespace Host
             ui.ticketAmountAni = ui.ticketsAmount.Select(l => { var d = l.gameObject.AddComponent<DecreaseNumber>(); d.intLabel = l; return d; }).ToArray();
             ui.ticketActive = ui.tickets.Select(t => Tree.Make(t.gameObject, "on")).ToArray();
             ui.ticketDeActive = ui.tickets.Select(t => Tree.Make(t.gameObject, "off")).ToArray();
-            ui.scrollViewBlock = Tree.Make(go, "block");
             var cards = Tree.Make(go, "heroes").AddComponent<TrainingHeroCard>();
+            ui.scrollViewBlock = Tree.Make(go, "block");      // over the cards until a ticket is chosen: a tap asks for one
+            Tree.Add<BoxCollider>(ui.scrollViewBlock);
+            Tree.Button(ui.scrollViewBlock, ui, "TicketUnselected");
+            ui.scrollViewBlock.AddComponent<Cover>().over = cards.gameObject;
             Tree.Set(cards, "trainingUI", ui);
             ui.customScrollView = Scroll(cards.gameObject, "list", cards, 150f);
             return go;
@@ -399,12 +403,21 @@ namespace Host
             return go;
         }
 
-        // the material route of a hero's soul stones: the route tab with three stage rows (their buttons wired by the
-        // tab's code), close
+        // the material route of a hero's soul stones: the hero's icon (its frame, picture and element, the level frame the
+        // navi hides, the soul stone bar with owned/needed), the route tab with three stage rows (their buttons wired by
+        // the tab's code), close
         static GameObject MaterialRoute()
         {
             var navi = Overlay<MaterialRouteNavi>(UIView.OverlayViewName.material_route);
             var go = navi.gameObject;
+            var icon = Tree.Make(go, "hero").AddComponent<HeroIconBox>();
+            Tree.Set(icon, "baseSprite", Tree.Add<UISprite>(icon.gameObject));
+            Tree.Set(icon, "iconTexture", Tree.Add<UITexture>(Tree.Make(icon.gameObject, "icon")));
+            Tree.Set(icon, "elementSprite", Tree.Add<UISprite>(Tree.Make(icon.gameObject, "element")));
+            Tree.Set(icon, "levelLabel", Label(icon.gameObject, "level/label"));
+            Tree.Set(icon, "matPercent", Tree.Add<UIProgressBar>(Tree.Make(icon.gameObject, "stones")));
+            Tree.Set(icon, "matPercentLabel", Label(icon.gameObject, "stones/count"));
+            Tree.Set(navi, "heroIcon", icon);
             var tab = Tree.Make(go, "route").AddComponent<MaterialRouteTab>();
             Tree.Set(tab, "itemNameLabel", SJ(tab.gameObject, "name"));
             var stages = Objs(tab.gameObject, "stage", 3);
@@ -420,7 +433,8 @@ namespace Host
             return go;
         }
 
-        // a direct purchase popup (gold or stamina for carats): its labels, the box, the blocker over the reveal, buy
+        // a direct purchase popup (gold or stamina for carats): its labels, the box, the blocker over the reveal, buy, close
+        // (the view's, whose close the popup listens to)
         static GameObject Purchase(UIView.OverlayViewName name, PurchaseDirect.PurchaseType type)
         {
             var ui = Overlay<PurchaseDirect>(name);
@@ -442,7 +456,7 @@ namespace Host
             Tree.Add<BoxCollider>(ui.preventClick);
             Tree.Button(ui.preventClick, ui, "PreventClick");
             Tree.Button(Tree.Make(go, "buy"), ui, "PurchaseOnClick");
-            Tree.Button(Tree.Make(go, "close"), ui, "CloseUI");
+            Tree.Button(Tree.Make(go, "close"), go.GetComponent<UIView>(), "CloseUI");
             return go;
         }
     }

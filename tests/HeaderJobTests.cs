@@ -34,6 +34,7 @@ public class HeaderJobTests : JobTest
         Assert.Equal(new[] { 1, 3 }, Server.State["mail"].AsArray().Select(m => Int(m["mid"])));   // the second, received, is gone
         Assert.Equal(stones + 2, Owned(10104001));
         Assert.Contains("[screen] scroll/grid/row(Clone)/amount: 2", Log.ToString());   // what the reward list showed
+        Assert.False(Popup(UIView.OverlayViewName.mail).activeSelf);   // its close button closed it
     }
 
     [Fact]
@@ -67,7 +68,8 @@ public class HeaderJobTests : JobTest
         Assert.Equal(new[] { Int(ServerHero(200210101)["level"]), Int(ServerHero(200210101)["exp"]) }, new[] { hero.level, hero.exp });
         int gained = hero.exp + Enumerable.Range(5, hero.level - 5).Sum(l => ExperienceInfo.GetInstance.GetHeroExp(l.ToString()));
         Assert.Equal(50 * used, gained);                                  // from level 5, exp 0; TrainingInfo: 50 exp a ticket
-        Assert.Equal(1, Count("train_hero"));
+        Assert.Equal(1, Count("train_hero"));                             // the tap before a ticket reached the block
+        Assert.Equal("Home_TrainingInfo_SelectTicket", PopupKey());
     }
 
     [Fact]
@@ -185,5 +187,6 @@ public class HeaderJobTests : JobTest
         Assert.Equal(gold + goldInfo.GetGold(1)[0], Player.Gold);
         Assert.Equal(stamina + staminaInfo.GetStamina(1), Player.Stamina);
         Assert.Equal(new[] { Player.Carat, Player.Gold }, new[] { Int(Account["carat"]), Int(Account["gold"]) });
+        Assert.True(((GameObject)Get(Find<HomeTopUI>(), "inHomeUI")).activeInHierarchy);   // the arena after them restored the header
     }
 }

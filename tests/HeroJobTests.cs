@@ -34,6 +34,7 @@ public class HeroJobTests : JobTest
         Assert.Equal(new[] { "Stage_Name_10105" }, ((SJLabel[])Get(tab, "stageNames")).Take(1).Select(l => l.KEY));   // MaterialNavigationInfo of 10100005
         Assert.Equal(new[] { true, false, false }, ((GameObject[])Get(tab, "stageObjs")).Select(o => o.activeSelf));
         Assert.Equal(MaterialBaseInfo.GetInstance.GetName("10100005"), ((SJLabel)Get(tab, "itemNameLabel")).KEY);
+        Assert.Equal("3/20", GameObject.Find("material_route(Clone)/hero/stones/count").GetComponent<UILabel>().text);   // the hero's icon: owned/needed
         Assert.Equal(new[] { "start_tutorial" }, Server.Received.Skip(sent));   // from the attendance popup's close; the route asks nothing
     }
 
@@ -48,6 +49,10 @@ public class HeroJobTests : JobTest
         Assert.Equal(new[] { stones - 20, ServerOwned(10100002) }, new[] { Owned(10100002), Owned(10100002) });   // CharacterEvolutionInfo: 20 for grade 2
         Assert.Equal(gold - 5000, Player.Gold);
         Assert.Equal(Int(Account["gold"]), Player.Gold);
+        var popup = PopupContainer.GetPopupUI(UIView.OverlayViewName.popup_ui).GetComponent<PopupUI>();
+        Assert.Equal("Hero_Info_NeedEvolutionMaterial", PopupKey());                 // the second tap: short of stones, only the confirm shown
+        Assert.False(popup.currentButton.gameObject.activeSelf);
+        Assert.Equal(1, Count("evolution_hero"));
     }
 
     [Fact]

@@ -19,7 +19,7 @@ public class ContentJobTests : JobTest
         Assert.Equal(2, Count("battle_result_arena"));
         Assert.Equal(2, Int(arena["win_count"]) + Int(arena["lose_count"]));
         Assert.NotNull(arena["standby_time"]);                                // the second paid its wait off: 10 carats
-        Assert.Contains("[screen] currentButtonText: 10", Log.ToString());
+        Assert.Contains("[screen] currentButton/label: 10", Log.ToString());
         Assert.Null(arena["preseason_ranking"]);                              // the season reward is taken once
         Assert.Equal(1, Count("arena_reward"));
         Assert.Equal(Int(Account["carat"]), Player.Carat);
@@ -118,7 +118,7 @@ public class ContentJobTests : JobTest
         Assert.Empty(Server.State["invasion"]["bonus_info"].AsArray());
         // three searches for 500, a win of 1000, a loss of 500 * LosePillagedGoldRate 0.5
         Assert.Equal(new[] { gold - 1500 + 1000 - 250, gold - 750 }, new[] { Player.Gold, Int(Account["gold"]) });
-        Assert.Contains("[screen] loseGold: 250", Log.ToString());
+        Assert.Contains("[screen] fail/loseGold: 250", Log.ToString());
     }
     [Fact]
     public void Invasion_bonus_opens_with_three_wins_once_and_a_win_pays_back_what_losses_took()

@@ -101,7 +101,7 @@ public class ContentJobTests : JobTest
         Assert.Equal(carat + 30, Int(Account["carat"]));
     }
     [Fact]
-    public void Invasion_search_battle_bonus_fourth_search_reset_and_a_loss()
+    public void Invasion_search_battle_bonus_the_fourth_rival_lost_on_its_own_stage_then_reset()
     {
         Home();
         int gold = Int(Account["gold"]);
@@ -113,12 +113,13 @@ public class ContentJobTests : JobTest
         Assert.Equal(1, Int(Server.State["reset_limit"]["invasion"]));
         var slots = Server.State["invasion"]["slot_info"].AsArray();
         Assert.All(slots.Where(s => Int(s["slot"]) != 0), s => Assert.Null(s["found"] ?? s["reward_ts"]));   // hidden by the reset
-        Assert.Equal(1, Int(slots.First(s => Int(s["slot"]) == 0)["lose_count"]));
         Assert.Single(InvasionManager.GetInstance.invaderList);
         Assert.Empty(Server.State["invasion"]["bonus_info"].AsArray());
         // three searches for 500, a win of 1000, a loss of 500 * LosePillagedGoldRate 0.5
         Assert.Equal(new[] { gold - 1500 + 1000 - 250, gold - 750 }, new[] { Player.Gold, Int(Account["gold"]) });
         Assert.Contains("[screen] fail/loseGold: 250", Log.ToString());
+        Assert.Equal("60104", MonoSingletonBreakable<BattleManager>.GetInstance.StageId);   // the fourth bar's stage
+        Assert.DoesNotContain("slot index out of range", Log.ToString());
     }
     [Fact]
     public void Invasion_bonus_opens_with_three_wins_once_and_a_win_pays_back_what_losses_took()

@@ -17,10 +17,12 @@ public class AcquiredHeroCompare : IComparer<CommonHeroInfo> {
                 if (lhs.promote > rhs.promote)
                     return -1;
                 else if (lhs.promote == rhs.promote) {
-                    // Equal heroIds return 1 rather than 0, so a hero compared with itself is not
+                    // Equal heroIds return 0, so a hero compared with itself is
                     // reported as equal.
                     if (lhs.heroId < rhs.heroId)
                         return -1;
+                    else if (lhs.heroId == rhs.heroId)
+                        return 0;
                     else
                         return 1;
                 }

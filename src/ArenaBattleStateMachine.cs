@@ -444,8 +444,8 @@ public class ArenaBattleStateMachine : BattleStateInterface
     void StartLoading_Finally()
     {
         btsm.StartBattleTime();
-        // A limit of zero or less turns the countdown off, though UnderBattle still ends the fight
-        // once elapsed time passes the limit.
+        // A limit of zero or less turns the countdown off, and UnderBattle then never ends the
+        // fight on time.
         btsm.IsCountDown = LimitTime > 0.0f;
         BattlePool.GetInstance.FlushLoadingTimeStatistics();
 
@@ -526,7 +526,7 @@ public class ArenaBattleStateMachine : BattleStateInterface
     {
         // The time-out is checked before the wipe-out checks and returns at once, so on a tie it
         // wins.
-        if (btsm.BattleElapsedTime > LimitTime)
+        if (LimitTime > 0.0f && btsm.BattleElapsedTime > LimitTime)
         {
             ChangeState(BattleState.ForceEnd);
             return;

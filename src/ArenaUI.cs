@@ -285,9 +285,14 @@ public class ArenaUI : MonoBehaviour {
 		if (heroIds != null) {
 			foreach(string id in heroIds)
 			{
-				// Unlike SetArenaInfo, this parses ids with Int32.Parse and does not check for a
-				// missing hero.
-				totalBattlePower += heroManager.GetAcquiredHeroById(Int32.Parse(id)).baseHeroInfo.battlePower;
+				// As in SetArenaInfo, ids that do not parse and heroes the player no longer owns
+				// are skipped.
+				int heroId;
+				if(!Int32.TryParse(id, out heroId))
+					continue;
+				CommonHeroInfo heroInfo = heroManager.GetAcquiredHeroById(heroId);
+				if(heroInfo != null)
+					totalBattlePower += heroInfo.baseHeroInfo.battlePower;
 			}
 		}
 		

@@ -117,9 +117,9 @@ public class AssetBundlePathHybrid : AssetBundlePathBase {
 				if (split.Length != 2)
 					continue;
 
-				// Only "y" in any case means local; a repeated type throws from Add and stops
-				// loading the rest.
-				AssetBundleOptions.Add (split [0], split [1].ToLower ().Equals ("y") ? true : false);
+				// Only "y" in any case means local; a repeated type takes the value of its
+				// last line.
+				AssetBundleOptions [split [0]] = split [1].ToLower ().Equals ("y") ? true : false;
 			}
 		}
 

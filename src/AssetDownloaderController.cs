@@ -453,7 +453,7 @@ public class AssetDownloaderController : MonoSingleton<AssetDownloaderController
     }
 
     /// <summary>
-    /// Reads, unpacks, deletes the archive, then writes the plain file, each step retried.
+    /// Reads, unpacks, writes the plain file, then deletes the archive, each step retried.
     /// </summary>
     static void DecompressThreadRoutine(object stateInfo)
     {
@@ -464,6 +464,7 @@ public class AssetDownloaderController : MonoSingleton<AssetDownloaderController
         string decompressedPath = compressedPath.Replace(".compressed", string.Empty);
         byte[] compressedBytes = null;
         byte[] decompressedBytes = null;
+        bool written = false;
 
         // The lock on the singleton serialises unpacking even if the pool allows more threads.
         lock (MonoSingleton<AssetDownloaderController>.GetInstance)
@@ -484,16 +485,21 @@ public class AssetDownloaderController : MonoSingleton<AssetDownloaderController
                 });
             RetryRoutine(
                 ()=>{
+                    if (decompressedBytes == null)
+                        return;
+                    File.WriteAllBytes(decompressedPath, decompressedBytes);
+                    written = true;
+                });
+            RetryRoutine(
+                ()=>{
+                    if (!written)
+                        return;
                     int retry = WAIT_COUNT;
                     while (File.Exists(compressedPath) == false && retry-- > 0)
                     {
                         Thread.Sleep(RETRY_INTERVAL_MILLISEC);
                     }
                     File.Delete(compressedPath);
-                });
-            RetryRoutine(
-                ()=>{
-                    File.WriteAllBytes(decompressedPath, decompressedBytes);
                 });
         }
 

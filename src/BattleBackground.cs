@@ -99,11 +99,11 @@ public class BattleBackground : MonoSingletonBreakable<BattleBackground>
 
     /// <summary>
     /// Depths are applied to whichever scenery is current; calling this before any load has
-    /// finished reaches lastBG while it is null.
+    /// finished does nothing.
     /// </summary>
     public void SetBackDepth(int back, int mid, int front)
     {
-        if(backScript == null)
+        if(backScript == null && lastBG != null)
         {
             backScript = lastBG.GetComponentInChildren<BGscroll>();
         }

@@ -59,6 +59,7 @@ public class BattleBot : MonoBehaviour, BattleEventListener {
 	{
 		playing = true;
         playLoopCount = 0;
+        logs.Clear();
         // One id a bot run, so the logs of several clients pushed to one place stay apart.
         cursorClientId = Guid.NewGuid().ToString();
         if(botType == BotType.stageBot)

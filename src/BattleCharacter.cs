@@ -337,7 +337,7 @@ public class BattleCharacter : MonoBehaviour
             return;
         }
 
-        if (attacker.StatusFlag.Blind && sm.IsStateOf(BattleCharacterSM.State.Attack))
+        if (attacker.StatusFlag.Blind && attacker.sm.IsStateOf(BattleCharacterSM.State.Attack))
         {
             var result = new BattleDamageResult();
             result.IsMissed = true;

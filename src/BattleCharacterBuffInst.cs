@@ -126,12 +126,11 @@ public class BattleCharacterBuffInst
         if (desc.Absorb != null)
             affiliation += (int)BattleCharacterBuffAffiliation.Shield;
 
-        if (string.IsNullOrEmpty(desc.DamageKey))
+        if (!string.IsNullOrEmpty(desc.DamageKey))
             affiliation += (int)BattleCharacterBuffAffiliation.Dot;
 
-        // Each stat adds its bit once per entry. Two entries of the same kind add the same value
-        // twice and carry into the next bit, so two buffing stats (4 + 4) give 8, which reads as
-        // StatDebuff.
+        // Each stat sets its bit. Two entries of the same kind leave that bit set once and do not
+        // touch any other bit.
         if (desc.Stats != null && desc.Stats.Count > 0)
         {
             desc.Stats.ForEach(s =>
@@ -141,16 +140,16 @@ public class BattleCharacterBuffInst
                     // For StiffTime and AttackDelay a larger value is worse for the holder, so the
                     // sign is inverted when classifying them.
                     if ((s.StatName == "StiffTime") || (s.StatName == "AttackDelay"))
-                        affiliation += (int)BattleCharacterBuffAffiliation.StatDebuff;
+                        affiliation |= (int)BattleCharacterBuffAffiliation.StatDebuff;
                     else
-                        affiliation += (int)BattleCharacterBuffAffiliation.StatBuff;
+                        affiliation |= (int)BattleCharacterBuffAffiliation.StatBuff;
                 }
                 else if (s.Value < 0f)
                 {
                     if ((s.StatName == "StiffTime") || (s.StatName == "AttackDelay"))
-                        affiliation += (int)BattleCharacterBuffAffiliation.StatBuff;
+                        affiliation |= (int)BattleCharacterBuffAffiliation.StatBuff;
                     else
-                        affiliation += (int)BattleCharacterBuffAffiliation.StatDebuff;
+                        affiliation |= (int)BattleCharacterBuffAffiliation.StatDebuff;
                 }
             });
         }
@@ -320,8 +319,7 @@ public class BattleCharacterBuffInst
 
         if (Desc.Stats != null && Desc.Stats.Count > 0)
         {
-            // Every stacked copy of the modifiers is removed at once, but Stack drops by only one.
-            // A later call therefore removes modifiers again for the remaining count.
+            // Every stacked copy of the modifiers is removed at once, and Stack drops to zero.
             for (int i = 0; i < Stack; ++i)
             {
                 Desc.Stats.ForEach(data =>
@@ -331,7 +329,7 @@ public class BattleCharacterBuffInst
             }
         }
 
-        Stack = Mathf.Max(0, Stack - 1);
+        Stack = 0;
         // Effects attached in the constructor are released to the pool only when the last stack is
         // gone.
         if (Stack == 0)
@@ -427,7 +425,7 @@ public class BattleCharacterBuffInst
 
     public void Update(BattleCharacter master, float deltaTime)
     {
-        if (Desc.Life.TimeBased != null)
+        if (Desc.Life != null && Desc.Life.TimeBased != null)
         {
             // With an Interval set, effects fire in discrete ticks and RemainTime drops by a whole
             // interval per tick. NextCheck starts at 0 after Reset, so the first tick fires on the
@@ -439,9 +437,8 @@ public class BattleCharacterBuffInst
                     NextCheck -= deltaTime;
                     if (NextCheck <= 0f)
                     {
-                        // The knockback step inside uses this frame's deltaTime even though a tick
-                        // covers a full interval.
-                        BuffUpdate(master, deltaTime);
+                        // The knockback step inside uses the full interval, since a tick covers it.
+                        BuffUpdate(master, Desc.Life.TimeBased.Interval);
                         NextCheck = Desc.Life.TimeBased.Interval;
 
                         if (!Desc.Life.TimeBased.Infinite)
@@ -487,7 +484,7 @@ public class BattleCharacterBuffInst
                     if (Desc.onAttack.Target == BattleBulletHitBuffScopeData.DamageTarget.Defender)
                         target = defender;
 
-                    defender.Damage(master, onAttackDamage, false, true, target.transform.position, null, false, false);
+                    target.Damage(master, onAttackDamage, false, true, target.transform.position, null, false, false);
                 }
             }
         }
@@ -528,7 +525,7 @@ public class BattleCharacterBuffInst
                     // which expires the buff.
                     result.Absorb = Mathf.Min(RemainAbsorb, result.Damage);
                     RemainAbsorb -= result.Absorb;
-                    result.TotalAbsorb = Caster.Buffs.GetTotalAbsorbAmount();
+                    result.TotalAbsorb = master.Buffs.GetTotalAbsorbAmount();
                 }
                 else if (Desc.Absorb.Type == BattleBulletHitBuffAbsorbDataDef.AbsorbType.Ratio)
                 {

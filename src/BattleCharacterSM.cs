@@ -253,12 +253,12 @@ public class BattleCharacterSM : StateBehaviour
         Vector3 startPosition = transform.position;
         Vector3 diff = FormationPosition - startPosition;
         Vector3 dir = diff.normalized;
-        // Equals diff.magnitude; curDist starts at 0, so the loop always runs at least one frame.
+        // Equals diff.magnitude; curDist starts at 0, so the loop is skipped when already at the goal.
         float goalDist = (FormationPosition - transform.position).magnitude;
         float curDist = (transform.position - startPosition).magnitude;
 
         // The step can overshoot the goal, so the position is snapped afterwards.
-        while (curDist <= goalDist)
+        while (curDist < goalDist)
         {
             transform.position += dir * bc.Stat.GetStatByName("MoveSpeed") * NextPhaseSpeedRatio * LastDelta;
             ChangeVisualByDir(dir);

@@ -69,8 +69,8 @@ public class BattleCharacterShadowController : MonoBehaviour, CharacterFxControl
         // 그림자 크기 조절
         float distance = (VisualObj.transform.position - transform.position).magnitude;
         // E.g. MaxHeight 4 and height 1 give ratio 0.25 and 75% scale; at or above MaxHeight the
-        // scale reaches zero or below.
-        float ratio = distance / MaxHeight;
+        // scale stays at zero.
+        float ratio = Mathf.Min(distance / MaxHeight, 1.0f);
         ShadowObj.transform.localScale = (1.0f - ratio) * initScale;
     }
 

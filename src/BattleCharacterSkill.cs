@@ -106,7 +106,7 @@ public class BattleCharacterSkillTriggerDef
         return new BattleCharacterSkillTrigger()
         {
             Action = Action.Create(level),
-            Condition = Condition.Create(level),
+            Condition = Condition != null ? Condition.Create(level) : null,
         };
     }
 }

@@ -346,22 +346,18 @@ public class BattleCharacterStatInst
                 if (!Master.sm.IsStateOf(BattleCharacterSM.State.Dead) &&
                     !Master.sm.IsStateOf(BattleCharacterSM.State.Corpse))
                 {
-                    float oldMaxHp = statVal.Value();
                     statVal.RemoveModifier(modifier);
                     float newMaxHp = statVal.Value();
-                    float change = newMaxHp - oldMaxHp;
-                    change = -Mathf.Min(newMaxHp, Hp.Value() + change);
-                    Hp.Change(change, Hp.Value(), newMaxHp);
+                    float change = Mathf.Min(0f, newMaxHp - Hp.Value());
+                    Hp.Change(change, 0f, newMaxHp);
                 }
             }
             else if (modifier.StatName == "StiffMax")
             {
-                float oldMax = statVal.Value();
                 statVal.RemoveModifier(modifier);
                 float newMax = statVal.Value();
-                float change = newMax - oldMax;
-                change = -Mathf.Min(newMax, Stiff.Value() + change);
-                Stiff.Change(change, Stiff.Value(), newMax);
+                float change = Mathf.Min(0f, newMax - Stiff.Value());
+                Stiff.Change(change, 0f, newMax);
             }
             else
             {

@@ -152,7 +152,7 @@ public class BattlePool : MonoSingleton<BattlePool>, ByteAnimationPoolInterface,
 
 						OneAssetLoading time = AssetLoadingTime[variantName];
 						time.CreateAssets = Time.realtimeSinceStartup;
-						if (!VariantCache.ContainsKey(variantName))
+						if (!VariantCache.ContainsKey(variantName) && loaded is Material)
 						{
 							Material mat = loaded as Material;
 							// Looks the shader up again by name so the material uses the shader
@@ -216,10 +216,13 @@ public class BattlePool : MonoSingleton<BattlePool>, ByteAnimationPoolInterface,
 
 					GameObject template = loaded as GameObject;
 
-					template.name = baseName;
-					PrefabPool prefabPool = new PrefabPool(template.transform);
-					prefabPool.ExpireTime = PoolTimeLimit;
-					AssetPool.CreatePrefabPool(prefabPool);
+					if (template != null)
+					{
+						template.name = baseName;
+						PrefabPool prefabPool = new PrefabPool(template.transform);
+						prefabPool.ExpireTime = PoolTimeLimit;
+						AssetPool.CreatePrefabPool(prefabPool);
+					}
 
 					AssetRequests.Remove(baseName);
 					time.CreateAssets = Time.realtimeSinceStartup - time.CreateAssets;
@@ -290,7 +293,7 @@ public class BattlePool : MonoSingleton<BattlePool>, ByteAnimationPoolInterface,
 			}
 		}
 		// hit, critical bullet 이펙트 캐쉬
-		if (data.Art.Items != null)
+		if (data.Art != null && data.Art.Items != null)
 		{
 			foreach (var kvp in data.Art.Items)
 			{
@@ -302,7 +305,7 @@ public class BattlePool : MonoSingleton<BattlePool>, ByteAnimationPoolInterface,
 			}
 		}
 
-		if (data.Art.Hits != null)
+		if (data.Art != null && data.Art.Hits != null)
 		{
 			foreach (var kvp in data.Art.Hits)
 			{
@@ -314,7 +317,7 @@ public class BattlePool : MonoSingleton<BattlePool>, ByteAnimationPoolInterface,
 			}
 		}
 
-		if (data.Art.Criticals != null)
+		if (data.Art != null && data.Art.Criticals != null)
 		{
 			foreach (var kvp in data.Art.Criticals)
 			{
@@ -326,7 +329,7 @@ public class BattlePool : MonoSingleton<BattlePool>, ByteAnimationPoolInterface,
 			}
 		}
 
-		if (data.Art.Buffs != null)
+		if (data.Art != null && data.Art.Buffs != null)
 		{
 			foreach (var kvp in data.Art.Buffs)
 			{
@@ -451,13 +454,19 @@ public class BattlePool : MonoSingleton<BattlePool>, ByteAnimationPoolInterface,
 
 	/// <summary>
 	/// Loads BattleData first, then starts the character load without waiting for it; the callback
-	/// comes later from that inner coroutine.
+	/// comes later from that inner coroutine, or at once with null when there is no BattleData.
 	/// </summary>
 	private IEnumerator LoadBattleCharacter(int heroId, bool create, CharacterLoadCallBack callBack)
 	{
 		yield return StartCoroutine(LoadBattleData(heroId, null));
 
 		var data = GetBattleData(heroId);
+		if (data == null)
+		{
+			if (callBack != null)
+				callBack(null);
+			yield break;
+		}
 		StartCoroutine(LoadBattleCharacter(data, create, callBack));
 	}
 
@@ -992,8 +1001,8 @@ public class BattlePool : MonoSingleton<BattlePool>, ByteAnimationPoolInterface,
 	{
 		BattleBulletDesignDef designDef = null;
 		BattleBulletDesignDefCollection col = GetDesignDefCollection(id);
-		// Requires a design collection for the id; GetDesignDefCollection returns null otherwise.
-		if (!col.Items.TryGetValue(name, out designDef))
+		// GetDesignDefCollection returns null when the id has no design collection.
+		if (col == null || !col.Items.TryGetValue(name, out designDef))
 		{
 			Debug.LogErrorFormat("No design bullet def {0} {1}", id, name);
 		}
@@ -1032,10 +1041,11 @@ public class BattlePool : MonoSingleton<BattlePool>, ByteAnimationPoolInterface,
 					OneAssetLoading time = AssetLoadingTime[key];
 					time.CreateAssets = Time.realtimeSinceStartup;
 
-					BattleData data = (loaded as GameObject).GetComponent<BattleData>();
+					BattleData data = loaded != null ? (loaded as GameObject).GetComponent<BattleData>() : null;
 					// Load runs before caching so cached data is ready to use.
-					data.Load();
-					if (!BattleDataCache.ContainsKey(id))
+					if (data != null)
+						data.Load();
+					if (data != null && !BattleDataCache.ContainsKey(id))
 					{
 						BattleDataCache.Add(id, data);
 					}

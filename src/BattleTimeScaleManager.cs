@@ -146,13 +146,17 @@ public class BattleTimeScaleManager : MonoSingletonBreakable<BattleTimeScaleMana
     public void StopScene(BattleCharacter caster, BattleTimeStopData stopData)
     {
         TimeStopRequester.Add(caster);
-        TimeStopRequestTime = Time.time;
         // A zero duration is treated as one second.
-        TimeStopLength = stopData.Duration == 0 ? 1 : stopData.Duration;
+        float requestedLength = stopData.Duration == 0 ? 1 : stopData.Duration;
+        if (Time.time + requestedLength > TimeStopRequestTime + TimeStopLength)
+        {
+            TimeStopRequestTime = Time.time;
+            TimeStopLength = requestedLength;
+        }
 
         MonoSingletonBreakable<BlackoutManager>.GetInstance.BlackoutStart(caster);
         // Overlapping stops extend the remaining time to the longest request and never shorten it.
-        TimeStopRemainTime = TimeStopLength > TimeStopRemainTime ? TimeStopLength : TimeStopRemainTime;
+        TimeStopRemainTime = requestedLength > TimeStopRemainTime ? requestedLength : TimeStopRemainTime;
 
         // Only one Resumer coroutine runs; later stops just lengthen its countdown.
         if(!inBlackOut)

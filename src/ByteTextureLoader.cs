@@ -1,11 +1,12 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Sprite metadata with vectors stored as text such as "(0.5, 0.5)"; parsing uses the current
+/// Sprite metadata with vectors stored as text such as "(0.5, 0.5)"; parsing uses the invariant
 /// culture.
 /// </summary>
 public class TextureMetaData
@@ -23,13 +24,13 @@ public class TextureMetaData
         var splits = pivot.Split(new char[] { ',', '(', ')' }, StringSplitOptions.RemoveEmptyEntries);
 
         // Throws if the string has fewer than two numbers.
-        return new Vector2(float.Parse(splits[0]), float.Parse(splits[1]));
+        return new Vector2(float.Parse(splits[0], CultureInfo.InvariantCulture), float.Parse(splits[1], CultureInfo.InvariantCulture));
     }
 
     public Vector4 Border()
     {
         var splits = border.Split(new char[] { ',', '(', ')' }, StringSplitOptions.RemoveEmptyEntries);
-        return new Vector4(float.Parse(splits[0]), float.Parse(splits[1]), float.Parse(splits[2]), float.Parse(splits[3]));
+        return new Vector4(float.Parse(splits[0], CultureInfo.InvariantCulture), float.Parse(splits[1], CultureInfo.InvariantCulture), float.Parse(splits[2], CultureInfo.InvariantCulture), float.Parse(splits[3], CultureInfo.InvariantCulture));
     }
 }
 
@@ -48,20 +49,20 @@ public class SpriteSheetData
     public Rect Rect()
     {
         var splits = rect.Split(new char[] { ',', '(', ')' }, StringSplitOptions.RemoveEmptyEntries);
-        return new Rect(float.Parse(splits[0]), float.Parse(splits[1]), float.Parse(splits[2]), float.Parse(splits[3]));
+        return new Rect(float.Parse(splits[0], CultureInfo.InvariantCulture), float.Parse(splits[1], CultureInfo.InvariantCulture), float.Parse(splits[2], CultureInfo.InvariantCulture), float.Parse(splits[3], CultureInfo.InvariantCulture));
     }
 
     public Vector2 Pivot()
     {
         var splits = pivot.Split(new char[] { ',', '(', ')' }, StringSplitOptions.RemoveEmptyEntries);
 
-        return new Vector2(float.Parse(splits[0]), float.Parse(splits[1]));
+        return new Vector2(float.Parse(splits[0], CultureInfo.InvariantCulture), float.Parse(splits[1], CultureInfo.InvariantCulture));
     }
 
     public Vector4 Border()
     {
         var splits = border.Split(new char[] { ',', '(', ')' }, StringSplitOptions.RemoveEmptyEntries);
-        return new Vector4(float.Parse(splits[0]), float.Parse(splits[1]), float.Parse(splits[2]), float.Parse(splits[3]));
+        return new Vector4(float.Parse(splits[0], CultureInfo.InvariantCulture), float.Parse(splits[1], CultureInfo.InvariantCulture), float.Parse(splits[2], CultureInfo.InvariantCulture), float.Parse(splits[3], CultureInfo.InvariantCulture));
     }
 }
 

@@ -31,6 +31,7 @@ public class CameraContainer : MonoSingletonBreakable<CameraContainer>
 	private Vector3 movePerSec;
 	private float duration;
 	private float timeSincePlay;
+	private bool staved = false;
 
 	//아이들 모션 카메라
 	public bool idle = false;
@@ -153,7 +154,7 @@ public class CameraContainer : MonoSingletonBreakable<CameraContainer>
 		{
 			// The idle flag is parked while the reset tween runs, so idle drift can't overwrite
 			// the interpolated position; it is restored once the tween ends.
-			bool staved = idle;
+			staved |= idle;
 			idle = false;
 
 			if (duration > 0)
@@ -178,6 +179,7 @@ public class CameraContainer : MonoSingletonBreakable<CameraContainer>
 
 				initialize = false;
 				idle = staved;
+				staved = false;
 			}
 		}
 
@@ -278,9 +280,8 @@ public class CameraContainer : MonoSingletonBreakable<CameraContainer>
 			// min -10, max 10 and a curve value of 0.75 give an offset of +5.
 			mainCameraDefaultPos = pivotCameraDefaultPos + new Vector3(idleMoveMinX + (idleMoveMaxX - idleMoveMinX) * idleMoveCurveX.Evaluate(idleTimeX),
 			                                                           idleMoveMinY + (idleMoveMaxY - idleMoveMinY) * idleMoveCurveY.Evaluate(idleTimeY));
-            // This writes the transform directly and bypasses Position, so idle drift is applied
-            // even while a shake is active.
-            mainCamera.transform.localPosition = mainCameraDefaultPos;
+            // This goes through Position, so an active shake jitters around the idle drift.
+            Position = mainCameraDefaultPos;
 		}
 
 		if (opening)
@@ -342,6 +343,7 @@ public class CameraContainer : MonoSingletonBreakable<CameraContainer>
 		idle = false;
 		isShaking = false;
 		initialize = false;	
+		staved = false;
 		lastCharacterDying = false;
 		inMultiCasters = false;	
 	}
@@ -367,17 +369,18 @@ public class CameraContainer : MonoSingletonBreakable<CameraContainer>
 	}
 
 	/// <summary>
-	/// The child StopPlan coroutines run on the child components, so StopAllCoroutines here cancels
-	/// only this container's coroutines, such as a pending ResetCamera.
+	/// StopAllCoroutines runs first and cancels this container's coroutines, such as a pending
+	/// ResetCamera. The StopPlan windows then run on the container, because each StopPlan stops its
+	/// own component's coroutines.
 	/// </summary>
 	public void StopAllPlan(float duration)
 	{
+        StopAllCoroutines();
+
         StartCoroutine(zoomScript.StopPlan(duration));
         StartCoroutine(shakeScript.StopPlan(duration));
         StartCoroutine(trackScript.StopPlan(duration));
         StartCoroutine(moveScript.StopPlan(duration));
-        
-        StopAllCoroutines();
 	}
 
 	/// <summary>

@@ -91,9 +91,9 @@ public class CameraTrack : BaseCameraWork
         {
             if (tracking)
             {
-                if (duration > 0)
+                if (duration > 0 && targetPivot != null)
                 {
-                    // A pivot destroyed during the follow throws here.
+                    // A pivot destroyed during the follow ends the plan.
                     container.Position = targetPivot.position + offset;
                     duration -= BattleTimeScaleManager.GetInstance.deltaTime;
                 }

@@ -228,6 +228,11 @@ public class CellDataManager : MonoBehaviour
         // {"1":{"3":{"Type":"Stage","StageID":"12"}}}.
         LitJson.JsonData sendData = new LitJson.JsonData();
 
+        if (areaData != null && areaData.Count != 0 && !resultData.ContainsKey(SelectAreaID))
+        {
+            resultData.Add(SelectAreaID, areaData);
+        }
+
         foreach (string areaID in resultData.Keys)
         {
 

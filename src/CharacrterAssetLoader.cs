@@ -28,6 +28,20 @@ public class CharacrterAssetLoader : MonoBehaviour , System.IDisposable
 		Destroy(gameObject);
 	}
 
+	private void OnDestroy()
+	{
+		ReleaseLock();
+	}
+
+	private void ReleaseLock()
+	{
+		if (_ownsLock)
+		{
+			_ownsLock = false;
+			_locked = false;
+		}
+	}
+
     protected virtual string BasePath { get { return "Characters/Animation/"; } }
 
     /// <summary>
@@ -35,8 +49,11 @@ public class CharacrterAssetLoader : MonoBehaviour , System.IDisposable
     /// that arrive later wait frame by frame.
     /// </summary>
     private static bool _locked = false;
+    private bool _ownsLock = false;
 	protected IEnumerator Load(Type type)
 	{
+		try
+		{
         using (var abl = gameObject.AddComponent<AssetBundleLoaderFromResources>())
 		{
             while (_locked)
@@ -45,6 +62,7 @@ public class CharacrterAssetLoader : MonoBehaviour , System.IDisposable
 			}
 
 			_locked = true;
+			_ownsLock = true;
 			abl.Load(BasePath + assetName);
 			while (!abl.done)
 			{
@@ -54,8 +72,12 @@ public class CharacrterAssetLoader : MonoBehaviour , System.IDisposable
 			loadedAsset = abl.assetBundle.LoadAsset(assetName, type);
 			done = true;
 		}
-		// The lock is released after the using block has disposed the bundle loader component.
-		_locked = false;
+		}
+		finally
+		{
+			// The lock is released after the using block has disposed the bundle loader component.
+			ReleaseLock();
+		}
 	}
 
 }

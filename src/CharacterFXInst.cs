@@ -206,6 +206,11 @@ public class CharacterFxInst : MonoBehaviour, CharacterFxControlListener, IRende
 			}
 		}
 
+        if (this.onCharacterFxEnd != null)
+        {
+            this.onCharacterFxEnd(this);
+        }
+
 		if (this.AutoDestroy) {
 			CharacterFxPool.GetInstance.DestroyCharacterFx(this);
 		}
@@ -278,7 +283,7 @@ public class CharacterFxInst : MonoBehaviour, CharacterFxControlListener, IRende
 		}
 		if (this.Data is CharacterFxDataItem) {
             // The false argument keeps the local offset relative to the bone.
-            this.transform.SetParent(this.Bone, false);
+            this.transform.SetParent(this.Bone != null ? this.Bone : this.Parent, false);
 		}
 	}
 

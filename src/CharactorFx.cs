@@ -61,9 +61,9 @@ public class CharacterFx : MonoBehaviour, CharacterFxControlListener {
 		}
 		
 		var animState = Anim.mAnimation[Anim.clip.name];
-		// The integer part of the state time is wrapped by the clip's frame count. For example,
-		// 25.3 with 24 frames gives frame 1.
-		int frame = Mathf.FloorToInt(animState.time);
+		// The state time in seconds is turned into a frame at CHARACTER_FX_FPS and wrapped by the
+		// clip's frame count. For example, frame 25 with 24 frames gives frame 1.
+		int frame = Mathf.FloorToInt(animState.time * CHARACTER_FX_FPS);
 		frame %= Anim.mAnimationStates[clipIndex].totalFrames;
 		
 		// When a looping clip wraps to frame 0, tracking restarts so the next pass fires its items

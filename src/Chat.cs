@@ -147,7 +147,7 @@ public class Chat : MonoSingletonWithCreate<Chat>
     {
         // Status 101 means the upgrade succeeded; other errors drop the socket and start a fresh
         // login.
-        if ((ws.InternalRequest.Response.StatusCode != 101))
+        if (ws.InternalRequest.Response == null || ws.InternalRequest.Response.StatusCode != 101)
         {
             webSocket = null;
             StopAllCoroutines();

@@ -269,6 +269,11 @@ public class ChattingManager : MonoBehaviour
             chatMainPanel.gameObject.transform.localPosition = new Vector3(0,PushLabel.localSize.y - chatPanelSize + 5,0);
             chatMainPanel.clipOffset = new Vector2(0,chatPanelSize - PushLabel.localSize.y - 5);
         }
+        else
+        {
+            chatMainPanel.gameObject.transform.localPosition = Vector3.zero;
+            chatMainPanel.clipOffset = Vector2.zero;
+        }
 
         if (updateMsgs.Length > 0)
         {

@@ -104,8 +104,8 @@ public class CinemaBattleUI : BattleUIInterface
     private float PhaseMoveDuration = 1f;
 
     /// <summary>
-    /// JsonData is set to false at startup. InitNormalBattle reads this field, and this class never
-    /// assigns it anywhere else.
+    /// JsonData is set to false at startup. InitNormalBattle reads this field, and Initialize
+    /// assigns it from the extra data.
     /// </summary>
     private JsonData mExtraData = false;
 
@@ -130,6 +130,7 @@ public class CinemaBattleUI : BattleUIInterface
         base.Initialize(stageID, playerData, enemyData, battleState, extraData);
 
         mStageID = stageID;
+        mExtraData = extraData;
         CBSM = battleState.GetComponent<CinemaBattleStateMachine>();
 
         EventDelegate showOption = new EventDelegate(this, "SetPauseWindow");

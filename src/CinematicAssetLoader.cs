@@ -26,8 +26,8 @@ public class CinematicAssetLoader : MonoSingletonWithCreate<CinematicAssetLoader
     }
 
     /// <summary>
-    /// Replaces the previous name list, but bgPool is not cleared, so loading a name that is
-    /// already pooled throws inside the coroutine.
+    /// Replaces the previous name list, but bgPool is not cleared, so a name that is already
+    /// pooled is loaded again and its entry replaced.
     /// </summary>
     public void LoadObjs(List<string> objNames)
     {
@@ -86,7 +86,7 @@ public class CinematicAssetLoader : MonoSingletonWithCreate<CinematicAssetLoader
 
         foreach (string uiName in bgList)
         {
-            bgPool.Add(uiName.ToLower(), LoadBG(uiName));
+            bgPool[uiName.ToLower()] = LoadBG(uiName);
         }
 
         loadFinished = true;

@@ -37,9 +37,15 @@ public class CustomScrollView : MonoBehaviour
     private int itemPerLine;
     private int activeTotalLine;
     private int scrollViewValueTotal;
+    private bool isStarted;
 
     private void Start()
     {
+        if (isStarted)
+        {
+            return;
+        }
+        isStarted = true;
         GetNextContents = baseCustomScrollItem.GetNextContents;
         GetDataCount = baseCustomScrollItem.GetDataCount;
 
@@ -376,9 +382,9 @@ public class CustomScrollView : MonoBehaviour
         int limit = Mathf.FloorToInt(GetDataCount() / itemPerLine) - (activeTotalLine - extraSize) - 1;
         if (Mathf.FloorToInt(index / itemPerLine) > limit)
         {
-            index = limit * itemPerLine;
+            index = Mathf.Max(0, limit) * itemPerLine;
             Debug.Log(index);
-            isMoveOffSet = true;
+            isMoveOffSet = limit >= 0;
         }
 
         // Creates rows up to index, because its position is read from the row object.
@@ -414,7 +420,14 @@ public class CustomScrollView : MonoBehaviour
 
         if (isMoveOffSet)
         {
-            uiScrollView.MoveRelative(new Vector3(0, itemSize.y - uiPanel.height % itemSize.y + offset, 0));
+            if (uiScrollView.canMoveVertically)
+            {
+                uiScrollView.MoveRelative(new Vector3(0, itemSize.y - uiPanel.height % itemSize.y + offset, 0));
+            }
+            else
+            {
+                uiScrollView.MoveRelative(new Vector3(-(itemSize.x - uiPanel.width % itemSize.x + offset), 0, 0));
+            }
         }
 
         // CheckForUpdate runs several times because each pass loads only a limited number of extra

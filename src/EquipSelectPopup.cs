@@ -133,6 +133,9 @@ public class EquipSelectPopup : MonoBehaviour {
 	public void RestoreCountAndBtn()
 	{
 		owningAmountLabel.text = matManager.GetOwningMaterialCount(equipId).ToString();
+		if(heroInfo != null && heroInfo.equipments[equipPos].isEquiped) {
+			return;
+		}
 		int requiredHeroLv = equipBaseInfo.GetRequiredEquipLv(equipId.ToString());
 		
 		if(heroInfo != null) {
@@ -420,6 +423,7 @@ public class EquipSelectPopup : MonoBehaviour {
 		for(int i = 0; i < itemOrderList.Count; ++i) {
 			DestroyImmediate(itemOrderList[i]);
 		}
+		itemOrderList.Clear();
 
 		GameObject item = Instantiate(OrderListItem, Vector3.zero, Quaternion.identity) as GameObject;
 
@@ -520,6 +524,7 @@ public class EquipSelectPopup : MonoBehaviour {
 		for(int i = pivotIndex + 1; i < itemOrderList.Count; ++i) {
 			DestroyImmediate(itemOrderList[i]);
 		}
+		itemOrderList.RemoveRange(pivotIndex + 1, itemOrderList.Count - (pivotIndex + 1));
 
 		OrderListGrid.repositionNow = true;
 	}

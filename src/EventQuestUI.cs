@@ -69,6 +69,12 @@ public class EventQuestUI : MonoBehaviour
 
     }
 
+    void OnDestroy()
+    {
+        if (MonoSingletonWithCreate<PlayerContext>.HasInstance)
+            MonoSingletonWithCreate<PlayerContext>.GetInstance.onChangeEventQuest -= ChangeEventState;
+    }
+
     private void SetContentsText(string qid, string sqid)
     {
         EventNameLabel.text = questBaseInfo.MEventName(qid);

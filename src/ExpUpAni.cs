@@ -59,6 +59,7 @@ public class ExpUpAni : MonoBehaviour
         }
 
         bool isUadate = true;
+        bool isLevelUpSoundPlayed = false;
 
         while (isUadate)
         {
@@ -80,8 +81,12 @@ public class ExpUpAni : MonoBehaviour
             if (levelup >= 1)
             {
                 this.LvupObj.SetActive(true);
-                // The level-up sound plays on every frame after the threshold is passed, not once.
-                MasterAudio.PlaySoundAndForget("Sound_level_up");
+                // The level-up sound plays once when the threshold is passed.
+                if (!isLevelUpSoundPlayed)
+                {
+                    isLevelUpSoundPlayed = true;
+                    MasterAudio.PlaySoundAndForget("Sound_level_up");
+                }
             }
 				
             if (levelLabel != null)

@@ -32,8 +32,9 @@ public struct GenuineFloat
         float value = _valueTrap + (137f);
         float value2 = value - (_valueOriginal - (137f));
 
-        // 검사함수
-        if (value2 < -0.1f || value2 > 0.1f)
+        // 검사함수 (허용오차는 값 크기에 따른 float 간격을 반영)
+        float tolerance = Math.Max(0.1f, (Math.Abs(_valueTrap) + Math.Abs(_valueOriginal)) * 2.3841858E-07f);
+        if (value2 < -tolerance || value2 > tolerance)
         {
             Debug.Log("float Hacking!!!!! " + value + " != " + (_valueOriginal - (137f)));
             Debug.Log("StackTrace: " + System.Environment.StackTrace);

@@ -51,7 +51,8 @@ public class GuildMemberItem : BaseCustomScrollItem {
 
 	public void SetList(List<JsonData> list)
 	{
-		dataPool.Clear();
+		if (dataPool != list)
+			dataPool.Clear();
 		// The list is kept by reference, so later changes by the caller reach this view.
 		dataPool = list;
 		customScrollView.DataUpdated();

@@ -48,12 +48,16 @@ public class GuildNetworkManager : MonoSingletonWithCreate<GuildNetworkManager>
 	
 	// Update is called once per frame
 	void Update () {
-		// Auth is sent only once per instance; the flag is never reset here, so a reconnect after
-		// a drop does not re-authenticate.
+		// Auth is sent once per connection; the flag is reset while disconnected, so a reconnect after
+		// a drop re-authenticates.
 		if(!bSendAuth && socketIO.socket.IsConnected)
 		{
 			SendAuth();
 			bSendAuth = true;
+		}
+		else if(bSendAuth && !socketIO.socket.IsConnected)
+		{
+			bSendAuth = false;
 		}
 	}
 

@@ -278,9 +278,9 @@ public class GuildWarTileController : MonoBehaviour {
 			for(int row = 0 ; row < tileGenerator.totalRow ; ++row)
 			{
 				int index = row * tileGenerator.totalCol + col;
-				// Neighbour indices are not bounds-checked; at the map edge they can be negative
-				// or past the end, and IsActiveTileLine only reads tileObjs for cells in
-				// MyAreaList.
+				// Neighbour indices are not bounds-checked here; at the map edge they can be negative
+				// or past the end, and IsActiveTileLine only reads tileObjs for in-range cells
+				// bordering MyAreaList.
 				List<int> activeLineList = new List<int>();
 				int CheckIndex = index - tileGenerator.totalCol;
 				if(IsActiveTileLine(index, CheckIndex))
@@ -369,7 +369,7 @@ public class GuildWarTileController : MonoBehaviour {
 			{
 				// For own-guild borders this also updates the neighbouring tile so it is drawn as
 				// reachable.
-				if(tileObjs[CheckIndex] != null)
+				if(CheckIndex >= 0 && CheckIndex < tileObjs.Length && tileObjs[CheckIndex] != null)
 				{
 					// Ocean neighbours return at once without being marked available.
 					if(tileGenerator.tileSprites[CheckIndex].spriteName.Contains("Ocean"))

@@ -127,14 +127,13 @@ public class HeroIconBox : MonoBehaviour {
 
             // One HP segment per 700 HP, floored, e.g. 2450 HP gives 3 segments.
             int heroHp = Mathf.FloorToInt(heroInfo.heroStats.Hp / 700f);
-            // Both operands are int, so this is integer division and gives 0 unless heroHp is at
-            // least hpB.width.
-            float intervalWidth = heroHp / hpB.width;
+            // Bar width split evenly across the HP segments.
+            float intervalWidth = (float)hpB.width / heroHp;
 
             // DestroyImmediate is used so the old dividers are gone before the new ones are
             // counted by the grid in the same frame.
-            foreach(Transform child in hpBarGrid.transform) {
-                GameObject.DestroyImmediate(child.gameObject);
+            for(int c = hpBarGrid.transform.childCount - 1; c >= 0; --c) {
+                GameObject.DestroyImmediate(hpBarGrid.transform.GetChild(c).gameObject);
             }
             // Dividers go between segments, so 3 segments get 2 dividers; under 2 segments gets
             // none.

@@ -93,7 +93,7 @@ public class HighpassUI : MonoBehaviour {
             accountExp.text = _deltaExp.ToString();
         }
 
-        accountLv.text = ( MonoSingletonWithCreate<PlayerContext>.GetInstance.Level + _deltaLv ).ToString();
+        accountLv.text = MonoSingletonWithCreate<PlayerContext>.GetInstance.Level.ToString();
 
         for( int i=0; i<countButton.Length; ++i ) {
             if( i < rewardList.Length ) {

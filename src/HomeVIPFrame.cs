@@ -14,6 +14,11 @@ public class HomeVIPFrame : MonoBehaviour {
 		SetFrames ();
 	}
 
+	private void OnDestroy() {
+		if (MonoSingletonWithCreate<PlayerContext>.HasInstance)
+			MonoSingletonWithCreate<PlayerContext>.GetInstance.onVIPLevelChange -= SetFrames;
+	}
+
 	/// <summary>
 	/// If the frame data does not hold exactly three entries, index 0 of each group is shown; an
 	/// index beyond a group's length hides that whole group.

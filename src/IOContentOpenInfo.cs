@@ -32,7 +32,8 @@ public class IOContentOpenInfo : BaseJsonIO<IOContentOpenInfo>
         if (instPool.ContainsKey(id) == false)
         {
             var contentData = data.GetField(id);
-            instPool.Add(id, JsonMapper.ToObject<ContentOpenData>(contentData.ToJson()));
+            if (contentData != null)
+                instPool.Add(id, JsonMapper.ToObject<ContentOpenData>(contentData.ToJson()));
         }
     }
 

@@ -39,6 +39,8 @@ public class IOLoading : BaseJsonIO<IOLoading>
     {
         // GetMatchedIds returns null when nothing matches, not an empty array.
         string[] ids = GetMatchedIds( level );
+        if (ids == null)
+            return null;
         List<string> lstMatchedDesc = new List< string >();
 
         foreach (string id in ids)
@@ -62,6 +64,8 @@ public class IOLoading : BaseJsonIO<IOLoading>
     public string GetRandomImage(int level)
     { 
 		string[] ids = GetMatchedIds( level );
+		if (ids == null)
+			return null;
 		List<string> lsMatchedrDesc = new List< string >();
 		foreach (string id in ids)
 		{ 
@@ -85,6 +89,8 @@ public class IOLoading : BaseJsonIO<IOLoading>
 		// Only the index is returned, drawn over the pooled image count; the caller must rebuild
 		// the same pool to use it.
 		string[] ids = GetMatchedIds( level );
+		if (ids == null)
+			return -1;
 		List <string> lsMatchedrDesc = new List< string >();
 		foreach ( string id in ids)
 		{ 

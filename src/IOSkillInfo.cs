@@ -64,7 +64,12 @@ public class IOSkillInfo : BaseJsonIO<IOSkillInfo>
 		{
             // Parses only the requested hero and caches it; later calls reuse the cached entry
             // even if the data reloads.
-            instPool.Add(id,LitJson.JsonMapper.ToObject<SkillBaseInfoInst>(data.GetField(id).ToJson()));
+            var field = data.GetField(id);
+            if (field == null)
+            {
+                return;
+            }
+            instPool.Add(id,LitJson.JsonMapper.ToObject<SkillBaseInfoInst>(field.ToJson()));
 		}
 	}
 
@@ -75,6 +80,11 @@ public class IOSkillInfo : BaseJsonIO<IOSkillInfo>
 	public  Skill GetSkill(string id, SkillType skillType)
 	{
 		LoadData(id);
+		if (!instPool.ContainsKey(id))
+		{
+			Debug.LogError(string.Format("{0} is Unappropriate Hero ID", id));
+			return null;
+		}
 		switch (skillType)
 		{
 			case SkillType.Auto_Skill1:

@@ -48,6 +48,8 @@ public class IconChange : MonoBehaviour
 
     void OnEnable()
     {
+        moving = false;
+
         for(int i=0; i<Formation.Count; i++)
         {
             // Cards are snapped back to their slots so that a move cut short while the object was

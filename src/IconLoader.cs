@@ -258,6 +258,10 @@ public class IconLoader : MonoSingletonWithCreate<IconLoader>
                 m_dicIconBundle.Add(fileName, IconAssetBundle);
 
                 toReturn = IconAssetBundle.LoadAsset(id) as Texture2D;
+                if (toReturn == null)
+                {
+                    yield break;
+                }
                 toReturn.name = id;
 
                 AddTexToAtlas(toReturn, type);

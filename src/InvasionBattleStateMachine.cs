@@ -533,7 +533,7 @@ public class InvasionBattleStateMachine : BattleStateInterface
 	{		
 		// This check comes first, so running out of time ends the fight as ForceEnd even if a team
 		// was wiped out on the same frame.
-		if (btsm.BattleElapsedTime > LimitTime) {
+		if (LimitTime > 0.0f && btsm.BattleElapsedTime > LimitTime) {
 			ChangeState(BattleState.ForceEnd);
 			return;
 		}

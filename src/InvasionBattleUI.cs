@@ -300,8 +300,14 @@ public class InvasionBattleUI : BattleUIInterface
 		while (waitResponse)
 			yield return null;
 		
-		// The result screen is shown even when the request failed; on a win, responseData is then
-		// whatever an earlier response left, or null.
+		// The result screen is shown only when the request succeeded; otherwise the slot is left
+		// as it was and the caller is told to finish.
+		if (!requestSucced)
+		{
+			if (onFinish != null)
+				onFinish ();
+			yield break;
+		}
 		resultUI.gameObject.SetActive (true);
 
 

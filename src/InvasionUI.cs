@@ -49,6 +49,9 @@ public class InvasionUI : MonoBehaviour
 
 	void OnDestroy()
 	{
+		// PlayerContext may already be gone on shutdown, when GetInstance gives null.
+		if (MonoSingletonWithCreate<PlayerContext>.HasInstance)
+			MonoSingletonWithCreate<PlayerContext>.GetInstance.onGoldChange -= this.ChangeGold;
 	}
 	private void SendGA()
 	{

@@ -182,9 +182,9 @@ public class LegoEnhance : MonoBehaviour
 
     public bool SetMaterial(LegoBrickInst inst)
     {
-        // The count is capped at a literal 10 while the popup reports the configured limit.
+        // The count is capped at the configured limit, which the popup also reports.
         // materialIcons must hold at least this many entries, or the next line throws.
-        if(materials.Count >= 10)
+        if(materials.Count >= Singleton<LegoSystemInfo>.GetInstance.GetLegoPromoteCountLimit())
             {
                 PopupContainer.GetPopupUI(UIView.OverlayViewName.popup_ui).GetComponent<PopupUI>()
                     .SetPopup("Hero_Lego_LegoPromoteCoditionCount",  new string[] { Singleton<LegoSystemInfo>.GetInstance.GetLegoPromoteCountLimit().ToString() }, "Common_Button_Confirm");

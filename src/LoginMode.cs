@@ -32,7 +32,7 @@ public class LoginMode : MonoBehaviour
         LoadPlayerDeck();
 
         SharedComponents sharedComponents = MonoSingletonWithCreate<SharedComponents>.GetInstance;
-        if (sharedComponents.done == false)
+        while (sharedComponents.done == false)
         {
             yield return null;
         }

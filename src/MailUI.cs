@@ -170,9 +170,10 @@ public class MailUI : MonoBehaviour {
 	/// </summary>
 	private void DeleteMails( ) {
 
+		deleteNormalMailList.Sort( );
 		for ( int i = 0; i < deleteNormalMailList.Count; ++i ) {
 			// Each earlier removal shifts later items down by one. Queued indices 2 and 5 become
-			// RemoveAt(2) then RemoveAt(4). This assumes indices were queued in ascending order.
+			// RemoveAt(2) then RemoveAt(4). The indices are sorted ascending first.
 			int index = deleteNormalMailList[ i ] - i;
 			if ( index < 0 || index >= normalMailList.Count ) {
 				continue;

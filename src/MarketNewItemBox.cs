@@ -53,6 +53,7 @@ public class MarketNewItemBox : MonoBehaviour
     /// </summary>
     void OnDisable()
     {
+        ClickEffect = null;
         OpenEffect.SetActive(false);
         Box.SetActive(true);
         Icon.SetActive(false);

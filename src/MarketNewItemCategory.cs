@@ -175,6 +175,10 @@ public class MarketNewItemCategory : MonoBehaviour
     void OnApplicationPause(bool pauseStatus)
     {
         RemainTime = NextTime - MonoSingletonWithCreate<SJTimer>.GetInstance.currentTime;
+        if (RemainTime.TotalSeconds <= 0)
+        {
+            return;
+        }
 
         if (RemainTime.Days > 0)
         {

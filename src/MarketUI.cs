@@ -23,6 +23,10 @@ public class MarketUI : MonoBehaviour {
 	/// 물품 리스트
 	/// </summary>
 	private List<MarketItemBox> goodsList;
+	/// <summary>
+	/// 물품 리스트의 상점 종류
+	/// </summary>
+	private MarketInfo.MarketType goodsMarketType;
 	
 	/// <summary>
 	/// 월드맵 이벤트 종류 별 상점정보
@@ -49,10 +53,19 @@ public class MarketUI : MonoBehaviour {
 		string[] goodsIDs = marketInfo.GetMarketGoods_IDS(marketType);
         MarketManager market = MonoSingletonWithCreate<MarketManager>.GetInstance;
 		
+		if(goodsList != null && goodsMarketType != marketType)
+		{
+			foreach(MarketItemBox item in goodsList)
+			{
+				Destroy(item.gameObject);
+			}
+			goodsList = null;
+		}
 		//아이템이 미설정 됐을경우
 		if(goodsList == null)
 		{
 			goodsList = new List<MarketItemBox>();
+			goodsMarketType = marketType;
 			for(int i = 0; i < goodsIDs.Length; i++)
 			{
 				MarketItemBox box = Instantiate(goodsBox);

@@ -72,8 +72,10 @@ public class MissionSelecter : MonoBehaviour
 			popup.GetComponent<UIView>().OpenUI();
 			missionUIScript = popup.GetComponent<missionUI>();
 			missionUIScript.InitData(mission, missionIndex);
-			// Subscribes on every open of the popup; the handlers unsubscribe themselves when
-			// their own mission index matches.
+			// Replaces its handlers on every open of the popup; the handlers unsubscribe themselves
+			// when their own mission index matches.
+			missionUIScript.startMission -= new missionUI.StartMission(StartMission);
+			missionUIScript.complateMission -= new missionUI.ComplateMission(ComplateMission);
 			missionUIScript.startMission += new missionUI.StartMission(StartMission);
 			missionUIScript.complateMission += new missionUI.ComplateMission(ComplateMission);
 		}

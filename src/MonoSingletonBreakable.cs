@@ -55,7 +55,8 @@ public class MonoSingletonBreakable<T> : MonoBehaviour where T : MonoBehaviour
 	{
 		// Clearing `_instance` lets the next access create a new one; the quitting flag is never
 		// set.
-		_instance = null;
+		if (ReferenceEquals(_instance, this))
+			_instance = null;
 	}
 	#endregion
 }

@@ -125,7 +125,7 @@ public class NetworkManager : MonoSingletonWithCreate<NetworkManager>
 				// Cleared before the popup so only a press made after this point can resume the
 				// loop.
 				retry = false;
-				HandleErrorMsg(-1, null);
+				HandleErrorMsg(999, null);
 
 				while(!retry)
 					yield return null;
@@ -423,8 +423,7 @@ public class NetworkManager : MonoSingletonWithCreate<NetworkManager>
 			popup = "PopUp_Error_ReAccess";
 		}
 
-		// The offline path passes -1, which falls to the default case, so its popup sets no
-		// delegate for RetryInternetConnect.
+		// The offline path passes 999, so its popup binds the delegate for RetryInternetConnect.
 		if (Application.loadedLevelName == "home") {
 			EventDelegate eventDel = null;
 			switch (code) {

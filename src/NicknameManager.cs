@@ -73,7 +73,7 @@ public class NicknameManager : MonoBehaviour {
 				{
 					// Matching is substring-based against both the lower-case and upper-case
 					// forms, so filter entries match in either case.
-					if(lowerName.IndexOf(readStr) != -1 || upperName.IndexOf(readStr) != -1)
+					if(readStr.Length > 0 && (lowerName.IndexOf(readStr) != -1 || upperName.IndexOf(readStr) != -1))
 						return false;
 					
 					readStr = strReader.ReadLine();

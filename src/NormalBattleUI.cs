@@ -437,6 +437,16 @@ public class NormalBattleUI : BattleUIInterface
 			yield return null;
 		}
 
+		// Without a server response there is no result data to show, so the flow moves on.
+		if (!requestSucced)
+		{
+			if (onFinish != null)
+			{
+				onFinish();
+			}
+			yield break;
+		}
+
 		// Waits for any level-up popup started by the response before showing the result window.
 		while (MonoSingleton<PopupGenerator>.GetInstance.showingLvUp)
 		{

@@ -353,6 +353,12 @@ public class OptionController : MonoSingleton<OptionController>
 			MasterAudio.FadePlaylistToVolume(m_fBGM_Volume,0);
 		}
 
+		if (PlayerPrefs.HasKey(SOUND_VOLUME))
+		{
+			m_fSound_Volume = PlayerPrefs.GetFloat(SOUND_VOLUME);
+			MasterAudio.FadeBusToVolume("Effect", m_fSound_Volume, 0.0f, null);
+		}
+
         if (PlayerPrefs.HasKey(VOICE_VOLUME))
 		{
 			m_fVoice_Volume = PlayerPrefs.GetFloat(VOICE_VOLUME);
@@ -369,6 +375,11 @@ public class OptionController : MonoSingleton<OptionController>
 			}
 		}
 		
+		if(this.m_ToggleValue[(int)ToggleMenu.SOUND_MUTE])
+		{
+			MasterAudio.MuteBus("Effect");
+		}
+
 		if(PlayerPrefs.HasKey(m_ToggleOptionName[(int)ToggleMenu.VOICE_MUTE]))
 		{
 			voice_Mute 	= System.Convert.ToBoolean(PlayerPrefs.GetInt(m_ToggleOptionName[(int)ToggleMenu.VOICE_MUTE]));

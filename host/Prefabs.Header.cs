@@ -276,13 +276,12 @@ namespace Host
             ui.HighQualityOn = Tree.Make(Tree.Button(Tree.Make(go, "quality/high"), ui, "SetBattleHighQuality").gameObject, "on");
             ui.MidQualityOn = Tree.Make(Tree.Button(Tree.Make(go, "quality/mid"), ui, "SetBattleMidQuality").gameObject, "on");
             ui.LowQualityOn = Tree.Make(Tree.Button(Tree.Make(go, "quality/low"), ui, "SetBattleLowQuality").gameObject, "on");
-            // OptionLogin shows its LoginBtn while linked and its LogoutBtn while not: the one shown unlinked logs in
             foreach (var target in new[] { AuthManager.LoginTarget.NAVER, AuthManager.LoginTarget.GOOGLEPLAYGAME, AuthManager.LoginTarget.GOOGLEPLUS, AuthManager.LoginTarget.FACEBOOK })
             {
                 var row = Tree.Make(go, "logins/" + target.ToString().ToLower()).AddComponent<OptionLogin>();
                 row.Target = target;
-                Tree.Set(row, "LogoutBtn", Tree.Button(Tree.Make(row.gameObject, "login"), row, "LoginClick").gameObject);
-                Tree.Set(row, "LoginBtn", Tree.Button(Tree.Make(row.gameObject, "logout"), row, "LogoutClick").gameObject);
+                Tree.Set(row, "LoginBtn", Tree.Button(Tree.Make(row.gameObject, "login"), row, "LoginClick").gameObject);
+                Tree.Set(row, "LogoutBtn", Tree.Button(Tree.Make(row.gameObject, "logout"), row, "LogoutClick").gameObject);
             }
             return go;
         }

@@ -61,9 +61,9 @@ public class OptionLogin : MonoBehaviour, IAuthManagerResult
     void SetUI()
     {
         bool isLogin = PlayerContext.GetInstance.LoginActive(LoginTargetStr);
-        // Login button shows while linked and logout while not; this wiring is as the code has it.
-        LoginBtn.SetActive(isLogin);
-        LogoutBtn.SetActive(!isLogin);
+        // Logout button shows while linked and login while not.
+        LoginBtn.SetActive(!isLogin);
+        LogoutBtn.SetActive(isLogin);
     }
 
     void UpdatePlatform(AuthManager.AuthResult result = null)

@@ -88,5 +88,7 @@ public class OriginLogo : MonoBehaviour
     public void FailMsg(string failMsg)
     {
         Debug.Log(failMsg);
+        // Asked again: the next scenes need the addresses this reply carries.
+        NetworkManager.GetInstance.RequestProtocol2("boracay", new JsonData(), onSucceedBoracay, FailMsg, false, true);
     }
 }

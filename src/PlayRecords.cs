@@ -549,10 +549,10 @@ public class PlayRecords : MonoSingletonWithCreate<PlayRecords>
 
         for (int timeCount = 0; timeCount < expireTimeList.Count ; timeCount ++)
         {
-            // Waits are not cumulative: each remaining span is measured from the coroutine's start
-            // time, so after the first wait the second one waits its full span again. An expiry
-            // already in the past yields a negative wait, which returns on the next frame.
-            yield return new WaitForSeconds((float)(expireTimeList[timeCount].TotalSeconds));
+            // Each remaining span is measured from the coroutine's start time, so only the part
+            // not yet elapsed is waited. An expiry already in the past yields a negative wait,
+            // which returns on the next frame.
+            yield return new WaitForSeconds((float)(expireTimeList[timeCount] - (SJTimer.GetInstance.currentTime - currentTime)).TotalSeconds);
 
             var stagesToReset = timeToStage[expireTimeList[timeCount]];
 
@@ -706,7 +706,7 @@ public class PlayRecords : MonoSingletonWithCreate<PlayRecords>
 
         for (int timeCount = 0; timeCount < expireTimeList.Count; timeCount++)
         {
-            yield return new WaitForSeconds((float)(expireTimeList[timeCount].TotalSeconds));
+            yield return new WaitForSeconds((float)(expireTimeList[timeCount] - (SJTimer.GetInstance.currentTime - currentTime)).TotalSeconds);
 
             var stagesToReset = timeToStage[expireTimeList[timeCount]];
 
@@ -1052,6 +1052,7 @@ public class PlayRecords : MonoSingletonWithCreate<PlayRecords>
 
     private void OnFailedReset(String msg)
     {
+        tmpStageId = -1;
         Debug.Log(msg);
     }
 

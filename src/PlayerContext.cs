@@ -795,11 +795,11 @@ public class PlayerContext : MonoSingletonWithCreate<PlayerContext>
             EventQuest.TryGetValue(mEventID, out subEventDict);
             JsonData data;
             subEventDict.TryGetValue(sEventID, out data);
-            // An unknown quest id leaves the string empty, and that empty string is still passed
-            // to ParseDateTime.
-            expireTime = data["expire_time"].ToString();
+            // An unknown quest or sub-quest id leaves the string empty, which reads as already
+            // expired.
+            expireTime = data == null ? string.Empty : data["expire_time"].ToString();
         }
-        return SJTimer.ParseDateTime(expireTime);
+        return string.IsNullOrEmpty(expireTime) ? DateTime.MinValue : SJTimer.ParseDateTime(expireTime);
     }
 
     public bool isOpenEventQuest()

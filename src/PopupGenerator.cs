@@ -416,8 +416,11 @@ public class PopupGenerator : MonoSingleton<PopupGenerator> {
 		
 		// Closes banners newest first, half a second apart, and marks each as watched once its
 		// close animation ends.
-		for (int i = 0; i < quests.Count; i++) {
-			yield return StartCoroutine (ReleaseQuest (quests [quests.Count - i - 1]));
+		List<GameObject> closed = new List<GameObject> ();
+		while (closed.Count < quests.Count) {
+			GameObject next = quests.FindLast (q => !closed.Contains (q));
+			closed.Add (next);
+			yield return StartCoroutine (ReleaseQuest (next));
 			yield return new WaitForSeconds (0.5f);
 		}
 

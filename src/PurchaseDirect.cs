@@ -249,7 +249,7 @@ public class PurchaseDirect : MonoBehaviour
 	private void ResponsePurchaseStamina(LitJson.JsonData data)
 	{
 		MonoSingletonWithCreate<PlayRecords>.GetInstance.UpdatePurchaseRecord(data.GetField("purchase_direct"));
-		if(exStamina > 0)
+		if(exStamina >= 0)
 		{
 			probabilityText.text = ((playerContext.Stamina - exStamina) / acquireAmount).ToString();
 			// Unlike gold, stamina shows the listed amount instead of the measured gain.

@@ -143,7 +143,7 @@ public class PushPluginController : Singleton<PushPluginController> {
 
     public void StoreMissionPush(double time, int mindex)
     {
-        missions.Add(new MissionPush() { id = mindex, time = time });
+        missions.Add(new MissionPush() { id = mindex, time = time, storedAt = DateTime.UtcNow });
         RegisterMissioanPush();
     }
 
@@ -153,16 +153,19 @@ public class PushPluginController : Singleton<PushPluginController> {
         {
             for (int i = 0; i < missions.Count; ++i)
             {
+                // A mission whose time has passed has had its notification already.
+                double left = missions[i].time - (DateTime.UtcNow - missions[i].storedAt).TotalSeconds;
+                if (left <= 0)
+                    continue;
                 Dictionary<string, string> param = new Dictionary<string, string>();
                 param.Add("user", "mission_complate");
 
-                UTNotifications.Manager.Instance.ScheduleNotification(Mathf.CeilToInt((float)(missions[i].time)),
+                UTNotifications.Manager.Instance.ScheduleNotification(Mathf.CeilToInt((float)left),
                     "길로틴",
                     Locale.GetInstance.GetValue("MissionComplite"),
                     mission_complate_id + missions[i].id,
                     param,
                     "guillotine");
-                break;
             }
         }
         else
@@ -213,5 +216,6 @@ public class PushPluginController : Singleton<PushPluginController> {
     {
         public int id;
         public double time;
+        public DateTime storedAt;
     }
 }

@@ -38,6 +38,11 @@ public class QuestList : MonoBehaviour {
 		PlayOpenSound ();
 	}
 
+	void OnDestroy () {
+		if (MonoSingletonWithCreate<QuestManager>.HasInstance)
+			MonoSingletonWithCreate<QuestManager>.GetInstance.onSuccess -= SetQuest;
+	}
+
 	void PlayOpenSound() {
 		MasterAudio.PlaySound("Sound_Popup01");
 	}

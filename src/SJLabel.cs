@@ -24,8 +24,18 @@ public class SJLabel : MonoBehaviour
 
     public Color color
     {
-        get { return uiLabel.color; }
-        set { uiLabel.color = value; }
+        get
+        {
+            if (uiLabel == null)
+                uiLabel = GetComponent<UILabel>();
+            return uiLabel.color;
+        }
+        set
+        {
+            if (uiLabel == null)
+                uiLabel = GetComponent<UILabel>();
+            uiLabel.color = value;
+        }
     }
     
     public string KEY;

@@ -380,7 +380,7 @@ public class ScholarBattleResult : MonoBehaviour {
 		
 		StartCoroutine(ResultAnimation(data,(int)data.GetField("clear_rank"), (int)data.GetField("account_lv"),
 		                               exp,
-		                               (int)rewardTable.GetField("gold"), heroTable, rewardTable));
+		                               rewardTable != null ? (int)rewardTable.GetField("gold") : 0, heroTable, rewardTable));
 
 	}
 

@@ -17,7 +17,7 @@ public class StageInvasionInfo : BaseJsonIO<StageInvasionInfo>
     /// Gold lost on defeat is the entry gold times the pillage rate, truncated toward zero. For
     /// example, 1000 × 0.35 gives 350.
     /// </summary>
-    public int LoseLostGold { get { return (int)((float)data["BattleEnterGold"] * (float)data["LosePillagedGoldRate"]); } }
+    public int LoseLostGold { get { return (int)((int)data["BattleEnterGold"] * (float)data["LosePillagedGoldRate"]); } }
 
     public float RecoveryHP_Rate()
     {

@@ -77,7 +77,24 @@ namespace TELRIVIO
                     // only onFinal.
                     if ((response.Data != null && response.Data.Length > 0) || response.IsSuccess)
                     {
-                        JsonData rootJson = JsonMapper.ToObject(response.DataAsText);
+                        JsonData rootJson;
+                        try
+                        {
+                            rootJson = JsonMapper.ToObject(response.DataAsText);
+                        }
+                        catch (Exception e)
+                        {
+                            Debug.LogErrorFormat("HttpRequest parse error {0}", e.Message);
+                            if (onError != null)
+                            {
+                                onError(response.StatusCode, e.Message);
+                            }
+                            if (onFinal != null)
+                            {
+                                onFinal();
+                            }
+                            return;
+                        }
                         JsonData sessionJson =  (LitJson.ExJsonData.HasField(rootJson, "session")) ? rootJson["session"] : null;
                         if (sessionJson != null)
                         {
@@ -159,8 +176,8 @@ namespace TELRIVIO
             // The whole payload is sent as one form field named "text".
             form.AddField("text", data.ToJson());
 
-            // The third TimeSpan argument is seconds, so 10000 gives about 2 hours 47 minutes.
-            request.Timeout = new TimeSpan(0, 0, timeoutSec);
+            // The timeout value is taken as milliseconds, so 10000 gives 10 seconds.
+            request.Timeout = TimeSpan.FromMilliseconds(timeoutSec);
             request.SetFields(form);
             request.Send();
         }

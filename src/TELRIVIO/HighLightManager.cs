@@ -630,7 +630,7 @@ namespace TELRIVIO
 					// negative, and the child is still visited so that its table entries get
 					// registered.
 					result &= AddMaterialToTable(requiredMaterial[i][0].ToString(),
-						(requiredMaterial[i][1] * (needAmount - materialManager.GetOwningMaterialCount(int.Parse(id)))), hero, newExMaterials);
+						(requiredMaterial[i][1] * (needAmount - materialManager.GetOwningMaterialCount(int.Parse(id)))), hero, new List<string>(newExMaterials));
 				}
 
 				// Owning enough of this item settles the answer whatever the children returned.

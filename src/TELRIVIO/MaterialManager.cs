@@ -286,6 +286,7 @@ namespace TELRIVIO
 				exEquipsList.ForEach(delegate(int s) {
 					nextExEquipList.Add(s);
 				});
+				nextExEquipList.Add(equipmentId);
 					
 				List<int[]> requireMaterials = equipmentCraftInfo.GetRequiredMaterial(equipmentId.ToString());
 				for (int i = 0; i < requireMaterials.Count; ++i)

@@ -324,7 +324,7 @@ namespace TELRIVIO {
 			// The next quest of the same group becomes visible: the lowest remaining id with the
 			// same characters 1 and 2.
 			foreach(string id in mainQuestData.Keys) {
-				if(id.Substring(1, 2) == questId.Substring(1, 2)) {
+				if(questType == QuestInfo.QuestType.MainQuest && id.Substring(1, 2) == questId.Substring(1, 2)) {
 					questList.Add(id);
 				}
 			}

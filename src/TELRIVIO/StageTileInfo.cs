@@ -18,6 +18,7 @@ namespace TELRIVIO
         private static readonly string KEY_IMAGE_NAME = "Atlas";
         // for return data
         private List<int> mapData = new List<int>();
+        private string mapDataStageName;
 
         public StageTileInfo()
         {
@@ -47,6 +48,7 @@ namespace TELRIVIO
 
             // must clear first
             mapData.Clear();
+            mapDataStageName = StageName;
             for (int i = 0; i < mapIndexData.Count; i++)
             {
                 mapData.Add((int)mapIndexData[i]);
@@ -56,9 +58,8 @@ namespace TELRIVIO
 
         public int GetMapIndexData(string StageName, int index)
         {
-            // The cache is filled only when empty, so after another stage has loaded, this returns
-            // tiles from that stage and ignores StageName.
-            if (mapData.Count == 0)
+            // The cache is refilled when empty or when it holds another stage's tiles.
+            if (mapData.Count == 0 || mapDataStageName != StageName)
             {
                 GetMapData(StageName);
             }

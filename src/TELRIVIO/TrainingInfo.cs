@@ -82,7 +82,7 @@ namespace TELRIVIO
                 Debug.Log("Can't Level up training Center: Max!");
                 return 0;
             }
-            return (int)data.GetField(KEY_LEVEL_UP_PRICE)[currentLevel - 1];
+            return (int)data.GetField(KEY_LEVEL_UP_PRICE)[currentLevel];
         }
     }
 }

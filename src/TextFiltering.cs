@@ -12,9 +12,9 @@ public class TextFiltering
 
     public static bool CheckingNickNameRegulation(string inputText)
     {
-        // Anchored only at the end, so the check passes when the last 2 to 8 characters are
-        // letters, digits or Hangul, whatever comes before them.
-        return Regex.IsMatch(inputText, @"[0-9a-zA-Z가-힣]{2,8}$");
+        // Anchored at both ends, so the check passes only when the whole text is 2 to 8
+        // letters, digits or Hangul.
+        return Regex.IsMatch(inputText, @"^[0-9a-zA-Z가-힣]{2,8}\z");
     }
     public static bool CheckAbusingWord(string inputText)
     {

@@ -187,8 +187,8 @@ public class TileGenerator : MonoBehaviour
 				int index = j * totalCol + i;
 				
 				// Assumes every tile has a UILabel child; hidden tiles are included, because
-				// GetComponentInChildren skips only inactive children, not an inactive root.
-				tileGOs[index].GetComponentInChildren<UILabel>().gameObject.SetActive(isView);
+				// the search is told to include inactive objects.
+				tileGOs[index].GetComponentInChildren<UILabel>(true).gameObject.SetActive(isView);
 			}
 		}
 	}

@@ -29,8 +29,9 @@ public class TopViewContainer : MonoBehaviour
         // about to be destroyed.
         _instance.topViewUIs = new Dictionary<UIView.TopViewName, GameObject>();
 
-        foreach (Transform child in _instance.transform)
+        for (int i = _instance.transform.childCount - 1; i >= 0; i--)
         {
+            Transform child = _instance.transform.GetChild(i);
             child.gameObject.SetActive(false);
             // The children are deactivated and then destroyed right away, so views built after the
             // reset never share the container with the old ones.

@@ -101,6 +101,10 @@ public class TutorialStep
                 // The target's own move/scale/alpha animations must finish before its transform is
                 // saved, or Restore would put back a mid-animation pose.
                 yield return man.StartCoroutine(WaitForAnimations(target));
+                if (Skipped)
+                {
+                    yield break;
+                }
 
                 // Set before the object is moved, so Restore knows there is something to put back
                 // even if the step is skipped during the wait below.
@@ -330,9 +334,9 @@ public class TutorialStep
         MoveAnimation moveAni = target.GetComponent<MoveAnimation>();
         if (moveAni != null)
         {
-            // At this point these fields hold their default false unless an earlier Start on this
-            // instance set them.
-            moveAni.playOnEnable = movePlayOnEnable;
+            // These fields take the target's current values here; nothing is changed on the
+            // animations themselves.
+            movePlayOnEnable = moveAni.playOnEnable;
             while (!moveAni.aniFinished)
             {
                 yield return null;
@@ -342,7 +346,7 @@ public class TutorialStep
         ScaleAnimation scaleAni = target.GetComponent<ScaleAnimation>();
         if (scaleAni != null)
         {
-            scaleAni.playOnEnable = scalePlayOnEnable;
+            scalePlayOnEnable = scaleAni.playOnEnable;
             while (!scaleAni.aniFinished)
             {
                 yield return null;
@@ -352,7 +356,7 @@ public class TutorialStep
         AlphaAnimation alphaAni = target.GetComponent<AlphaAnimation>();
         if (alphaAni != null)
         {
-            alphaAni.playOnEnable = alphaPlayOnEnable;
+            alphaPlayOnEnable = alphaAni.playOnEnable;
             while (!alphaAni.aniFinished)
             {
                 yield return null;

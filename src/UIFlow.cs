@@ -135,15 +135,14 @@ public class UIFlow : MonoSingleton<UIFlow>
 
 
     /// <summary>
-    /// Waits only on popping. A register that comes in while another register is arranging is not
-    /// blocked here.
+    /// Waits while a pop or another register is running, so registers never interleave.
     /// </summary>
     IEnumerator RegisterView(UIView view)
     {
         // 혹시 view가 pop중이거나 등록중일 경우 기다려줌
         // pop중일때 register될 경우는 WaitPop함수랑 꼬일 수 있고
         // arrange중일때 register될 경우는 onClick이벤트중 UI활성화를 해도 GameObject가 꺼져있어 클릭이 안먹히기 때문임.
-        while (popping) yield return true;
+        while (popping || arranging) yield return true;
 
         arranging = true;
 
@@ -222,7 +221,7 @@ public class UIFlow : MonoSingleton<UIFlow>
 					overlayView.gameObject.SetActive(false);
 				}
 			}
-			else if (tmpStackTop.BaseView != null) 
+			if (tmpStackTop.BaseView != null) 
 			{
 				tmpStackTop.BaseView.gameObject.SetActive(false);
 			}
@@ -245,12 +244,12 @@ public class UIFlow : MonoSingleton<UIFlow>
 
 
     /// <summary>
-    /// A call made while another pop is running is dropped, not queued. ReservePop waits for the
+    /// A call made while another pop or register is running is dropped, not queued. ReservePop waits for the
     /// running change and then pops.
     /// </summary>
     public void Pop(bool skipAni = false)
     {
-        if (popping) //이미 pop중이면 그냥 리턴.
+        if (FlowChanging) //이미 pop중이면 그냥 리턴.
         {
             return;
         }
@@ -423,14 +422,17 @@ public class UIFlow : MonoSingleton<UIFlow>
 
 
     /// <summary>
-    /// Every pop skips the animation, but each one still starts a coroutine. The loop ends only if
-    /// every PopView empties part of the stack before its first yield.
+    /// Every pop skips the animation, but each one still starts a coroutine. The loop stops when a
+    /// pop removes nothing from the stack.
     /// </summary>
     public void Flush() // 바로 팝해버림. 중간 함수 처리는 무시.
     {
         while (!IsEmpty)
         {
+            int count = viewStack.Count;
+            int overlays = ViewStackTop.OverlayViews.Count;
             Pop(true);
+            if (viewStack.Count == count && ViewStackTop.OverlayViews.Count == overlays) break;
         }
     }
 

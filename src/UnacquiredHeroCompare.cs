@@ -12,8 +12,10 @@ public class UnacquiredHeroCompare : IComparer<CommonHeroInfo> {
         else if (lhs.materialPercent == rhs.materialPercent) {
             if (lhs.heroId < rhs.heroId)
                 return -1;
-            else
+            else if (lhs.heroId > rhs.heroId)
                 return 1;
+            else
+                return 0;
         }
         else
             return -1;

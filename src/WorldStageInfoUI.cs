@@ -176,6 +176,8 @@ public class WorldStageInfoUI : MonoBehaviour {
         stageDescLabel.SetTextByKey(stageBaseInfo.GetDesc(stageId.ToString()));
 
         //StageCount
+        enteranceLimited = false;
+        completeLimited = false;
         if (stageBaseInfo.HasStageTimeCondtionId(stageId.ToString()))
         {
             // A per-stage time condition takes priority over a stage-type one. With a stage

@@ -491,13 +491,14 @@ public class missionReady : MonoBehaviour {
 		LitJson.JsonData refreshBody = LitJson.ExJsonData.GetField(data, "missions");
 		
 		
-		// Each returned mission re-initializes the screen. InitData has already set currentIndex
-		// to key, so the delete on the next line removes the new key before re-adding it.
+		// Each returned mission re-initializes the screen. The index in use before InitData is
+		// kept, so the delete on the next line removes the replaced mission.
 		foreach(string key in refreshBody.Keys){
+			int oldIndex = currentIndex;
 			InitData(LitJson.ExJsonData.GetField(refreshBody, key), Convert.ToInt32(key));
 			
 			
-			MonoSingletonWithCreate<PlayerContext>.GetInstance.DeletaMission(currentIndex.ToString());
+			MonoSingletonWithCreate<PlayerContext>.GetInstance.DeletaMission(oldIndex.ToString());
 			MonoSingletonWithCreate<PlayerContext>.GetInstance.AddMission(key,LitJson.ExJsonData.GetField(refreshBody, key));
 			currentIndex = Convert.ToInt32(key);
 			
@@ -509,8 +510,8 @@ public class missionReady : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Sets subCheck from the final entry of checkList. Unmet conditions add nothing to the list,
-	/// so unmet ones are not counted against the result. With no sub-conditions, subCheck is off.
+	/// Sets subCheck only when every sub-condition is met. Unmet conditions add nothing to the list,
+	/// so a list shorter than subKeyList means failure. With no sub-conditions, subCheck is off.
 	/// </summary>
 	private void SubmissionCheck()
 	{
@@ -589,12 +590,10 @@ public class missionReady : MonoBehaviour {
 			}
 		}
 		
-		bool successCheck = false;
+		bool successCheck = checkList.Count > 0 && checkList.Count == subKeyList.Count;
 		for(int i = 0; i < checkList.Count; i++)
 		{
-			if(checkList[i])
-				successCheck = true;
-			else
+			if(!checkList[i])
 				successCheck = false;
 		}
 		

@@ -32,7 +32,8 @@ public class missionUI : MonoBehaviour {
 		check = ready.subCheck.active;
 		
 		missionGoing going = GoingObj.GetComponent<missionGoing>();
-		// Each call to this method adds another handler to the same missionGoing.
+		// Each call to this method keeps a single handler on the same missionGoing.
+		going.complateMission -= MissionComplate;
 		going.complateMission += MissionComplate;
 		
 		if(startDt != null){

@@ -38,6 +38,11 @@ public class BattleStatTests : BattleTest
         bc.Stat.RemoveModifier(mod);
         Assert.Equal(1000f, bc.Stat.MaxHp.Value());
         Assert.Equal(900f, bc.Stat.Hp.Value());
+        // full at the raised max, the loss brings hp down to the lowered max
+        bc.Stat.AddModifier(mod);
+        bc.Stat.Hp.Change(100f);
+        bc.Stat.RemoveModifier(mod);
+        Assert.Equal(1000f, bc.Stat.Hp.Value());
     }
 
     // Attacker: Attack 200, Defence 50, MaxHp 1000; defender: Defence 50. Same hero type B: defence 50

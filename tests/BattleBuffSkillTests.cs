@@ -88,6 +88,19 @@ public class BattleBuffSkillTests : BattleTest
         Assert.Equal(used, bc.Buffs.Buffs.Count == 0);
     }
 
+    [Fact]
+    public void Shield_without_a_life_lasts_until_used_up()
+    {
+        var attacker = Fighter(Players, 0);
+        var bc = Fighter(Enemies, 100);
+        bc.Buffs.AddBuff(bc, Buff("{'Name':'shield','MaxStack':1,'Chance':" + F("1") + ",'Absorb':{'Type':'Absolute','Kind':'Any','Op':'Assign','Factor2':" + F("30") + "}}"), Hit(bc));
+        bc.Buffs.Update(0.1f);
+        Strike(attacker, bc, Flat(50f));
+        Assert.Equal(980f, bc.Stat.Hp.Value());
+        bc.Buffs.Update(0.1f);
+        Assert.Empty(bc.Buffs.Buffs);
+    }
+
     [Theory]
     [InlineData("1", false, false, true)]
     [InlineData("0", false, false, false)]   // chance 0

@@ -170,6 +170,8 @@ public class DetailHeroInfo : MonoBehaviour
 			BattlePool.GetInstance.LoadForCharacter(heroInfo.heroId, 
 			                                        delegate(GameObject loaded)
 			                                        {
+				if (loaded == null)
+					return;
 				// The loaded prefab must have a child named "key" that holds a BoneAnimation.
 				// Without it, Find returns null and this line throws.
 				SmoothMoves.BoneAnimation ba = loaded.transform.Find("key").GetComponent<SmoothMoves.BoneAnimation>();
@@ -282,6 +284,8 @@ public class DetailHeroInfo : MonoBehaviour
 				BattlePool.GetInstance.LoadForCharacter(_heroInfo.heroId, 
 				                                        delegate(GameObject loaded)
 				                                        {
+					if (loaded == null)
+						return;
 					SmoothMoves.BoneAnimation ba = loaded.transform.Find("key").GetComponent<SmoothMoves.BoneAnimation>();
 					
 					if (loadedCV != null)

@@ -19,7 +19,7 @@ namespace Host
             Prefab("reward_popup", RewardPopup);
             Prefab("market_newtreasure", TreasureMarket);
             // the treasure reveal's circle (bundle Characters/Fx/ui_item_get_00): a UI effect whose sprite animation
-            // runs its clip once and tells its end (CharacterFxInst sends the end of an animated effect only)
+            // runs its clip once and tells its end
             Prefab("ui_item_get_00", () =>
             {
                 var go = new GameObject("ui_item_get_00");

@@ -266,4 +266,36 @@ public class BattleBuffSkillTests : BattleTest
         bc.Skills.OnLeave();
         Assert.Equal(IsSkillCastableResult.Disable, bc.Skills.IsSkillCastable(skill));
     }
+
+    // An effect item fires when the clip's time reaches its frame at the effect frame rate.
+    [Fact]
+    public void Effect_items_fire_on_their_frame()
+    {
+        var go = new UnityEngine.GameObject("key");
+        go.SetActive(false);
+        go.AddComponent<UnityEngine.Animation>();
+        var fx = go.AddComponent<CharacterFx>();
+        fx.Anim = go.AddComponent<SmoothMoves.BoneAnimation>();
+        go.SetActive(true);
+        fx.Data = new CharacterFxData();
+        fx.Data.GetState("Attack").Items.Add(new CharacterFxSpriteAnimation { Frame = 12 });
+        var frames = new FxFrames();
+        fx.Play(frames, "Attack");
+        fx.Anim.mAnimation["Attack"].time = 0.5f;
+        Call(typeof(CharacterFx), fx, "Update");
+        Assert.Equal(new[] { 12 }, frames.Frames);
+    }
+
+    class FxFrames : CharacterFxController
+    {
+        public List<int> Frames = new List<int>();
+        public event OnChangeFxSpeed OnChangeFxSpeedEvent { add { } remove { } }
+        public event OnChangeFxScale OnChangeFxScaleEvent { add { } remove { } }
+        public event OnChangeFxColor OnChangeFxColorEvent { add { } remove { } }
+        public UnityEngine.Vector3 Scale { get { return UnityEngine.Vector3.one; } }
+        public float Speed { get { return 1f; } }
+        public float GetLastDelta(bool ignoreDeltaModifier) { return 0f; }
+        public void OnFrame(List<CharacterFxDataItem> items) { items.ForEach(i => Frames.Add(i.Frame)); }
+        public void OnFrameReset() { }
+    }
 }

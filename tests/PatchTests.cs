@@ -46,4 +46,14 @@ public class PatchTests : EngineTest
     {
         Assert.Equal(inside, Call(typeof(AssetDownloaderController), null, "IsPathUnderDirectory", Temp + "/" + root, Temp + "/" + path));
     }
+
+    [Fact]
+    public void A_type_listed_twice_in_the_option_file_takes_its_last_line()
+    {
+        File("TELRIVIOOption.txt", "Data,n\nUI,y\nData,y\n");
+        UnityEngine.EngineHost.DataPath = Temp + "/Assets";
+        var paths = new AssetBundlePathHybrid();
+        Assert.True(paths.IsAssetTypeLocalLoadable("Data"));
+        Assert.True(paths.IsAssetTypeLocalLoadable("UI/x"));
+    }
 }

@@ -3,13 +3,15 @@ using System.Collections.Generic;
 using TELRIVIO;
 
 /// <summary>
-/// Orders available heroes by heroId ascending; equal ids return 1, never 0.
+/// Orders available heroes by heroId ascending; equal ids return 0.
 /// </summary>
 public class AvailableHeroCompare : IComparer<CommonHeroInfo> {
     public int Compare(CommonHeroInfo lhs, CommonHeroInfo rhs) {
         if (lhs.heroId < rhs.heroId)
             return -1;
-        else
+        else if (lhs.heroId > rhs.heroId)
             return 1;
+        else
+            return 0;
     }
 }

@@ -148,4 +148,19 @@ public class ToolJobTests : JobTest
         }
         finally { File.Delete(file); }
     }
+
+    [Fact]
+    public void The_tile_tool_exports_the_area_still_being_laid_out()
+    {
+        string file = Path.Combine(Application.dataPath, "StageData2.json");
+        try
+        {
+            Tool("tiles");
+            Play("tools-tiles.play", 13);                                         // to the mark on tile 4, the area not chosen again
+            Find<CellDataManager>().ExportJson();
+            var data = JsonMapper.ToObject(File.ReadAllText(file));
+            Assert.Equal(new[] { "0", "3", "4" }, data["Forest01_1"].Keys.ToArray());
+        }
+        finally { File.Delete(file); }
+    }
 }

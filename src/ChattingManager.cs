@@ -382,7 +382,7 @@ public class ChattingManager : MonoBehaviour
 				int lowerIdx = lowerTemp.IndexOf(line);
 				int upperIdx = upperTemp.IndexOf(line);
 
-				if(lowerIdx != -1 || upperIdx != -1)
+				if(line.Length > 0 && (lowerIdx != -1 || upperIdx != -1))
 				{
 					result = "********";
 					return result;

@@ -148,9 +148,8 @@ public class BattleBot : MonoBehaviour, BattleEventListener {
                         Debug.Log(JsonMapper.ToJson(logCursor));
 
                         int timeOut = 10000;
-				        // TimeSpan(0, 0, 10000) means 10000 seconds, about 2.8 hours, not 10000
-				        // milliseconds.
-				        httpRequest.Timeout = new TimeSpan(0, 0, timeOut);
+				        // The timeout value is taken as milliseconds, so 10000 gives 10 seconds.
+				        httpRequest.Timeout = TimeSpan.FromMilliseconds(timeOut);
 				        httpRequest.SetFields(wform);
 				        httpRequest.Send(); 
                         break;
@@ -237,7 +236,7 @@ public class BattleBot : MonoBehaviour, BattleEventListener {
         var wform = new WWWForm();
         wform.AddField("text", JsonMapper.ToJson(logs));
         int timeOut = 10000;
-        httpRequest.Timeout = new TimeSpan(0, 0, timeOut);
+        httpRequest.Timeout = TimeSpan.FromMilliseconds(timeOut);
         httpRequest.SetFields(wform);
         httpRequest.Send();
 

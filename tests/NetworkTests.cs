@@ -79,6 +79,15 @@ public class NetworkTests : EngineTest
     }
 
     [Fact]
+    public void Reply_that_is_not_json_ends_with_an_error_and_final()
+    {
+        Post(Server, "<html>Bad Gateway</html>");
+        Assert.Equal(2, calls.Count);
+        Assert.StartsWith("error 200 ", calls[0]);                     // with the parser's message
+        Assert.Equal("final", calls[1]);
+    }
+
+    [Fact]
     public void Session_from_a_reply_is_kept_and_sent_with_the_next_request()
     {
         Post(Server, "{'status':'succeeded','session':'s-42'}");

@@ -143,6 +143,7 @@ public class HeaderJobTests : JobTest
         Assert.True((bool)Server.State["event_quest"]["1"]["1"]["rewarded"]);
         Assert.True(Player.getSubEventQuestState("1", "1", "rewarded"));      // from the reply's event_quest
         Assert.False((bool)Server.State["event_quest"]["1"]["2"]["completed"] || Player.getSubEventQuestState("1", "2", "completed"));
+        Assert.Equal(System.DateTime.MinValue, Player.GetExpireTime("1", "3"));   // no such sub quest: already expired
     }
 
     [Fact]

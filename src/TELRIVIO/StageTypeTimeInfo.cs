@@ -140,7 +140,7 @@ namespace TELRIVIO
             // GMT time
             currentTime = currentTime.AddMinutes(MonoSingletonWithCreate<SJTimer>.GetInstance.timezone);
             // 현재 년월일 시간에 day_of_week와 start_time을 조합해 Date형식으로 만든다.
-            DateTime startDate = new DateTime(currentTime.Year, currentTime.Month, currentTime.Day, timeCondition.startTime.Hours, 0, 0);
+            DateTime startDate = new DateTime(currentTime.Year, currentTime.Month, currentTime.Day, timeCondition.startTime.Hours, timeCondition.startTime.Minutes, 0);
 
             // 동일하게 하기위한 연산값(월, 화, 수 기준)
             int addDateValue = 0;

@@ -1090,7 +1090,7 @@ public class CinemaBattleStateMachine : BattleStateInterface
 	
 	private void StartLoading_Finally()
 	{
-		mUI.Initialize(mStageID, mPlayerData, mEnemyData, this, null);
+		mUI.Initialize(mStageID, mPlayerData, mEnemyData, this, mExtraData);
 		mUI.InitNormalBattle();
 		btsm.StartBattleTime();
 		// The countdown runs only when the stage has a positive time limit.

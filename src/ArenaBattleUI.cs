@@ -275,8 +275,8 @@ public class ArenaBattleUI : BattleUIInterface {
 
 	/// <summary>
 	/// This waits until the server reply or a failure clears waitResponse, then waits for any
-	/// level-up popup to close before showing the result. On failure, responseData keeps whatever
-	/// value it held before, which may be null, and it is still passed to the result screen.
+	/// level-up popup to close before showing the result. On failure no result is shown and the
+	/// caller is told to finish.
 	/// </summary>
 	public override IEnumerator ShowResult (JsonData data, System.Action onFinish) {
 		waitResponse = true;
@@ -285,6 +285,12 @@ public class ArenaBattleUI : BattleUIInterface {
 
 		while (waitResponse) {
 			yield return null;
+		}
+
+		if (!requestSucced) {
+			if (onFinish != null)
+				onFinish ();
+			yield break;
 		}
 
 		while (MonoSingleton<PopupGenerator>.GetInstance.showingLvUp) {

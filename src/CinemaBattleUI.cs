@@ -412,6 +412,15 @@ public class CinemaBattleUI : BattleUIInterface
         {
             yield return null;
         }
+        // Without a server response there is no result to show, so the caller is told to finish.
+        if (!requestSucced)
+        {
+            if (onFinish != null)
+            {
+                onFinish();
+            }
+            yield break;
+        }
         // The result screen waits until any level-up popup has closed.
         while(PopupGenerator.GetInstance.showingLvUp)
         {
@@ -421,8 +430,7 @@ public class CinemaBattleUI : BattleUIInterface
         resultUI.gameObject.SetActive(true);
 
         resultUI.gameObject.SetActive(true);
-        // battle_result 1 means a win. On a win, responseData is passed even if the request
-        // failed, in which case it may be null or hold an earlier response.
+        // battle_result 1 means a win.
         if ((int)data["battle_result"] == 1)
         {
             resultUI.OnWin(this.mStageID, responseData, preExp, preLevel, onFinish);

@@ -32,6 +32,15 @@ public class ContentJobTests : JobTest
         Assert.Null(Server.State["purchase_record"]["arena"]["ArenaMarketGoods01"]);
     }
     [Fact]
+    public void Arena_status_counts_only_the_saved_defence_heroes_still_owned()
+    {
+        Home();
+        PlayerPrefs.SetString(Player.AID + "_ArenaDeffense", "200110101,200410101,");   // 200410101: not owned
+        Play("contents-arena.play", 8);
+        var record = Get(ViewContainer.GetViewUI(UIView.BaseViewName.arena).GetComponent<ArenaUI>(), "ratingInfo");
+        Assert.Equal(Heroes.GetAcquiredHeroById(200110101).baseHeroInfo.battlePower.ToString(), ((UILabel)Get(record, "battlePowerLabel")).text);
+    }
+    [Fact]
     public void Arena_entry_during_the_standby_time_needs_its_paid_reset_and_the_rival_is_a_seeded_matcher()
     {
         int carat = Int(Account["carat"]);

@@ -65,6 +65,18 @@ public class StageJobTests : JobTest
     }
 
     [Fact]
+    public void An_entrance_limit_resets_at_its_expiry_when_an_earlier_expiry_was_moved_later()
+    {
+        Home();
+        long now = (long)(SJTimer.GetInstance.currentTime - PlayRecords.UnixEpoch).TotalMilliseconds;
+        var records = PlayRecords.GetInstance;
+        records.UpdateEntaranceLimit(LitJson.JsonMapper.ToObject("{\"10101\":{\"count\":1,\"expire_ts\":" + (now + 10000) + "},\"10102\":{\"count\":1,\"expire_ts\":" + (now + 20000) + "}}"));
+        records.UpdateEntaranceLimit(LitJson.JsonMapper.ToObject("{\"10101\":{\"count\":2,\"expire_ts\":" + (now + 100000) + "}}"));   // leaves the 10 s one empty
+        Run(25);
+        Assert.Equal(new[] { 2, 0 }, new[] { records.GetStageEnteranceConsume("10101"), records.GetStageEnteranceConsume("10102") });
+    }
+
+    [Fact]
     public void Gold_dungeon_bonus_follows_a_won_gold_battle_once()
     {
         int carat = Int(Account["carat"]);

@@ -43,11 +43,13 @@ public class DecksettingHeros : BaseCustomScrollItem
     }
     
     /// <summary>
-    /// Throws KeyNotFoundException for an id with no created item.
+    /// Gives null for an id with no created item.
     /// </summary>
     public DecksettingHero GetHero(string heroID)
     {
-        return scrollItemList[heroID];
+        DecksettingHero hero;
+        scrollItemList.TryGetValue(heroID, out hero);
+        return hero;
     }
 
     void SetContent(GameObject itemObject, int heroIndex)

@@ -586,6 +586,11 @@ public class DeckSettingUI : MonoBehaviour
 		                {
 		                    break;
 		                }
+		                // A saved hero the list lacks, such as one no longer owned, is skipped.
+		                if(scrollHeros.GetHero(deckhero) == null)
+		                {
+		                    continue;
+		                }
 		                scrollHeros.GetHero(deckhero).SelectDeckMember(true);
 		                ++selectNum;
 		            }

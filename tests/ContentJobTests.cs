@@ -171,8 +171,11 @@ public class ContentJobTests : JobTest
             s["attend"]["today"] = "mon";                                            // no carats from the attendance
             s["account"]["vip_level"] = 1;                                           // the client asks VIP 1 for an early finish
             s["mission_list"]["1"]["sub_condition"] = new JsonObject { ["gender"] = new JsonObject { ["0"] = 2 } };   // two men
+            s["mission_list"]["1"]["sub_condition"]["attack_type"] = new JsonObject { ["0"] = 2 };                       // and two physical: met
         });
         Play("contents-mission.play", 35);                                       // to the early finish's tap
+        // one condition met of two: the ready screen promised no sub reward either
+        Assert.False(PopupContainer.GetPopupUI(UIView.OverlayViewName.mission).GetComponent<missionUI>().readyObj.GetComponent<missionReady>().subCheck.activeSelf);
         Assert.Equal(new[] { 1, 1 }, new[] { Count("reward_mission"), Int(Server.State["mission_direct_reward"]["count"]) });
         Assert.Null(Server.State["mission_list"]["1"]["deck"]);
         // 1000, + 10 (tutorial 10102), - 9 (StageMissionInfo: 10 x (29 of 30 minutes left / 30)^1.5); no sub reward

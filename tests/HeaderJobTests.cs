@@ -38,6 +38,24 @@ public class HeaderJobTests : JobTest
     }
 
     [Fact]
+    public void Mails_received_the_later_first_both_leave_the_box_when_it_closes()
+    {
+        Home();
+        Play("header-mail.play", 15);                                     // the second mail received, the box still open
+        var box = Popup(UIView.OverlayViewName.mail).GetComponent<MailUI>();
+        box.normalMail.OpenMail(0);                                        // then the first
+        Until(() => box.transform.Find("window").gameObject.activeSelf && Host.Player.Idle(), "the first mail's window");
+        UICamera.Click(box.transform.Find("window/receive").gameObject);
+        Until(() => Count("receive_mail") == 2 && Host.Player.Idle(), "its reward");
+        UICamera.Click(Popup(UIView.OverlayViewName.reward_list).transform.Find("confirm").gameObject);
+        Until(() => Host.Player.Idle(), "the reward list closed");
+        UICamera.Click(box.transform.Find("close").gameObject);
+        Until(() => !box.gameObject.activeSelf, "the box closed");
+        Assert.Equal(new[] { 3 }, Server.State["mail"].AsArray().Select(m => Int(m["mid"])));
+        Assert.Equal(new[] { 3 }, ((System.Collections.Generic.List<MailUI.MailInfo>)Get(box, "normalMailList")).Select(m => m.id));
+    }
+
+    [Fact]
     public void Attendance_on_a_sunday_takes_the_days_reward_and_spins_the_roulette_to_its_prize()
     {
         int carat = 0, gold = 0;

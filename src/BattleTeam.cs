@@ -207,9 +207,9 @@ public class BattleTeam : MonoBehaviour
             shadowObject.transform.localScale = new Vector3(Info.Asset.Size, Info.Asset.Size, Info.Asset.Size);
             shadowObject.transform.localRotation = Quaternion.identity;
 
-            MeshFilter mf = shadowObject.AddComponent<MeshFilter>() as MeshFilter;
+            MeshFilter mf = shadowObject.AddComponent<MeshFilter>();
             mf.mesh = MonoSingleton<BattlePool>.GetInstance.CreateQuad(Info.Asset.ShadowWidth, Info.Asset.ShadowHeight);
-            MeshRenderer mr = shadowObject.AddComponent<MeshRenderer>() as MeshRenderer;
+            MeshRenderer mr = shadowObject.AddComponent<MeshRenderer>();
             mr.sharedMaterial = ShadowMaterial;
             BattleCharacterShadowController shadowController = character.gameObject.AddComponent<BattleCharacterShadowController>();
             shadowController.Init(character.bc, Info, loaded, shadowObject);

@@ -128,7 +128,7 @@ public class HeroPromoteTab : MonoBehaviour {
             // never stacks duplicate click handlers.
             EventDelegate eventDelegate = new EventDelegate(this, "OnEquipmentClick");
             eventDelegate.parameters[0].value = heroInfo;
-            eventDelegate.parameters[1].value = (int)i;
+            eventDelegate.parameters[1].value = i;
             equipmentBtns[i].onClick = new List<EventDelegate>();
             equipmentBtns[i].onClick.Add(eventDelegate);
         }
@@ -177,7 +177,7 @@ public class HeroPromoteTab : MonoBehaviour {
             nextSkillName.SetTextByKey(sName);
             IconLoader.GetInstance.LoadIcon(IconLoader.ICON.SKILL, sIcon, nextSkillIcon);
             EventDelegate eventDelegate = new EventDelegate(this, "OnSkillIconBtnClick");
-            eventDelegate.parameters[0].value = (int)(nextSkillIndex);
+            eventDelegate.parameters[0].value = nextSkillIndex;
             nextSkillIconBtn.onClick = new List<EventDelegate>();
             nextSkillIconBtn.onClick.Add(eventDelegate);
             nextSkillDesc.SetSkillId(heroInfo.heroId.ToString(), nextSkillIndex, heroInfo.baseHeroInfo.skill[nextSkillIndex]);

@@ -55,12 +55,12 @@ public class HeroSkillTab : MonoBehaviour {
 
                 EventDelegate eventDelegateSkillLevel = new EventDelegate(this, "OnSkillLevelBtnClick");
                 eventDelegateSkillLevel.parameters[0].value = heroInfo;
-                eventDelegateSkillLevel.parameters[1].value = (int)i;
+                eventDelegateSkillLevel.parameters[1].value = i;
                 skillLvUpBtns[i].onClick = new List<EventDelegate>();
                 skillLvUpBtns[i].onClick.Add(eventDelegateSkillLevel);
 
                 EventDelegate eventDelegateIcon = new EventDelegate(this, "OnSkillIconBtnClick");
-                eventDelegateIcon.parameters[0].value = (int)i;
+                eventDelegateIcon.parameters[0].value = i;
                 skillIconBtns[i].onClick = new List<EventDelegate>();
                 skillIconBtns[i].onClick.Add(eventDelegateIcon);
 

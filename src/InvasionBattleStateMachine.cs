@@ -600,7 +600,7 @@ public class InvasionBattleStateMachine : BattleStateInterface
 				});
 
 				LitJson.JsonData data = new LitJson.JsonData();
-				data["battle_result"] = (int)2;
+				data["battle_result"] = 2;
 
 				bm.BroadcastEndBattleEvent(mEnemyPhase, win: true, timeout: true);
 
@@ -637,7 +637,7 @@ public class InvasionBattleStateMachine : BattleStateInterface
 		if (bm.GetLoadType == BattleDataLoaderFactory.LoaderType.fromOutGame)
 		{
 			LitJson.JsonData data = new LitJson.JsonData();
-			data["battle_result"] = (int)(IsPlayerTeamWin ? 1 : 0);
+			data["battle_result"] = IsPlayerTeamWin ? 1 : 0;
 
 			var im = InvasionManager.GetInstance;
 			var invaderSlot = im.invaderList[slotIndex];
@@ -648,7 +648,7 @@ public class InvasionBattleStateMachine : BattleStateInterface
 			{
 				bm.PlayerTeam.Formation.ForEach(hero => { //내팀이 승리시에 내팀 체력 셋팅
 					LitJson.JsonData d = new LitJson.JsonData();
-					d["base"] = (int)hero.heroInfo.heroId;
+					d["base"] = hero.heroInfo.heroId;
 
 					// Negative health is clamped to 0 so the stored rate stays between 0 and 1.
 					float hp = hero.Stat.Hp.Value() < 0 ? 0 : hero.Stat.Hp.Value();
@@ -684,7 +684,7 @@ public class InvasionBattleStateMachine : BattleStateInterface
 
 				bm.EnemyTeam.Formation.ForEach(hero => { //적팀 체력 셋팅
 					LitJson.JsonData d = new LitJson.JsonData();
-					d["base"] = (int)hero.heroInfo.heroId;
+					d["base"] = hero.heroInfo.heroId;
 					
 					float remainHp = 0f, remainMp = 0f;
 					

@@ -223,7 +223,7 @@ public class OptionController : MonoSingleton<OptionController>
 			#if UNITY_IOS
 			iPhoneUtils.SetNeverSleepMode();
 			#else
-			Screen.sleepTimeout = (int)SleepTimeout.NeverSleep;
+			Screen.sleepTimeout = SleepTimeout.NeverSleep;
 			#endif
 		}
 		else
@@ -243,7 +243,7 @@ public class OptionController : MonoSingleton<OptionController>
 			#if UNITY_IOS
 			iPhoneUtils.SetEnableSleepMode();
 			#else
-			Screen.sleepTimeout = (int)SleepTimeout.SystemSetting;
+			Screen.sleepTimeout = SleepTimeout.SystemSetting;
 			#endif
 		}
 		else

@@ -279,7 +279,7 @@ public class PopupGenerator : MonoSingleton<PopupGenerator> {
 		// buttons.
 		InitializeSingleton(   () => {
 			Singleton<CameraManager>.GetInstance.ResizeCameraOrthographicSize(_camera);
-			UICamera uiCamera = _camera.GetComponent<UICamera>() as UICamera;
+			UICamera uiCamera = _camera.GetComponent<UICamera>();
 			if (uiCamera != null) {
 				uiCamera.submitKey0 = KeyCode.None;
 				uiCamera.submitKey1 = KeyCode.None;

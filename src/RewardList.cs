@@ -87,7 +87,7 @@ public class RewardList : MonoBehaviour {
 		// Heroes are handled one at a time, each waiting until its summon scene finishes before
 		// the next starts.
 		if(ExJsonData.HasField(rewardData, "heroes")) {
-			for(int i = 0; i < ((JsonData)ExJsonData.GetField(rewardData, "heroes")).Count; i++) {
+			for(int i = 0; i < ExJsonData.GetField(rewardData, "heroes").Count; i++) {
 				CreateItem(out go, out item);
 				
 				item.SetReward (RewardType.hero, Singleton<IOCharacterBaseInfo>.GetInstance.GetName (ExJsonData.GetField(rewardData, "heroes")[i].ToString()), 1, ExJsonData.GetField(rewardData, "heroes")[i].ToString());
@@ -112,7 +112,7 @@ public class RewardList : MonoBehaviour {
 		}
 		
 		if(ExJsonData.HasField(rewardData, "materials")) {
-			for(int i = 0; i < ((JsonData)ExJsonData.GetField(rewardData, "materials")).Count; i++) {
+			for(int i = 0; i < ExJsonData.GetField(rewardData, "materials").Count; i++) {
 				CreateItem(out go, out item);
 				
 				string matId = ExJsonData.GetField(ExJsonData.GetField(rewardData, "materials")[i], "base").ToString();

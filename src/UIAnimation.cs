@@ -101,7 +101,7 @@ public class UIAnimation : MonoBehaviour
 	
 	protected UITweener AddPositionAnimation(GameObject target, PopupAnimation anim)
 	{
-		TweenPosition tw = (TweenPosition)target.AddComponent<TweenPosition>();
+		TweenPosition tw = target.AddComponent<TweenPosition>();
 		tw.from = anim.from;
 		tw.to = anim.to;
 		tw.delay = anim.delay;
@@ -114,7 +114,7 @@ public class UIAnimation : MonoBehaviour
 	
 	protected UITweener AddScaleAnimation(GameObject target, PopupAnimation anim)
 	{
-		TweenScale tw = (TweenScale)(target.AddComponent<TweenScale>());
+		TweenScale tw = target.AddComponent<TweenScale>();
 		tw.from = anim.from;
 		tw.to = anim.to;
 		tw.delay = anim.delay;
@@ -128,7 +128,7 @@ public class UIAnimation : MonoBehaviour
 	
 	protected UITweener AddRotateAnimation(GameObject target, PopupAnimation anim)
 	{
-		TweenRotation tw = (TweenRotation)target.AddComponent<TweenRotation>();
+		TweenRotation tw = target.AddComponent<TweenRotation>();
 		tw.from = anim.from;
 		tw.to = anim.to;
 		tw.delay = anim.delay;

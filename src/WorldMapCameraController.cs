@@ -241,7 +241,7 @@ public class WorldMapCameraController : MonoBehaviour
                 Collider col = GetClickObejct(Camera.main);
                 if (col != null)
                 {
-                    SelectStageScript = col.gameObject.GetComponent<WorldStage>() as WorldStage;
+                    SelectStageScript = col.gameObject.GetComponent<WorldStage>();
 
                     // Zooms only when press and release land on the same collider.
                     if (col.Equals(hitedCollider))

@@ -303,10 +303,10 @@ public class missionReady : MonoBehaviour {
 	{
 		// Slots are centered around x = -50, with a step of imageSize + 10 = 90. Odd example: 3
 		// slots gives -140, -50, 40. Even example: 2 slots gives -95, -5.
-		int dividData = (int)mainCondition / 2;
+		int dividData = mainCondition / 2;
 		
 		float xPos;
-		if((int)mainCondition % 2 == 1)
+		if(mainCondition % 2 == 1)
 			xPos = -((imageSize + 10f) * (float)dividData) -50f;
 		else
 			xPos = -((imageSize + 10f) * (float)dividData) + (( imageSize + 10f) * 0.5f) - 50f;

@@ -103,7 +103,7 @@ namespace	TELRIVIO
 			{
 				float	v = (float)info.GetValue(this);
 				
-				if (v != (float)0)
+				if (v != 0)
 					stats.Add(info.Name, v);
 			}
 			

@@ -51,7 +51,7 @@ namespace TELRIVIO
                 var lang = Singleton<SJLocalizer>.GetInstance.GetLanguage();
                 if (!Embedded.ContainsKey(lang))
                 {
-                    var file = (TextAsset)Resources.Load<TextAsset>(string.Format("Text/{0}/locale", lang));
+                    var file = Resources.Load<TextAsset>(string.Format("Text/{0}/locale", lang));
                     if (file != null)
                     {
                         var langData = JsonMapper.ToObject<Dictionary<string, string>>(file.text);
@@ -61,7 +61,7 @@ namespace TELRIVIO
                     {
                         // A language without a built-in resource is cached under its own name with
                         // the Korean table, so the missing resource is not loaded again.
-                        file = (TextAsset)Resources.Load<TextAsset>("Text/ko/locale");
+                        file = Resources.Load<TextAsset>("Text/ko/locale");
                         var langData = JsonMapper.ToObject<Dictionary<string, string>>(file.text);
                         Embedded.Add(lang, langData);
                     }

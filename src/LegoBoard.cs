@@ -166,7 +166,7 @@ public class LegoBoard : MonoBehaviour
 				LegoBoardInfo.Cell cellInfo = info.Tiles[cellId];
 				IntVector2 coord = info.IndexToCoord(x, y);
 
-				GameObject go = (GameObject)Instantiate(baseCell, Vector3.zero, Quaternion.identity) as GameObject;
+				GameObject go = (GameObject)Instantiate(baseCell, Vector3.zero, Quaternion.identity);
 				go.SetActive(true);
 				go.transform.SetParent(cellRoot);
 				go.transform.localScale = Vector3.one;

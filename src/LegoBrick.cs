@@ -67,7 +67,7 @@ public class LegoBrick : MonoBehaviour
 		int count = inst.Cells.Count;
 		for(int i = 0; i < count; i++)
 		{
-			clone = (GameObject)Instantiate(baseCell, Vector3.zero, Quaternion.identity) as GameObject;
+			clone = (GameObject)Instantiate(baseCell, Vector3.zero, Quaternion.identity);
 			clone.SetActive(true);
 			clone.transform.SetParent(cellRoot);
 			clone.transform.localScale = Vector3.one;

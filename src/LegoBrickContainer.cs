@@ -177,7 +177,7 @@ public class LegoBrickContainer : MonoBehaviour
 			if(Mathf.Abs(totalDelta.x) < Mathf.Abs(totalDelta.y))
 				return;
 
-			GameObject cm = (GameObject)Instantiate(brick.gameObject, Vector3.zero, Quaternion.identity) as GameObject;
+			GameObject cm = (GameObject)Instantiate(brick.gameObject, Vector3.zero, Quaternion.identity);
 			mBrick = cm.GetComponent<LegoBrick>();
 			mBrick.CreateBrick(brickInst, true);
 			mBrick.fromList = true;

@@ -176,7 +176,7 @@ public class LegoBrickList : MonoBehaviour
 		LegoBrickContainer container = null;
 		if(!legoDic.TryGetValue(id, out container))
 		{
-			GameObject cm = (GameObject)Instantiate(brickContainer.gameObject, Vector3.one, Quaternion.identity) as GameObject;
+			GameObject cm = (GameObject)Instantiate(brickContainer.gameObject, Vector3.one, Quaternion.identity);
 			container = cm.GetComponent<LegoBrickContainer>();
 			container.SetInfo(Singleton<LegoBaseInfo>.GetInstance.GetBrickInst(id));
 			legoDic.Add(id, container);

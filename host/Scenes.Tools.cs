@@ -30,7 +30,7 @@ namespace Host
             new GameObject("BGMLoader").AddComponent<BGMLoader>();
 
             // the battle root, its BattleManager loading from data files: the characters listed before its Awake
-            var root = (GameObject)UnityEngine.Object.Instantiate(EngineHost.FindPrefab("battle_root"));
+            var root = UnityEngine.Object.Instantiate(EngineHost.FindPrefab("battle_root"));
             var manager = root.GetComponent<BattleManager>();
             Tree.Set(manager, "loadType", BattleDataLoaderFactory.LoaderType.fromDataFile);
             foreach (string dir in Directory.GetDirectories(Path.GetDirectoryName(AssetBundleManager.GetDataLoadPath("Battle/BattleParams"))).OrderBy(d => d))

@@ -33,7 +33,7 @@ public class HomeRulesTests : EngineTest
         new GameObject("flow").AddComponent<UIFlow>();
         var container = new GameObject("popups").AddComponent<PopupContainer>();
         EngineHost.RegisterPrefab("rules popup", () => { var p = new GameObject("popup_ui"); p.AddComponent<UIView>(); p.AddComponent<PopupUI>(); return p; });
-        var popup = (GameObject)Object.Instantiate(EngineHost.FindPrefab("rules popup"));
+        var popup = Object.Instantiate(EngineHost.FindPrefab("rules popup"));
         popup.SetActive(false);
         ((System.Collections.Generic.Dictionary<UIView.OverlayViewName, GameObject>)Get(container, "popupUIs"))[UIView.OverlayViewName.popup_ui] = popup;
         return popup.GetComponent<PopupUI>();

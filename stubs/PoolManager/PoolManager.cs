@@ -138,7 +138,7 @@ namespace PathologicalGames
 
         internal Transform NewInstance()
         {
-            Transform inst = ((GameObject)Object.Instantiate(prefab.gameObject)).transform;
+            Transform inst = Object.Instantiate(prefab.gameObject).transform;
             inst.name = prefab.name + (all.Count + 1).ToString("000");
             all.Add(inst);
             return inst;

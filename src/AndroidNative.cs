@@ -75,8 +75,7 @@ public class AndroidNative : PlatformNative
         {
             AndroidJavaClass cls_Locale = new AndroidJavaClass("java.util.Locale");
             AndroidJavaObject objLocale = cls_Locale.CallStatic<AndroidJavaObject>("getDefault");
-            string language = objLocale.Call<string>("getLanguage");
-            return language;
+            return objLocale.Call<string>("getLanguage");
         }
         catch(Exception)
         {

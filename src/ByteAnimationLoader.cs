@@ -173,8 +173,7 @@ public class ByteAnimationLoader : MonoBehaviour
         {
             // Picks the latest key at or before elapsed; if elapsed is before the first key, no
             // key is found and the sprite is left alone.
-            var result = Frames.FindLast((f) => f.Time <= elapsed);
-            return result;
+            return Frames.FindLast((f) => f.Time <= elapsed);
         }
 
         private ByteTextureAnimationKeyMetaData LastKey;

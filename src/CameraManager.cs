@@ -24,8 +24,7 @@ public class CameraManager : Singleton<CameraManager> {
 
     public Vector3 GetWorldPos(Vector2 screenPos) {
        // Example: screen x 320 at width 640 maps to world x 640.
-       Vector3 worldPos = new Vector3(screenPos.x * pixelRate, screenPos.y * pixelRate, 0);
-       return worldPos; 
+       return new Vector3(screenPos.x * pixelRate, screenPos.y * pixelRate, 0);
     }
 
     public Vector3 GetWorldPos(string type, float xPos, float yPos) {

@@ -104,8 +104,7 @@ public class IOLoading : BaseJsonIO<IOLoading>
 		if (lsMatchedrDesc.Count <= 0)
 			return -1;
 
-		int Index = UnityEngine.Random.Range(0, lsMatchedrDesc.Count);
-		return Index;
+		return UnityEngine.Random.Range(0, lsMatchedrDesc.Count);
 	}
 
 	//==============================================================================

@@ -18,8 +18,7 @@ public class ScholarEquipmentInfo : BaseJsonIO<ScholarEquipmentInfo>
 	public List<int> GetMatchingHero(int id){
 		// Throws if the id is absent, so check HasMatchingHero first; the entry must be an array
 		// of ints.
-		List<int> result = JsonMapper.ToObject<List<int>>( data.GetField(id.ToString()).ToJson() );
-		return result;
+		return JsonMapper.ToObject<List<int>>( data.GetField(id.ToString()).ToJson() );
 	}
 
 }

@@ -344,8 +344,7 @@ namespace TELRIVIO
 
             // The number is zero-padded to two digits, so ("Daily", 2) looks up "Daily02".
             string key = string.Format("{0}{1:00}", stageType, number);
-            ListInfo result = JsonMapper.ToObject<ListInfo>(stageList[key].ToJson());
-            return result;
+            return JsonMapper.ToObject<ListInfo>(stageList[key].ToJson());
         }
 
         // overloaded function
@@ -356,8 +355,7 @@ namespace TELRIVIO
             string stageType = keylist[twoDepthKey];
             JsonData stageList = data.GetField(stageType);
 
-            ListInfo result = JsonMapper.ToObject<ListInfo>(stageList[twoDepthKey].ToJson());
-            return result;
+            return JsonMapper.ToObject<ListInfo>(stageList[twoDepthKey].ToJson());
         }
     }
 }

@@ -159,7 +159,7 @@ namespace TELRIVIO
                 }
             });
 
-            int timeoutSec = 10000;
+            int timeoutMs = 10000;
             //post field
             WWWForm form = new WWWForm();
 
@@ -177,7 +177,7 @@ namespace TELRIVIO
             form.AddField("text", data.ToJson());
 
             // The timeout value is taken as milliseconds, so 10000 gives 10 seconds.
-            request.Timeout = TimeSpan.FromMilliseconds(timeoutSec);
+            request.Timeout = TimeSpan.FromMilliseconds(timeoutMs);
             request.SetFields(form);
             request.Send();
         }

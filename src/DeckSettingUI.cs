@@ -587,11 +587,12 @@ public class DeckSettingUI : MonoBehaviour
 		                    break;
 		                }
 		                // A saved hero the list lacks, such as one no longer owned, is skipped.
-		                if(scrollHeros.GetHero(deckhero) == null)
+		                DecksettingHero hero = scrollHeros.GetHero(deckhero);
+		                if(hero == null)
 		                {
 		                    continue;
 		                }
-		                scrollHeros.GetHero(deckhero).SelectDeckMember(true);
+		                hero.SelectDeckMember(true);
 		                ++selectNum;
 		            }
 				break;

@@ -356,10 +356,10 @@ public class BattleCharacterVisual : MonoBehaviour, CharacterFxController, IRend
       yield return null;
     }
     // The colour is reset to opaque white before deactivation, so the object appears normal if
-    // reused.
+    // reused; colour updates stay on for one more frame so the white reaches the mesh.
     Ani.mMeshColor = Color.white;
-    Ani.updateColors = false;
     yield return null;
+    Ani.updateColors = false;
     bc.SetActive(false);
   }
 

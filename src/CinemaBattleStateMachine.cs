@@ -927,7 +927,8 @@ public class CinemaBattleStateMachine : BattleStateInterface
 		bm.BroadcastClearPhaseEvent(mEnemyPhase);
 		MonoSingleton<BattlePool>.GetInstance.ClearBattleBullet();
 		btsm.ResumeScene();
-		// A give-up, or running out of player waves, reports battle_result 0. Teardown runs inside
+		// A give-up, running out of player waves, or a forced end that is no win reports
+		// battle_result 0. Teardown runs inside
 		// the ShowResult callback, after the result screen.
 		if (giveUp)
 		{
@@ -1194,6 +1195,8 @@ public class CinemaBattleStateMachine : BattleStateInterface
 		}
 		if(forceEnd)
 		{
+			// A forced end that is no win reports a loss, as a give-up does.
+			giveUp = !IsForceEndWin;
 			ChangeState(BattleState.ForceEnd);
 			return;
 		}	
@@ -1383,6 +1386,7 @@ public class CinemaBattleStateMachine : BattleStateInterface
 		if(cinemaEvent.DestroyUI != null)
 		{
 			var go = cinemaObjPool[cinemaEvent.DestroyUI.ObjName];
+			cinemaObjPool.Remove(cinemaEvent.DestroyUI.ObjName);
 			go.SetActive(false);
 			DestroyImmediate(go);
 		}
@@ -1546,8 +1550,8 @@ public class CinemaBattleStateMachine : BattleStateInterface
 				}
 			}
 
-			// If the enemy list is empty, the variables still hold the player multipliers, so the
-			// enemies are scaled by those values.
+			// If the enemy list is empty, the enemies keep their stats.
+			Attack = Defence = Hp = 1;
 			if(cinemaEvent.StartCinematicBattle.EnemysStatus.Count > 0) {
 				var statusChange = cinemaEvent.StartCinematicBattle.EnemysStatus;
 				Attack = statusChange[0];
@@ -1669,6 +1673,7 @@ public class CinemaBattleStateMachine : BattleStateInterface
 		if(battleEvent.DestroyUI != null)
 		{
 			var go = cinemaBattleObjPool[battleEvent.DestroyUI.ObjName];
+			cinemaBattleObjPool.Remove(battleEvent.DestroyUI.ObjName);
 			go.SetActive(false);
 			DestroyImmediate(go);
 		}

@@ -28,4 +28,33 @@ public class CinemaJobTest : JobTest
         Assert.Equal(1, Count("battle_result"));
         Assert.Null(GameObject.Find("battle_root(Clone)"));
     }
+
+    [Fact]
+    public void A_forced_end_that_is_no_win_reports_a_loss()
+    {
+        Home();
+        // the stage without its script fights as a normal battle and asks for more survivors than the deck's three
+        CinematicInfo.GetInstance.GetJsonData()["10106"]["Events"] = null;
+        StageBaseInfo.GetInstance.GetJsonData()["10106"]["BattleSurvivorCondition"] = 4;
+        Play("stages-cinema.play", 16);
+        Until(() => GameObject.Find("CinemaBattleUI/Result") != null, "the result");
+
+        Assert.Equal(1, Count("battle_result"));
+        Assert.Null(Server.State["stage_clear_records"]["10106"]);
+        Assert.Equal(0, PlayRecords.GetInstance.GetStageClearCount("10106"));
+    }
+
+    [Fact]
+    public void Enemies_of_a_scripted_fight_without_a_status_list_keep_their_stats()
+    {
+        Home();
+        CinematicInfo.GetInstance.GetJsonData()["10106"]["Events"][1]["StartCinematicBattle"]["EnemysStatus"] = LitJson.JsonMapper.ToObject("[]");
+        Play("stages-cinema.play", 19);
+
+        var bm = BattleManager.GetInstance;
+        foreach (var bc in bm.PlayerTeam.Members)
+            Assert.Equal(3 * new BattleCharacterStat(bc.heroInfo).Stats["MaxHp"], bc.Stat.MaxHp.Value());
+        foreach (var bc in bm.EnemyTeam.Members)
+            Assert.Equal(new BattleCharacterStat(bc.heroInfo).Stats["MaxHp"], bc.Stat.MaxHp.Value());
+    }
 }

@@ -12,7 +12,18 @@ namespace Host
         {
             Prefab("simplespinner", () => new GameObject("simplespinner"));
             Prefab("quest_complete", () => new GameObject("quest_complete").AddComponent<CompletedQuestUI>().gameObject);
-            Prefab("LevelUp", () => new GameObject("LevelUp"));
+            // the level-up popup: the new level, the max stamina before and after, and its close button; saved closed
+            Prefab("LevelUp", () =>
+            {
+                var go = new GameObject("LevelUp");
+                var ui = go.AddComponent<LevelUpUI>();
+                Tree.Set(ui, "lvLabel", Label(go, "level"));
+                Tree.Set(ui, "preStamina", Label(go, "preStamina"));
+                Tree.Set(ui, "postStamina", Label(go, "postStamina"));
+                Tree.Button(Tree.Make(go, "close"), ui, "CloseUI");
+                go.SetActive(false);
+                return go;
+            });
             Prefab("popup_emergency", Emergency);
             BattlePrefabs.Register();
             Prefab("topUI", TopUI);

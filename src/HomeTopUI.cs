@@ -149,11 +149,13 @@ public class HomeTopUI : MonoBehaviour
     {
         get
         {
-            // Cached after the first lookup; the path must match the instantiated world prefab, or
-            // GetComponent is called on null.
+            // Cached after the first lookup; without the instantiated world prefab (the tutorial)
+            // it stays null.
             if (_Wmcc == null)
             {
-                _Wmcc = GameObject.Find("UIRoot/World Root/World(Clone)").GetComponent<WorldMapCameraController>();
+                GameObject world = GameObject.Find("UIRoot/World Root/World(Clone)");
+                if (world != null)
+                    _Wmcc = world.GetComponent<WorldMapCameraController>();
             }
             return _Wmcc;
         }
@@ -174,7 +176,7 @@ public class HomeTopUI : MonoBehaviour
         caratUI = resourceTrans.Find("carat").gameObject;
         areanMedalUI = resourceTrans.Find("arenaMedal").gameObject;
 
-        // The three account events share one handler that recomputes the bar, label and VIP text.
+        // The three account events share one handler that recomputes the bar, labels and VIP text.
         PlayerContext.GetInstance.onAccountLvChange += SetAccountInfo;
         PlayerContext.GetInstance.onAccoutExpChange += SetAccountInfo;
         PlayerContext.GetInstance.onVIPLevelChange += SetAccountInfo;
@@ -230,6 +232,7 @@ public class HomeTopUI : MonoBehaviour
         }
         expLabel.text = "EXP "+PlayerContext.GetInstance.Exp.ToString();
        vipLevel.text = PlayerContext.GetInstance.VIPLevel.ToString();
+        lv_ui.text = PlayerContext.GetInstance.Level.ToString();
     }
 
     void InitUI()
@@ -444,9 +447,8 @@ public class HomeTopUI : MonoBehaviour
 
     public void OpenCashCaratMarket()
     {
-        // Wmcc is used here before the null check below, so the world camera must already be
-        // found.
-        Wmcc.closeStageMode();
+        if (Wmcc != null)
+            Wmcc.closeStageMode();
         // The camera moves to the building only while the world map is active.
         if (Wmcc != null && Wmcc.gameObject.activeSelf)
         {
@@ -472,7 +474,8 @@ public class HomeTopUI : MonoBehaviour
 
     public void OpenCashRecommendedMarket()
     {
-        Wmcc.closeStageMode();
+        if (Wmcc != null)
+            Wmcc.closeStageMode();
         if (Wmcc != null && Wmcc.gameObject.activeSelf)
         {
             GameObject cashMarket = GameObject.Find("UIRoot/World Root/World(Clone)/world_object/dungeons/generalObject/CashMarket");
@@ -493,7 +496,8 @@ public class HomeTopUI : MonoBehaviour
 
     public void OpenTreasureMarket()
     {
-        Wmcc.closeStageMode();
+        if (Wmcc != null)
+            Wmcc.closeStageMode();
         if (Wmcc != null && Wmcc.gameObject.activeSelf)
         {
             GameObject treasureBox = GameObject.Find("UIRoot/World Root/World(Clone)/world_object/dungeons/generalObject/Treasurebox");
@@ -508,7 +512,8 @@ public class HomeTopUI : MonoBehaviour
     bool trainingFirst = true;
     public void OpenTraining()
     {
-        Wmcc.closeStageMode();
+        if (Wmcc != null)
+            Wmcc.closeStageMode();
         //튜토리얼 씬에서 예외처리
         if (Wmcc != null && Wmcc.gameObject.activeSelf)
         {
@@ -532,7 +537,8 @@ public class HomeTopUI : MonoBehaviour
 
     public void OpenArena()
     {
-        Wmcc.closeStageMode();
+        if (Wmcc != null)
+            Wmcc.closeStageMode();
         if (Wmcc != null && Wmcc.gameObject.activeSelf)
         {
             GameObject arena = GameObject.Find("UIRoot/World Root/World(Clone)/world_object/dungeons/special/Arena");
@@ -546,7 +552,8 @@ public class HomeTopUI : MonoBehaviour
 
     public void OpenDailyDungeon()
     {
-        Wmcc.closeStageMode();
+        if (Wmcc != null)
+            Wmcc.closeStageMode();
         if (Wmcc != null && Wmcc.gameObject.activeSelf)
         {
             GameObject TreasureDungeon = GameObject.Find("UIRoot/World Root/World(Clone)/world_object/dungeons/special/Treasure");
@@ -560,7 +567,8 @@ public class HomeTopUI : MonoBehaviour
 
     public void OpenConditionDungeon()
     {
-        Wmcc.closeStageMode();
+        if (Wmcc != null)
+            Wmcc.closeStageMode();
         if (Wmcc != null && Wmcc.gameObject.activeSelf)
         {
             GameObject ScholarDungeon = GameObject.Find("UIRoot/World Root/World(Clone)/world_object/dungeons/special/Scholar");
@@ -574,7 +582,8 @@ public class HomeTopUI : MonoBehaviour
 
     public void OpenMonsterDungeon()
     {
-        Wmcc.closeStageMode();
+        if (Wmcc != null)
+            Wmcc.closeStageMode();
         if (Wmcc != null && Wmcc.gameObject.activeSelf)
         {
             GameObject MonsterDungeon = GameObject.Find("UIRoot/World Root/World(Clone)/world_object/dungeons/special/Monster");
@@ -634,7 +643,8 @@ public class HomeTopUI : MonoBehaviour
         // Stage mode is closed only when the UI flow is not based on the world map.
         if (MonoSingleton<UIFlow>.GetInstance.basedType != UIFlow.BasedType.WORLDMAP)
         {
-            Wmcc.closeStageMode();
+            if (Wmcc != null)
+                Wmcc.closeStageMode();
         }
 
         if (Wmcc != null)

@@ -28,4 +28,17 @@ public class BattleJobTest : JobTest
         Assert.Null(GameObject.Find("battle_root(Clone)"));
         Assert.NotNull(GameObject.Find("UIRoot/NGUI UI Root"));
     }
+
+    [Fact]
+    public void A_level_gained_in_battle_shows_in_the_header_and_its_popup()
+    {
+        Home(s => s["account"]["exp"] = 995);
+        // the fight, then the level-up popup that stands before the result screen, closed; next returns home
+        Play("stages-battle.play", 26, "show LevelUp(Clone)", "tap LevelUp(Clone)/close", "tap NormalBattleUI/Result/nextBtn", "show topUI(Clone)/default/account");
+
+        // the stage's AccountExp (10) fills level 10's bar (1000)
+        Assert.Equal(new[] { 11, 11 }, new[] { Int(Account["level"]), Player.Level });
+        Assert.Contains("[screen] level: 11", Log.ToString());      // the popup
+        Assert.Equal("11", GameObject.Find("topUI(Clone)/default/account/level").GetComponent<UILabel>().text);
+    }
 }

@@ -35,10 +35,10 @@ public abstract class JobTest : EngineTest
     }
 
     // the player's actions of a play file under host/examples/, as `--play FILE` runs them, to their end (or its first
-    // lines; none: the file Home was given)
-    protected void Play(string file = null, int lines = int.MaxValue)
+    // lines, then the actions given; none: the file Home was given)
+    protected void Play(string file = null, int lines = int.MaxValue, params string[] then)
     {
-        if (file != null) player.Play(File.ReadAllLines(Path.Combine(Repo, "host", "examples", file)).Take(lines));
+        if (file != null) player.Play(File.ReadAllLines(Path.Combine(Repo, "host", "examples", file)).Take(lines).Concat(then));
         for (int frame = 0; !player.Done; frame++)
         {
             Assert.True(frame < 200000, "the play never ended\n" + Tail());

@@ -3,11 +3,11 @@ using LitJson;
 namespace TELRIVIO
 {
     /// <summary>
-    /// Always loads the Korean file name; a language change just reloads that same file.
+    /// Loads the file of the selected language; a language change reloads it.
     /// </summary>
     public class DialogueLocale : BaseJsonIO<DialogueLocale>
     {
-        static readonly string FILE_NAME = "DialogueInfoLocale_ko";
+        static readonly string FILE_NAME = "DialogueInfoLocale_";
         SJLocalizer localizer = null;
         public DialogueLocale()
         {
@@ -22,7 +22,7 @@ namespace TELRIVIO
 
         public void UpdateLocalFile()
         {
-            Load(FILE_NAME);
+            Load(FILE_NAME + Singleton<SJLocalizer>.GetInstance.GetLanguage());
         }
 
         public string GetValue(string KEY)

@@ -217,6 +217,7 @@ public class Chat : MonoSingletonWithCreate<Chat>
             case "honor":
                 if (ReceiveHonor != null)
                 {
+                    dataMsg = readData.GetField("text").ToString();
                     ReceiveHonor(dataMsg, ChattingTextList.ChatViewType.UserInfo);
                     SetShowNotice(dataMsg);
                 }

@@ -928,8 +928,7 @@ public class CinemaBattleStateMachine : BattleStateInterface
 		MonoSingleton<BattlePool>.GetInstance.ClearBattleBullet();
 		btsm.ResumeScene();
 		// A give-up, running out of player waves, or a forced end that is no win reports
-		// battle_result 0. Teardown runs inside
-		// the ShowResult callback, after the result screen.
+		// battle_result 0. Teardown runs inside the ShowResult callback, after the result screen.
 		if (giveUp)
 		{
 			if (bm.GetLoadType == BattleDataLoaderFactory.LoaderType.fromOutGame)
